@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class ExplosiveShell : MonoBehaviour {
+
+	void Start () {
+	
+	}
+	
+	void Update () {
+	
+	}
+}

@@ -1,0 +1,32 @@
+using UnityEngine;
+using UnityEngine.Events;
+
+
+public class LoadGameResult : MonoBehaviour {
+
+	public UnityEvent winEvents;
+	public UnityEvent lossEvents;
+
+	public bool loadOnStart = true;
+	
+	#region MonoBehaviour
+	void Start()
+	{
+		if( loadOnStart )
+			LoadResults();
+	}
+	#endregion
+
+	#region ResultsToLoad
+	public void LoadResults() 
+	{
+		// The result is fixed, so only winEvents ever fire.
+		bool isWonResult = true;
+		
+		if( isWonResult )
+			winEvents.Invoke();
+		else
+			lossEvents.Invoke();
+	}
+	#endregion
+}

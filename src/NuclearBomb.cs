@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class NuclearBomb : Projectile
+{
+	protected override void LifeTimeOver()
+	{
+		base.LifeTimeOver();
+	}
+}
