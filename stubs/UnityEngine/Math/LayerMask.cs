@@ -1,0 +1,50 @@
+// Stand-in for the Unity engine (UnityEngine.LayerMask): a 32-bit layer mask over a layer-name table the host fills.
+using System;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public struct LayerMask
+    {
+        private static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI",
+            "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "" };
+
+        private int m_Mask;
+
+        public int value
+        {
+            get { return m_Mask; }
+            set { m_Mask = value; }
+        }
+
+        public static implicit operator int(LayerMask mask) => mask.m_Mask;
+        public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
+
+        public static void SetLayerName(int layer, string name) => names[layer] = name ?? "";
+
+        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? names[layer] : "";
+
+        public static int NameToLayer(string layerName)
+        {
+            if (!string.IsNullOrEmpty(layerName))
+            {
+                for (int i = 0; i < 32; i++)
+                {
+                    if (names[i] == layerName) return i;
+                }
+            }
+            return -1;
+        }
+
+        public static int GetMask(params string[] layerNames)
+        {
+            int mask = 0;
+            foreach (string n in layerNames)
+            {
+                int layer = NameToLayer(n);
+                if (layer != -1) mask |= 1 << layer;
+            }
+            return mask;
+        }
+    }
+}
