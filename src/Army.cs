@@ -41,7 +41,7 @@ public class Army : MonoBehaviour {
 
         // Neutral armies are never returned as an opponent.
         for (int i = 0; i < armies.Count; i++) {
-            if (armies[i].teamID == TeamID.Neutral) {
+            if (armies[i].teamID == TeamID.Independent) {
                 continue;
             }
             if (armies[i].teamID != teamID) {

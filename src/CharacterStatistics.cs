@@ -298,7 +298,7 @@ public class CharacterStatistics
 	public void AddMissionResult(Mission.MissionType missionType, LevelManager.CompletionType completionType, float missionTime,
 		int playerScore, bool isPerfect)
 	{
-		if (missionType == Mission.MissionType.None)
+		if (missionType == MissionTypeUtils.None)
 			return;
 
 		Mission.MissionStats missionStat;
@@ -317,7 +317,7 @@ public class CharacterStatistics
 				missionStat.timesPerfect += 1;
 			}
 
-			if (completionType == LevelManager.CompletionType.Success)
+			if (completionType == LevelManager.CompletionType.SUCCESS)
 			{
 				missionStat.timesSucceeded += 1;
 			}
@@ -335,7 +335,7 @@ public class CharacterStatistics
 				missionStat.timesPerfect += 1;
 			}
 
-			if (completionType == LevelManager.CompletionType.Success)
+			if (completionType == LevelManager.CompletionType.SUCCESS)
 			{
 				missionStat.timesSucceeded += 1;
 			}
@@ -350,7 +350,7 @@ public class CharacterStatistics
 	/// <param name="missionType">Mission type.</param>	
 	public void MissionStarted(Mission.MissionType missionType)
 	{
-		if (missionType == Mission.MissionType.None)
+		if (missionType == MissionTypeUtils.None)
 			return;
 
 		Mission.MissionStats missionStat;
@@ -374,7 +374,7 @@ public class CharacterStatistics
 
 	public Mission.MissionStats StatsForMissionType(Mission.MissionType missionType)
 	{
-		if (missionType == Mission.MissionType.None)
+		if (missionType == MissionTypeUtils.None)
 			return null;
 
 		Mission.MissionStats result;

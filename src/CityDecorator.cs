@@ -1009,7 +1009,7 @@ public class CityDecorator : MonoBehaviour
 	{
 		// Outside the map the answer is Missions, not an empty value.
 		if (x < 0 || x >= width || y < 0 || y >= height)
-			return Mission.MissionType.Missions;
+			return MissionTypeUtils.All;
 
 		return map[x + y * width].missionType;
 	}

@@ -101,6 +101,7 @@ public enum PortableItemType
 
 public enum TeamID
 {
+	INVALID = -1,
 	Independent,
 	Player1,
 	Player2,

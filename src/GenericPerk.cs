@@ -255,7 +255,7 @@ public abstract class GenericPerk : MonoBehaviour
     {
         // Scopes are bit flags; any shared bit counts as compatible, and None on either side never
         // matches.
-        return ((scopeA & scopeB) != PlayerActionManager.PlayerScope.None);
+        return ((scopeA & scopeB) != 0);
     }
 
     /// <summary>

@@ -11,7 +11,7 @@ public class HiveMissionEntrance : MissionEntrance
         if (mission == null)
             return;
 
-        if (mission.state == Mission.State.Unlocked || mission.state == Mission.State.Hidden)
+        if (mission.state == Mission.State.Pending || mission.state == Mission.State.Hidden)
         {
             InfestationManager manager = InfestationManager.instance;
             if (manager != null)

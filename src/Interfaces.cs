@@ -136,28 +136,12 @@ public interface LedgeClimberDelegate
 	bool ShouldJump(Vector3 ledgePosition, out bool validDecision);
 }
 
-public interface LevelRulesScoreDelegate
-{
-	int ScoreByPlayer(LevelRules levelRules, PlayerActionManager player);
-	string LocalizedNameForScore(int score);
-	void OnLevelStarted(LevelRules levelRules);
-	void CleanUp(LevelRules levelRules);
-	bool IsPerfectScore(LevelRules levelRules);
-	bool IsPerfectScoreAtExit(LevelRules levelRules);
-}
-
 public interface MappingResultInterface
 {
 	void OnMappingDone(UIMappingButton button);
 	void OnMappingSwap(UIMappingButton button, int otherActionId);
 }
 
-public interface MissionCompleteRewardsProvider
-{
-	MissionReward NextReward(PlayerActionManager player);
-	int RewardsLeft(PlayerActionManager player);
-	void OnRewardsGranted();
-}
 public interface MissionRewardSummaryInterface
 {
 	void ConfirmReward();
@@ -189,11 +173,6 @@ public interface RailingsFollowerCreatorDelegate
 	/// spawn.
 	/// </summary>
 	void WillSpawn(RailingsFollowerCreator creator, ref EntityPool<RecyclableObject> pool);
-}
-
-public interface TimedCreatorDelegate
-{
-	void OnEntityCreated(TimedCreator creator, GameObject entity);
 }
 
 public interface UIMissionCompletePlayerSummaryInterface

@@ -58,7 +58,8 @@ public class Mission : MonoBehaviour {
 	{
 		IfPossible,
 		AtLeastOnce,
-		Always
+		Always,
+		Blocked
 	}
 
 	public MissionType missionType = MissionType.DefendSupplies;

@@ -32,7 +32,7 @@ public class MissionCreatedUpdater : AreaDependantUpdater
             {
                 // The type counts as created if any mission of it is not yet completed, with
                 // hidden missions counted only when hiddenMissionsToo is set.
-                if (mission.state == Mission.State.Unlocked || mission.state == Mission.State.Locked ||
+                if (mission.state == Mission.State.Pending || mission.state == Mission.State.Locked ||
                         (hiddenMissionsToo && mission.state == Mission.State.Hidden))
                 {
                     founded = true;

@@ -402,7 +402,7 @@ public class MissionManager : MonoBehaviour
 			missionTypesToStats.Add(missionType, stats);
 		}
 		++stats.timesTried;
-		if (completionType == LevelManager.CompletionType.COMPLETED) {
+		if (completionType == LevelManager.CompletionType.SUCCESS) {
 			++missionsSuccessful;
 			++stats.timesSucceeded;
 			currentMission.state = Mission.State.Success;

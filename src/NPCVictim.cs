@@ -411,7 +411,7 @@ public class NPCVictim : MonoBehaviour, IPlayerInteractable, LedgeClimberDelegat
             // Both limits are checked because the detected count and the array length can differ.
             for (int i = 0; i < enemiesDetector.targetsDetected && i < targets.Length; i++) {
                 var target = targets[i];
-                if (target != null && target.teamID != TeamID.Player) {
+                if (target != null && target.teamID != TeamID.Player1 && target.teamID != TeamID.Player2) {
                     targetToFleeFrom = target.transform;
                     return true;
                 }
@@ -515,7 +515,7 @@ public class NPCVictim : MonoBehaviour, IPlayerInteractable, LedgeClimberDelegat
         var targets = enemiesDetector.targets;
         for (int i = 0; i < enemiesDetector.targetsDetected && i < targets.Length; i++) {
             var target = targets[i];
-            if (target != null && target.teamID != TeamID.Player) {
+            if (target != null && target.teamID != TeamID.Player1 && target.teamID != TeamID.Player2) {
                 fsm.TransitionTo(State_Panic);
                 break;
             }

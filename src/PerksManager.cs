@@ -871,9 +871,9 @@ public class PerksManager : MonoBehaviour
         GenericPerk perk;
         if (perks.TryGetValue(perkID, out perk))
         {
-            // Only perks in the Coming state can be unlocked. Any other state, or an unknown ID,
+            // Only perks in the Available state can be unlocked. Any other state, or an unknown ID,
             // returns false.
-            if (perk.state != GenericPerk.PerkState.Coming) return false;
+            if (perk.state != GenericPerk.PerkState.Available) return false;
             return !IsPerkFullyUnlockedForPlayer(perk, playerID);
         }
 

@@ -137,7 +137,7 @@ public class PlayerMissionSelector : MonoBehaviour
 				missionIndex -= count;
 
 			mission = currentMissions[missionIndex];
-			if (mission.state == Mission.State.PENDING)
+			if (mission.state == Mission.State.Pending)
 			{
 				selectedIndex = missionIndex;
 				return mission;

@@ -144,7 +144,7 @@ public class SpawnEnemiesOnDeath : MonoBehaviour
                     Troop troop;
                     TroopManager.TroopConstructionResult result = TroopManager.instance.ConstructTroop(troopType, out troop);
 
-                    if (result != TroopManager.TroopConstructionResult.Success)
+                    if (result != TroopManager.TroopConstructionResult.OK)
                     {
                         continue;
                     }

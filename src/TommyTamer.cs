@@ -175,7 +175,7 @@ public partial class TommyTamer : Troop, IRoomModifier
                 var result = TroopManager.instance.ConstructTroop(TroopType.Z_Bulldogbie, out troop);
                 // Only troops that were created and spawned are placed, so fewer than
                 // numberOfCompanions may appear.
-                if(result != TroopManager.TroopConstructionResult.CreatedAndSpawned)
+                if(result != TroopManager.TroopConstructionResult.OK)
                 {
                     continue;
                 }

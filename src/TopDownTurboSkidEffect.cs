@@ -81,7 +81,7 @@ public class TopDownTurboSkidEffect : MonoBehaviour
 	{
 		// Update, and so the easing, runs only while the turbo is charging or loaded; disabling
 		// also zeroes emission.
-		enabled = turboState != TopDownMoveTurboSkidding.State.Unloaded && turboState != TopDownMoveTurboSkidding.State.JustUsed;
+		enabled = turboState != TopDownMoveTurboSkidding.State.Empty && turboState != TopDownMoveTurboSkidding.State.JustUsed;
 
 		if (animator != null) {
 			animator.SetBool(HashedParameters.B_SHOW, turboState == TopDownMoveTurboSkidding.State.Loaded);

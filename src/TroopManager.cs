@@ -599,7 +599,7 @@ public class TroopManager : MonoBehaviour
 
 	public void FilterTroopsAttributes(TroopAttributes attributesForbidden)
 	{
-		if (attributesForbidden == TroopAttributes.None)
+		if (attributesForbidden == TroopAttributesUtils.None)
 		{
 			return;
 		}
@@ -631,7 +631,7 @@ public class TroopManager : MonoBehaviour
 
 	public void AddTroopsAttributes(TroopAttributes attributes)
 	{
-		if (attributes == TroopAttributes.None)
+		if (attributes == TroopAttributesUtils.None)
 		{
 			return;
 		}
@@ -697,7 +697,7 @@ public class TroopManager : MonoBehaviour
 		return false;
 	}
 
-	public TroopType[] CurrentTroopTypes(TroopType[] additionalTypes, TroopType[] forbiddenTypes_, bool useRandoms = true, TroopAttributes attributesAllowed = TroopAttributes.None, TroopAttributes attributesForced = TroopAttributes.None, int minLevel = -1, int maxLevel = -1)
+	public TroopType[] CurrentTroopTypes(TroopType[] additionalTypes, TroopType[] forbiddenTypes_, bool useRandoms = true, TroopAttributes attributesAllowed = TroopAttributesUtils.None, TroopAttributes attributesForced = TroopAttributesUtils.None, int minLevel = -1, int maxLevel = -1)
 	{
 		// Neither array may be null, because both collection constructors throw on null.
 		List<TroopType> list = new List<TroopType>(additionalTypes);
@@ -716,7 +716,7 @@ public class TroopManager : MonoBehaviour
 		{
 			minLevel = 1;
 		}
-		if (!TroopAttributesUtils.AreEqual(attributesAllowed, TroopAttributes.None))
+		if (!TroopAttributesUtils.AreEqual(attributesAllowed, TroopAttributesUtils.None))
 		{
 			Dictionary<int, List<TroopType>>.Enumerator enumerator = this.currentTroopsByLevel.GetEnumerator();
 			while (enumerator.MoveNext())
@@ -750,7 +750,7 @@ public class TroopManager : MonoBehaviour
 				}
 			}
 		}
-		if (!TroopAttributesUtils.AreEqual(attributesForced, TroopAttributes.None))
+		if (!TroopAttributesUtils.AreEqual(attributesForced, TroopAttributesUtils.None))
 		{
 			// The forced pass reads the faction's master table. It ignores minLevel and the
 			// current filtering, so types can show up in both passes and appear twice in the

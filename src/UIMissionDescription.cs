@@ -217,7 +217,7 @@ public class UIMissionDescription : MonoBehaviour
             ShowRewards();
         }
 		else
-        if (mission.state == Mission.State.Unlocked)
+        if (mission.state == Mission.State.Pending)
         {
             if (nameLabel != null)
             {

@@ -83,11 +83,6 @@ namespace Narrative
 		Look
 	}
 
-	public interface NarrativeActionDelegate
-	{
-		void OnActionEnded(NarrativeAction action);
-	}
-
 	public enum NarrativeProviderType
 	{
 		InGame,
