@@ -1,0 +1,23 @@
+// Stand-in for the Unity engine (UnityEngine.Application): the data folder (GAME_DATA_PATH, else a folder under the
+// temp folder) and the play state.
+using System;
+using System.IO;
+
+namespace UnityEngine
+{
+    public static class Application
+    {
+        public static string persistentDataPath
+        {
+            get
+            {
+                string path = Environment.GetEnvironmentVariable("GAME_DATA_PATH");
+                if (string.IsNullOrEmpty(path)) path = Path.Combine(Path.GetTempPath(), "game-data");
+                Directory.CreateDirectory(path);
+                return path;
+            }
+        }
+
+        public static bool isPlaying { get { return true; } }
+    }
+}
