@@ -1,0 +1,334 @@
+// Stand-in for Rewired (ReInput): players, controllers, the action table and saved maps, plus the calls the host and tests use to set input.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Rewired
+{
+    public static class ReInput
+    {
+        public const int SystemPlayerId = 9999999;
+
+        static InputManager sManager;
+        static readonly List<Player> sPlayers = new List<Player>();
+        static readonly List<InputMapper> sMappers = new List<InputMapper>();
+        static readonly Dictionary<string, ActionElementMap[]> sSaved = new Dictionary<string, ActionElementMap[]>();
+        internal static long activityCounter;
+        static int sNextJoystickId;
+
+        public static event Action<ControllerStatusChangedEventArgs> ControllerConnectedEvent;
+        public static event Action<ControllerStatusChangedEventArgs> ControllerPreDisconnectEvent;
+
+        public static bool isReady
+        {
+            get { return sManager != null; }
+        }
+
+        /// <summary>Null until an InputManager has started.</summary>
+        public static PlayerHelper players { get; private set; }
+        public static ControllerHelper controllers { get; } = new ControllerHelper();
+        public static MappingHelper mapping { get; } = new MappingHelper();
+        public static UserDataStore userDataStore { get; } = new UserDataStore();
+
+        internal static List<Player> allPlayers
+        {
+            get { return sPlayers; }
+        }
+
+        #region Host and test API
+        /// <summary>Holds (or releases) an action for a player, as if a bound element were pressed.</summary>
+        public static void SetButton(int playerId, string actionName, bool pressed)
+        {
+            SetAxis(playerId, mapping.GetAction(actionName).id, pressed ? 1f : 0f);
+        }
+
+        public static void SetButton(int playerId, int actionId, bool pressed)
+        {
+            SetAxis(playerId, actionId, pressed ? 1f : 0f);
+        }
+
+        public static void SetAxis(int playerId, string actionName, float value)
+        {
+            SetAxis(playerId, mapping.GetAction(actionName).id, value);
+        }
+
+        public static void SetAxis(int playerId, int actionId, float value)
+        {
+            players.GetPlayer(playerId).direct[actionId] = value;
+        }
+
+        /// <summary>Presses or releases a keyboard key; players read it through their keyboard maps.</summary>
+        public static void SetKey(KeyCode key, bool pressed)
+        {
+            controllers.Keyboard.Set((int)key, pressed ? 1f : 0f);
+        }
+
+        /// <summary>Sets a joystick element: axes are ids 0.., buttons follow them, as given to ConnectJoystick.</summary>
+        public static void SetJoystickElement(int joystickId, int elementId, float value)
+        {
+            controllers.GetController(ControllerType.Joystick, joystickId).Set(elementId, value);
+        }
+
+        /// <summary>Connects a joystick and raises ControllerConnectedEvent; returns its id.</summary>
+        public static int ConnectJoystick(Guid hardwareTypeGuid, string[] axisNames, string[] buttonNames)
+        {
+            var joystick = new Joystick(sNextJoystickId++, hardwareTypeGuid, axisNames, buttonNames);
+            controllers.joysticks.Add(joystick);
+            ControllerConnectedEvent?.Invoke(new ControllerStatusChangedEventArgs(ControllerType.Joystick, joystick.id));
+            return joystick.id;
+        }
+
+        /// <summary>Raises ControllerPreDisconnectEvent, then takes the joystick from every player.</summary>
+        public static void DisconnectJoystick(int joystickId)
+        {
+            Joystick joystick = controllers.joysticks.Find(j => j.id == joystickId);
+            if (joystick == null)
+            {
+                return;
+            }
+            ControllerPreDisconnectEvent?.Invoke(new ControllerStatusChangedEventArgs(ControllerType.Joystick, joystickId));
+            foreach (Player p in sPlayers)
+            {
+                p.controllers.RemoveController(ControllerType.Joystick, joystickId);
+            }
+            joystick.isConnected = false;
+            controllers.joysticks.Remove(joystick);
+        }
+        #endregion
+
+        internal static void Initialize(InputManager manager)
+        {
+            sManager = manager;
+            mapping.actions.Clear();
+            mapping.actions.AddRange(manager.actions);
+            sPlayers.Clear();
+            for (int i = 0; i <= manager.playerCount; i++)
+            {
+                var player = new Player(i == manager.playerCount ? SystemPlayerId : i);
+                sPlayers.Add(player);
+                player.controllers.maps.CreateMaps(ControllerType.Keyboard, 0);
+                if (Array.IndexOf(manager.keyboardPlayerIds, player.id) >= 0)
+                {
+                    player.controllers.AddController(ControllerType.Keyboard, 0, false);
+                }
+            }
+            players = new PlayerHelper();
+            EngineLoop.endOfFrameListeners -= OnEndOfFrame;
+            EngineLoop.endOfFrameListeners += OnEndOfFrame;
+        }
+
+        /// <summary>The manager is gone: players, actions, saved maps and all input states go with it.</summary>
+        internal static void Shutdown(InputManager manager)
+        {
+            if (sManager != manager)
+            {
+                return;
+            }
+            sManager = null;
+            players = null;
+            sPlayers.Clear();
+            sMappers.Clear();
+            sSaved.Clear();
+            mapping.actions.Clear();
+            controllers.joysticks.Clear();
+            controllers.Keyboard.values.Clear();
+            controllers.Keyboard.lastActiveStamp = 0;
+            sNextJoystickId = 0;
+            EngineLoop.endOfFrameListeners -= OnEndOfFrame;
+        }
+
+        static void OnEndOfFrame()
+        {
+            foreach (InputMapper mapper in sMappers.ToArray())
+            {
+                mapper.Poll();
+            }
+            foreach (Player p in sPlayers)
+            {
+                p.Roll();
+            }
+        }
+
+        internal static void SetPolling(InputMapper mapper, bool polling)
+        {
+            sMappers.Remove(mapper);
+            if (polling)
+            {
+                sMappers.Add(mapper);
+            }
+        }
+
+        /// <summary>The maps a player gets for a controller: one per category and layout that the bindings name for it.</summary>
+        internal static List<ControllerMap> NewMaps(int playerId, ControllerType controllerType, int controllerId)
+        {
+            var maps = new List<ControllerMap>();
+            foreach (InputManager.Binding b in sManager.bindings)
+            {
+                if (b.controllerType == controllerType && (b.playerId == -1 || b.playerId == playerId)
+                    && !maps.Exists(m => m.categoryId == b.categoryId && m.layoutId == b.layoutId))
+                {
+                    var map = new ControllerMap(playerId, controllerType, controllerId, b.categoryId, b.layoutId);
+                    ActionElementMap[] saved;
+                    map.entries = sSaved.TryGetValue(SaveKey(map), out saved) ? Copy(saved, map) : DefaultEntries(playerId, map);
+                    maps.Add(map);
+                }
+            }
+            return maps;
+        }
+
+        internal static List<ActionElementMap> DefaultEntries(int playerId, ControllerMap map)
+        {
+            List<ActionElementMap> kept = map.entries;
+            map.entries = new List<ActionElementMap>();
+            foreach (InputManager.Binding b in sManager.bindings)
+            {
+                if (b.controllerType == map.controllerType && (b.playerId == -1 || b.playerId == playerId)
+                    && b.categoryId == map.categoryId && b.layoutId == map.layoutId)
+                {
+                    var a = new ElementAssignment();
+                    a.actionId = mapping.GetAction(b.action).id;
+                    a.keyboardKey = b.keyCode;
+                    a.elementIdentifierId = b.elementIdentifierId;
+                    a.axisContribution = b.axisContribution;
+                    a.axisRange = b.axisRange;
+                    a.type = b.elementType == ControllerElementType.Axis ? ElementAssignmentType.FullAxis : ElementAssignmentType.Button;
+                    a.elementMapId = -1;
+                    ActionElementMap e = map.Assign(a);
+                    if (map.controllerType == ControllerType.Joystick)
+                    {
+                        e.elementIdentifierName = b.elementIdentifierName ?? e.elementIdentifierName;
+                        e.elementType = b.elementType;
+                    }
+                }
+            }
+            List<ActionElementMap> entries = map.entries;
+            map.entries = kept;
+            return entries;
+        }
+
+        static string SaveKey(ControllerMap map)
+        {
+            return map.playerId + "/" + map.controllerType + "/" + map.categoryId + "/" + map.layoutId;
+        }
+
+        static List<ActionElementMap> Copy(ActionElementMap[] source, ControllerMap owner)
+        {
+            return new List<ActionElementMap>(Array.ConvertAll(source, e => e.Copy(owner)));
+        }
+
+        public class PlayerHelper
+        {
+            /// <summary>The players plus the system player.</summary>
+            public int allPlayerCount
+            {
+                get { return sPlayers.Count; }
+            }
+
+            public Player SystemPlayer
+            {
+                get { return GetSystemPlayer(); }
+            }
+
+            public Player GetPlayer(int playerId)
+            {
+                return sPlayers.Find(p => p.id == playerId);
+            }
+
+            public Player GetSystemPlayer()
+            {
+                return GetPlayer(SystemPlayerId);
+            }
+
+            public IList<Player> GetPlayers(bool includeSystemPlayer)
+            {
+                return sPlayers.FindAll(p => includeSystemPlayer || p.id != SystemPlayerId);
+            }
+        }
+
+        public class ControllerHelper
+        {
+            public Keyboard Keyboard { get; } = new Keyboard();
+            internal readonly List<Joystick> joysticks = new List<Joystick>();
+
+            public Joystick[] GetJoysticks()
+            {
+                return joysticks.ToArray();
+            }
+
+            public Controller[] GetControllers(ControllerType controllerType)
+            {
+                return controllerType == ControllerType.Keyboard ? new Controller[] { Keyboard } : joysticks.ToArray();
+            }
+
+            public Controller GetController(ControllerType controllerType, int controllerId)
+            {
+                if (controllerType == ControllerType.Keyboard)
+                {
+                    return Keyboard;
+                }
+                return joysticks.Find(j => j.id == controllerId);
+            }
+
+            public bool IsControllerAssigned(ControllerType controllerType, int controllerId)
+            {
+                return sPlayers.Exists(p => p.controllers.ContainsController(controllerType, controllerId));
+            }
+
+            public bool IsControllerAssignedToPlayer(ControllerType controllerType, int controllerId, int playerId)
+            {
+                Player player = sPlayers.Find(p => p.id == playerId);
+                return player != null && player.controllers.ContainsController(controllerType, controllerId);
+            }
+        }
+
+        public class MappingHelper
+        {
+            internal readonly List<InputAction> actions = new List<InputAction>();
+
+            public InputAction GetAction(int actionId)
+            {
+                return actions.Find(a => a.id == actionId);
+            }
+
+            public InputAction GetAction(string actionName)
+            {
+                return actions.Find(a => a.name == actionName);
+            }
+
+            public IEnumerable<InputAction> UserAssignableActionsInCategory(int categoryId, bool sort)
+            {
+                return actions.FindAll(a => a.userAssignable && a.categoryId == categoryId);
+            }
+        }
+
+        /// <summary>Keeps each player's edited maps in memory; Load puts them back and new joystick maps start from them.</summary>
+        public class UserDataStore
+        {
+            public void Save()
+            {
+                foreach (Player p in sPlayers)
+                {
+                    foreach (ControllerMap m in p.controllers.maps.all)
+                    {
+                        sSaved[SaveKey(m)] = Copy(m.entries.ToArray(), m).ToArray();
+                    }
+                }
+            }
+
+            public void Load()
+            {
+                foreach (Player p in sPlayers)
+                {
+                    foreach (ControllerMap m in p.controllers.maps.all)
+                    {
+                        ActionElementMap[] saved;
+                        if (sSaved.TryGetValue(SaveKey(m), out saved))
+                        {
+                            m.entries = Copy(saved, m);
+                        }
+                    }
+                }
+            }
+        }
+    }
+}
