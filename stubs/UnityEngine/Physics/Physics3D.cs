@@ -43,8 +43,4 @@ namespace UnityEngine
         public Vector3 relativeVelocity;
         public ContactPoint[] contacts = new ContactPoint[0];
     }
-
-    public struct ParticleCollisionEvent
-    {
-    }
 }
