@@ -1,0 +1,29 @@
+// Stand-in for NGUI (UIButtonColor, UIButton): keeps the button's visual state; changes no colours.
+using UnityEngine;
+
+public class UIButtonColor : MonoBehaviour
+{
+    public enum State
+    {
+        Normal,
+        Hover,
+        Pressed,
+        Disabled,
+    }
+
+    protected State mState = State.Normal;
+
+    public State state
+    {
+        get { return mState; }
+    }
+
+    public virtual void SetState(State state, bool instant)
+    {
+        mState = state;
+    }
+}
+
+public class UIButton : UIButtonColor
+{
+}
