@@ -30,7 +30,16 @@ namespace UnityEngine
             return values.TryGetValue(key, out JsonElement v) && v.TryGetInt32(out int i) ? i : defaultValue;
         }
 
-        public static void SetInt(string key, int value)
+        public static void SetInt(string key, int value) { Set(key, value); }
+
+        public static string GetString(string key, string defaultValue)
+        {
+            return values.TryGetValue(key, out JsonElement v) && v.ValueKind == JsonValueKind.String ? v.GetString() : defaultValue;
+        }
+
+        public static void SetString(string key, string value) { Set(key, value); }
+
+        static void Set<T>(string key, T value)
         {
             values[key] = JsonSerializer.SerializeToElement(value);
             File.WriteAllText(sFile, JsonSerializer.Serialize(sValues));
