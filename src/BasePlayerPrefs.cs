@@ -6,17 +6,14 @@ using UnityEngine;
 /// </summary>
 public class BasePlayerPrefs<T> where T : BasePlayerPrefs<T>, IPlayerPrefs, new()
 {
-    [System.NonSerialized] protected T prefs;
     protected static BasePlayerPrefs<T> mInstance;
 
     protected BasePlayerPrefs()
     {
-        // The first instance made becomes the singleton and creates its own T.
+        // The first instance made becomes the singleton.
         if (mInstance == null)
         {
             instance = this;
-
-            prefs = new T();
         }
     }
 

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine.Application): the data folder (GAME_DATA_PATH, else a folder under the
-// temp folder) and the play state.
+// temp folder), the play state and quitting (raised by Quit, which the host calls at the end of its run).
 using System;
 using System.IO;
 
@@ -19,5 +19,12 @@ namespace UnityEngine
         }
 
         public static bool isPlaying { get { return true; } }
+
+        public static event Action quitting;
+
+        public static void Quit()
+        {
+            quitting?.Invoke();
+        }
     }
 }
