@@ -79,12 +79,12 @@ public class BuildingLevelRules : LevelRules
 			{
 				if (mNextDetonatorToExplode != null)
 				{
-					mNextDetonatorToExplode.UpdateTicking(arm: false);
+					mNextDetonatorToExplode.UpdateTicking(ticking: false);
 				}
 				mNextDetonatorToExplode = value;
 				if (mNextDetonatorToExplode != null)
 				{
-					mNextDetonatorToExplode.UpdateTicking(arm: true);
+					mNextDetonatorToExplode.UpdateTicking(ticking: true);
 				}
 			}
 		}

@@ -190,12 +190,12 @@ public class BunnyCell : Troop
         {
             case TroopState.Idle:
             case TroopState.Moving:
-            case TroopState.MovingFromJump:
+            case TroopState.Jumping:
                 {
                     animator.SetBool(HashedParameters.B_MOVING, true);
                     break;
                 }
-            case TroopState.RELEASING_TO_EXPLODE:
+            case TroopState.ReleasingToExplode:
                 {
                     animator.SetTrigger(HashedParameters.TR_GENERIC);
                     break;
@@ -209,14 +209,14 @@ public class BunnyCell : Troop
                 break;
         }
 
-        // Set after the state switch so leaving Spawning always restores the alive flag, whatever
+        // Set after the state switch so leaving Limbo always restores the alive flag, whatever
         // the new state is.
-        if (previousState == TroopState.Spawning)
+        if (previousState == TroopState.Limbo)
         {
             animator.SetBool(HashedParameters.B_ALIVE, true);
         }
 
-        animator.SetBool(B_REPAIRING, troopState == TroopState.REPAIRING);
+        animator.SetBool(B_REPAIRING, troopState == TroopState.Repairing);
         animator.SetBool(HashedParameters.B_ATTACK, troopState == TroopState.Attacking);
     }
 
@@ -228,7 +228,7 @@ public class BunnyCell : Troop
         {
             case TroopState.Idle:
             case TroopState.Moving:
-            case TroopState.MovingFromJump:
+            case TroopState.Jumping:
                 {
                     Moving();
                     break;
@@ -238,17 +238,17 @@ public class BunnyCell : Troop
                     Attacking();
                     break;
                 }
-            case TroopState.RELEASING:
+            case TroopState.ReleasingVictim:
                 {
                     Releasing();
                     break;
                 }
-            case TroopState.RELEASING_TO_EXPLODE:
+            case TroopState.ReleasingToExplode:
                 {
                     ReleasingToExplode();
                     break;
                 }
-            case TroopState.REPAIRING:
+            case TroopState.Repairing:
                 {
                     Repairing();
                     break;
@@ -513,7 +513,7 @@ public class BunnyCell : Troop
             return;
         }
 
-        if (troopState != TroopState.Moving && troopState != TroopState.MovingFromJump)
+        if (troopState != TroopState.Moving && troopState != TroopState.Jumping)
         {
             return;
         }
@@ -564,7 +564,7 @@ public class BunnyCell : Troop
         //The releasing state is only triggered when we were grabbing something and this release happens
         if (grabber.grabbedVictim != null)
         {
-            troopState = TroopState.RELEASING;
+            troopState = TroopState.ReleasingVictim;
         }
 
         grabber.ReleaseVictim();
@@ -591,7 +591,7 @@ public class BunnyCell : Troop
 
     protected override void StopAttack()
     {
-        if (troopState == TroopState.Removed)
+        if (troopState == TroopState.GoingToStartPosition)
         {
             return;
         }
@@ -643,7 +643,7 @@ public class BunnyCell : Troop
             return;
         }
 
-        if (troopState == TroopState.Attacking || troopState == TroopState.RELEASING_TO_EXPLODE || troopState == TroopState.RELEASING)
+        if (troopState == TroopState.Attacking || troopState == TroopState.ReleasingToExplode || troopState == TroopState.ReleasingVictim)
         {
             return;
         }
@@ -669,7 +669,7 @@ public class BunnyCell : Troop
     {
         // Repairs start only from Moving or MovingFromJump, so the REPAIRING branch below cannot
         // run from this callback.
-        if (troopState != TroopState.Moving && troopState != TroopState.MovingFromJump)
+        if (troopState != TroopState.Moving && troopState != TroopState.Jumping)
         {
             return;
         }
@@ -681,7 +681,7 @@ public class BunnyCell : Troop
 
         if (detector.targetsDetected == 0)
         {
-            if (troopState == TroopState.REPAIRING)
+            if (troopState == TroopState.Repairing)
             {
                 troopState = TroopState.Moving;
             }
@@ -710,7 +710,7 @@ public class BunnyCell : Troop
             }
 
             repairTarget = victim;
-            troopState = TroopState.REPAIRING;
+            troopState = TroopState.Repairing;
             return;
         }
 
@@ -739,11 +739,11 @@ public class BunnyCell : Troop
             // explodes; any other release is a plain cooldown.
             if (reason == VictimGrabber.ReleaseReason.VictimEscaped)
             {
-                troopState = TroopState.RELEASING_TO_EXPLODE;
+                troopState = TroopState.ReleasingToExplode;
             }
             else
             {
-                troopState = TroopState.RELEASING;
+                troopState = TroopState.ReleasingVictim;
             }
         }
     }
@@ -753,10 +753,10 @@ public class BunnyCell : Troop
         switch (troopState)
         {
             case TroopState.Dying:
-            case TroopState.Spawning:
-            case TroopState.Removed:
-            case TroopState.RELEASING:
-            case TroopState.RELEASING_TO_EXPLODE:
+            case TroopState.Limbo:
+            case TroopState.GoingToStartPosition:
+            case TroopState.ReleasingVictim:
+            case TroopState.ReleasingToExplode:
                 return false;
             default:
                 return true;

@@ -13,7 +13,7 @@ public class ChargeShotBulletTime : MonoBehaviour, WeaponSubscriberInterface
 		PlayerActionManager.playerSpawnedListeners += OnPlayerJoined;
 		foreach (PlayerActionManager playerActionManager in PlayerActionManager.GetPlayers())
 		{
-			if (playerActionManager.army == this)
+			if (playerActionManager.army != null)
 			{
 				OnPlayerJoined(playerActionManager);
 			}

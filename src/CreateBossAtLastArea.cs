@@ -18,9 +18,9 @@ public class CreateBossAtLastArea : MonoBehaviour {
         if (!GameSessionManager.instanceAvailable)
             return;
 
-        // The spawned troop is kept in the spawner's pool; its position is set only after creation
-        // because the spawner places it first.
-        Troop boss = bossSpawner.CreateAnyTroop(saveInPool:true);
+        // The spawned troop is initialized; its position is set only after creation because the
+        // spawner places it first.
+        Troop boss = bossSpawner.CreateAnyTroop(initialized:true);
         if (boss != null)
         {
             boss.transform.position = GameSessionManager.instance.FinalPosition();

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 /// <summary>
 /// Bits used below: 1 → −x, 2 → +y, 4 → +x, 8 → −y. Shifting one bit left walks them clockwise.
 /// </summary>
-public class DirectionUtilities
+public static class DirectionUtilities
 {
     public const Directions AllDirections = Directions.Left | Directions.Up | Directions.Right | Directions.Down;
 
@@ -24,7 +24,7 @@ public class DirectionUtilities
         }
     }
 
-    public static Directions GetOpposite(Directions direction)
+    public static Directions GetOpposite(this Directions direction)
     {
         int value = (int)direction;
         // A 4-bit rotation by two moves each bit to its opposite and also works on combined flags,
@@ -41,7 +41,7 @@ public class DirectionUtilities
         return (Directions)flippedValue;
     }
 
-    public static Directions GetComplementary(Directions direction)
+    public static Directions GetComplementary(this Directions direction)
     {
         // All bits of the int are inverted, not just the low four, so 1 gives −2.
         return (Directions)~((int)direction);
@@ -67,7 +67,7 @@ public class DirectionUtilities
         return (Directions)rotated;
     }
 
-    public static Vector3 DirectionToVector(Directions direction)
+    public static Vector3 DirectionToVector(this Directions direction)
     {
         int value = (int)direction;
         // Maps onto the x/z plane with the +y bit as +z. Combined flags give diagonals, and
@@ -85,7 +85,7 @@ public class DirectionUtilities
     /// Reads x and y only, so it pairs with DirectionToVector2. The default threshold makes any
     /// nonzero component count.
     /// </summary>
-    public static Directions VectorToDirection(Vector3 vector, float threshold = float.Epsilon)
+    public static Directions VectorToDirection(this Vector3 vector, float threshold = float.Epsilon)
     {
         if (vector.sqrMagnitude <= threshold * threshold)
         {
@@ -141,12 +141,12 @@ public class DirectionUtilities
         return VectorToDirection(vector, threshold);
     }
 
-    public static bool AreEqual(Directions a, Directions b)
+    public static bool AreEqual(this Directions a, Directions b)
     {
         return a == b;
     }
 
-    public static bool Contains(Directions a, Directions b)
+    public static bool Contains(this Directions a, Directions b)
     {
         // True when every bit of b is set in a; b = None is always contained.
         return (a & b) == b;

@@ -70,7 +70,7 @@ public class Dog : Troop
                     break;
                 }
             case TroopState.Moving:
-            case TroopState.MovingFromJump:
+            case TroopState.Jumping:
                 {
                     animator.SetBool(HashedParameters.B_MOVING, true);
                     break;
@@ -88,7 +88,7 @@ public class Dog : Troop
                 break;
         }
 
-        if (previousState == TroopState.Spawning)
+        if (previousState == TroopState.Limbo)
         {
             animator.SetBool(HashedParameters.B_ALIVE, true);
         }
@@ -115,7 +115,7 @@ public class Dog : Troop
                     Attacking();
                     break;
                 }
-            case TroopState.RELEASING:
+            case TroopState.ReleasingVictim:
                 {
                     Releasing();
                     break;
@@ -305,7 +305,7 @@ public class Dog : Troop
             return;
         }
 
-        if (troopState == TroopState.Idle || troopState == TroopState.RELEASING)
+        if (troopState == TroopState.Idle || troopState == TroopState.ReleasingVictim)
         {
             return;
         }
@@ -315,7 +315,7 @@ public class Dog : Troop
 
     protected void GrabToVictim(Damageable candidateVictim)
     {
-        if (troopState == TroopState.Removed || troopState == TroopState.Idle || troopState == TroopState.RELEASING)
+        if (troopState == TroopState.GoingToStartPosition || troopState == TroopState.Idle || troopState == TroopState.ReleasingVictim)
         {
             return;
         }
@@ -332,14 +332,14 @@ public class Dog : Troop
 
     protected void ReleaseVictim()
     {
-        // Without a held victim the state is left as it is, so it never changes to RELEASING for
+        // Without a held victim the state is left as it is, so it never changes to ReleasingVictim for
         // nothing.
         if (grabber == null || grabber.grabbedVictim == null)
         {
             return;
         }
 
-        troopState = TroopState.RELEASING;
+        troopState = TroopState.ReleasingVictim;
         grabber.ReleaseVictim();        
     }
 
@@ -389,7 +389,7 @@ public class Dog : Troop
         }
 
         // A resting or releasing dog never starts an attack; it waits for its timers to run out.
-        if (targetsDetected == 0 || troopState == TroopState.Idle || troopState == TroopState.RELEASING)
+        if (targetsDetected == 0 || troopState == TroopState.Idle || troopState == TroopState.ReleasingVictim)
         {
             return;
         }
@@ -435,7 +435,7 @@ public class Dog : Troop
         if(released)
         {
             lastGrabbedVictim = victimGrabbed;
-            troopState = TroopState.RELEASING;
+            troopState = TroopState.ReleasingVictim;
         }
     }
 }

@@ -14,8 +14,8 @@ public class Door : MonoBehaviour {
 	protected Collider2D damageableCollider;
 	public TargetsRangeDetector openDetector;
 	public TargetsRangeDetector closeDetector;
-	[SerializeField] protected FMODExtensions.FMODEventWrapper openEvent;
-	[SerializeField] protected FMODExtensions.FMODEventWrapper closeEvent;
+	[SerializeField] protected GARNOVO.FMODExtensions.FMODEventWrapper openEvent;
+	[SerializeField] protected GARNOVO.FMODExtensions.FMODEventWrapper closeEvent;
 	public TeamID teamToOpenTheDoor = TeamID.Player1;
 	protected TargetsRangeDetector.EntitiesAvailableEvent openDetectorEvent;
 	protected TargetsRangeDetector.EntitiesAvailableEvent closeDetectedEvent;

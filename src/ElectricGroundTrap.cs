@@ -120,12 +120,11 @@ public class ElectricGroundTrap : Troop
             troopState = 3;
         }
 
-        // On entering the off state, the on sound stops and the off sound plays without restarting
-        // if already playing.
+        // On entering the off state, the on sound stops and the off sound plays.
         if (changedState)
         {
             onEvent.Stop();
-            offEvent.Start(restart: false);
+            offEvent.Start(keepAfterDestruction: false);
         }
     }
 
@@ -149,7 +148,7 @@ public class ElectricGroundTrap : Troop
                 weapon.AttackContinuous();
             }
 
-            onEvent.Start(restart: false);
+            onEvent.Start(keepAfterDestruction: false);
             offEvent.Stop();
         }
 

@@ -170,23 +170,23 @@ public class FilthyFuhrer : Troop, IRoomModifier
 
         switch (troopState)
         {
-            case troopStates.Idle:
+            case TroopState.Idle:
                 {
                     animator.SetBool(HashedParameters.B_MOVING, false);
                 }
                 break;
-            case troopStates.Move:
-            case troopStates.MoveToHero:
+            case TroopState.Moving:
+            case TroopState.Chasing:
                 {
                     animator.SetBool(HashedParameters.B_MOVING, true);
                 }
                 break;
-            case troopStates.Attack:
-            case FilthyFuhrerState.Calling:
-            case FilthyFuhrerState.Shielding:
-            case FilthyFuhrerState.Puking:
+            case TroopState.Attacking:
+            case TroopState.Call:
+            case TroopState.Shield:
+            case TroopState.Puke:
                 break;
-            case troopStates.Dead:
+            case TroopState.Dying:
                 {
                     animator.SetBool(HashedParameters.B_ALIVE, false);
                 }
@@ -197,12 +197,12 @@ public class FilthyFuhrer : Troop, IRoomModifier
 
         if (changedState_)
         {
-            animator.SetBool(HashedParameters.B_PUKING, troopState == FilthyFuhrerState.Puking);
-            animator.SetBool(HashedParameters.B_CALLING, troopState == FilthyFuhrerState.Calling);
-            animator.SetBool(HashedParameters.B_SHIELDING, troopState == FilthyFuhrerState.Shielding);
+            animator.SetBool(HashedParameters.B_PUKING, troopState == TroopState.Puke);
+            animator.SetBool(HashedParameters.B_CALLING, troopState == TroopState.Call);
+            animator.SetBool(HashedParameters.B_SHIELDING, troopState == TroopState.Shield);
         }
 
-        if (previousState == troopStates.Spawning)
+        if (previousState == TroopState.Limbo)
         {
             animator.SetBool(HashedParameters.B_ALIVE, true);
         }
@@ -214,23 +214,23 @@ public class FilthyFuhrer : Troop, IRoomModifier
 
         switch (troopState)
         {
-            case troopStates.Idle:
+            case TroopState.Idle:
                 Idle();
                 break;
-            case troopStates.MoveToHero:
-            case troopStates.Move:
+            case TroopState.Chasing:
+            case TroopState.Moving:
                 Moving();
                 break;
-            case FilthyFuhrerState.Puking:
+            case TroopState.Puke:
                 Puke();
                 break;
-            case FilthyFuhrerState.Shielding:
+            case TroopState.Shield:
                 Shield();
                 break;
-            case FilthyFuhrerState.Calling:
+            case TroopState.Call:
                 CallReinforcements();
                 break;
-            case troopStates.Dead:
+            case TroopState.Dying:
                 break;
             default:
                 break;
@@ -241,7 +241,7 @@ public class FilthyFuhrer : Troop, IRoomModifier
     {
         if (movementTarget != null)
         {
-            troopState = troopStates.Move;
+            troopState = TroopState.Moving;
         }
         else
         {
@@ -270,14 +270,14 @@ public class FilthyFuhrer : Troop, IRoomModifier
                     seek.callOnArrive = StopMoving;
                 }
 
-                troopState = troopStates.Move;
+                troopState = TroopState.Moving;
             }
 
             // Calling is checked after the patrol decision, so it overrides a switch to Move made
             // in the same frame.
             if ((InGameTime.time - timeLastCall) > minSecondsBetweenCalls)
             {
-                troopState = FilthyFuhrerState.Calling;
+                troopState = TroopState.Call;
             }
         }
     }
@@ -293,11 +293,11 @@ public class FilthyFuhrer : Troop, IRoomModifier
         {
             if ((InGameTime.time - timeLastCall) > minSecondsBetweenCalls)
             {
-                troopState = FilthyFuhrerState.Calling;
+                troopState = TroopState.Call;
             }
             else
             {
-                troopState = troopStates.Idle;
+                troopState = TroopState.Idle;
                 movementTarget = null;
             }
         }
@@ -307,7 +307,7 @@ public class FilthyFuhrer : Troop, IRoomModifier
             // switches to Calling.
             if ((InGameTime.time - timeLastCall) > minSecondsBetweenCalls)
             {
-                troopState = FilthyFuhrerState.Calling;
+                troopState = TroopState.Call;
             }
 
             // The ray starts half a unit up, clear of the floor, and is cast along the facing
@@ -350,7 +350,7 @@ public class FilthyFuhrer : Troop, IRoomModifier
 
             if (timeInState > secondsPuking)
             {
-                troopState = troopStates.Idle;
+                troopState = TroopState.Idle;
             }
         }
     }
@@ -386,7 +386,7 @@ public class FilthyFuhrer : Troop, IRoomModifier
             // any case after maxSecondsShielding from when the shield first went up.
             if (timeInState > secondsShieldingAfterDamage || (InGameTime.time > firstShieldTime + maxSecondsShielding))
             {
-                troopState = troopStates.Idle;
+                troopState = TroopState.Idle;
             }
         }
     }
@@ -438,7 +438,7 @@ public class FilthyFuhrer : Troop, IRoomModifier
             {
                 timeLastCall = InGameTime.time;
 
-                troopState = troopStates.Idle;
+                troopState = TroopState.Idle;
             }
         }
     }
@@ -463,8 +463,8 @@ public class FilthyFuhrer : Troop, IRoomModifier
     {
         switch (troopState)
         {
-            case troopStates.Idle:
-            case troopStates.Move:
+            case TroopState.Idle:
+            case TroopState.Moving:
                 break;
             default:
                 {
@@ -479,7 +479,7 @@ public class FilthyFuhrer : Troop, IRoomModifier
             transform.right *= -1f;
         }
 
-        troopState = FilthyFuhrerState.Puking;
+        troopState = TroopState.Puke;
     }
 
     private void ProjectileShotEvent(Projectile projectile, Damageable target, float chargedRatio, Vector3 direction)
@@ -509,7 +509,7 @@ public class FilthyFuhrer : Troop, IRoomModifier
         {
             for (int i = 0; i < numberOfPlayers; i++)
             {
-                if (players[i] != target)
+                if (players[i].damageable != target)
                 {
                     firstPlayer = players[i];
                     break;
@@ -547,9 +547,9 @@ public class FilthyFuhrer : Troop, IRoomModifier
     {
         switch (troopState)
         {
-            case troopStates.Move:
-            case troopStates.Idle:
-            case FilthyFuhrerState.Shielding:
+            case TroopState.Moving:
+            case TroopState.Idle:
+            case TroopState.Shield:
                 break;
             default:
                 return;
@@ -562,17 +562,17 @@ public class FilthyFuhrer : Troop, IRoomModifier
 
         // A hit from the front while shielding turns the boss and drops the shield; the code below
         // can then raise a new shield in the same call if the cooldown allows.
-        if (troopState == FilthyFuhrerState.Shielding)
+        if (troopState == TroopState.Shield)
         {
             if (impactFromFront)
             {
                 transform.right *= -1f;
-                troopState = troopStates.Idle;
+                troopState = TroopState.Idle;
             }
 
             if (timeInState > maxSecondsShielding)
             {
-                troopState = troopStates.Idle;
+                troopState = TroopState.Idle;
                 return;
             }
         }
@@ -591,7 +591,7 @@ public class FilthyFuhrer : Troop, IRoomModifier
                 transform.right *= -1f;
             }
 
-            troopState = FilthyFuhrerState.Shielding;
+            troopState = TroopState.Shield;
             // Resetting timeInState restarts the secondsShieldingAfterDamage window on every
             // qualifying hit, so continued damage keeps the shield up until maxSecondsShielding
             // since firstShieldTime.

@@ -9,7 +9,6 @@ public class Hatch : JumpDownArea
     #region Variables
     [SerializeField]
     protected bool mGoDown;
-    [SerializeField]
     public bool goDown
     {
         get

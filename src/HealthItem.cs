@@ -10,6 +10,6 @@ public class HealthItem : PickableItem {
 
 		if(d == null) return;
 
-		d.ModifyHealth(healthToRestore);
+		d.ModifyHealth(healthToRestore, null);
 	}
 }

@@ -11,7 +11,6 @@ public class InGameMissionAvatarRegisterer : Narrative.InGameAvatarRegisterer
     [SerializeField]
     protected Mission.MissionType missionType;
 
-    [SerializeField]
     protected new void OnEnable()
     {
         RegisterMission();

@@ -83,7 +83,7 @@ public class MissionReward_Result : MissionReward
 
             Damageable playerDamageable = player.damageable;
             if (playerDamageable != null)
-                playerDamageable.ModifyHealth(playerReward.health);
+                playerDamageable.ModifyHealth(playerReward.health, null);
         }
 
         isGranted = true;

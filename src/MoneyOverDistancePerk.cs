@@ -96,7 +96,7 @@ public class MoneyOverDistancePerk : GenericPerk
                 }
                 else
                 {
-                    player.SetMoneyDirectly(player.money + currentMoneyGranted);
+                    player.SetMoneyDirectly(player.money + currentMoneyGranted, true, true);
                 }
             }
             // Recurses until the remaining distance is under one interval; a

@@ -237,7 +237,7 @@ public class PlayerUI : MonoBehaviour
 
             if (healthBar != null)
             {
-                healthBar.UpdateWithHealth(health, initialHealth);
+                healthBar.UpdateWithHealth(health, initialHealth, 0);
             }
 
             if (healthSlider != null)

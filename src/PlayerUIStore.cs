@@ -78,7 +78,7 @@ public class PlayerUIStore : PlayerUI
         
         if (healthBar != null)
         {
-            healthBar.UpdateWithHealth(health, initialHealth);
+            healthBar.UpdateWithHealth(health, initialHealth, 0);
         }
         
         if (healthSlider != null)

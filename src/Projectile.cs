@@ -219,7 +219,7 @@ public class Projectile : MonoBehaviour
 			}
 		}
 
-		hitEvent.Start(addToCache: false);
+		hitEvent.Start(keepAfterDestruction: false);
 		// With a stored value of 1 or less, reaching zero refills the count instead of destroying
 		// the projectile.
 		if (currentHitsBeforeDestruction <= 0)

@@ -32,11 +32,11 @@ public class RailingsTurret : Troop
         // The animator shows movement in both states where the follower is active.
         switch (troopState)
         {
-            case State.Idle:
+            case TroopState.Idle:
                 animator.SetBool(HashedParameters.B_MOVING, false);
                 break;
-            case State.InPosition:
-            case State.Attacking:
+            case TroopState.Moving:
+            case TroopState.Attacking:
                 animator.SetBool(HashedParameters.B_MOVING, true);
                 break;
         }
@@ -48,11 +48,11 @@ public class RailingsTurret : Troop
 
         switch (troopState)
         {
-            case State.Idle:
+            case TroopState.Idle:
                 Idle();
                 break;
-            case State.Attacking:
-            case State.InPosition:
+            case TroopState.Attacking:
+            case TroopState.Moving:
                 Moving();
                 break;
         }
@@ -86,7 +86,7 @@ public class RailingsTurret : Troop
         // Finish attacking
         if (targetStateTime < timeInState)
         {
-            troopState = State.Idle;
+            troopState = TroopState.Idle;
         }
     }
 
@@ -105,7 +105,7 @@ public class RailingsTurret : Troop
         // Finish attacking
         if (targetStateTime < timeInState)
         {
-            troopState = State.Attacking;
+            troopState = TroopState.Attacking;
         }
     }
 

@@ -257,7 +257,7 @@ public class Room : MonoBehaviour
 		for (int i = 0; i < generators.Length; i++)
 		{
 			EnemyGenerator enemyGenerator = generators[i];
-			if (!(enemyGenerator == bossSpawner) && !(enemyGenerator == null))
+			if (!(enemyGenerator == null) && !(enemyGenerator.troopSpawner == bossSpawner))
 			{
 				enemyGenerator.wavesSentListeners -= OnGeneratorEnded;
 			}
@@ -395,7 +395,7 @@ public class Room : MonoBehaviour
 			for (int i = 0; i < generators.Length; i++)
 			{
 				EnemyGenerator enemyGenerator = generators[i];
-				if (!(enemyGenerator == bossSpawner) && !(enemyGenerator == null))
+				if (!(enemyGenerator == null) && !(enemyGenerator.troopSpawner == bossSpawner))
 				{
 					enemyGenerator.wavesSentListeners += OnGeneratorEnded;
 					TroopSpawner troopSpawner = enemyGenerator.troopSpawner;
@@ -422,7 +422,7 @@ public class Room : MonoBehaviour
 		for (int i = 0; i < generators.Length; i++)
 		{
 			EnemyGenerator enemyGenerator = generators[i];
-			if (!(enemyGenerator == bossSpawner) && !(enemyGenerator == null))
+			if (!(enemyGenerator == null) && !(enemyGenerator.troopSpawner == bossSpawner))
 			{
 				enemyGenerator.SendAllWaves();
 			}

@@ -16,7 +16,7 @@ public class SelfExplosiveWeapon : AreaWeapon
 			// Applies the additional damages to itself first, then forces death regardless of the
 			// damage result.
 			damageableToKill.ReceiveDamage(new Damage[0], additionalDamages, damageableToKill.teamID, damageableToKill.transform, 1f);
-			damageableToKill.ForceDeath(null, killConstraintLogic: true);
+			damageableToKill.ForceDeath(null, notify: true);
 		}
 		chargeTime = 0f;
 	}

@@ -57,12 +57,12 @@ public class SkullHead : Troop
 
         switch(troopState)
         {
-            case (int)States.Waiting:
-            case (int)States.Initialized:
-            case (int)States.FollowingFormation:
+            case (int)TroopState.Idle:
+            case (int)TroopState.Moving:
+            case (int)TroopState.Chasing:
                 Moving();
                 break;
-            case (int)States.Attacking:
+            case (int)TroopState.Attacking:
                 Attacking();
                 break;
         }
@@ -95,7 +95,7 @@ public class SkullHead : Troop
         {
             transform.position = targetStartPosition;
             EnableAll();
-            troopState = (int)States.Waiting;
+            troopState = (int)TroopState.Idle;
             return;
         }
     }
@@ -108,12 +108,12 @@ public class SkullHead : Troop
             {
                 // Targets are still in range, so the attack state is re-entered with its timer
                 // restarted.
-                troopState = (int)States.Attacking;
+                troopState = (int)TroopState.Attacking;
                 timeInState = 0;
             }
             else
             {
-                troopState = (int)States.Initialized;
+                troopState = (int)TroopState.Moving;
             }
             return;
         }

@@ -101,14 +101,14 @@ public class SlaughterSawTrap : Troop
 
         switch (troopState)
         {
-            case State.Idle:
+            case TroopState.Idle:
                 WaitAtStart();
                 break;
-            case State.TrapShowPath:
+            case TroopState.ShowingPath:
                 ShowingPath();
                 break;
-            case State.Attacking:
-            case State.InPosition:
+            case TroopState.Attacking:
+            case TroopState.Moving:
                 Moving();
                 break;
         }
@@ -127,7 +127,7 @@ public class SlaughterSawTrap : Troop
         }
         if (timeInState > secondsStopped)
         {
-            troopState = State.TrapShowPath;
+            troopState = TroopState.ShowingPath;
         }
     }
 
@@ -171,7 +171,7 @@ public class SlaughterSawTrap : Troop
         // Finish attacking
         if (timeInState > secondsShowingPath)
         {
-            troopState = State.Attacking;
+            troopState = TroopState.Attacking;
         }
     }
 
@@ -180,7 +180,7 @@ public class SlaughterSawTrap : Troop
         if (railingsFollower == null)
         {
             // Without a follower nothing can move, so the trap goes back to resting.
-            troopState = State.Idle;
+            troopState = TroopState.Idle;
             return;
         }
 
@@ -199,7 +199,7 @@ public class SlaughterSawTrap : Troop
     protected void OnEndReached(RailingsFollower follower)
     {
         // The end of the path closes the strike and starts the rest time again.
-        troopState = State.Idle;
+        troopState = TroopState.Idle;
     }
 
     // State
@@ -267,7 +267,7 @@ public class SlaughterSawTrap : Troop
         lineRenderer.SetPositions(path.ToArray());
 
         // The line is visible only while the trap is showing its path.
-        lineRenderer.enabled = (troopState == State.TrapShowPath);
+        lineRenderer.enabled = (troopState == TroopState.ShowingPath);
     }
 
     protected void UpdatePathWithRailingsFollower(LineRenderer lineRenderer, RailingsFollower railingsFollower)

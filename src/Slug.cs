@@ -19,12 +19,12 @@ public class Slug : Troop
 
         switch (troopState)
         {
-            case (int)States.Waiting:
-            case (int)States.Initialized:
-            case (int)States.FollowingFormation:
+            case (int)TroopState.Idle:
+            case (int)TroopState.Moving:
+            case (int)TroopState.Chasing:
                 LeaveLime();
                 break;
-            case (int)States.Attacking:
+            case (int)TroopState.Attacking:
                 Attacking();
                 break;
         }

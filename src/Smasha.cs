@@ -86,25 +86,25 @@ public class Smasha:Troop
 
 		switch(troopState)
         {
-            case STATE_IDLE:
+            case TroopState.Idle:
                 animator.SetBool(HashedParameters.B_MOVING, false);
                 break;
 
-            case STATE_MOVING:
-            case STATE_MOVING_TO_POSITION:
+            case TroopState.Moving:
+            case TroopState.Chasing:
                 animator.SetBool(HashedParameters.B_MOVING, true);
                 break;
 
-			case STATE_WAITING_BEFORE_ATTACK:
+			case TroopState.WaitingBeforeAttack:
 				animator.SetBool(HashedParameters.B_MOVING, true);
 				break;
 
-			case STATE_ATTACKING:
+			case TroopState.Attacking:
                 animator.SetBool(HashedParameters.B_MOVING, false);
                 animator.SetBool(HashedParameters.B_ATTACK, true);
                 break;
 
-			case STATE_RISING:
+			case TroopState.Rising:
 				animator.SetBool(HashedParameters.B_MOVING, true);
 				animator.SetBool(HashedParameters.B_ATTACK, false);
 				break;
@@ -113,9 +113,9 @@ public class Smasha:Troop
                 break;
         }
 
-		// Coming back from the hit state sets the alive flag again so the animator leaves its hit
+		// Coming back from Limbo sets the alive flag again so the animator leaves its death
 		// pose.
-		if(previousState==STATE_HIT)
+		if(previousState==TroopState.Limbo)
 		{
 			animator.SetBool(HashedParameters.B_ALIVE, true);
 		}
@@ -136,28 +136,28 @@ public class Smasha:Troop
 
         switch(troopState)
 		{
-			case STATE_IDLE:
+			case TroopState.Idle:
 				Idle();
 				break;
 
-			case STATE_MOVING:
-			case STATE_MOVING_TO_POSITION:
+			case TroopState.Moving:
+			case TroopState.Chasing:
 				Moving();
 				break;
 
-			case STATE_WAITING_BEFORE_ATTACK:
+			case TroopState.WaitingBeforeAttack:
 				WaitingBeforeAttack();
 				break;
 
-			case STATE_ATTACKING:
+			case TroopState.Attacking:
 				Attacking();
 				break;
 
-			case STATE_WAITING_AFTER_ATTACK:
+			case TroopState.WaitingEndOfAttack:
 				WaitingEndOfAttack();
 				break;
 
-			case STATE_RISING:
+			case TroopState.Rising:
 				Rising();
 				break;
 
@@ -200,19 +200,19 @@ public class Smasha:Troop
 			{
 				if(timeInState>Mathf.Abs(secondsWaiting))
 				{
-					troopState = STATE_WAITING_BEFORE_ATTACK;
+					troopState = TroopState.WaitingBeforeAttack;
 				}
 			}
 			else
 			{
-				troopState = STATE_MOVING;
+				troopState = TroopState.Moving;
 			}
 		}			
 	}
 
 	void Moving()
 	{
-		MoveToPosition(stopPosition, lowerSpeed, STATE_WAITING_BEFORE_ATTACK);
+		MoveToPosition(stopPosition, lowerSpeed, TroopState.WaitingBeforeAttack);
 	}
 
 	void WaitingBeforeAttack()
@@ -224,18 +224,18 @@ public class Smasha:Troop
 			if(animatorChanged)
 			{
 				animatorChanged = false;
-				troopState = STATE_ATTACKING;	 
+				troopState = TroopState.Attacking;	 
 			}
 		}
 		else if(timeInState>secondsWaiting) 
 		{
-			troopState = STATE_ATTACKING;			
+			troopState = TroopState.Attacking;			
 		}
 	}
 
 	void Rising()
 	{
-		MoveToPosition(initialPosition, riseSpeed, STATE_IDLE);
+		MoveToPosition(initialPosition, riseSpeed, TroopState.Idle);
 	}
 
 	void Attacking()
@@ -254,7 +254,7 @@ public class Smasha:Troop
 			killDetector.enabled = true;
 		}
 		
-		MoveToPosition(landingPosition, attackSpeed, STATE_WAITING_AFTER_ATTACK);
+		MoveToPosition(landingPosition, attackSpeed, TroopState.WaitingEndOfAttack);
 	}
 
 	void WaitingEndOfAttack()
@@ -273,7 +273,7 @@ public class Smasha:Troop
 
 		if(timeInState>secondsAfterAttack)
 		{
-			troopState = STATE_RISING;			
+			troopState = TroopState.Rising;			
 		}
 	}
 
@@ -383,11 +383,11 @@ public class Smasha:Troop
 
 		if(secondsWaiting<=0)
 		{
-			troopState = STATE_WAITING_BEFORE_ATTACK;
+			troopState = TroopState.WaitingBeforeAttack;
 		}
 		else
 		{
-        	troopState = STATE_MOVING;
+        	troopState = TroopState.Moving;
 		}
     }	
 

@@ -205,29 +205,29 @@ public partial class TommyTamer : Troop, IRoomModifier
 
         switch (troopState)
         {
-            case (int)States.Waiting:
+            case (int)TroopState.Idle:
                 animator.SetBool(HashedParameters.B_MOVING, false);
                 break;
-            case (int)States.Initialized:
-            case (int)States.FollowingFormation:
+            case (int)TroopState.Moving:
+            case (int)TroopState.Chasing:
                 animator.SetBool(HashedParameters.B_MOVING, true);
                 break;
-            case (int)States.Attacking:
+            case (int)TroopState.Attacking:
                 animator.SetInteger(HashedParameters.I_WEAPON, id_WeaponCloseCombat);
                 break;
-            case (int)CustomStates.Preparing:
+            case (int)TroopState.Torpedo:
                 animator.SetInteger(HashedParameters.I_WEAPON, id_WeaponTorpedo);
                 break;
-            case (int)CustomStates.Calling:
+            case (int)TroopState.Call:
                 animator.SetInteger(HashedParameters.I_WEAPON, id_WeaponNone);
                 break;
-            case (int)States.Dying:
+            case (int)TroopState.Dying:
                 animator.SetBool(HashedParameters.B_ALIVE, false);
                 break;
         }
 
-        // The attack flag stays on while the torpedo charges (Preparing) and fires (Destroying).
-        if (troopState == (int)States.Attacking || troopState == (int)States.Destroying || troopState == (int)CustomStates.Preparing)
+        // The attack flag stays on while the torpedo charges (Torpedo) and fires (WaitingEndOfAttack).
+        if (troopState == (int)TroopState.Attacking || troopState == (int)TroopState.WaitingEndOfAttack || troopState == (int)TroopState.Torpedo)
         {
             animator.SetBool(HashedParameters.B_ATTACK, true);
         }
@@ -239,11 +239,11 @@ public partial class TommyTamer : Troop, IRoomModifier
         if(changedState_)
         {
             // The calling flag only changes on a state change.
-            animator.SetBool(HashedParameters.B_CALLING, troopState == (int)CustomStates.Calling);
+            animator.SetBool(HashedParameters.B_CALLING, troopState == (int)TroopState.Call);
         }
 
-        // Coming back from Dead restores the alive flag.
-        if (previousState == (int)States.Dead)        
+        // Coming back from Limbo restores the alive flag.
+        if (previousState == (int)TroopState.Limbo)        
         {
             animator.SetBool(HashedParameters.B_ALIVE, true);
         }   
@@ -254,23 +254,23 @@ public partial class TommyTamer : Troop, IRoomModifier
         base.UpdateCustom(deltaTime, timeScale);
         switch (troopState)
         {
-            case (int)States.Waiting:
+            case (int)TroopState.Idle:
                 Idle();
                 break;
-            case (int)States.Initialized:
-            case (int)States.FollowingFormation:
+            case (int)TroopState.Moving:
+            case (int)TroopState.Chasing:
                 Moving();
                 break;
-            case (int)States.Attacking:
+            case (int)TroopState.Attacking:
                 Attacking();
                 break;
-            case (int)CustomStates.Preparing:
+            case (int)TroopState.Torpedo:
                 Torpedoing();
                 break;
-            case (int)CustomStates.Calling:
+            case (int)TroopState.Call:
                 CallReinforcements();
                 break;
-            case (int)States.Dying:
+            case (int)TroopState.Dying:
                 break;
         }
     }
@@ -279,7 +279,7 @@ public partial class TommyTamer : Troop, IRoomModifier
     {
         if(movementTarget != null)
         {
-            troopState = (int)States.Initialized;
+            troopState = (int)TroopState.Moving;
             return;
         }
 
@@ -308,19 +308,19 @@ public partial class TommyTamer : Troop, IRoomModifier
                 seek.target = null;
                 seek.callOnArrive = StopMoving;
             }
-            troopState = (int)States.Initialized;
+            troopState = (int)TroopState.Moving;
         }
 
-        // Checked every idle frame, so a due call or torpedo overrides the Initialized state set
+        // Checked every idle frame, so a due call or torpedo overrides the Moving state set
         // just above.
         float curTime = InGameTime.time;
         if (curTime - timeLastCall > secondsBetweenCalls)
         {
-            troopState = (int)CustomStates.Calling;
+            troopState = (int)TroopState.Call;
         }
         else if (curTime - lastSlashTime > secondsBetweenSlashes)
         {
-            troopState = (int)CustomStates.Preparing;
+            troopState = (int)TroopState.Torpedo;
         }
     }
 
@@ -342,26 +342,26 @@ public partial class TommyTamer : Troop, IRoomModifier
         {
             if(curTime - timeLastCall > secondsBetweenCalls)
             {
-                troopState = (int)CustomStates.Calling;
+                troopState = (int)TroopState.Call;
             }
             else if (curTime - lastSlashTime > secondsBetweenSlashes)
             {
-                troopState = (int)CustomStates.Preparing;
+                troopState = (int)TroopState.Torpedo;
             }
             else
             {
-                troopState = (int)States.Waiting;
+                troopState = (int)TroopState.Idle;
                 movementTarget = null;
             }
         }
         else if (curTime - timeLastCall > secondsBetweenCalls)
         {
-            troopState = (int)CustomStates.Calling;
+            troopState = (int)TroopState.Call;
             return;
         }
         else if (curTime - lastSlashTime > secondsBetweenSlashes)
         {
-            troopState = (int)CustomStates.Preparing;
+            troopState = (int)TroopState.Torpedo;
             return;
         }
     }
@@ -372,16 +372,16 @@ public partial class TommyTamer : Troop, IRoomModifier
         {
             // During cleanup, if the hit weapon still has targets and no special state is active,
             // the attack restarts instead of ending.
-            if (troopState != (int)CustomStates.Calling && troopState != (int)CustomStates.Preparing
-                && troopState != (int)States.Dying && hitWeapon != null && hitWeapon.HasTargetsAvailable(true))
+            if (troopState != (int)TroopState.Call && troopState != (int)TroopState.Torpedo
+                && troopState != (int)TroopState.Dying && hitWeapon != null && hitWeapon.HasTargetsAvailable(true))
             {
                 int lastState = previousState;
-                troopState = (int)States.Attacking;
+                troopState = (int)TroopState.Attacking;
                 timeInState = 0;
 
                 // If previousState now reads Attacking, the earlier value is put back and
                 // changedState forced, so the start-of-attack branch runs again.
-                if(previousState == (int)States.Attacking)
+                if(previousState == (int)TroopState.Attacking)
                 {
                     previousState = lastState;
                     changedState = true;
@@ -414,7 +414,7 @@ public partial class TommyTamer : Troop, IRoomModifier
             else
             {
                 // Without a hit weapon, attacking is abandoned.
-                troopState = (int)States.FollowingFormation;
+                troopState = (int)TroopState.Chasing;
                 return;
             }
         }
@@ -466,7 +466,7 @@ public partial class TommyTamer : Troop, IRoomModifier
             // The interval counts from the end of the call: 4 seconds calling plus 20 between
             // calls.
             timeLastCall = InGameTime.time;
-            troopState = (int)States.Initialized;
+            troopState = (int)TroopState.Moving;
         }
     }
 
@@ -485,7 +485,7 @@ public partial class TommyTamer : Troop, IRoomModifier
             currentWeapon = torpedoWeapon;
             if(currentWeapon == null)
             {
-                troopState = (int)States.Waiting;
+                troopState = (int)TroopState.Idle;
                 return;
             }
 
@@ -517,7 +517,7 @@ public partial class TommyTamer : Troop, IRoomModifier
 
         if (enemyTracked == null || torpedoWeapon == null)
         {
-            troopState = (int)States.Initialized;
+            troopState = (int)TroopState.Moving;
             return;
         }
 
@@ -529,13 +529,13 @@ public partial class TommyTamer : Troop, IRoomModifier
         }
         else
         {
-            troopState = (int)States.Initialized;
+            troopState = (int)TroopState.Moving;
             return;
         }
 
         if (timeInState > currentWeapon.timeToCharge)
         {
-            troopState = (int)States.Destroying;
+            troopState = (int)TroopState.WaitingEndOfAttack;
             currentWeapon.Attack(currentWeapon.timeToCharge);
         }
     }
@@ -584,7 +584,7 @@ public partial class TommyTamer : Troop, IRoomModifier
             return;
         }
 
-        if(troopState == (int)CustomStates.Calling || troopState == (int)CustomStates.Preparing)
+        if(troopState == (int)TroopState.Call || troopState == (int)TroopState.Torpedo)
         {
             // Doesn't change state to slash when is preparing a torpedo
             return;

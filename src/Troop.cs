@@ -67,11 +67,11 @@ public class Troop : MonoBehaviour, LedgeClimberDelegate, WeaponDelegate
 	protected LayerMask defaultLayerMask;
 
 	protected bool animatorChanged = false;
-	protected int previousState = (int)TroopState.None;
+	protected int previousState = (int)TroopState.Limbo;
 	/// <summary>
 	/// Holds a duration in seconds while going to the start position.
 	/// </summary>
-	protected float targetStateTime = (float)TroopState.None;
+	protected float targetStateTime = (float)TroopState.Limbo;
 
 	protected int mTroopState;
 	public int troopState {
@@ -372,7 +372,7 @@ public class Troop : MonoBehaviour, LedgeClimberDelegate, WeaponDelegate
 
 	internal virtual void ToLimbo()
 	{
-		troopState = TroopState.None;
+		troopState = TroopState.Limbo;
 
 		if(damageable == null) {
 			return;
@@ -586,7 +586,7 @@ public class Troop : MonoBehaviour, LedgeClimberDelegate, WeaponDelegate
 		isFinished = true;
 		StopMoving(false);
 		gameObject.layer = movementLayer;
-		troopState = TroopState.Dead;
+		troopState = TroopState.Dying;
 		movementTarget = null;
 
 		if(animator != null) {
@@ -618,11 +618,11 @@ public class Troop : MonoBehaviour, LedgeClimberDelegate, WeaponDelegate
 			return;
 		}
 
-		// A weapon waiting on its animation keeps the troop in WaitingForAnimationEnd until that
+		// A weapon waiting on its animation keeps the troop in WaitingEndOfAttack until that
 		// animation ends.
-		if(troopState == TroopState.Attacking || troopState == TroopState.WaitingForAnimationEnd) {
+		if(troopState == TroopState.Attacking || troopState == TroopState.WaitingEndOfAttack) {
 			if(weapon != null && weapon.waitingState == Weapon.WaitState.WaitForAnimation) {
-				troopState = TroopState.WaitingForAnimationEnd;
+				troopState = TroopState.WaitingEndOfAttack;
 			} else {
 				troopState = TroopState.Idle;
 			}
@@ -631,7 +631,7 @@ public class Troop : MonoBehaviour, LedgeClimberDelegate, WeaponDelegate
 		}
 
 		if(weapon != null) {
-			if(troopState == TroopState.WaitingForAnimationEnd || troopState == TroopState.Attacking) {
+			if(troopState == TroopState.WaitingEndOfAttack || troopState == TroopState.Attacking) {
 				weapon.PerformLastAttack();
 			}
 		}
@@ -649,12 +649,12 @@ public class Troop : MonoBehaviour, LedgeClimberDelegate, WeaponDelegate
 		if(weapon != null) {
 			weapon.AnimationEnded();
 		}
-		if(troopState == TroopState.WaitingForAnimationEnd) {
+		if(troopState == TroopState.WaitingEndOfAttack) {
 			troopState = TroopState.Idle;
 		} else if(troopState == TroopState.Attacking) {
 			// Faking the previous state lets SetupAttack start a new attack instead of returning
 			// early.
-			previousState = (int)TroopState.WaitingForAnimationEnd;
+			previousState = (int)TroopState.WaitingEndOfAttack;
 			changedState = true;
 		}
 	}
@@ -679,7 +679,7 @@ public class Troop : MonoBehaviour, LedgeClimberDelegate, WeaponDelegate
 		if(weapon != null) {
 			// Weapon not ready: fall back to the prior state unless an attack animation just
 			// ended.
-			if(!weapon.ready && previousState != (int)TroopState.WaitingForAnimationEnd) {
+			if(!weapon.ready && previousState != (int)TroopState.WaitingEndOfAttack) {
 				troopState = previousState;
 			} else if(previousState == (int)TroopState.Attacking) {
 				previousState = (int)TroopState.Idle;
@@ -721,8 +721,8 @@ public class Troop : MonoBehaviour, LedgeClimberDelegate, WeaponDelegate
 
 		switch(troopState) {
 		case TroopState.Attacking:
-		case TroopState.WaitingForAnimationEnd:
-		case TroopState.Spawning:
+		case TroopState.WaitingEndOfAttack:
+		case TroopState.Limbo:
 			// Do nothing
 			break;
 		default:
@@ -735,7 +735,7 @@ public class Troop : MonoBehaviour, LedgeClimberDelegate, WeaponDelegate
 				} else {
 					movementTarget = suggestedTarget;
 				}
-				troopState = TroopState.GoingToTarget;
+				troopState = TroopState.Chasing;
 			}
 			break;
 		}
@@ -743,7 +743,7 @@ public class Troop : MonoBehaviour, LedgeClimberDelegate, WeaponDelegate
 
 	public virtual bool CanJump()
 	{
-		return troopState == TroopState.Moving || troopState == TroopState.GoingToTarget;
+		return troopState == TroopState.Moving || troopState == TroopState.Chasing;
 	}
 
 	public virtual bool ShouldJump(Vector3 ledgePosition, out bool validDecision)

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using GARNOVO = CodeBase.Scripts;
 using Rewired;
 
 
