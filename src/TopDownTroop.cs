@@ -26,13 +26,13 @@ public class TopDownTroop : Troop
         switch (troopState)
         {
             case TroopState.Attacking:
-            case TroopState.WaitingForAnimationEnd:
+            case TroopState.WaitingEndOfAttack:
             case TroopState.GoingToStartPosition:
                 return;
         }
 
         movementTarget = target;
-        troopState = TroopState.GoingToTarget;
+        troopState = TroopState.Chasing;
         ContinueMoving(false);
     }
 }

@@ -207,6 +207,7 @@ namespace UnityEngine
     {
         public bool enabled { get; set; } = true;
         public Material sharedMaterial { get; set; }
+        public int sortingOrder { get; set; }
 
         private readonly MaterialPropertyBlock properties = new MaterialPropertyBlock();
         [System.NonSerialized] private bool ownsMaterial;
