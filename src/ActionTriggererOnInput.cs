@@ -111,9 +111,9 @@ public class ActionTriggererOnInput : ActionTriggerer
             }
             if (!this.isSubscribed)
             {
-                // Also follows inputs subscribed later; isSubscribed is never set in the shown
-                // code.
+                // Also follows inputs subscribed later.
                 UserInputManager.instance.inputSubscribedListeners += this.OnInputSubscribed;
+                this.isSubscribed = true;
             }
         }
         else
@@ -160,9 +160,10 @@ public class ActionTriggererOnInput : ActionTriggerer
                 array[i].keyListeners -= this.OnKeyPressed;
             }
         }
-        if (!this.isSubscribed && UserInputManager.instanceAvailable)
+        if (this.isSubscribed && UserInputManager.instanceAvailable)
         {
             UserInputManager.instance.inputSubscribedListeners -= this.OnInputSubscribed;
+            this.isSubscribed = false;
         }
         if (this.userInput != null)
         {

@@ -186,7 +186,7 @@ public class AutoFireTurret : Troop
 		{
 			troopState = TroopState.ChargingAttack;
 		}
-		else if(troopState == TroopState.Attacking)
+		else if(troopState != TroopState.Attacking)
 		{
 			troopState = TroopState.Attacking;
 			if(weapon != null)

@@ -112,16 +112,15 @@ public class ChargeShotOnHover : MonoBehaviour, WeaponTriggererDelegate
                 }
             }
 
-            // Attack listener is added only when the triggerer had a delegate before; Unsubscribe
-            // removes it for every tracked triggerer.
-            var weapon = triggerer.weapon;
-            if(weapon != null)
-            {
-                weapon.attackListeners += OnWeaponAttacked;
-            }
-
             triggerersToDelegates.Add(new Pair<WeaponAttackTriggerer, WeaponTriggererDelegate>(triggerer, triggererDelegate));
             triggerer.triggererDelegate = this;
+        }
+
+        // Unsubscribe removes the attack listener for every tracked triggerer.
+        var weapon = triggerer.weapon;
+        if(weapon != null)
+        {
+            weapon.attackListeners += OnWeaponAttacked;
         }
     }
 

@@ -100,7 +100,7 @@ public class Damageable : MonoBehaviour {
             lastAttacker = attacker;
         }
 
-        ResolveDeath();
+        ResolveDeath(notify);
     }
 
     public void ForceDeathNoParam() {

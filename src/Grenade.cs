@@ -73,6 +73,8 @@ public class Grenade : ThrowingProjectile {
     
     protected override void Update () {
         base.Update ();
+        if (this.rigidbody != null)
+            previousVelocity = this.rigidbody.velocity;
 
         if(lifeTime > 0){
             // 0 at throw, rising to 1 at lifetime end, fed to both the animator and the FMOD

@@ -50,8 +50,8 @@ public class HelpWeaponWidgetUI : MonoBehaviour
         get {
             return mShowHelp;
         }
-        // The setter ignores its value, so showHelp always reads the static field.
         set {
+            mShowHelp = value;
         }
     }
 

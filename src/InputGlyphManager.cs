@@ -19,7 +19,7 @@ public class InputGlyphManager : MonoBehaviour
 				GameObject instanceO = Instantiate(Resources.Load("InputGlyphManager")) as GameObject;
 
 				if (instanceO != null) {
-					if (mInstance != null)
+					if (mInstance == null)
 						mInstance = instanceO.GetComponent<InputGlyphManager>();
 				}
 			}

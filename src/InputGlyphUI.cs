@@ -80,7 +80,7 @@ public class InputGlyphUI : MonoBehaviour
     public static bool showHelp
     {
         get { return mShowHelp; }
-        set { }
+        set { mShowHelp = value; }
     }
 
     protected bool shouldShowHelp{

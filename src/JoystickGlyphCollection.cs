@@ -112,6 +112,12 @@ public class JoystickGlyphCollection : InputGlyphCollection
                 buttonsToSpritesDictionary.Add(name, pair.sprite);
             }
         }
+
+        for (int i = 0; i < sticksToSprites.Length; i++)
+        {
+            StickToSprites stick = sticksToSprites[i];
+            sticksToSpritesDictionary[stick.stickName] = new Pair<Sprite, Sprite>(stick.spriteNegative, stick.spritePositive);
+        }
     }
 
     /// <summary>
@@ -233,7 +239,7 @@ public class JoystickGlyphCollection : InputGlyphCollection
             }
         }
 
-        ActionElementMap[] maps = map.GetElementMapsWithAction(InputMappings.CodeForInGameDirection(direction));
+        ActionElementMap[] maps = map.GetElementMapsWithAction(InputMappings.CodeForInGameDirection(direction) + (category == InputMappings.CategoryUI ? InputMappings.Horizontal_UI : 0));
 
         // Left and Down are the negative poles, Up and Right the positive ones.
         Pole pole = (direction == Directions.Left || direction == Directions.Down) ? Pole.Negative : Pole.Positive;

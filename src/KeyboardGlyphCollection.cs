@@ -291,7 +291,7 @@ public class KeyboardGlyphCollection : InputGlyphCollection
         {
             return false;
         }
-        ActionElementMap[] maps = map.GetElementMapsWithAction(InputMappings.CodeForInGameDirection(direction));
+        ActionElementMap[] maps = map.GetElementMapsWithAction(InputMappings.CodeForInGameDirection(direction) + (category == InputMappings.CategoryUI ? InputMappings.Horizontal_UI : 0));
 
         // Left and Down use the negative pole. A key bound as a button must push that side, while
         // an axis element is accepted for either side.

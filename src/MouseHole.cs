@@ -35,12 +35,12 @@ public class MouseHole : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Refuses while the count is over maxMice, and the refused mouse keeps wandering. The set
+	/// Refuses once maxMice mice are hidden, and the refused mouse keeps wandering. The set
 	/// makes a repeated add count once.
 	/// </summary>
 	public bool HideMouse(MouseProp mouse)
     {
-        if (miceHidden.Count > maxMice)
+        if (miceHidden.Count >= maxMice)
         {
             return false;
         }

@@ -64,7 +64,7 @@ public abstract class PickableItem : MonoBehaviour
             item = GameObjectUtils.Instantiate(itemPrefab, true, modelParent);
             if (item != null)
             {
-                item.transform.position = Vector3.zero;
+                item.transform.localPosition = Vector3.zero;
                 itemAnimator = item.GetComponentInChildren<Animator>();
             }
         }

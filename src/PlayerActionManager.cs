@@ -215,6 +215,7 @@ public class PlayerActionManager : MonoBehaviour, WeaponTriggererDelegate, Weapo
 		set
 		{
 			mPlayerID = value;
+			moveController.playerID = value;
 
 			// Without a UserInputManager the player has no input and ignores keys.
 			if(!UserInputManager.instanceAvailable)
@@ -1504,10 +1505,9 @@ public class PlayerActionManager : MonoBehaviour, WeaponTriggererDelegate, Weapo
 		// Now take the first youngest item, that is, the item near the center
 		// of the trigger, but not at its border
 
-		List<Collider2D> items = usableObjectsDetector.GetCurrentEntities();
+		List<Collider2D> items = portableObjectsDetector.GetCurrentEntities();
 		
-		// The first item the carrier accepts wins. Items are read from usableObjectsDetector, not
-		// portableObjectsDetector.
+		// The first item the carrier accepts wins.
 		for( int i = 0; i < items.Count; i++ )
 		{
 			IPortableItem item = items[i].GetComponent<IPortableItem>();

@@ -122,7 +122,7 @@ public class PlayerDetector : MonoBehaviour
 
 			// Only set change if none has happened yet:
 			if (!hasChanged) 
-			    hasChanged = detectedPreviously != playersDetected.Contains(player);
+			    hasChanged = detectedPreviously != detectedNow.Contains(player);
 		}
 
 		// Sometimes the order of updates leads to everything is same, but number of people detected has changed - check the sizes:

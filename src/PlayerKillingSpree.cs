@@ -194,16 +194,11 @@ public class PlayerKillingSpree : MonoBehaviour
     }
 
     /// <summary>
-    /// Entering Loading zeroes the count. If the window runs out without another kill, the count
-    /// resets and the state falls back to Idle.
+    /// If the window runs out without another kill, the count resets and the state falls back to
+    /// Idle.
     /// </summary>
     protected void SpreeLoading(bool changedState, float timeInState, float deltaTime)
     {
-        if (changedState)
-        {
-            ResetKillingSpree();
-        }
-
         if (timeInState > secondsBetweenEnemies)
         {
             currentEnemies = 0;
@@ -213,10 +208,11 @@ public class PlayerKillingSpree : MonoBehaviour
 
     protected void SpreeEnabled(bool changedState, float timeInState, float deltaTime)
     {
-        // A negative time is handled as leaving the state: the sound stops and disabledListeners
-        // fire.
+        // A negative time is handled as leaving the state: the count restarts from zero, the sound
+        // stops and disabledListeners fire.
         if (timeInState < 0f)
         {
+            currentEnemies = 0;
             OnSpreeDisabled();
             return;
         }
@@ -226,7 +222,7 @@ public class PlayerKillingSpree : MonoBehaviour
             OnSpreeEnabled();
         }
 
-        // When the spree ends it returns to Loading, which restarts the count from zero.
+        // When the spree ends it returns to Loading.
         if (timeInState > secondsEnabled)
         {
             fsm.TransitionTo(State_Loading);

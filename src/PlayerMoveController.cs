@@ -637,6 +637,7 @@ public class PlayerMoveController : MonoBehaviour {
 			jumpState = JumpState.Available;
 			currentJumpTime = JUMP_AVAILABLE_VALUE;
 			euler.y += 180f;
+			transform.eulerAngles = euler;
 			return;
 		} else {
 			// Leaving the wall starts the grace period. canJump stays true until

@@ -16,8 +16,8 @@ public class PlayerWeaponSubscriber
         Damage = 2,
         CannotAttack = 4,
         Changed = 8,
-        Unloaded = 22,
-        WillDamage = 50,
+        Unloaded = 16,
+        WillDamage = 32,
     }
 
     protected PlayerActionManager player;

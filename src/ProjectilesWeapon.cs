@@ -98,7 +98,7 @@ public class ProjectilesWeapon : RangedWeapon, ProjectileDelegate
 		{
 			//More than one projectile
 			float angleStep = spreadAngle / (projectilesPerShot - 1);
-			deltaAngleScatter -= spreadAngle;
+			deltaAngleScatter -= spreadAngle * 0.5f + angleStep;
 			direction = Quaternion.AngleAxis(deltaAngleScatter, fwd) * direction;
 			Vector3 projectileDirection = direction;
 
@@ -119,7 +119,7 @@ public class ProjectilesWeapon : RangedWeapon, ProjectileDelegate
 		}
 
 		// The shell uses the base direction. In a multi-projectile shot, this is the direction
-		// rotated by minus spreadAngle.
+		// one step before the first projectile.
 		ShotShell(direction, currentTarget);
 	}
 

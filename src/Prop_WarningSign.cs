@@ -21,6 +21,12 @@ public class Prop_WarningSign : MonoBehaviour
     private void Update()
     {
         float shortestDistance = float.MaxValue;
+        PlayerActionManager[] players = PlayerActionManager.GetPlayers();
+        for (int i = 0; i < players.Length; i++)
+        {
+            Vector3 delta = players[i].transform.position - transform.position;
+            shortestDistance = Mathf.Min(shortestDistance, considerXOnly ? Mathf.Abs(delta.x) : delta.magnitude);
+        }
 
         if (shortestDistance <= threshold)
         {

@@ -66,10 +66,10 @@ public class TopDownCellUpdater : MonoBehaviour
 			int initialHealth = damageable.initialHealth;
 			if (damage >= initialHealth)
 			{
-				// Unhooked first so the forced death is recorded as death through OnCellDead, not
-				// also as damage.
+				// The forced death is silent, so it is recorded as death through OnCellDead here.
 				damageable.listenersDamage -= OnCellDamaged;
 				damageable.ForceDeath(damageable.lastAttacker, false);
+				OnCellDead(damageable);
 			}
 			else
 			{

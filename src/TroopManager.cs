@@ -203,6 +203,10 @@ public class TroopManager : MonoBehaviour
 				// the TopDown flag enter the current table.
 				if (this.useTopDownTroops == TroopAttributesUtils.Contains(troop.attributes, TroopAttributes.TopDown))
 				{
+					if (!this.currentTroopsByLevel.ContainsKey(troop.level))
+					{
+						this.currentTroopsByLevel[troop.level] = new List<TroopType>();
+					}
 					this.currentTroopsByLevel[troop.level].Add(troop.type);
 				}
 			}
@@ -352,14 +356,13 @@ public class TroopManager : MonoBehaviour
 		{
 			this.OnBossKilled(troop);
 		}
-		// A positive delay defers disposal to Update. A zero or negative delay parks the troop
-		// until the next scene unload. The final branch is reached only for values between zero
-		// and float.Epsilon, or for NaN.
+		// A positive delay defers disposal to Update, a negative delay parks the troop until the
+		// next scene unload, and zero disposes it at once.
 		if (seconds > 0f)
 		{
 			this.troopsToDeathTime.Add(new TroopManager.TroopToDeathTime(InGameTime.time + seconds, troop));
 		}
-		else if (seconds < float.Epsilon)
+		else if (seconds < 0f)
 		{
 			this.troopsToCleanUp.Add(troop);
 		}
@@ -491,7 +494,7 @@ public class TroopManager : MonoBehaviour
 		this.currentAttributesAllowed = (TroopAttributes.Ground | TroopAttributes.Crawler | TroopAttributes.Flying | TroopAttributes.Shooting | TroopAttributes.Boss | TroopAttributes.Teleport | TroopAttributes.Companion | TroopAttributes.Trap | TroopAttributes.TopDown);
 		if (!this.useTopDownTroops)
 		{
-			this.currentAttributesAllowed |= TroopAttributesUtils.GetComplimentary(TroopAttributes.TopDown);
+			this.currentAttributesAllowed &= TroopAttributesUtils.GetComplimentary(TroopAttributes.TopDown);
 		}
 		this.currentTroopsByLevel.Clear();
 		// This rebuilds the current table from the faction's master table. Only troops whose

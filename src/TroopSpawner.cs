@@ -317,8 +317,6 @@ public class TroopSpawner : MonoBehaviour
 			if(minIndex>=0 && maxIndex>=0) { break; }
 		}
 
-		if(i==0 && troopsAvailableCount>1) { return null; }
-		
 		if(minIndex<0 || maxIndex<0) { return null; }
 		
 		var levelTroops = troopsAvailable[UnityEngine.Random.Range(minIndex, maxIndex)];

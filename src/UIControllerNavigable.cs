@@ -392,6 +392,7 @@ public class UIControllerNavigable : MonoBehaviour, UINavigationSelectorInterfac
     public void SetPlayerID(int playerID)
     {
         playerId = playerID;
+        useDefaultUser = playerID == UserInputManager.DEFAULT_UI_PLAYER_ID;
         // Assumes the manager returns an input for this id; a null result fails on the next line.
         userInput = UserInputManager.instance.UserInputForID(playerId);
         secondsToEnableClick = userInput.secondsForClick;

@@ -64,6 +64,9 @@ public class WanderingEye : Troop {
         base.Initialize();
         // Restores the cone on reuse, since ChargeBeam may have left it narrowed.
         fieldOfView = initialFieldOfView;
+
+        StartCoroutine(InternalBehaviour());
+        StartCoroutine(ChargeBeam());
     }
 
     protected System.Collections.IEnumerator InternalBehaviour() {

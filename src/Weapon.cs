@@ -192,12 +192,9 @@ public class Weapon : MonoBehaviour {
 		}
 	}
 
-	/// <summary>
-	/// Same test as isClipLoaded.
-	/// </summary>
 	public bool isReloadFull{
 		get{
-			return clipLoader == null || clipLoader.batchLoaded;
+			return clipLoader == null || clipLoader.isReloadFull;
 		}
 	}
 
@@ -605,8 +602,7 @@ public class Weapon : MonoBehaviour {
 		return clipLoader.isDepleted;
 	}
 	public bool IsLoaded() {
-		// Same test as IsDepleted.
-		return clipLoader.isDepleted;
+		return clipLoader.batchLoaded;
 	}
 
 	public virtual void PlayAnimationWeapon( bool charged = false ) {

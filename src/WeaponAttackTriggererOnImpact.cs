@@ -16,6 +16,17 @@ public class WeaponAttackTriggererOnImpact : WeaponAttackTriggerer
 	[Range(0f, 1f)]
 	[SerializeField] protected float attackRatio = 0.1f;
 
+	protected override void Start()
+	{
+		base.Start();
+
+		foreach (Weapon weapon in weapons)
+		{
+			if (weapon != null)
+				weapon.damageListeners += OnWeaponDamaged;
+		}
+	}
+
 	protected override void OnDestroy()
 	{
 		foreach (Weapon weapon in weapons)
@@ -30,8 +41,7 @@ public class WeaponAttackTriggererOnImpact : WeaponAttackTriggerer
 	}
 
 	/// <summary>
-	/// Weapons in the serialized list are unsubscribed on destroy but only those added here are
-	/// ever subscribed; duplicates are ignored.
+	/// Duplicates are ignored.
 	/// </summary>
 	public void AddWeapon(Weapon weapon)
 	{

@@ -126,7 +126,7 @@ public class WeaponAttackTriggererOnMoneyPicked : WeaponAttackTriggerer
             criticDamageProvider.factor = item.givenAmount;
         }
 
-        Attack(currentChargeTime, target);
+        Attack(chargeShot ? InGameTime.time - currentChargeTime : 0f, target);
 
         // Restored right after Attack, so the overridden critic values apply to this shot only.
         criticDamageProvider.rate = previousRate;

@@ -62,8 +62,8 @@ public class WeaponClipLoaderAnimator : MonoBehaviour
     }
     void OnDestroy()
     {
-        // Clears only the field; handlers stay subscribed on the loader.
-        weaponClipLoader = null;
+        // The setter takes the handlers off the loader.
+        clipLoader = null;
     }
 
     void OnAttackAvailable(WeaponClipLoader clipLoader, bool available)

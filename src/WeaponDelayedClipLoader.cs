@@ -33,11 +33,14 @@ public class WeaponDelayedClipLoader : WeaponClipLoader
 
 
     /// <summary>
-    /// Replaces the base version completely: the clip is not refilled here, and only the shot
-    /// cooldown is cleared.
+    /// Fills the clip like the base version, but leaves the batch state to Awake and clears the
+    /// shot cooldown.
     /// </summary>
     public override void InitializeLoad()
     {
+        if(usesPerBatch <= 0) usesPerBatch = numberOfUses;
+        if(currentNumberOfUses <= 0) currentNumberOfUses = totalUsesLeft < 0 ? usesPerBatch : Mathf.Min(totalUsesLeft, usesPerBatch);
+
         if(!startUnloadaed && randomStartLoadTime)
         {
             currentTimeBetweenAttacks = Random.Range(0f, timeBetweenAttacks);

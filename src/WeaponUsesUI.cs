@@ -235,9 +235,9 @@ public class WeaponUsesUI : MonoBehaviour
 			int numberOfUses = CurrentNumberOfUses();
 
 			// "*" marks a weapon with no use limit; "0" means a limited weapon that has run out.
-			if (numberOfUses <= 0) {
+			if (numberOfUses <= 0 || clipLoader.numberOfUses < 0) {
 
-				if (clipLoader.numberOfUses == 0) {
+				if (clipLoader.numberOfUses < 0) {
 					usesLabel.text = "*";
 				} else {
 					usesLabel.text = "0";
