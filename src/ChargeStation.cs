@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using GARNOVO.Shaders;
 using GARNOVO.FMODExtensions;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using GARNOVO.Data;
 
 /// <summary>
 /// Scene-wide singleton that hands out pooled floating texts; every static entry point does nothing

@@ -480,7 +480,7 @@ public class FinalBoss : Troop, IRoomModifier
                     enemyTracked = target.transform;
                     UpdateEnemyBounds();
 
-                    tentacleWeapon.transform.AimAtTransform2D(
+                    AimAt(tentacleWeapon.transform,
                         enemyTracked,
                         360 * deltaTime,
                         enemyOffset);
@@ -500,7 +500,7 @@ public class FinalBoss : Troop, IRoomModifier
 
         if (enemyTracked != null)
         {
-            tentacleWeapon.transform.AimAtTransform2D(
+            AimAt(tentacleWeapon.transform,
                 enemyTracked,
                 360 * deltaTime,
                 enemyOffset);
@@ -544,7 +544,7 @@ public class FinalBoss : Troop, IRoomModifier
         // about 0.0033 rad per frame.
         float rotSpeed = laserFollowSpeed * deltaTime / distance;
 
-        laserWeaponTransform.AimAtTransform2D(
+        AimAt(laserWeaponTransform,
             enemyTracked,
             rotSpeed,
             enemyOffset);
@@ -592,7 +592,7 @@ public class FinalBoss : Troop, IRoomModifier
         float distance = Vector2.Distance((Vector2)laserWeaponTransform.position, (Vector2)enemyTracked.position) + 0.01f;
         float rotSpeed = laserFollowSpeed * deltaTime / distance;
 
-        laserWeaponTransform.AimAtTransform2D(
+        AimAt(laserWeaponTransform,
             enemyTracked,
             rotSpeed,
             enemyOffset);

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using GARNOVO.Event;
 using GARNOVO.Math;
 
 /// <summary>

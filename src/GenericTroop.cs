@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using GARNOVO;
-using GARNOVO.DevOptions;
-using GARNOVO.Scriptable;
 
 /// <summary>
 /// Foot soldier that rests, wanders, chases a visible attacker and can pull nearby allies of the

@@ -1,4 +1,3 @@
-using GARNOVO.Extension;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using GARNOVO;
-using GARNOVO.Extensions;
 
 /// <summary>
 /// Manages items that should be offered at a store. Also, given a character inventory, will signal

@@ -1,4 +1,3 @@
-using GARNOVO.Extensions;
 using UnityEngine;
 
 /// <summary>

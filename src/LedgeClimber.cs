@@ -2,7 +2,6 @@ using UnityEngine;
 
 using GARNOVO.FMODExtensions;
 using GARNOVO.Math;
-using GARNOVO.VoiceLine;
 
 /// <summary>
 /// Automatic higher platform climber, used mostly for AIs

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using System;
 using UnityEngine;
 using GARNOVO;
-using GARNOVO.FastObjectPool;
-using GARNOVO.Scriptable;
 using System.Linq;
 
 public class LootManager : MonoBehaviour

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using ParticleSystemEx;
 
 /// <summary>
 /// Moves a marker along the current path at speed units per second, restarting from the first point

@@ -1,6 +1,4 @@
 using UnityEngine;
-using GARNOVO.Core;
-using GARNOVO.Localization;
 
 /// <summary>
 /// Label showing the first current zip code, updated when the controller reports a change.

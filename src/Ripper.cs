@@ -1,5 +1,4 @@
 using GARNOVO;
-using GARNOVO.Scriptable;
 using UnityEngine;
 
 /// <summary>

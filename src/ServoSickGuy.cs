@@ -97,13 +97,13 @@ public class ServoSickGuy : Servo, LedgeClimberDelegate, IAnimationProxyDelegate
 
         fsm = new FSM();
         fsm.AddState(State_Idle, Idle);
-        fsm.AddState(State_Walking, Walking, shouldCheckGround: true);
+        fsm.AddState(State_Walking, Walking, loadingState: true);
         fsm.AddState(State_Attacking, Attacking);
-        fsm.AddState(State_KO, Unconscious, shouldCheckGround: true);
+        fsm.AddState(State_KO, Unconscious, loadingState: true);
         fsm.AddState(State_Teleport_Setup, TeleportingSetup);
         fsm.AddState(State_Teleport, Teleporting);
         fsm.AddState(State_Teleport_End, TeleportingEnd);
-        fsm.AddState(State_Reloading, Reloading, shouldCheckGround: true);
+        fsm.AddState(State_Reloading, Reloading, loadingState: true);
             
         fsm.Setup(State_Idle);
 

@@ -1,6 +1,5 @@
 using System;
 using GARNOVO;
-using GARNOVO.Scriptable;
 using UnityEngine;
 
 /// <summary>

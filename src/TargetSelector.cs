@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using GARNOVO;
-using GARNOVO.Scriptable;
 
 using UnityEngine;
 

@@ -38,7 +38,7 @@ public class UIMissionComplete : MonoBehaviour, UIMissionCompletePlayerSummaryIn
 		playerSummaries = new UIMissionCompletePlayerSummary[players.Length];
 		for (int i = 0; i < players.Length; i ++) {
 			// Create player summary
-			GameObject summaryObject = GameObjectUtils.Instantiate(summaryPrefab.gameObject, includeInactive: true, parent: playerSummariesGrid.transform);
+			GameObject summaryObject = GameObjectUtils.Instantiate(summaryPrefab.gameObject, worldPositionStays: true, parent: playerSummariesGrid.transform);
 			// Reset scale after parenting so the summary keeps its prefab size inside the grid.
 			summaryObject.transform.localScale = Vector3.one;
 			UIMissionCompletePlayerSummary summary = summaryObject.GetComponent<UIMissionCompletePlayerSummary>();

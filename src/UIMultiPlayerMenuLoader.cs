@@ -116,7 +116,7 @@ public class UIMultiPlayerMenuLoader : MonoBehaviour {
         if (container != null) {
             newMenuObject = container.LoadMenuFromPrefab(prefab, this.controller);
         } else {
-            newMenuObject = GameObjectUtils.Instantiate(prefab, includeInactive: true, parent: this.transform);
+            newMenuObject = GameObjectUtils.Instantiate(prefab, worldPositionStays: true, parent: this.transform);
         }
 
         // Lets the controller tie the new menu to its pane owner and lock the shared menu.

@@ -27,7 +27,7 @@ public class UIPerkGrantedSummary : MonoBehaviour
 		for (int i = 0; i < players.Length; i++)
 		{
 			GameObject newSkillPerkUI = GameObjectUtils.Instantiate(perkUIPrefab, 
-			                                                        inWorldSpace: false, 
+			                                                        worldPositionStays: false, 
 			                                                        parent: parent);
 
 			// reset scale

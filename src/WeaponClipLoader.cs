@@ -1,6 +1,4 @@
 using UnityEngine;
-using GARNOVO.Utilities;
-using GARNOVO.Pooling;
 
 /// <summary>
 /// Attach to a weapon to handle its uses, loading process, etc.

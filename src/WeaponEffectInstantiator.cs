@@ -1,5 +1,4 @@
 using UnityEngine;
-using GARNOVO.Pooling;
 
 public class WeaponEffectInstantiator : MonoBehaviour
 {

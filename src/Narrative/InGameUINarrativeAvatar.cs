@@ -213,7 +213,7 @@ namespace Narrative {
 
             // Bounds centre puts the camera focus on the middle of the body rather than at the
             // pivot.
-            return avatarTransform.gameObject.Bounds().center;
+            return avatarTransform.gameObject.BoundsOfGameObject().center;
 
         }
 
