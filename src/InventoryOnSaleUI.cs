@@ -42,8 +42,8 @@ public class InventoryOnSaleUI : MonoBehaviour, NestedPrefabProxyInterface
 
 	public GameObject	itemUIPrefab;
 
-	[SerializeField] protected FMODExtensions.FMODEventWrapper purchaseSuccessEvent;
-	[SerializeField] protected FMODExtensions.FMODEventWrapper purchaseFailedEvent;
+	[SerializeField] protected GARNOVO.FMODExtensions.FMODEventWrapper purchaseSuccessEvent;
+	[SerializeField] protected GARNOVO.FMODExtensions.FMODEventWrapper purchaseFailedEvent;
 
 
 	protected UIControllerNavigable mMenuController;
