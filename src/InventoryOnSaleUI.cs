@@ -461,7 +461,7 @@ public class InventoryOnSaleUI : MonoBehaviour, NestedPrefabProxyInterface
 		if (buttonPrefab == null || grid == null) return null;
 
 		UIInteractableButton uiButton = GameObjectUtils.Instantiate<UIInteractableButton>(buttonPrefab, true, grid.transform);
-		uiButton.transform.localScale = Math.Constants.V3_ONE;
+		uiButton.transform.localScale = GARNOVO.Math.Constants.V3_ONE;
 
 		uiButton.clickListeners 	+= End;
 		uiButton.selectListeners	+= ItemDeselected;

@@ -32,7 +32,7 @@ public class ShowResultMissionNews : MonoBehaviour
 
         // The floating UI is pushed before the key is known; every early exit below destroys it
         // again so nothing stays on screen.
-        GameObject newsUIObject = UIStack.instance.PushFloatingUI(newsUIPrefab.gameObject);
+        GameObject newsUIObject = UIStack.instance.PushFloatingUI(newsUIPrefab.gameObject, false);
         if (newsUIObject == null)
         {
             return;

@@ -228,7 +228,7 @@ namespace Narrative {
 				return;
 			}
 
-            focus = FocusCamera.FocusCameraOn(avatar.GetPosition(), speed : cameraSpeed, reset : true);
+            focus = FocusCamera.FocusCameraOn(avatar.GetPosition(), null, speed : cameraSpeed);
             if(focus == null) {
                 hasEnded = true;
                 return;

@@ -145,6 +145,7 @@ namespace UnityEngine
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static int frameCount { get; private set; }
+        public static int renderedFrameCount { get { return frameCount; } }
         public static bool inFixedTimeStep { get; internal set; }
         internal static float levelLoadTime;
         static float sDeltaTime;
