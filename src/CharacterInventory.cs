@@ -342,10 +342,11 @@ public class CharacterInventory : MonoBehaviour
         }
 
         var weaponTriggerer = itemsToTriggerers[item];
+        WeaponItemOnSale.WeaponRole role = triggerersToRoles[weaponTriggerer];
 
         // Only basic, secondary and support count as equipped; close combat and auxiliary weapons
-        // return false. Comparing with the clone getters may instantiate clones.
-        if (weaponTriggerer == currentBasicWeapon || weaponTriggerer == currentSecondaryWeapon || weaponTriggerer == currentSupportWeapon)
+        // return false. The stored originals for the player's scope are compared, not the clones.
+        if (player != null && role != WeaponItemOnSale.WeaponRole.CloseCombat && weaponTriggerer == GetCurrentWeaponForRoleAndScope(role, player.scope))
         {
             return true;
         }

@@ -40,17 +40,29 @@ public class DirectionalDamagePerk : WeaponModifierPerk
         {
             return;
         }
+        int difference = level - CurrentLevelForTriggerer(weaponTriggerer);
         for (int i = 0; i < weapon.damages.Length; i++)
         {
+            weapon.damages[i].factor += damageFactor * difference;
         }
     }
 
     protected override void RemoveFromWeaponTriggerer(WeaponAttackTriggerer weaponTriggerer)
     {
+        Weapon weapon = weaponTriggerer.weapon;
+        if (weapon == null)
+        {
+            return;
+        }
+        int currentLevel = CurrentLevelForTriggerer(weaponTriggerer);
+        for (int i = 0; i < weapon.damages.Length; i++)
+        {
+            weapon.damages[i].factor -= damageFactor * currentLevel;
+        }
     }
 
     protected override WeaponModifierPerk AttachToPlayer(PlayerActionManager player)
     {
-        return player.gameObject.AddComponent<DamageModifierPerk>();
+        return player.gameObject.AddComponent<DirectionalDamagePerk>();
     }
 }

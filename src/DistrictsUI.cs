@@ -66,6 +66,8 @@ public class DistrictsUI : MonoBehaviour
 			OnMissionSelected(missionSelector);
 			missionSelector.selectionListeners += OnMissionSelected;
 		}
+		missionManager = MissionManager.instance;
+		InfestedDistrict.infestedListeners += AddDistrict;
 		UpdateMissions();
 		grid.sorting = UIGrid.Sorting.Vertical;
 		player = PlayerActionManager.GetPlayerForID(1);
@@ -124,6 +126,7 @@ public class DistrictsUI : MonoBehaviour
 		{
 			missionSelector.selectionListeners -= OnMissionSelected;
 		}
+		InfestedDistrict.infestedListeners -= AddDistrict;
 	}
 
 	protected void UpdateMissions()

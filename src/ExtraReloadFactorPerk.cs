@@ -31,9 +31,9 @@ public class ExtraReloadFactorPerk : WeaponModifierPerk
         if (reloadPerk != null)
         {
             this.extraReloadFactor = reloadPerk.extraReloadFactor;
-            foreach (KeyValuePair<WeaponClipLoader, float> loadersPair in weaponsToReloads)
+            foreach (KeyValuePair<WeaponClipLoader, float> loadersPair in reloadPerk.weaponsToReloads)
             {
-                reloadPerk.ApplyToClipLoader(loadersPair.Key, this.currentLevel, loadersPair.Value);
+                ApplyToClipLoader(loadersPair.Key, this.currentLevel, loadersPair.Value);
             }
         }
     }

@@ -12,7 +12,7 @@ public class GameCondition_PlayTime : MonoBehaviour, IGameCondition {
 
 	public bool Check()
     {
-        float currentPlayTime = GameSessionManager.instance.totalSessionTime;
+        float currentPlayTime = GameSessionManager.instance.currentSessionTime;
         // Without loaded save data only the current session counts.
         SaveGameData savedData = SaveGameData.loadedData;
         if(savedData != null)

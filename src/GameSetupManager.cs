@@ -108,9 +108,8 @@ public class GameSetupManager : MonoBehaviour
 		}
 
 		CustomPlayerPrefs.SetInt("GameMode", (int)gameMode);
+		this.gameMode = gameMode;
 
-		// The profile is looked up by the gameMode field, not the local parameter, so it matches
-		// the mode held before this call.
 		gameProfile = LoadProfileForDifficultyLevel(difficultyLevel);
 		gameProfile.SetGameMode(gameMode);
 		// Single means one player; every other mode is set to two.

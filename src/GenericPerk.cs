@@ -280,9 +280,8 @@ public abstract class GenericPerk : MonoBehaviour
     /// <param name="level">Level.</param>
     public void Apply(PlayerActionManager player, TeamID team, int level)
     {
-        // A maxPerkLevel of 0 is meant to be unlimited, but Mathf.Min clamps every level to 0
-        // then, so such a perk is held at level 0.
-        level = Mathf.Min(level, maxPerkLevel);
+        // A maxPerkLevel of 0 means unlimited, so no clamp then.
+        if (maxPerkLevel > 0) level = Mathf.Min(level, maxPerkLevel);
         // Reapplying the same level is a no-op; subclasses compute their change as level minus
         // currentLevel, so this avoids a zero or doubled delta.
         if (level == currentLevel) return;

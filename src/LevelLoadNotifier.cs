@@ -92,5 +92,6 @@ public class LevelLoadNotifier : MonoBehaviour
 
     protected virtual void UpdateProgress()
     {
+        OnLevelLoaded();
     }
 }

@@ -65,10 +65,13 @@ public class LevelManager : MonoBehaviour {
     public static bool instanceAvailable { get { return mInstance != null; } }
 
     /// <summary>
-    /// Every Awake overwrites the singleton, so the newest manager wins and no duplicates are
-    /// destroyed.
+    /// A manager already made for this scene (e.g. lazily by the rules) stays; a later copy removes itself.
     /// </summary>
     void Awake() {
+        if (mInstance != null && mInstance != this) {
+            DestroyImmediate(this);
+            return;
+        }
         state = State.PRE_CREATING;
         mInstance = this;
     }
@@ -139,6 +142,10 @@ public class LevelManager : MonoBehaviour {
             MissionManager.instance.OnMissionStarted ();
         }
 
+        if (GameSessionManager.instanceAvailable) {
+            GameSessionManager.instance.OnLevelStarted ();
+        }
+
         if (startListeners != null) {
 			startListeners.Invoke ();
 		}
@@ -189,6 +196,10 @@ public class LevelManager : MonoBehaviour {
 
         if (MissionManager.instanceAvailable) {
             MissionManager.instance.OnMissionCompleted (result, state);
+        }
+
+        if (GameSessionManager.instanceAvailable) {
+            GameSessionManager.instance.OnLevelEnded ();
         }
     }
 

@@ -73,10 +73,11 @@ public class LevelRules : MonoBehaviour, MissionCompleteRewardsProvider {
 
 	public virtual void Initialize(){
 		if(levelManager != null){
-			// Remove before add so calling Initialize twice never subscribes OnExitReached twice.
+			// Remove before add so calling Initialize twice never subscribes twice.
 			levelManager.endListeners -= OnExitReached;
 			levelManager.endListeners += OnExitReached;
-			OnLevelStarted();
+			levelManager.startListeners -= OnLevelStarted;
+			levelManager.startListeners += OnLevelStarted;
 		}
 		OnCutSceneEnded();
 	}
@@ -320,8 +321,6 @@ public class LevelRules : MonoBehaviour, MissionCompleteRewardsProvider {
 			// With no instructions UI, the level starts at once.
 			OnUIChanged(null, false);
 		}
-		UIStack.instance.PushUI(instructionsUIPrefab);
-
 	}
 
 	public MissionReward NextReward(PlayerActionManager player){

@@ -146,7 +146,7 @@ public class LevelRulesScoreDemolition : ScriptableObject, LevelRulesScoreDelega
 		var gameplayDecorator = brules.gameplayDecorator;
 		if (gameplayDecorator == null)
 			return false; // No main gameplay!
-		if (gameplayDecorator.detonatorsParent != null)
+		if (gameplayDecorator.rewardsParent != null)
 		{
 			// Any non collected bonus still alive spoils the perfect score
 			var allNonCollectedDims = gameplayDecorator.rewardsParent.GetComponentsInChildren<Damageable>();

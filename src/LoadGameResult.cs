@@ -20,8 +20,7 @@ public class LoadGameResult : MonoBehaviour {
 	#region ResultsToLoad
 	public void LoadResults() 
 	{
-		// The result is fixed, so only winEvents ever fire.
-		bool isWonResult = true;
+		bool isWonResult = MissionManager.instance.LastMissionResult() == Mission.State.Success;
 		
 		if( isWonResult )
 			winEvents.Invoke();

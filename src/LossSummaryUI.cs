@@ -45,14 +45,14 @@ public class LossSummaryUI : MonoBehaviour {
 			}
 
 			int killerID						= (int)statistics.LastKiller();
-			// Only players whose last killer ID is zero or below are considered.
-			if (killerID > 0) {
+			// Only players killed by a player (stored as -playerID) are considered.
+			if (killerID >= 0) {
 				continue;
 			}
-			if (killerID == actionManager.playerID) {
+			if (killerID == -actionManager.playerID) {
 				anyAmImDying				= true;
 			} else {
-				anyAmImDying				= true;
+				imTheEeldinest				= true;
 			}
 		}
 

@@ -12,9 +12,7 @@ public class MissionEntranceUpdateWithArea : AreaDependantUpdater
 			return false;
 		}
 
-		// The mission's own area is checked, not currentArea, so the state follows the area the
-		// mission belongs to.
-		bool set = base.CheckAndUpdateRequirements(entrance.mission.areaId);
+		bool set = base.CheckAndUpdateRequirements(currentArea);
 		if (set && entrance != null)
 		{
 			entrance.mission.state = state;

@@ -21,10 +21,8 @@ public class MissionManager : MonoBehaviour
 			// Any scope other than Character counts as a vehicle level.
 			return currentScope != PlayerActionManager.PlayerScope.Character;
 		}
-		// The setter ignores the assigned value and always sets the Vehicle scope, so assigning
-		// false before a mission scene still reports true.
 		set {
-			currentScope = PlayerActionManager.PlayerScope.Vehicle;
+			currentScope = value ? PlayerActionManager.PlayerScope.Vehicle : PlayerActionManager.PlayerScope.Character;
 		}
 	}
 	public PlayerActionManager.PlayerScope currentScope { get; set; }
@@ -357,7 +355,6 @@ public class MissionManager : MonoBehaviour
 		var sceneLoader = UISceneLoader.current;
 		if (sceneLoader != null)
 		{
-			// The setter ignores false and sets the Vehicle scope.
 			playingVehicleLevel = false;
 			sceneLoader.LoadSpecificScene(mission.sceneName, UISceneLoader.Flags.ShowHints | UISceneLoader.Flags.WaitingInput | UISceneLoader.Flags.WaitingSignal);
 		}

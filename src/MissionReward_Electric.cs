@@ -115,6 +115,7 @@ public class MissionReward_Electric : MissionReward
             {
                 keysPickedByPlayer.Add(player, 1);
             }
+            playerRewardsKeys[player] = new Reward(rewardPerKey.health * keysPickedByPlayer[player], rewardPerKey.money * keysPickedByPlayer[player]);
         }
     }
 }

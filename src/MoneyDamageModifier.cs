@@ -44,7 +44,7 @@ public class MoneyDamageModifier : DamageModifier
         {
             // Players already at zero money are skipped unless the amount is negative, which gives
             // money instead.
-            if (item.money <= 0 && amountDone <= 0)
+            if (item.money <= 0 && amountDone >= 0)
                 continue;
 
 		    if (item != null && item.damageable == damageable && !damageable.isDead)

@@ -46,9 +46,9 @@ public class PlayerStatisticsUI : MonoBehaviour
         {
             return;
         }
-        // Compares against the player with the next ID. When that player has no statistics, it
+        // Compares against the other player (1 with 2, 2 with 1). When that player has no statistics, it
         // compares against itself, so every value takes normalColor.
-        CharacterStatistics stats2 = StatisticsManager.instance.SessionStatisticsForPlayer(playerID+1);
+        CharacterStatistics stats2 = StatisticsManager.instance.SessionStatisticsForPlayer(playerID % 2 + 1);
         if (stats2 == null)
         {
             stats2 = stats;

@@ -83,7 +83,6 @@ public class SaveGameData : ScriptableObject, IStorageProviderDelegate
         subDirName = subDirName_;
         callOnLoad = callOnLoad_;
 
-        // Loading looks under persistentDataPath, while SaveData passes subDirName as given.
         string path = System.IO.Path.Combine(Application.persistentDataPath, subDirName);
 
         storageProvider.LoadData(path, SaveDataPrefix + ID, this);
@@ -118,7 +117,7 @@ public class SaveGameData : ScriptableObject, IStorageProviderDelegate
 
         this.callOnSave = callOnSave_;
 
-        storageProvider.SaveData(subDirName, SaveDataPrefix + ID, JsonUtility.ToJson(this), this);
+        storageProvider.SaveData(System.IO.Path.Combine(Application.persistentDataPath, subDirName), SaveDataPrefix + ID, JsonUtility.ToJson(this), this);
     }
 
 

@@ -90,11 +90,11 @@ public class ServoManhattan : Servo, WeaponDelegate {
     void WeaponDelegate.OnWeaponAnimationEnded(Weapon weapon) { }
 
     /// <summary>
-    /// Fires at every entry of the targets array regardless of numberOfTargets.
+    /// Fires at the first numberOfTargets entries of the targets array, the ones detected.
     /// </summary>
     void WeaponDelegate.OnWeaponEnemiesAvailable(Weapon weapon, Damageable[] targets, int numberOfTargets) {
-        foreach (Damageable target in targets) {
-            weapon.Attack(0, target);
+        for (int i = 0; i < numberOfTargets; i++) {
+            weapon.Attack(0, targets[i]);
         }
     }
 

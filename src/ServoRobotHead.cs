@@ -75,12 +75,6 @@ public class ServoRobotHead : Servo, WeaponTriggererDelegate {
     void Start() {
         agent.Play();
 
-        SubscribeToWeaponTriggerer(weaponTriggerer);
-
-        foreach(WeaponAttackTriggerer triggerer in additionalWeaponTriggerers) {
-            SubscribeToWeaponTriggerer(triggerer);
-        }
-
         // Starts with the main weapon until the first Flying entry picks one.
         currentWeapon = weaponTriggerer.weapon;
 

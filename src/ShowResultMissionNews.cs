@@ -44,6 +44,13 @@ public class ShowResultMissionNews : MonoBehaviour
             return;
         }
 
+        Mission lastMission = MissionManager.instance.lastMission;
+        if (lastMission != null)
+        {
+            missionType = lastMission.missionType;
+            state = lastMission.state;
+        }
+
         string missionTypeKey = string.Empty;
 
         int i = 0;

@@ -56,10 +56,13 @@ public class SpreeApplyPerk : MonoBehaviour
         for (int i = 0; i < perks.Length; ++i)
         {
             GenericPerk perk = perks[i];
-            if (perk == null)
+            if (perk == null || player == null)
             {
                 continue;
             }
+
+            // Level 0 takes back what OnSpreeEnabled applied.
+            perk.Apply(player, player.teamID, 0);
         }
     }
 }

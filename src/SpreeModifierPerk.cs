@@ -44,10 +44,10 @@ public class SpreeModifierPerk : GenericPerk
         var spreeManager = player.GetComponentInChildren<PlayerKillingSpree>();
         if(spreeManager != null)
         {
-            // Adds to the current values, so applying the perk twice stacks the bonus.
-            spreeManager.secondsEnabled += durationIncrement * level;
-            spreeManager.enemiesToEnable += enemiesNeededIncrement * level; //Can be negative
-            spreeManager.secondsBetweenEnemies += secondBetweenEnemiesIncrement * level;
+            // Adds only the change from the current level, so applying the same level again adds nothing.
+            spreeManager.secondsEnabled += durationIncrement * (level - currentLevel);
+            spreeManager.enemiesToEnable += enemiesNeededIncrement * (level - currentLevel); //Can be negative
+            spreeManager.secondsBetweenEnemies += secondBetweenEnemiesIncrement * (level - currentLevel);
         }
     }
 }

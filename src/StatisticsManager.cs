@@ -38,6 +38,8 @@ public class StatisticsManager : MonoBehaviour
     protected CharacterStatistics[] missionPlayerStatistics = new CharacterStatistics[0];
     protected CharacterStatistics[] sessionPlayerStatistics = new CharacterStatistics[0];
     protected CharacterStatistics[] globalPlayerStatistics = new CharacterStatistics[0];
+    // Set once OnLevelEnded has added the mission stats to the session, so the next scene load does not add them again.
+    protected bool missionStatsCombined;
 
     /// <summary>
     /// Maps each subscribed weapon to its owner's mission stats so weapon events can be credited; a
@@ -247,7 +249,7 @@ public class StatisticsManager : MonoBehaviour
 
     /// <summary>
     /// Records the result into each player's mission stats, then adds those to session stats.
-    /// Mission stats are not cleared here, so the next scene load folds them in again.
+    /// Mission stats are not cleared here; the next scene load clears them without adding them again.
     /// </summary>
     public void OnLevelEnded (LevelManager levelManager, LevelManager.CompletionType completionType = LevelManager.CompletionType.SUCCESS) {
         MissionManager manager = MissionManager.instance;
@@ -279,6 +281,7 @@ public class StatisticsManager : MonoBehaviour
             var sps = sessionPlayerStatistics[i];
             sps.Append(mps);
         }
+        missionStatsCombined = true;
     }
 
     public void OnMissionEnded (LevelManager levelManager, LevelManager.CompletionType completionType = LevelManager.CompletionType.SUCCESS) {
@@ -310,9 +313,7 @@ public class StatisticsManager : MonoBehaviour
         List<CharacterStatistics> sh = new List<CharacterStatistics>(stats);
 
         while (sh.Count < playerID - 1) {
-            // The padding loop looks up players by sh.Count, while the final entry uses sh.Count +
-            // 1, so the two steps use different ID offsets.
-            currentPlayer = PlayerActionManager.GetPlayerForID (sh.Count);
+            currentPlayer = PlayerActionManager.GetPlayerForID (sh.Count + 1);
             sh.Add (new CharacterStatistics(currentPlayer));
         }
 
@@ -337,10 +338,13 @@ public class StatisticsManager : MonoBehaviour
         for (int i = 0; i < missionPlayerStatistics.Length; i++) {
             var mps = missionPlayerStatistics[i];
 
-            sessionPlayerStatistics[i].Append(mps);
+            if (!missionStatsCombined) {
+                sessionPlayerStatistics[i].Append(mps);
+            }
 
             mps.Reset();
         }
+        missionStatsCombined = false;
     }
 
     protected void AddWeaponForPlayer (Weapon weapon, PlayerActionManager player) {

@@ -25,6 +25,7 @@ public class Store : MonoBehaviour
 			if (mInventory != null)
 			{
 				mInventory.storeId = storeId;
+				mInventory.areaId = areaId;
 			}
 		}
 	}

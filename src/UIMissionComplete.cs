@@ -34,6 +34,7 @@ public class UIMissionComplete : MonoBehaviour, UIMissionCompletePlayerSummaryIn
 	/// summary. Slot i matches player i, and stays null if the prefab lacks the summary component.
 	/// </summary>
 	private void Start() {
+		rewardsProvider = LevelManager.instance.levelRules;
 		PlayerActionManager[] players = PlayerActionManager.GetPlayers();
 		playerSummaries = new UIMissionCompletePlayerSummary[players.Length];
 		for (int i = 0; i < players.Length; i ++) {

@@ -94,9 +94,9 @@ public class VampireAttackPerk : WeaponModifierPerk
             return;
         }
         
-        // The remainder is added before dividing. For example, 25 damage at 30 per point gives
-        // 0.83, and the remainder is kept for the next hit.
-        float ratioPassed = (amount + currentRest) / healthPointsPerMoney;
+        // The remainder of earlier hits is added after dividing. For example, 25 damage at 30 per
+        // point gives 0.83, and the remainder is kept for the next hit.
+        float ratioPassed = (float)amount / healthPointsPerMoney + currentRest;
         int healthGiven = Mathf.FloorToInt(ratioPassed);
         currentRest = ratioPassed - healthGiven; // 8 * 0.1f = 0.8f
 

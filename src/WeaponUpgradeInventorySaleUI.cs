@@ -68,7 +68,7 @@ public class WeaponUpgradeInventorySaleUI : InventoryOnSaleUI {
 				lastSelectedIndex = itemCount - 1;
 
 			if (itemCount > 0) {
-				selectedItem = itemsOnSale[itemCount - 1];
+				selectedItem = itemsOnSale[lastSelectedIndex];
 			}
 
 			UpdateItems(reloadItemsOnUpdate);
