@@ -1,22 +1,36 @@
 // The start: plays the engine's part for the game in src/ — builds the first scene, runs the frame loop and
 // prints the game's log.
 using System;
+using UnityEngine;
 
 namespace Host
 {
     public static class Program
     {
+        const string Usage = "usage: host [frames] [--scene NAME] [--mode GAME_MODE] [--inputs FILE]";
+
         public static int Main(string[] args)
         {
             int frames = 300;
+            string scene = Start.FirstScene;
+            string mode = null;
+            Inputs inputs = null;
             for (int i = 0; i < args.Length; i++)
             {
                 if (int.TryParse(args[i], out int n)) frames = n;
+                else if (args[i] == "--scene" && i + 1 < args.Length) scene = args[++i];
+                else if (args[i] == "--mode" && i + 1 < args.Length) mode = args[++i];
+                else if (args[i] == "--inputs" && i + 1 < args.Length) inputs = Inputs.FromFile(args[++i]);
+                else { Console.Error.WriteLine(Usage); return 2; }
             }
-            Start.Boot();
-            Start.Run(frames);
-            Console.WriteLine("Ran " + UnityEngine.Time.frameCount + " frames, game time " + InGameTime.time.ToString("0.00") + " s");
-            return 0;
+            Start.Boot(scene);
+            Start.Run(1, inputs);
+            if (mode != null) Menu.ChooseMode((GameMode)Enum.Parse(typeof(GameMode), mode));
+            Start.Run(frames - 1, inputs);
+            Application.Quit();
+            Console.WriteLine("Ran " + Time.frameCount + " frames, game time " + InGameTime.time.ToString("0.00") + " s, scene "
+                + UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            return EngineLoop.exceptions.Count == 0 ? 0 : 1;
         }
     }
 }

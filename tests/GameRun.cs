@@ -1,0 +1,35 @@
+using System;
+using System.IO;
+using UnityEngine;
+
+namespace Game.Tests
+{
+    /// <summary>Starts the game through the host's start, with its own save folder, as a new player would.</summary>
+    public static class GameRun
+    {
+        /// <summary>Boots the game at the given scene (the first scene by default) with an empty save folder and runs a frame.</summary>
+        public static void Boot(string scene = Host.Start.FirstScene)
+        {
+            string data = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("GAME_DATA_PATH", data);
+            Host.Start.Boot(scene);
+            Frames(1);
+        }
+
+        public static void Frames(int count) { Host.Start.Run(count); }
+
+        /// <summary>Runs frames until the condition holds; fails the test when it never does.</summary>
+        public static void Until(Func<bool> condition, int maxFrames = 600)
+        {
+            if (!EngineLoop.RunUntil(condition, maxFrames)) throw new Xunit.Sdk.XunitException("condition not reached in " + maxFrames + " frames");
+        }
+
+        /// <summary>The click message NGUI sends to a named object.</summary>
+        public static void Click(string objectName)
+        {
+            GameObject target = GameObject.Find(objectName);
+            if (target == null) throw new Xunit.Sdk.XunitException("nothing to click named " + objectName);
+            target.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+        }
+    }
+}
