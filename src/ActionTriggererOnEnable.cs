@@ -23,8 +23,8 @@ public class ActionTriggererOnEnable : ActionTriggerer
             }
             else
             {
-                StopCoroutine(WaitToAct(delay));
-                StartCoroutine(WaitToAct(delay));
+                StopCoroutine("WaitToAct");
+                StartCoroutine("WaitToAct", delay);
             }
         }
     }

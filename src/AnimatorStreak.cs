@@ -9,7 +9,7 @@ public class AnimatorStreak : MonoBehaviour {
 
 	public void Play(Vector3 position, Action<AnimatorStreak> callOnEnd_)
 	{
-		if(animator == null || !animator.isActiveAndEnabled)
+		if(animator == null)
 		{
 			return;
 		}

@@ -120,18 +120,15 @@ public class BlackGateElevatorConfigurator : MonoBehaviour
             for (int j = 0, n = neighbours.Count; j < n; j++)
             {
                 otherNeightbourg = neighbours[j];
-                if (otherNeightbourg.room != room && otherNeightbourg.room != null)
+                if (otherNeightbourg.other != room && otherNeightbourg.other != null)
                 {
-                    if (otherListedRooms.Contains(otherNeightbourg.room) == false)
+                    if (otherListedRooms.Contains(otherNeightbourg.other) == false)
                     {
-                        otherListedRooms.Add(otherNeightbourg.room);
+                        otherListedRooms.Add(otherNeightbourg.other);
                         break;
                     }
                 }
             }
-
-            // The stop is placed at the first neighbour link, whatever the loop above picked.
-            otherNeightbourg = room.neighbours[0];
 
             stop = new GameObject("Stop");
             stop.transform.parent = stopsParent.transform;

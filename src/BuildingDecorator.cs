@@ -878,9 +878,9 @@ public class BuildingDecorator : MonoBehaviour
             }
 
 
-            // The elevator gets its bottom position in world space from the estimated grid, and
-            // the floor height is the cell height.
-            Vector3 elevatorBasementPosition = transform.TransformPoint(PositionForCellEstimated(floor, cellIndex));
+            // The elevator gets its first stop's position in world space from the estimated grid,
+            // and the floor height is the cell height.
+            Vector3 elevatorBasementPosition = transform.TransformPoint(PositionForCellEstimated(stops.Count > 0 ? stops[0] : floor, cellIndex));
 
             elevator.ConfigureElevator(elevatorBasementPosition, cellSize.y, stops.ToArray());
 

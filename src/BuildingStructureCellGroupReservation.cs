@@ -242,9 +242,8 @@ public class BuildingStructureCellGroupReservation : MonoBehaviour
         }
         Directions aConnections = creator.ConnectionsAt(aFloor, aCell);
         Directions bConnections = creator.ConnectionsAt(bFloor, bCell);
-        // x holds the floor difference and y the cell difference, so y checks horizontal
-        // neighbours and the last line vertical ones.
-        Vector3 fromAtoB = new Vector3(aFloor - bFloor, aCell - bCell, 0f);
+        // As in BuildingStructureHelper.AreConnected: x = cell, y = floor, from a to b.
+        Vector3 fromAtoB = new Vector3(bCell - aCell, bFloor - aFloor, 0f);
         Directions dirFromAtoB = DirectionUtilities.VectorToDirection(fromAtoB, float.Epsilon);
         if (fromAtoB.y > 0)
         {

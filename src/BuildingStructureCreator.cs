@@ -667,7 +667,7 @@ public class BuildingStructureCreator : ILevelBuilder {
 			}
 		}
 		if ( needsConnection ) {
-			helper.ConnectCellHorizontally( floor, index, Directions.Left | Directions.Right, lockedNodes, !needsConnection );
+			helper.ConnectCellHorizontally( floor, index, Directions.Left | Directions.Right, lockedNodes, needsConnection );
 		}
 	}
 

@@ -177,9 +177,7 @@ public class CityDecorator : MonoBehaviour
 		roadsParent.transform.parent = transform;
 		roadsParent.transform.localPosition = Vector3.zero;
 		carsParent.transform.parent = transform;
-		// carsParent keeps whatever local position it gets from being parented; only the roads
-		// parent is reset here.
-		roadsParent.transform.localPosition = Vector3.zero;
+		carsParent.transform.localPosition = Vector3.zero;
 
 
 		//Reference to the info of the cell during the iteration

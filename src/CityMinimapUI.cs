@@ -72,14 +72,46 @@ public class CityMinimapUI : MonoBehaviour
 		{
 			cityDecorator = UnityEngine.Object.FindObjectOfType<CityDecorator>();
 		}
-		Initialize();
-		// With doNotUpdate set, Initialize still runs once but the per-frame scroll is switched
-		// off.
+		// The primary map initializes once the city is decorated, delegated copies once it is ready.
+		if (isDelegated)
+		{
+			readyListeners += OnMinimapReady;
+		}
+		else if (cityDecorator != null)
+		{
+			cityDecorator.decorationEndListeners += OnCityDecorated;
+			PlayerActionManager.playerJoinedListeners += OnPlayerJoined;
+		}
+		// With doNotUpdate set, the per-frame scroll is switched off.
 		base.enabled = !doNotUpdate;
+	}
+
+	private void OnCityDecorated(CityDecorator decorator)
+	{
+		Initialize();
+	}
+
+	private void OnMinimapReady(CityMinimapUI minimap)
+	{
+		Initialize();
+	}
+
+	private void OnPlayerJoined(PlayerActionManager player)
+	{
+		if (target == null)
+		{
+			TrackTarget(player.transform, null);
+		}
 	}
 
 	private void OnDestroy()
 	{
+		readyListeners -= OnMinimapReady;
+		PlayerActionManager.playerJoinedListeners -= OnPlayerJoined;
+		if (cityDecorator != null)
+		{
+			cityDecorator.decorationEndListeners -= OnCityDecorated;
+		}
 		if (targetsParent != null)
 		{
 			UnityEngine.Object.Destroy(targetsParent.gameObject);
@@ -113,7 +145,7 @@ public class CityMinimapUI : MonoBehaviour
 		{
 			// A second non-delegated minimap removes only this component and returns before any
 			// texture setup or ready notification.
-			if (instance != null)
+			if (instance != null && instance != this)
 			{
 				UnityEngine.Object.Destroy(this);
 				return;

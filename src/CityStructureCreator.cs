@@ -259,9 +259,9 @@ public class CityStructureCreator : ILevelBuilder {
         yield return StartCoroutine(CreateAreas());
         progress = 0.2f;
         yield return StartCoroutine(JagBorders());
-        progress = 0.4f;
-        yield return StartCoroutine(PlaceBorders());
         progress = 0.3f;
+        yield return StartCoroutine(PlaceBorders());
+        progress = 0.4f;
         yield return StartCoroutine(CreateInteractiveBuildings());
         progress = 0.5f;
         yield return StartCoroutine(CreateRoads());
@@ -793,7 +793,7 @@ public class CityStructureCreator : ILevelBuilder {
                     xIncrement = targetX > x ? 1 : -1;
                     yIncrement = targetY > y ? 1 : -1;
 
-                    if (UnityEngine.Random.value < roadsInSameDirection / maxRoadLength) {
+                    if (UnityEngine.Random.value < (float)roadsInSameDirection / maxRoadLength) {
                         horizontal = !horizontal;
                     }
                     //If both x and y are different from target, choose as new direction a random one

@@ -255,11 +255,9 @@ public class ContextualMessageSystem : MonoBehaviour
         // Player IDs are used 1-based, so ID 2 maps to slot 1.
         int playerID = player.playerID;
 
-        // The array is replaced rather than copied, so growing it drops the messages already
-        // tracked for other players.
         if (instance.playerMoneyMessages.Length < playerID)
         {
-            instance.playerMoneyMessages = new ContextualMessage[playerID];
+            System.Array.Resize(ref instance.playerMoneyMessages, playerID);
         }
 
         ContextualMessage message = instance.playerMoneyMessages[playerID - 1];
@@ -311,7 +309,7 @@ public class ContextualMessageSystem : MonoBehaviour
     }
 
     /// <summary>
-    /// Always returns the message to the general pool, whichever pool it came from.
+    /// Returns the message to the pool it came from, or to the general pool.
     /// </summary>
     public static void MessageEnded(ContextualMessage message)
     {
@@ -320,6 +318,6 @@ public class ContextualMessageSystem : MonoBehaviour
             return;
         }
 
-        instance.messagePool.Destroy(message);
+        (message.pool ?? instance.messagePool).Destroy(message);
     }
 }

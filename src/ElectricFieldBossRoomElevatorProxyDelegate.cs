@@ -11,25 +11,10 @@ public class ElectricFieldBossRoomElevatorProxyDelegate : ElevatorIndustrialProx
     [SerializeField]
     protected PlayerDetector elevatorPlayerDetector;
 
-    /// <summary>
-    /// The elevator may not be set yet, so Lock can do nothing at this point.
-    /// </summary>
     void Awake ()
     {
-        // Careful, may not be initialized
-        elevatorIndustrial = elevator as ElevatorIndustrial;
-
-        // Lock until the boss is gone
-        Lock();
-
         if (elevatorPlayerDetector != null)
             elevatorPlayerDetector.listeners += OnPlayersDetected;
-    }
-
-    void Start ()
-    {
-        if (elevator != null)
-            elevator.moveListeners += OnElevatorMoved;
     }
 
     void OnDestroy ()
@@ -92,6 +77,14 @@ public class ElectricFieldBossRoomElevatorProxyDelegate : ElevatorIndustrialProx
     public override void OnPrefabInstantiated (GameObject proxyObject, GameObject gameObject_)
     {
         base.OnPrefabInstantiated(proxyObject, gameObject_);
+
+        elevatorIndustrial = elevator as ElevatorIndustrial;
+
+        // Lock until the boss is gone
+        Lock();
+
+        if (elevator != null)
+            elevator.moveListeners += OnElevatorMoved;
 
         Door door = gameObject_.GetComponent<Door>();
         if (door != null)

@@ -99,8 +99,7 @@ public class ElevatorIndustrial : Elevator
 
     protected override void OnDestroy()
     {
-        // The base OnDestroy is not called, so no LevelManager unsubscribe happens for this
-        // subclass.
+        base.OnDestroy();
         if (playerDetector != null)
         {
             playerDetector.listeners -= OnPlayersDetected;

@@ -205,6 +205,7 @@ public class EnemyHive : MonoBehaviour {
 	protected void OnEntityDead(Damageable damaged) {
 		if(animator != null) animator.SetTrigger(HashedParameters.TR_DESTROY);
 		CleanUp();
+		if(finishListeners != null) finishListeners(this);
 	}
 
 	protected void CleanUp() {

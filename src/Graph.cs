@@ -101,8 +101,6 @@ public class Graph : MonoBehaviour {
 			results.Add(path[i]);
 
 		}
-
-		results.Add(finalPosition);
 		
 		return results;
 		

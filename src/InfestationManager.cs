@@ -469,9 +469,8 @@ public class InfestationManager : MonoBehaviour
         }
         else
         {
-            // Areas without districts get a fresh list that is not stored, so Update has nothing
-            // to tick there.
             currentDistricts = new List<InfestedDistrict>();
+            districtsPerArea.Add(currentArea, currentDistricts);
         }
         
     }

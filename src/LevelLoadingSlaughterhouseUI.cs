@@ -45,7 +45,6 @@ public class LevelLoadingSlaughterhouseUI : LevelLoadingUI {
 				stringBuilder.Remove(0, stringBuilder.Length);
 				stringBuilder.Append(StringUtils.IntToString(Math.FloorToIntNoCheckShort(targetPercentage))).Append("%");
 				percentageLabel.text	= stringBuilder.ToString();
-				nextInteractionTime		= Time.unscaledTime + secondsBeforeInteraction;
 			}
 		}
 

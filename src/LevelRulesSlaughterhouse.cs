@@ -194,9 +194,8 @@ public class LevelRulesSlaughterhouse : LevelRules, TimedCreatorDelegate {
 	{
 		Unsubscribe();
 
-		// The comparison is strict, so reaching the ratio exactly is a loss. This divides directly
-		// instead of using currentRatioDestroyed.
-		if( (float)targetDestroyedCount / (float)totalTargetCattleCreated > cattleDestroyedRatioForSuccess )
+		// The comparison is strict, so reaching the ratio exactly is a loss.
+		if( currentRatioDestroyed > cattleDestroyedRatioForSuccess )
 			NotifyVictory();
 		else 
 			OnLoss( LevelManager.CompletionType.MISSION_MISSED );

@@ -62,10 +62,8 @@ public class MallLevelSafeAreaCreator : MonoBehaviour {
 
 		}
 
-		// The corner with the lowest x and highest y and z becomes topLeft; the opposite corner
-		// becomes bottomRight.
-		Vector3 newPoint1 = new Vector3( mallMin.x, mallMax.y, mallMax.z );
-		Vector3 newPoint2 = new Vector3( mallMax.x, mallMin.y, mallMin.z );
+		Bounds mallBounds = new Bounds();
+		mallBounds.SetMinMax( mallMin, mallMax );
 
 		for( int i = 0; i < bombsLaunchers.Length; i++ )
 		{
@@ -85,10 +83,7 @@ public class MallLevelSafeAreaCreator : MonoBehaviour {
 			PlayerDetector.LocalBounds[] expandedBoundsArray = new PlayerDetector.LocalBounds[length + 1];
 			Array.Copy( currentBoundsArray, expandedBoundsArray, length );
 
-			PlayerDetector.LocalBounds newLocalBounds = new PlayerDetector.LocalBounds();
-			newLocalBounds.bottomRight = newPoint2;
-			newLocalBounds.topLeft = newPoint1;
-			expandedBoundsArray[length] = newLocalBounds;
+			expandedBoundsArray[length] = detector.ConvertToLocalBounds( mallBounds );
 
 			detector.localBounds = expandedBoundsArray;
 		}

@@ -78,10 +78,10 @@ public class NPCVictim : MonoBehaviour, IPlayerInteractable, LedgeClimberDelegat
             if (mPlayerToFollow == value) return;
             mPlayerToFollow = value;
             if (mPlayerToFollow != null) {
-                mPlayerDamageable = mPlayerToFollow.damageable;
+                playerDamageable = mPlayerToFollow.damageable;
                 movementTarget = mPlayerToFollow.transform;
             } else {
-                mPlayerDamageable = null;
+                playerDamageable = null;
             }
             if (playerChangedListeners != null) playerChangedListeners(this);
         }
@@ -203,7 +203,7 @@ public class NPCVictim : MonoBehaviour, IPlayerInteractable, LedgeClimberDelegat
             if (agent != null) agent.maxSpeed = initialMaxSpeed * wanderSpeedFactor;
             // A target 100 units to the left or right acts as a direction, since wandering ends on
             // a timer long before it is reached.
-            SetUpFollow(null, transform.right * 100f * (UnityEngine.Random.value < 0.5f ? -1f : 1f));
+            SetUpFollow(null, transform.position + transform.right * 100f * (UnityEngine.Random.value < 0.5f ? -1f : 1f));
         }
 
         if (timeInState > targetTimeInState) {
@@ -358,7 +358,7 @@ public class NPCVictim : MonoBehaviour, IPlayerInteractable, LedgeClimberDelegat
                 // A zero-width bounds, as when no area was given, falls back to walking 100 units
                 // left or right.
                 if (Mathf.Approximately(safeBounds.size.x, 0f)) {
-                    randomTarget = transform.right * 100f * (UnityEngine.Random.value < 0.5f ? -1f : 1f);
+                    randomTarget = transform.position + transform.right * 100f * (UnityEngine.Random.value < 0.5f ? -1f : 1f);
                 } else {
                     Vector3 min = safeBounds.min;
                     Vector3 max = safeBounds.max;
@@ -395,7 +395,7 @@ public class NPCVictim : MonoBehaviour, IPlayerInteractable, LedgeClimberDelegat
             dir = (transform.position - transformToFleeFrom.position).normalized;
         }
         if (agent != null) agent.maxSpeed = initialMaxSpeed;
-        SetUpFollow(null, dir * 100f);
+        SetUpFollow(null, transform.position + dir * 100f);
 
         fsm.TransitionTo(State_Fleeing);
     }

@@ -46,6 +46,7 @@ public class OpenDoorOnLevelEnded : MonoBehaviour, GARNOVO.NestedPrefabProxyInte
 
     protected void OnLevelEnded(LevelManager levelManager, LevelManager.CompletionType completionType = LevelManager.CompletionType.SUCCESS)
     {
+        shouldOpenDoors = true;
         for(int i = 0; i < doors.Count; i++)
         {
             OpenDoor(doors[i]);

@@ -143,9 +143,9 @@ public class PlatformsSwitcher : MonoBehaviour {
 			var follower = currentFollowers[i];
 			if (follower == null) continue;
 
-			follower.enabled = false;
 			follower.UpdatePath(true);
 			follower.MoveToStart(false);
+			follower.enabled = false;
 		}
 		currentTransform.position = insertionTransform == null ? transform.position : insertionTransform.position;
 	}

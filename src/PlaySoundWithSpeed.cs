@@ -36,8 +36,7 @@ public class PlaySoundWithSpeed : MonoBehaviour
             parameter = audioEvent.GetParameter(parameterName);
         }
 
-        // Computed here, but Update divides by maxSpeed - minSpeed directly.
-        invSpeedRange = (minSpeed - maxSpeed);
+        invSpeedRange = (maxSpeed - minSpeed);
         if (invSpeedRange != 0f)
         {
             invSpeedRange = 1f / invSpeedRange;
@@ -76,7 +75,7 @@ public class PlaySoundWithSpeed : MonoBehaviour
         {
             // Maps speed linearly: minSpeed gives 0 and maxSpeed gives 1. With min 1, max 5 and
             // speed 3 the value is 0.5. Speeds outside the range pass through unclamped.
-            parameter.SetValue((rigidbody.velocity.magnitude - minSpeed) / (maxSpeed - minSpeed));
+            parameter.SetValue((rigidbody.velocity.magnitude - minSpeed) * invSpeedRange);
         }
     }
 }

@@ -42,18 +42,16 @@ public class PromptUI : MonoBehaviour
     {
         if (interfaceDelegate != null)
         {
-            // The delegate is cleared after one answer, so later accept or cancel calls notify no
-            // one.
             interfaceDelegate.OnUserInteraction(this, accepted);
         }
-        interfaceDelegate = null;
 
         if (closeOnAnyAction)
         {
-            // Close runs after the delegate was cleared by Notify, so OnPromptClosed is not
-            // reached on this path.
             Close();
         }
+        // The delegate is cleared after one answer, so later accept or cancel calls notify no
+        // one.
+        interfaceDelegate = null;
     }
 
     protected void Close()

@@ -243,10 +243,10 @@ public class RailingsFollower : MonoBehaviour
                 // Should jump to start or invert indexIncrement?
                 if (jumpToStartOnEnd)
                 {
-                    // With currentIndex N-1 this makes the following addition land on index 0,
-                    // while the follower is placed there directly; the next step then uses this
-                    // same negative increment.
-                    indexIncrement = -currentIndex;
+                    // Index -1 plus an increment of 1 lands on index 0, where the follower is
+                    // placed directly.
+                    currentIndex = -1;
+                    indexIncrement = 1;
                     transform.position = path[0];
                 }
                 else

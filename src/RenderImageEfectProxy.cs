@@ -22,7 +22,7 @@ public class RenderImageEfectProxy : MonoBehaviour
 
             // A target without a matching OnRenderImage leaves the delegate null, because the last
             // argument stops the bind from throwing.
-            delegateMethod = (Action<RenderTexture, RenderTexture>)Delegate.CreateDelegate(typeOfDelegate, value, "OnRenderImage", false);
+            delegateMethod = (Action<RenderTexture, RenderTexture>)Delegate.CreateDelegate(typeOfDelegate, value, "OnRenderImage", false, false);
         }
     }
 

@@ -41,6 +41,7 @@ public class ResourcesArea : ResourceBeacon
 			return null;
 		}
 		resourceCreated = GameObjectUtils.Instantiate(prefab, true);
+		currentResources++;
 		resourceCreated.transform.localRotation = base.transform.localRotation;
 		if (localBounds.Length > 0)
 		{

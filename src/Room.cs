@@ -289,26 +289,6 @@ public class Room : MonoBehaviour
 			detector = null;
 			detector = playerDetector;
 		}
-		// Spawns a boss here as well as in OnRoomActivated, so forcing activation just above can
-		// create a second one.
-		if (!(bossSpawner != null))
-		{
-			return;
-		}
-		bossSpawner.Initialize();
-		RoomTroopSpawner roomTroopSpawner = bossSpawner as RoomTroopSpawner;
-		if (roomTroopSpawner == null)
-		{
-			roomBoss = bossSpawner.CreateAnyTroop();
-		}
-		else
-		{
-			roomBoss = roomTroopSpawner.CreateBoss();
-		}
-		if (roomBoss != null)
-		{
-			roomBoss.troopDefeatedListeners += OnBossDefeated;
-		}
 	}
 
 	protected void OnPlayersDetected(PlayerDetector detector)

@@ -472,7 +472,7 @@ public class RoomRandomBuilder : ILevelBuilder
                 Room colliding = RoomAtCoordinates(r1.x + directionVector.x, r1.y + directionVector.z);
                 if ((bool)colliding)
                 {
-                    r1.CloseEntrance(r1Entrance);
+                    r1.CloseEntrance(entrance);
                 }
                 else
                 {
@@ -522,6 +522,10 @@ public class RoomRandomBuilder : ILevelBuilder
         r2.transform.position -= diff_local;
         // Depth grows by one per link, starting from the final room at 1.
         r2.branchDeepness = r1.branchDeepness + 1;
+        Vector3 cellOffset = r1Entrance.entrancePosition.DirectionToVector();
+        r2.x = r1.x + (int)cellOffset.x;
+        r2.y = r1.y + (int)cellOffset.z;
+        PlaceRoomAtCoordinates(r2, r2.x, r2.y);
         r1.neighbours.Add(new Room.RoomNeighbour(r1, r2, r1Entrance));
         r2.neighbours.Add(new Room.RoomNeighbour(r2, r1, r2Entrance));
         return r2;

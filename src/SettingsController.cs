@@ -151,7 +151,7 @@ public class SettingsController : MonoBehaviour
 
     public void SaveSettings()
     {
-        StaticSaveSettings();
+        StaticSaveSettings(currentResolution);
     }
 
     public void LoadSettings()
@@ -160,17 +160,16 @@ public class SettingsController : MonoBehaviour
     }
 
     // static
-    public static void StaticSaveSettings()
+    public static void StaticSaveSettings(Resolution resolution)
     {
         // The key is spelled "FULLSSCREEN". Renaming it would lose stored values, because the load
         // uses the same key.
         CustomPlayerPrefs.SetBool("FULLSSCREEN", Screen.fullScreen);
         CustomPlayerPrefs.SetInt("VSYNC", QualitySettings.vSyncCount);
         CustomPlayerPrefs.SetInt("QUALITY", QualitySettings.GetQualityLevel());
-        // Saves the monitor's current mode, not the mCurrentResolution chosen in the menu.
-        CustomPlayerPrefs.SetInt("SCREEN_H", Screen.currentResolution.width);
-        CustomPlayerPrefs.SetInt("SCREEN_V", Screen.currentResolution.height);
-        CustomPlayerPrefs.SetInt("SCREEN_REFRESH", Screen.currentResolution.refreshRate);
+        CustomPlayerPrefs.SetInt("SCREEN_H", resolution.width);
+        CustomPlayerPrefs.SetInt("SCREEN_V", resolution.height);
+        CustomPlayerPrefs.SetInt("SCREEN_REFRESH", resolution.refreshRate);
 
         CustomPlayerPrefs.Save();
     }

@@ -157,7 +157,8 @@ public class Shake : MonoBehaviour
 			}
 			else if (tempParent != null && gameObject.activeInHierarchy)
 			{
-				transform.parent = tempParent.parent;
+				// The main camera leaves the copy its temporary parent was put under as well.
+				transform.parent = (cameraShake == this) ? tempParent.parent.parent : tempParent.parent;
 			}
 
 			if (tempParent != null && gameObject.activeInHierarchy)
@@ -178,7 +179,7 @@ public class Shake : MonoBehaviour
 
 		if (transformToDestroy != null)
 		{
-			Destroy(transformToDestroy.gameObject);
+			Destroy((cameraShake == this) ? transformToDestroy.parent.gameObject : transformToDestroy.gameObject);
 		}
 
 		if (transformToMove != transformToDestroy)

@@ -3,12 +3,17 @@ using UnityEngine;
 public class ShowBombsPendingMessage : MonoBehaviour
 {
     protected BuildingLevelRules buildingLevelRules;
-    public string pendingMessage = "There are [0] bombs to arm before leaving";
+    protected PlayerDetector playerDetector;
+    public string pendingMessage = "There are {0} bombs to arm before leaving";
     public string bombsLeftMessage = "{0} bombs left";
     public string readyMessage = "Head to the exit before everything blows";
 
     void Start ()
     {
+        playerDetector = GetComponent<PlayerDetector>();
+        if (playerDetector != null)
+            playerDetector.listeners += OnPlayersDetected;
+
         buildingLevelRules = LevelManager.instance.levelRules as BuildingLevelRules;
         if (buildingLevelRules != null)
             buildingLevelRules.listeners += OnDetonatorsArmed;
@@ -16,6 +21,9 @@ public class ShowBombsPendingMessage : MonoBehaviour
 
     void OnDestroy ()
     {
+        if (playerDetector != null)
+            playerDetector.listeners -= OnPlayersDetected;
+
         if (buildingLevelRules != null)
             buildingLevelRules.listeners -= OnDetonatorsArmed;
     }

@@ -2,10 +2,7 @@ using UnityEngine;
 
 public class ShowWavesMessage : MonoBehaviour
 {
-    /// <summary>
-    /// The placeholder that gets replaced is "{0}", so this default text is shown unchanged.
-    /// </summary>
-    public string messageBody = "Wave [0] incoming";
+    public string messageBody = "Wave {0} incoming";
 
     public string endMessageBody = "[CC2222FF]Kill all to end the level![-]";
 

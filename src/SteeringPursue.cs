@@ -22,7 +22,7 @@ public class SteeringPursue : SteeringSeek
 		targetPos = pursueTarget.transform.position;
 
 		// Calculate how far is to the target now
-		float distance = (pursueTarget.transform.position - base.transform.position).magnitude;
+		float distance = (pursueTarget.transform.position - agent.transform.position).magnitude;
 
 		// Get our agent's velocity
 		float ourSpeed = agent.velocity.magnitude;

@@ -60,6 +60,7 @@ public class TopDownBorderedCell : TopDownCell
 					Renderer renderer = borderObjects[currentIndex].GetComponent<Renderer>();
 					if (renderer)
 					{
+						renderer.SetPropertyBlock(block);
 					}
 				}
 

@@ -304,10 +304,15 @@ public class TroopManager : MonoBehaviour
 			Stack<Troop> stack = this.troopsPool[troopType];
 			if (stack != null && stack.Count > 0)
 			{
-				// A reused troop is popped as it was pooled, deactivated and uninitialized.
-				// Reactivating and setting it up is left to the caller.
+				// A reused troop is popped as it was pooled, deactivated and uninitialized, with its
+				// prefab's full health back. Reactivating and setting it up is left to the caller.
 				troop = stack.Pop();
 				troop.transform.parent = null;
+				if (troop.damageable != null)
+				{
+					troop.damageable.initialHealth = this.troopTypesToPrefab[troopType].damageable.initialHealth;
+					troop.damageable.Initialize();
+				}
 				this.NotifyBossCreated(troop);
 				return TroopManager.TroopConstructionResult.OK;
 			}

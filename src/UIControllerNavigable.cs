@@ -210,8 +210,7 @@ public class UIControllerNavigable : MonoBehaviour, UINavigationSelectorInterfac
                 if (item != null) selectorDelegate = item;
             }
 
-            // Listeners receive lastSelected, which is not the value just replaced.
-            if (selectionListeners != null) selectionListeners(this, value, lastSelected);
+            if (selectionListeners != null) selectionListeners(this, value, lastSelection);
         }
         get
         {

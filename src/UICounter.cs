@@ -42,11 +42,10 @@ public class UICounter : MonoBehaviour {
 
 		if (partialSprite == null) {
 			// Without a partially tiled sprite the size is derived from the count, e.g. count 7,
-			// maxRows 1, maxColumns 20 gives rows 7 and columns 7*20-7 = 133, then clamped to 1
-			// row and 20 columns.
-			float test = count / (float)maxRows;
+			// maxRows 1, maxColumns 20 gives 1 row and 7 columns.
+			float test = count / (float)maxColumns;
 			rows = Mathf.CeilToInt( test );
-			columns = (rows * maxColumns) - count;
+			columns = count;
 			if (vertical) {
 				int rowCopy = rows;
 				rows = columns;

@@ -117,9 +117,7 @@ public class UIMultiPlayerMenuController : MonoBehaviour {
     }
 
 	/// <summary>
-	/// Redo the layout only when the container's size on the layout axis changes. This compares
-	/// against currentWidgetSize, which is never updated here, so a changed size is laid out again
-	/// every frame.
+	/// Redo the layout only when the container's size on the layout axis changes.
 	/// </summary>
 	private void Update() {
 		if (widgetContainer == null) {
@@ -139,6 +137,8 @@ public class UIMultiPlayerMenuController : MonoBehaviour {
 		if (Mathf.Approximately(currentWidgetSize.x, size.x) && Mathf.Approximately(currentWidgetSize.y, size.y)) {
 			return;
 		}
+
+		currentWidgetSize = size;
 
 		// Update widgets
         Vector2 index = Vector2.zero;

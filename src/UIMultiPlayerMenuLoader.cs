@@ -74,13 +74,9 @@ public class UIMultiPlayerMenuLoader : MonoBehaviour {
         }
     }
 
-    /// <summary>
-    /// Only the field is cleared. The subscription on the controller's availabilityListeners stays,
-    /// which needs care if loaders are destroyed while the controller lives.
-    /// </summary>
     private void OnDestroy() {
         // Release the controller
-        mMultiplayerController = null;
+        multiplayerController = null;
     }
 
     /// <summary>

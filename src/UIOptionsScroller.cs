@@ -472,7 +472,7 @@ public class UIOptionsScroller : MonoBehaviour, UINavigationSelectorInterface {
 
         // Takes over navigation when this object or a direct child of the grid is selected, and
         // gives it back only if this object was the one holding it.
-        if (selected == this || (selected != null && selected.transform.parent == grid.transform)) {
+        if (selected != null && (selected.gameObject == gameObject || selected.transform.parent == grid.transform)) {
 
             selectedWidget = selected;
             controller.selectorDelegate = this;
@@ -486,7 +486,7 @@ public class UIOptionsScroller : MonoBehaviour, UINavigationSelectorInterface {
     public void OnControllerSelectedItem(UIControllerNavigable controller,
         UIInteractableComponent selected, UIInteractableComponent previous) {
 
-        if (selected == this || (selected != null && selected.transform.parent == grid.transform)) {
+        if (selected != null && (selected.gameObject == gameObject || selected.transform.parent == grid.transform)) {
 
             // The element selected before entering is kept so OnSelectorEnabled can continue from
             // it.

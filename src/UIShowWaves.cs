@@ -134,7 +134,7 @@ public class UIShowWaves : MonoBehaviour {
 			return;
 
 		if (TroopManager.instanceAvailable) {
-			UpdateTroopsCount(TroopManager.instance.troopsAlive - 1);
+			UpdateTroopsCount(TroopManager.instance.troopsAlive);
 		}
 	}
 

@@ -39,13 +39,10 @@ public class UISliderWrapperCombined : UISliderWrapper {
 				bool endCycle = UpdateValue(ref sliderValue, positive ? 1.0f : 0.0f);
 				if (endCycle) {
 					sliderValue = positive ? 0.0f : 1.0f;
-					// Both slider blocks advance the shared cycle count, so with both assigned a
-					// cycle can be counted twice.
 					cyclesLeft += positive ? -1 : 1;
 				}
+				completedAll = false;
 			} else {
-				// completedAll is only set outside cycles, so it stays true while cycles run and
-				// Update can disable early.
 				completedAll = UpdateValue(ref sliderValue, targetValue);
 			}
 			slider.Set(sliderValue, false);
@@ -58,8 +55,10 @@ public class UISliderWrapperCombined : UISliderWrapper {
 				bool endCycle = UpdateValue(ref sliderValue, positive ? 1.0f : 0.0f);
 				if (endCycle) {
 					sliderValue = positive ? 0.0f : 1.0f;
-					cyclesLeft += positive ? -1 : 1;
+					// With both sliders assigned, the NGUI block has already counted the cycle.
+					if (slider == null) cyclesLeft += positive ? -1 : 1;
 				}
+				completedAll = false;
 			} else {
 				completedAll = UpdateValue(ref sliderValue, targetValue);
 			}

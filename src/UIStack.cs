@@ -263,9 +263,8 @@ public class UIStack : MonoBehaviour {
 		}
 
 		if (!waitingForUIToDismiss) {
-			currentUI = uiStack.Peek();
+			PopEnded(currentUI);
 		}
-		PopEnded(uiStack.Peek());
 	}
 
 	protected void PopWholeStack() {

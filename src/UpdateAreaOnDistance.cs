@@ -10,10 +10,6 @@ public class UpdateAreaOnDistance : MonoBehaviour
 	protected GameSessionManager sessionManager;
 
 	[SerializeField] protected float distanceBetweenUpdates = 0.5f;
-	/// <summary>
-	/// Holds the square of distanceBetweenUpdates; nothing here recomputes it, so changing that
-	/// field alone leaves the threshold at 0.25.
-	/// </summary>
 	protected float sqrDistanceBetweenUpdates = 0.25f;
 
 	[Tooltip("Should wait for players to join?")]
@@ -21,6 +17,7 @@ public class UpdateAreaOnDistance : MonoBehaviour
 
 	void Awake () 
 	{
+		sqrDistanceBetweenUpdates = distanceBetweenUpdates * distanceBetweenUpdates;
 		if (waitForPlayers)
         	PlayerActionManager.playerJoinedListeners += OnPlayerJoined;
 	}

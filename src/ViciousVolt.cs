@@ -163,8 +163,7 @@ public class ViciousVolt : Troop {
             return;
         }
 
-        // A pole is spawned only once; ProxyToPole is a struct, so the assigned damageable is
-        // stored only in the loop copy p, not in the list.
+        // A pole is spawned only once.
         if (proxyToPole.damageable == null) {
             Damageable d = GARNOVO.GameObjectUtils.Instantiate<Damageable>(proxyToPole.prefab.gameObject, true, proxyToPole.proxy);
             proxyToPole.damageable = d;
@@ -187,7 +186,7 @@ public class ViciousVolt : Troop {
     }
 
     [System.Serializable]
-    public struct ProxyToPole {
+    public class ProxyToPole {
         public Transform proxy;
         public Damageable prefab;
         public Damageable damageable { get; set; }

@@ -250,11 +250,10 @@ public class WavesManager : MonoBehaviour
         if (nextWaveIndex < wavesStartTimes.Length)
         {
             // The timer starts at the previous wave's start time. For example, with times {10,
-            // 25}, wave two waits from 10 until 25, which is 15 seconds. Nothing resets
-            // isNextWaveReady to false here, so the loop only waits when another caller has
-            // cleared it.
+            // 25}, wave two waits from 10 until 25, which is 15 seconds.
             currentTime = ((nextWaveIndex == 0) ? 0 : wavesStartTimes[nextWaveIndex - 1]);
             nextStartTime = wavesStartTimes[nextWaveIndex];
+            isNextWaveReady = false;
 
             while (!isNextWaveReady)
             {            

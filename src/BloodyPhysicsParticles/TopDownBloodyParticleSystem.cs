@@ -366,6 +366,7 @@ namespace BloodyPhysicsParticles {
             particle.initialSize = size_;
             particle.birthTime = currentTime;
             particle.deathTime = currentTime + lifeTime;
+            particle.invLifeSpan = lifeTime > 0.0f ? 1.0f / lifeTime : 1.0f;
             // Ground depth with variation of ±half the ratio: depth 1, lifetime 2, increment 0.5,
             // and variation 0.1 puts the ground 1.9 to 2.1 below spawn.
             particle.landingHeight = position.y - ((1 + (0.5f - Random.value) * groundHeightVariation) * (targetGroundHeight + lifeTime * heightIncrementWithLifeTime));

@@ -67,9 +67,7 @@ namespace Narrative
             for (int i = 0; i < scripts.Count; ++i)
             {
                 LanguageToScript lts = scripts[i];
-                // Only the stored key is lower-cased, so the incoming language has to be lower
-                // case already to match.
-                if (lts.language.ToLower() == language)
+                if (lts.language.ToLower() == language.ToLower())
                 {
                     loadScript = lts.script;
                     break;

@@ -21,12 +21,8 @@ namespace GARNOVO.FMODExtensions {
             audioEvent.UpdatePosition();
         }
 
-        /// <summary>
-        /// This calls the private Start, which only refreshes the position and does not start the
-        /// event.
-        /// </summary>
         public void Play() {
-            Start();
+            audioEvent.Start();
         }
 
         public void Stop() {
