@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using GARNOVO;
-using GARNOVO.Extensions;
 
 /// <summary>
 /// Manages items that should be offered at a store. Also, given a character inventory, will signal
@@ -43,8 +42,8 @@ public class InventoryOnSaleUI : MonoBehaviour, NestedPrefabProxyInterface
 
 	public GameObject	itemUIPrefab;
 
-	[SerializeField] protected FMODExtensions.FMODEventWrapper purchaseSuccessEvent;
-	[SerializeField] protected FMODExtensions.FMODEventWrapper purchaseFailedEvent;
+	[SerializeField] protected GARNOVO.FMODExtensions.FMODEventWrapper purchaseSuccessEvent;
+	[SerializeField] protected GARNOVO.FMODExtensions.FMODEventWrapper purchaseFailedEvent;
 
 
 	protected UIControllerNavigable mMenuController;
@@ -462,7 +461,7 @@ public class InventoryOnSaleUI : MonoBehaviour, NestedPrefabProxyInterface
 		if (buttonPrefab == null || grid == null) return null;
 
 		UIInteractableButton uiButton = GameObjectUtils.Instantiate<UIInteractableButton>(buttonPrefab, true, grid.transform);
-		uiButton.transform.localScale = Math.Constants.V3_ONE;
+		uiButton.transform.localScale = GARNOVO.Math.Constants.V3_ONE;
 
 		uiButton.clickListeners 	+= End;
 		uiButton.selectListeners	+= ItemDeselected;

@@ -32,7 +32,7 @@ public class ShowResultMissionNews : MonoBehaviour
 
         // The floating UI is pushed before the key is known; every early exit below destroys it
         // again so nothing stays on screen.
-        GameObject newsUIObject = UIStack.instance.PushFloatingUI(newsUIPrefab.gameObject);
+        GameObject newsUIObject = UIStack.instance.PushFloatingUI(newsUIPrefab.gameObject, false);
         if (newsUIObject == null)
         {
             return;
@@ -42,6 +42,13 @@ public class ShowResultMissionNews : MonoBehaviour
         if (newsUI == null)
         {
             return;
+        }
+
+        Mission lastMission = MissionManager.instance.lastMission;
+        if (lastMission != null)
+        {
+            missionType = lastMission.missionType;
+            state = lastMission.state;
         }
 
         string missionTypeKey = string.Empty;
