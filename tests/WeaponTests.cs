@@ -31,10 +31,75 @@ namespace Game.Tests
             Weapon weapon = Arm(prefab, x);
             weapon.Attack(0f, target);
             GameRun.Frames(60);
-            System.Console.WriteLine(prefab + " health " + target.health + " uses " + weapon.clipLoader.currentNumberOfUses + " total " + weapon.clipLoader.totalUsesLeft);
             Assert.True(target.health < 100);
             Assert.Equal(5, weapon.clipLoader.totalUsesLeft);
             Assert.Empty(EngineLoop.exceptions);
+        }
+    
+        [Fact]
+        public void ADelayedLoaderWaitsItsDelayThenFiresInBatchesWithoutEnd()
+        {
+            Weapon turret = Arm("Turret", 3f);
+            var ui = Object.Instantiate(Resources.Load<GameObject>("Weapons/UsesUI")).GetComponent<WeaponUsesUI>();
+            ui.weapon = turret;
+            int refused = 0;
+            turret.weaponCannotAttackListeners += w => refused++;
+
+            turret.Attack(0f, target);
+            Assert.Equal(1, refused);
+            GameRun.Frames(40);
+            turret.Attack(0f, target);
+            GameRun.Frames(10);
+            turret.Attack(0f, target);
+            Assert.Equal(96, target.health);
+            Assert.False(turret.IsLoaded());
+
+            GameRun.Frames(30);
+            Assert.True(turret.IsLoaded());
+            Assert.False(turret.IsDepleted());
+            turret.Attack(0f, target);
+            Assert.Equal(94, target.health);
+            GameRun.Frames(1);
+            Assert.Equal("*", ui.usesLabel.text);
+        }
+
+        [Fact]
+        public void ALimitedWeaponCountsDownToEmptyAndRefusesToFire()
+        {
+            Weapon gun = Arm("Gun", 0f);
+            var ui = Object.Instantiate(Resources.Load<GameObject>("Weapons/UsesUI")).GetComponent<WeaponUsesUI>();
+            ui.weapon = gun;
+            int unloaded = 0, refused = 0;
+            gun.weaponUnloadedListeners += w => unloaded++;
+            gun.weaponCannotAttackListeners += w => refused++;
+
+            for (int i = 0; i < 7; i++) { gun.Attack(0f, target); GameRun.Frames(30); }
+            Assert.Equal(88, target.health);
+            Assert.True(gun.IsDepleted());
+            Assert.Equal(1, refused);
+            Assert.Equal(2, unloaded);
+            Assert.Equal("0", ui.usesLabel.text);
+            Assert.False(gun.isReloadFull);
+
+            Assert.Equal(3, gun.ReloadWeaponLoads(1));
+            GameRun.Frames(30);
+            Assert.False(gun.IsDepleted());
+            Assert.True(gun.isReloadFull);
+            Assert.Equal("3", ui.usesLabel.text);
+        }
+
+        [Fact]
+        public void AShotgunFansItsProjectilesAroundTheAim()
+        {
+            var shotgun = (ProjectilesWeapon)Arm("Shotgun", 0f);
+            var angles = new System.Collections.Generic.List<float>();
+            shotgun.shotListeners += (p, t, ratio, direction) => angles.Add(Mathf.Atan2(direction.y, direction.x) * Mathf.Rad2Deg);
+
+            shotgun.Attack(0f, target);
+
+            Assert.Equal(2, angles.Count);
+            Assert.Equal(-5f, angles[0], 2);
+            Assert.Equal(5f, angles[1], 2);
         }
     }
 }
