@@ -101,5 +101,14 @@ namespace Game.Tests
             Assert.Equal(-5f, angles[0], 2);
             Assert.Equal(5f, angles[1], 2);
         }
+    
+        [Fact]
+        public void AnImpactTriggererFiresItsWeaponAtWhatTheListedWeaponHit()
+        {
+            Weapon gun = Arm("ImpactGun", 0f);
+            gun.Attack(0f, target);
+            GameRun.Frames(20);
+            Assert.Equal(95, target.health);
+        }
     }
 }
