@@ -148,8 +148,7 @@ namespace UnityEngine
 
         static void Collect(GameObject go, Type type, bool includeInactive, List<Component> result)
         {
-            if (!includeInactive && !go.activeInHierarchy && !go.isPrefabAsset) return;
-            if (!includeInactive && !go.mActiveSelf) return;
+            if (!includeInactive && !(go.transform.root.gameObject.isPrefabAsset ? (go.isPrefabAsset ? go.prefabActive : go.mActiveSelf) : go.activeInHierarchy)) return;
             result.AddRange(go.GetComponents(type));
             foreach (Transform child in go.transform.mChildren.ToArray()) Collect(child.gameObject, type, includeInactive, result);
         }

@@ -30,13 +30,24 @@ namespace UnityEngine
                     {
                         if (f.IsInitOnly || f.IsLiteral || f.IsNotSerialized) continue;
                         if (typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
-                        if (engine || f.IsPublic || f.IsDefined(typeof(SerializeField), false)) list.Add(f);
+                        if (engine || ((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && CanSerialize(f.FieldType, 0))) list.Add(f);
                     }
                 }
                 fields = list.ToArray();
                 sFields[type] = fields;
                 return fields;
             }
+        }
+
+        /// <summary>The field types Unity serializes: primitives, enums, strings, objects, the engine's structs,
+        /// [Serializable] classes and structs, and arrays and lists of those (not of arrays or lists).</summary>
+        static bool CanSerialize(Type t, int depth)
+        {
+            if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
+            if (t.IsArray) return depth == 0 && t.GetArrayRank() == 1 && CanSerialize(t.GetElementType(), 1);
+            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return depth == 0 && CanSerialize(t.GetGenericArguments()[0], 1);
+            if (t.IsInterface || t.IsAbstract && !typeof(Events.UnityEventBase).IsAssignableFrom(t) || t == typeof(object)) return false;
+            return t.Assembly == sEngine || t.IsDefined(typeof(SerializableAttribute), false);
         }
 
         internal static bool IsSerializableClass(Type t)
