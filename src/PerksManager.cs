@@ -669,7 +669,7 @@ public class PerksManager : MonoBehaviour
             // holds once Apply returns.
             instantiatedPerk.Apply(player, player.teamID, perkLevel + 1);
 
-            StorePerkForID(player.playerID, perk, selectedPerkID, instantiatedPerk.currentLevel, playersToPerksInfo);
+            StorePerkForID(player.playerID, instantiatedPerk, selectedPerkID, instantiatedPerk.currentLevel, playersToPerksInfo);
         }
     }
 
@@ -794,7 +794,7 @@ public class PerksManager : MonoBehaviour
             instantiatedPerk.currentLevel = perkLevel;
             instantiatedPerk.Apply(teamLeader, teamID, perkLevel + 1);
 
-            StorePerkForID(teamIDnum, perk, selectedPerkID, instantiatedPerk.currentLevel, teamsToPerksInfo);
+            StorePerkForID(teamIDnum, instantiatedPerk, selectedPerkID, instantiatedPerk.currentLevel, teamsToPerksInfo);
         }
     }
 
