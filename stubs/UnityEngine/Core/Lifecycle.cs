@@ -10,6 +10,8 @@ namespace UnityEngine
     {
         internal bool mAwoken;
         internal bool mStarted;
+        /// <summary>OnEnable was delivered and no OnDisable since: Unity sends each once per enabled spell.</summary>
+        internal bool mEnableSent;
     }
 
     internal static class Lifecycle
@@ -58,7 +60,11 @@ namespace UnityEngine
                 c.mAwoken = true;
                 Call(c, "Awake");
             }
-            if (!c.mDestroyed && Enabled(c) && c.gameObject.activeInHierarchy) Call(c, "OnEnable");
+            if (!c.mDestroyed && Enabled(c) && c.gameObject.activeInHierarchy && !c.mEnableSent)
+            {
+                c.mEnableSent = true;
+                Call(c, "OnEnable");
+            }
         }
 
         internal static void HierarchyActivationChanged(GameObject go, bool active)
@@ -74,7 +80,7 @@ namespace UnityEngine
             {
                 foreach (Component c in go.mComponents.ToArray())
                 {
-                    if (c.mAwoken && Enabled(c)) Call(c, "OnDisable");
+                    if (c.mEnableSent) Disable(c);
                     if (c is MonoBehaviour mb) mb.StopAllCoroutines();
                 }
             }
@@ -84,16 +90,22 @@ namespace UnityEngine
             }
         }
 
+        static void Disable(Component c)
+        {
+            c.mEnableSent = false;
+            Call(c, "OnDisable");
+        }
+
         internal static void EnabledChanged(Behaviour b, bool enabled)
         {
             if (enabled) Wake(b);
-            else if (b.mAwoken) Call(b, "OnDisable");
+            else if (b.mEnableSent) Disable(b);
         }
 
         internal static void Destroying(Component c, bool active)
         {
             if (c.mDestroyed) return;
-            if (active && c.mAwoken && Enabled(c)) Call(c, "OnDisable");
+            if (c.mEnableSent) Disable(c);
             if (c is MonoBehaviour mb) { mb.StopAllCoroutines(); mb.CancelInvoke(); }
             if (c.mAwoken) Call(c, "OnDestroy");
         }

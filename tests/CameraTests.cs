@@ -1,0 +1,126 @@
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>J49: the main camera frames the players within the level's limits, shakes on a landing and settles,
+    /// eases to a focus and back, letterboxes and drags the parallax layers.</summary>
+    public class CameraTests
+    {
+        static Camera BootArena()
+        {
+            GameRun.Boot("Arena");
+            // As a level's decorator does once it knows its bounds.
+            AdaptativeOrthographicCamera.instance.OverrideLimits(new Vector3(-20f, -4f), new Vector3(20f, 12f), false);
+            GameRun.Frames(1);
+            return Camera.main;
+        }
+
+        [Fact]
+        public void TheCameraFramesThePlayersShakesOnALandingAndSettles()
+        {
+            Camera camera = BootArena();
+            Vector3 framed = new Vector3(2f, 1.625f, -10f); // the players' centre, raised so the view stays above y -4
+            Assert.Equal(5.625f, camera.orthographicSize, 3);
+            Assert.True(Vector3.Distance(framed, camera.transform.position) < 0.001f);
+
+            float furthest = 0f;
+            for (int i = 0; i < 70; i++)
+            {
+                GameRun.Frames(1);
+                furthest = Mathf.Max(furthest, Vector3.Distance(framed, camera.transform.position));
+            }
+            Assert.True(furthest > 0.05f, "the crate's landing shook the camera by " + furthest);
+            GameRun.Frames(100);
+            Assert.True(Vector3.Distance(framed, camera.transform.position) < 0.01f);
+            Transform background = GameObject.Find("Background").transform;
+            Assert.True(Vector3.Distance(new Vector3(1f, 0.8125f, 0.5f), background.position) < 0.01f, "half the camera's travel at z 0.5");
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
+        public void AFocusEasesToTheTargetWithinTheLimitsAndBack()
+        {
+            Camera camera = BootArena();
+            Vector3 framed = camera.transform.position;
+            bool reached = false;
+            FocusCamera focus = FocusCamera.FocusCameraOn(new Vector3(30f, 0f, 0f), null, 10f);
+            focus.reachedListeners += f => reached = true;
+            GameRun.Frames(1);
+            Assert.False(AdaptativeOrthographicCamera.instance.enabled);
+            Assert.True(camera.transform.position.x > framed.x && camera.transform.position.x < 10f);
+
+            GameRun.Until(() => reached, 300);
+            GameRun.Frames(1);
+            Assert.True(Vector3.Distance(new Vector3(10f, 1.625f, -10f), camera.transform.position) < 0.01f, "the right limit stops the view at x 10");
+            Assert.True(focus == null, "the temporary focus holder goes once reached");
+
+            GameObject holder = new GameObject("Holder");
+            FocusCamera back = FocusCamera.FocusCameraOn(new Vector3(-3f, 2f, 0f), holder, -1f);
+            GameRun.Frames(1);
+            Assert.Equal(-3f, camera.transform.position.x, 3);
+            back.GoBackToStart();
+            GameRun.Until(() => !back.enabled, 300);
+            Assert.True(AdaptativeOrthographicCamera.instance.enabled, "going back to the start hands the camera back");
+            GameRun.Frames(100);
+            Assert.True(Vector3.Distance(framed, camera.transform.position) < 0.01f);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
+        public void FramingKeepsWithinTheSizeLimitsAndCentresOnNarrowLimits()
+        {
+            Camera camera = BootArena();
+            GameObject.Find("PlayerTwo").transform.position = new Vector3(60f, 1f, 0f);
+            AdaptativeOrthographicCamera.instance.OverrideLimits(new Vector3(-10f, -4f), new Vector3(10f, 4f), false);
+            GameRun.Frames(1);
+            Assert.Equal(10f, camera.orthographicSize, 3);
+            Assert.Equal(0f, camera.transform.position.x, 3);
+            Assert.Equal(0f, camera.transform.position.y, 3);
+
+            AdaptativeOrthographicCamera.instance.OverrideLimits(Vector3.zero, Vector3.zero, false);
+            GameRun.Frames(1);
+            Assert.Equal(27f, camera.transform.position.x, 3);
+        }
+
+        [Fact]
+        public void TheShakeScalePrefSilencesShakesAndStoppingPutsTheCameraBack()
+        {
+            Camera camera = BootArena();
+            Shake.SetScreenShakeScale(0f);
+            Shake shake = camera.GetComponent<Shake>();
+            shake.enabled = false;
+            shake.enabled = true;
+            Vector3 framed = camera.transform.position;
+            int objects = Object.FindObjectsOfType<Transform>().Length;
+            Shake.ScreenExplosionShake(2f);
+            GameRun.Frames(10);
+            Assert.Equal(0f, Vector3.Distance(framed, camera.transform.position), 3);
+            Assert.NotNull(camera.transform.parent);
+
+            shake.enabled = false;
+            GameRun.Frames(2);
+            Assert.Null(camera.transform.parent);
+            Assert.Equal(objects, Object.FindObjectsOfType<Transform>().Length);
+
+            Shake.SetScreenShakeScale(1f);
+            Assert.Equal(1f, shake.shakeScale);
+        }
+
+        [Fact]
+        public void TheLetterBoxKeepsSixteenByNine()
+        {
+            Screen.SetResolution(1440, 1080, true, 60);
+            try
+            {
+                Camera camera = BootArena();
+                Assert.Equal(0.125f, camera.rect.y, 4);
+                Assert.Equal(0.75f, camera.rect.height, 4);
+            }
+            finally
+            {
+                Screen.SetResolution(1920, 1080, true, 60);
+            }
+        }
+    }
+}
