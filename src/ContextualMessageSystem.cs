@@ -251,6 +251,9 @@ public class ContextualMessageSystem : MonoBehaviour
 
     public static void ShowMoneyMessage(PlayerActionManager player, int amount, Vector3 position, float seconds)
     {
+        if (mInstance == null)
+            return;
+
         // Player IDs are used 1-based, so ID 2 maps to slot 1.
         int playerID = player.playerID;
 

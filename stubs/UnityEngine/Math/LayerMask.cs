@@ -9,6 +9,7 @@ namespace UnityEngine
         private static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI",
             "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "" };
 
+        [SerializeField]
         private int m_Mask;
 
         public int value
