@@ -88,8 +88,10 @@ namespace Game.Tests
             var player = new GameObject("Other player").AddComponent<Damageable>();
             player.teamID = TeamID.Player2;
             Assert.Equal(0, player.ReceiveDamage(Hit(1), null, TeamID.Player1, null));
+            player.listeners += d => deaths++;
             player.ForceDeath(null, false);
             Assert.True(player.isDead);
+            Assert.Equal(1, deaths);
             Assert.Equal(2 - 2 + 3, reported);
         }
 
