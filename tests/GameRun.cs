@@ -7,11 +7,13 @@ namespace Game.Tests
     /// <summary>Starts the game through the host's start, with its own save folder, as a new player would.</summary>
     public static class GameRun
     {
-        /// <summary>Boots the game at the given scene (the first scene by default) with an empty save folder and runs a frame.</summary>
+        /// <summary>Boots the game at the given scene (the first scene by default) with an empty save folder and a fixed
+        /// random seed, and runs a frame.</summary>
         public static void Boot(string scene = Host.Start.FirstScene)
         {
             string data = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("GAME_DATA_PATH", data);
+            UnityEngine.Random.InitState(12345);
             Host.Start.Boot(scene);
             Frames(1);
         }

@@ -24,7 +24,7 @@ namespace UnityEngine
         {
             get
             {
-                if (mEnd < 0f) mEnd = Time.realtimeSinceStartup + waitTime;
+                if (mEnd < 0f || mEnd > Time.realtimeSinceStartup + waitTime) mEnd = Time.realtimeSinceStartup + waitTime;
                 if (Time.realtimeSinceStartup < mEnd) return true;
                 mEnd = -1f;
                 return false;
