@@ -7,7 +7,7 @@ namespace UnityEngine
     {
         None = 0, Tab = 9, Return = 13, Escape = 27, Space = 32, Alpha0 = 48, Alpha9 = 57,
         A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        Delete = 127, Keypad0 = 256, Keypad9 = 265,
+        Delete = 127, Keypad0 = 256, Keypad1, Keypad2, Keypad3, Keypad4, Keypad5, Keypad6, Keypad7, Keypad8, Keypad9, KeypadEnter = 271,
         UpArrow = 273, DownArrow, RightArrow, LeftArrow, Insert, Home, End, PageUp, PageDown,
         F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
         RightShift = 303, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt,
