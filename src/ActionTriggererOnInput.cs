@@ -106,6 +106,8 @@ public class ActionTriggererOnInput : ActionTriggerer
             this.initialized = (array.Length > 0);
             for (int i = 0; i < array.Length; i++)
             {
+                // An input met while retrying may already hold the listener from OnInputSubscribed.
+                array[i].keyListeners -= this.OnKeyPressed;
                 array[i].keyListeners += this.OnKeyPressed;
                 num++;
             }

@@ -89,6 +89,12 @@ namespace UnityEngine
             if (value == null) return null;
             if (value is Object o) return map != null && map.TryGetValue(o, out Object mapped) ? mapped : o;
             Type t = value.GetType();
+            if (t.IsValueType && !t.IsPrimitive && !t.IsEnum && t.IsDefined(typeof(SerializableAttribute), false) && depth <= 10)
+            {
+                // A boxed copy already: its Object fields are pointed into the clone like a class's.
+                CopyFields(value, value, map, depth + 1);
+                return value;
+            }
             if (t.IsPrimitive || t.IsEnum || t == typeof(string) || t.IsValueType) return value;
             if (depth > 10) return null;
             if (value is Array array)
