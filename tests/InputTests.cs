@@ -205,3 +205,84 @@ namespace Game.Tests
         }
     }
 }
+
+namespace Game.Tests
+{
+    public class RemapTests
+    {
+        static GameObject menu;
+
+        static UIMappingButton Row(ActionKey action)
+        {
+            foreach (UIMappingButton b in menu.GetComponentsInChildren<UIMappingButton>())
+                if (!(b is UIMappingAxis) && b.action == action) return b;
+            return null;
+        }
+
+        static void Open()
+        {
+            GameRun.Boot();
+            UserInputManager.instance.UserInputForID(1);
+            GameRun.Frames(2);
+            menu = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Input/ControlsMenu"));
+            GameRun.Frames(1);
+        }
+
+        /// <summary>Closes the screen as a menu pop does, before the next boot tears everything down.</summary>
+        static void Close()
+        {
+            UnityEngine.Object.Destroy(menu);
+            GameRun.Frames(1);
+        }
+
+        static void Press(KeyCode key)
+        {
+            ReInput.SetKey(key, true);
+            GameRun.Frames(1);
+            ReInput.SetKey(key, false);
+            GameRun.Frames(1);
+        }
+
+        static string Glyph(ActionKey action) { return Row(action).transform.Find("Glyph").GetComponent<UILabel>().text; }
+
+        [Fact]
+        public void ARowTakesTheNextKeyAndThePlayerPlaysWithIt()
+        {
+            Open();
+            Assert.Equal(8, menu.GetComponentsInChildren<UIMappingButton>().Length);
+            Assert.Equal("J", Glyph(ActionKey.Shot));
+
+            Row(ActionKey.Shot).SendMessage("OnClick");
+            Press(KeyCode.P);
+            Assert.Equal("P", Glyph(ActionKey.Shot));
+            UserInput one = UserInputManager.instance.UserInputForID(1);
+            ReInput.SetKey(KeyCode.P, true);
+            GameRun.Frames(1);
+            Assert.True(one.GetButton(ActionKey.Shot));
+            Close();
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
+        public void AClashSwapsWithinThePlayerAsksAgainAcrossPlayersAndDefaultsComeBack()
+        {
+            Open();
+            Row(ActionKey.Jump).SendMessage("OnClick");
+            Press(KeyCode.J);
+            Assert.Equal("J", Glyph(ActionKey.Jump));
+            Assert.Equal("K", Glyph(ActionKey.Shot));
+
+            Row(ActionKey.Shot).SendMessage("OnClick");
+            Press(KeyCode.Keypad2);
+            Assert.Equal("K", Glyph(ActionKey.Shot));
+            GameRun.Frames(300);
+            Assert.Equal("K", Glyph(ActionKey.Shot));
+
+            menu.GetComponent<InputsControllerForPlayer>().RestoreToDefaultsForCurrentPlayer();
+            GameRun.Frames(1);
+            Assert.Equal("J", Glyph(ActionKey.Shot));
+            Assert.Equal("K", Glyph(ActionKey.Jump));
+            Close();
+        }
+    }
+}
