@@ -210,6 +210,13 @@ public class UIControllerNavigable : MonoBehaviour, UINavigationSelectorInterfac
                 if (item != null) selectorDelegate = item;
             }
 
+            // The selectors fetched with the interactables take or release navigation as the
+            // selection moves onto or off them.
+            foreach (UINavigationSelectorInterface selector in selectorInterfaces)
+            {
+                if (!(selector is UIControllerNavigable)) selector.OnItemSelected(this, value);
+            }
+
             if (selectionListeners != null) selectionListeners(this, value, lastSelection);
         }
         get

@@ -263,8 +263,9 @@ public class UIStack : MonoBehaviour {
 		}
 
 		if (!waitingForUIToDismiss) {
-			PopEnded(currentUI);
+			currentUI = uiStack.Peek();
 		}
+		PopEnded(uiStack.Peek());
 	}
 
 	protected void PopWholeStack() {

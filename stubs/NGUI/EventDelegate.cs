@@ -1,11 +1,23 @@
-// Stand-in for NGUI (EventDelegate): lists of callbacks that a widget runs when its value changes.
+// Stand-in for NGUI (EventDelegate): lists of callbacks that a widget runs when its value changes or it is clicked;
+// a callback is a code delegate, or one wired in a prefab (a target component, a method name and an optional object
+// argument, called by reflection).
+using System;
 using System.Collections.Generic;
 
+[Serializable]
 public class EventDelegate
 {
     public delegate void Callback();
 
     protected Callback mCallback;
+
+    public UnityEngine.MonoBehaviour target;
+    public string methodName;
+    public UnityEngine.Object argument;
+
+    public EventDelegate()
+    {
+    }
 
     public EventDelegate(Callback call)
     {
@@ -42,6 +54,12 @@ public class EventDelegate
         {
             if (del.mCallback != null)
                 del.mCallback();
+            else if (del.target != null && !string.IsNullOrEmpty(del.methodName))
+            {
+                System.Reflection.MethodInfo m = UnityEngine.Messages.Find(del.target.GetType(), del.methodName, del.argument);
+                if (m != null)
+                    m.Invoke(del.target, m.GetParameters().Length == 0 ? null : new object[] { del.argument });
+            }
         }
     }
 }

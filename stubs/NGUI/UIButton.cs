@@ -1,4 +1,6 @@
-// Stand-in for NGUI (UIButtonColor, UIButton): keeps the button's visual state; changes no colours.
+// Stand-in for NGUI (UIButtonColor, UIButton): keeps the button's visual state (changes no colours); a click runs
+// the button's onClick callbacks.
+using System.Collections.Generic;
 using UnityEngine;
 
 public class UIButtonColor : MonoBehaviour
@@ -26,4 +28,11 @@ public class UIButtonColor : MonoBehaviour
 
 public class UIButton : UIButtonColor
 {
+    public List<EventDelegate> onClick = new List<EventDelegate>();
+
+    protected virtual void OnClick()
+    {
+        if (enabled)
+            EventDelegate.Execute(onClick);
+    }
 }

@@ -95,6 +95,8 @@ namespace UnityEngine
         public int width;
         public int height;
         public int refreshRate;
+
+        public override string ToString() { return width + " x " + height + " @ " + refreshRate + "Hz"; }
     }
 
     /// <summary>1920x1080 at 60 Hz, full screen, until SetResolution.</summary>

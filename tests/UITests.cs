@@ -1,0 +1,149 @@
+using Rewired;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class UITests
+    {
+        static void Press(int player, ActionKey key)
+        {
+            ReInput.SetButton(player, (int)key, true);
+            GameRun.Frames(2);
+            ReInput.SetButton(player, (int)key, false);
+            GameRun.Frames(2);
+        }
+
+        [Fact]
+        public void PauseButtonPushesThePauseMenuAndBackPopsIt()
+        {
+            GameRun.Boot("Level_Tank");
+            GameObject hud = UIStack.instance.currentUI;
+            Assert.Equal("HUD", hud.name.Replace("(Clone)", ""));
+
+            GameRun.Frames(1);
+            GameRun.Click("Pause");
+            GameRun.Frames(30);
+            Assert.True(PauseInGame.isPaused);
+            Assert.NotNull(UIStack.instance.currentUI.GetComponent<UIMultiPlayerMenuController>());
+
+            Press(ReInput.SystemPlayerId, ActionKey.MenuBack);
+            Assert.Same(hud, UIStack.instance.currentUI);
+            Assert.False(PauseInGame.isPaused);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+    
+        static void Move(float x, float y)
+        {
+            ReInput.SetAxis(ReInput.SystemPlayerId, 10, x);
+            ReInput.SetAxis(ReInput.SystemPlayerId, 11, y);
+            GameRun.Frames(2);
+            ReInput.SetAxis(ReInput.SystemPlayerId, 10, 0);
+            ReInput.SetAxis(ReInput.SystemPlayerId, 11, 0);
+            GameRun.Frames(2);
+        }
+
+        [Fact]
+        public void DisplaySettingsAreNavigatedChosenAndSaved()
+        {
+            GameRun.Boot("Level_Tank");
+            GameObject screen = UIStack.instance.PushUI(Resources.Load<GameObject>("UI/DisplaySettings"));
+            GameRun.Frames(30);
+            UIControllerNavigable nav = screen.GetComponent<UIControllerNavigable>();
+            Assert.Equal("Resolution", nav.selected.name);
+            int quality = QualitySettings.GetQualityLevel();
+
+            Move(1, 0);
+            Assert.Equal(1280, Screen.width);
+            Assert.Equal("1280 x 720 @ 60Hz", screen.transform.Find("Resolution").GetComponent<UILabel>().text);
+
+            Move(0, -1);
+            Move(0, -1);
+            Assert.Equal("FullScreen", nav.selected.name);
+            Move(1, 0);
+            Assert.Equal(quality, QualitySettings.GetQualityLevel());
+
+            Press(ReInput.SystemPlayerId, ActionKey.MenuSubmit);
+            Assert.False(Screen.fullScreen);
+
+            Press(ReInput.SystemPlayerId, ActionKey.MenuBack);
+            GameRun.Frames(1);
+            Assert.Equal(1280, CustomPlayerPrefs.GetInt("SCREEN_H", 0));
+            Assert.False(CustomPlayerPrefs.GetBool("FULLSSCREEN", true));
+            Assert.Empty(EngineLoop.exceptions);
+        }
+    
+        class Answer : PromptUIInterface
+        {
+            public string log = "";
+            public void OnUserInteraction(PromptUI prompt, bool accepted) { log += accepted ? "accept " : "cancel "; }
+            public void OnPromptClosed(PromptUI prompt) { log += "closed"; }
+        }
+
+        [Fact]
+        public void APromptReportsItsAnswerAndHandsBackTheScreenBelow()
+        {
+            GameRun.Boot("Level_Tank");
+            GameObject screen = UIStack.instance.PushUI(Resources.Load<GameObject>("UI/DisplaySettings"));
+            GameObject promptPrefab = new GameObject("Prompt");
+            promptPrefab.AddComponent<PromptUI>();
+            GameObject prompt = UIStack.instance.PromptUI(promptPrefab.GetComponent<PromptUI>());
+            Assert.True(screen.GetComponent<UIControllerNavigable>().stopInteraction);
+
+            var answer = new Answer();
+            prompt.GetComponent<PromptUI>().PromptWithDelegate(answer);
+            prompt.GetComponent<PromptUI>().OnAccept();
+            Assert.Equal("accept closed", answer.log);
+            Assert.Same(screen, UIStack.instance.currentUI);
+            Assert.False(screen.GetComponent<UIControllerNavigable>().stopInteraction);
+        }
+
+        [Fact]
+        public void TheHudShowsTheLevelsValues()
+        {
+            GameRun.Boot("Level_Tank");
+            GameRun.Frames(1);
+            var countDown = UIStack.instance.PushFloatingUI(Resources.Load<GameObject>("UI/CountDown"), true).GetComponent<CountDownUI>();
+            countDown.timeLeft = 75.5f;
+            Assert.Equal("01:15.50", countDown.transform.Find("Time").GetComponent<UILabel>().text);
+            countDown.timeLeft = 9f;
+            Assert.True(countDown.GetComponent<Animator>().GetBool(HashedParameters.B_LOW));
+
+            HelpWidgetUI.ShowHelpMessage("Find the exit", 1f);
+            GameObject panel = GameObject.Find("Help").transform.Find("Panel").gameObject;
+            Assert.True(panel.activeSelf);
+            Assert.Equal("Find the exit", panel.GetComponentInChildren<UILabel>().text);
+            GameRun.Frames(60);
+            Assert.False(panel.activeSelf);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+    
+        [Fact]
+        public void PauseEffectsFollowThePauseAndTheCrtScreenSavesAPreset()
+        {
+            GameRun.Boot();
+            GameObject cam = new GameObject("Camera");
+            cam.tag = "MainCamera";
+            cam.AddComponent<Camera>();
+            cam.AddComponent<CRTEffectLoader>();
+            GameRun.Frames(2);
+
+            PauseInGame.Pause(false);
+            GameRun.Frames(2);
+            Assert.True(cam.GetComponent<RenderImageEfectProxy>().enabled);
+            PauseInGame.Resume();
+            GameRun.Frames(2);
+            Assert.False(cam.GetComponent<RenderImageEfectProxy>().enabled);
+
+            GameObject screen = Object.Instantiate(Resources.Load<GameObject>("UI/CRTSettings"));
+            screen.transform.Find("Preset").GetComponent<UIOptionsSelector>().currentIndex = 1;
+            Assert.Equal(1.5f, cam.GetComponent<CRTImageEffect>().phosphorGain);
+            Assert.Equal(0.5f, screen.transform.Find("PhosphorGain").GetComponent<UISlider>().value, 3);
+            Object.Destroy(screen);
+            GameRun.Frames(1);
+            Assert.Equal(1, CustomPlayerPrefs.GetInt("CRT_PRESET_ID", -1));
+            Assert.Equal(1.5f, CustomPlayerPrefs.GetFloat("CRT_PHOSPHOR_GAIN", 0f));
+            Assert.Empty(EngineLoop.exceptions);
+        }
+    }
+}
