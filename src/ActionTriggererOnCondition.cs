@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Polls its condition every frame while enabled and calls ForceAct on each frame it tests true.
+/// Polls its condition every frame while enabled and acts on each frame it tests true.
 /// </summary>
 public class ActionTriggererOnCondition : ActionTriggerer
 {
@@ -35,7 +35,7 @@ public class ActionTriggererOnCondition : ActionTriggerer
     {
         if (condition.Test())
         {
-            ForceAct();
+            base.Act();
         }
     }
 
