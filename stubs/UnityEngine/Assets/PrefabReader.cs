@@ -10,6 +10,7 @@
 // { "local": "Child/Path", "component": "TypeName" } (an object of the same prefab; "" is the root).
 // A listed Transform or [RequireComponent] component already there is reused, not added twice.
 // A ScriptableObject asset, "Path/Name.asset.json", is { "type": "Namespace.Class", "fields": { ... } }.
+// Placeholder art, "Path/Name.sprite.json", is a blank sprite: { "width": w, "height": h, "pixelsPerUnit": p }.
 using System;
 using System.Collections.Generic;
 using System.Linq;

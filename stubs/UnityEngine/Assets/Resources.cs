@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text.Json;
 using System.Linq;
 
 namespace UnityEngine
@@ -18,7 +19,7 @@ namespace UnityEngine
 
     public static class Resources
     {
-        static readonly string[] sExtensions = { ".prefab.json", ".asset.json", ".txt", ".json", ".csv", ".xml" };
+        static readonly string[] sExtensions = { ".prefab.json", ".asset.json", ".sprite.json", ".txt", ".json", ".csv", ".xml" };
         static readonly Dictionary<string, Object> sLoaded = new Dictionary<string, Object>();
 
         static string root { get { return Path.Combine(AppContext.BaseDirectory, "Resources"); } }
@@ -56,6 +57,20 @@ namespace UnityEngine
             return asset != null && type.IsInstanceOfType(asset) ? asset : null;
         }
 
+        /// <summary>Placeholder art: a blank sprite of the size the file gives, { "width": w, "height": h, "pixelsPerUnit": p }.</summary>
+        static Object BlankSprite(string json, Action<Object> register)
+        {
+            using (JsonDocument doc = JsonDocument.Parse(json))
+            {
+                JsonElement e = doc.RootElement;
+                int w = e.GetProperty("width").GetInt32(), h = e.GetProperty("height").GetInt32();
+                float ppu = e.TryGetProperty("pixelsPerUnit", out JsonElement p) ? p.GetSingle() : 100f;
+                Sprite sprite = Sprite.Create(new Texture2D(w, h, TextureFormat.ARGB32, false, false), new Rect(0, 0, w, h), new Vector2(0.5f, 0.5f), ppu);
+                register(sprite);
+                return sprite;
+            }
+        }
+
         static Object LoadFile(string file)
         {
             file = Path.GetFullPath(file);
@@ -68,6 +83,7 @@ namespace UnityEngine
             Action<Object> register = o => { o.name = name; sLoaded[file] = o; };
             if (ext == ".prefab.json") return PrefabReader.ReadPrefab(File.ReadAllText(file), register);
             if (ext == ".asset.json") return PrefabReader.ReadAsset(File.ReadAllText(file), register);
+            if (ext == ".sprite.json") return BlankSprite(File.ReadAllText(file), register);
             asset = new TextAsset(File.ReadAllText(file));
             register(asset);
             return asset;
