@@ -27,6 +27,9 @@ namespace Game.Tests
         {
             GameRun.Boot();
             GameRun.Click("Single");
+            GameRun.Frames(5);
+            Assert.Equal(UISceneLoader.State.WAITING_INPUT, UISceneLoader.current.state);
+            Rewired.ReInput.SetButton(0, (int)ActionKey.MenuSubmit, true);
             GameRun.Until(() => PlayerActionManager.GetPlayers().Length > 0);
             GameRun.Frames(10);
 
@@ -42,5 +45,28 @@ namespace Game.Tests
             Assert.Same(player, player.inventory.player);
             Assert.Empty(EngineLoop.exceptions);
         }
-    }
+    
+        [Fact]
+        public void TheCooperativeChoiceSpawnsTwoCharactersWithTheirInputsAndStartingWeapons()
+        {
+            GameRun.Boot("FlowArena");
+            GameRun.Frames(2);
+            GameRun.Click("Cooperative");
+            GameRun.Frames(30);
+
+            PlayerActionManager[] players = PlayerActionManager.GetPlayers().OrderBy(p => p.playerID).ToArray();
+            Assert.Equal(new[] { 1, 2 }, players.Select(p => p.playerID));
+            Assert.False(GameSetupManager.instance.IsPlayingSingleGame());
+            Assert.NotEqual(players[0].transform.position.x, players[1].transform.position.x);
+            foreach (PlayerActionManager player in players)
+            {
+                Assert.Equal(PlayerActionManager.PlayerScope.Character, player.scope);
+                Assert.Equal(player.playerID, player.userInput.playerID);
+                Assert.Equal(player.playerID, player.moveController.playerID);
+                Assert.NotNull(player.basicWeaponTriggerer);
+                Assert.True(player.moveController.isLanded);
+            }
+            Assert.Empty(EngineLoop.exceptions);
+        }
+}
 }
