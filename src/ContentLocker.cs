@@ -35,6 +35,9 @@ public class ContentLocker : MonoBehaviour
 
 	public bool CheckUnlocked()
 	{
+		// Unity does not serialize an interface field: the condition is the component beside the locker.
+		if (gameCondition == null) gameCondition = GetComponent<IGameCondition>();
+
 		if (gameCondition == null)
 		{
 			return true;

@@ -251,6 +251,9 @@ public class GameSessionManager : MonoBehaviour
         // State is set to Ended before listeners run, so they already read frozen times.
         state = SessionState.Ended;
 
+        // Content locked by play time is checked again now that this session's time counts.
+        ContentLockerManager.instance.CheckContentUnlocked();
+
         if (endListeners != null)
         {
             endListeners.Invoke();

@@ -113,7 +113,7 @@ public class GameSetupManager : MonoBehaviour
 		gameProfile = LoadProfileForDifficultyLevel(difficultyLevel);
 		gameProfile.SetGameMode(gameMode);
 		// Single means one player; every other mode is set to two.
-		gameProfile.SetNumberOfPlayers(gameMode == GameMode.Single ? 1 : 2);
+		SetNumberOfPlayers(gameMode == GameMode.Single ? 1 : 2);
 
 		return gameMode;
 	}
