@@ -17,9 +17,12 @@ namespace Game.Tests
             GameRun.Frames(5);
             Assert.Equal(UISceneLoader.State.WAITING_INPUT, UISceneLoader.current.state);
             ReInput.SetButton(0, (int)ActionKey.MenuSubmit, true);
-            GameRun.Until(() => PlayerActionManager.GetPlayers().Length > 0);
+            GameRun.Until(() => Players().Length > 0);
             ReInput.SetButton(0, (int)ActionKey.MenuSubmit, false);
         }
+
+        /// <summary>The live players by ID (a destroyed one may linger in the static list until its OnDestroy ran).</summary>
+        internal static PlayerActionManager[] Players() { return PlayerActionManager.GetPlayers().Where(p => p != null).OrderBy(p => p.playerID).ToArray(); }
 
         static string SaveFile { get { return Path.Combine(Application.persistentDataPath, "SavesDir", "SaveData_0"); } }
 
@@ -49,7 +52,7 @@ namespace Game.Tests
             Assert.Equal("Level_Tank", SceneManager.GetActiveScene().name);
             Assert.Equal(GameSessionManager.SessionState.Started, GameSessionManager.instance.state);
             Assert.True(GameSetupManager.instance.IsPlayingSingleGame());
-            PlayerActionManager player = Assert.Single(PlayerActionManager.GetPlayers());
+            PlayerActionManager player = Assert.Single(Players());
             Assert.IsType<TankActionManager>(player);
             Assert.Equal(1, player.playerID);
             Assert.Contains(player.transform.position, new[] { new Vector3(0, 0, 0), new Vector3(2, 0, 0) });
@@ -67,7 +70,7 @@ namespace Game.Tests
             StartSession("Cooperative");
             GameRun.Frames(5);
 
-            TankActionManager[] seats = PlayerActionManager.GetPlayers().Cast<TankActionManager>().OrderBy(p => p.playerID).ToArray();
+            TankActionManager[] seats = Players().Cast<TankActionManager>().ToArray();
             Assert.Equal(new[] { 1, 2 }, seats.Select(s => s.playerID));
             Assert.Same(seats[0].gameObject, seats[1].gameObject);
             Assert.False(GameSetupManager.instance.IsPlayingSingleGame());
@@ -84,7 +87,7 @@ namespace Game.Tests
             GameRun.Click("Cooperative");
             GameRun.Frames(30);
 
-            PlayerActionManager[] players = PlayerActionManager.GetPlayers().OrderBy(p => p.playerID).ToArray();
+            PlayerActionManager[] players = Players();
             Assert.Equal(new[] { 1, 2 }, players.Select(p => p.playerID));
             Assert.NotEqual(players[0].transform.position.x, players[1].transform.position.x);
             foreach (PlayerActionManager player in players)
