@@ -28,9 +28,27 @@ namespace Host
             if (mode != null) Menu.ChooseMode((GameMode)Enum.Parse(typeof(GameMode), mode));
             Start.Run(frames - 1, inputs);
             Application.Quit();
+            Report();
             Console.WriteLine("Ran " + Time.frameCount + " frames, game time " + InGameTime.time.ToString("0.00") + " s, scene "
                 + UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
             return EngineLoop.exceptions.Count == 0 ? 0 : 1;
+        }
+
+        /// <summary>What a user would see on screen: the managers that are up and the players in the level.</summary>
+        static void Report()
+        {
+            var up = new System.Collections.Generic.List<string>();
+            foreach (Type type in new[] { typeof(GameSessionManager), typeof(GameSetupManager), typeof(MissionManager), typeof(TroopManager),
+                typeof(CharacterDataManager), typeof(PerksManager), typeof(StatisticsManager), typeof(UserInputManager), typeof(InGameTime), typeof(LevelManager) })
+            {
+                if (UnityEngine.Object.FindObjectOfType(type) != null) up.Add(type.Name);
+            }
+            Console.WriteLine("Up: " + string.Join(", ", up));
+            foreach (PlayerActionManager player in UnityEngine.Object.FindObjectsOfType<PlayerActionManager>())
+            {
+                Console.WriteLine("Player " + player.playerID + " at " + player.transform.position + ", health "
+                    + (player.damageable != null ? player.damageable.health.ToString() : "-") + ", money " + player.money);
+            }
         }
     }
 }
