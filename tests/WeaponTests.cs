@@ -1,3 +1,4 @@
+using Rewired;
 using UnityEngine;
 using Xunit;
 
@@ -109,6 +110,34 @@ namespace Game.Tests
             gun.Attack(0f, target);
             GameRun.Frames(20);
             Assert.Equal(95, target.health);
+        }
+
+        /// <summary>The player range with the single player spawned holding the range's gun, his input connected.</summary>
+        static PlayerActionManager Spawn()
+        {
+            GameRun.Boot("WeaponRange");
+            target = GameObject.Find("Target").GetComponent<Damageable>();
+            GameRun.Click("Single");
+            GameRun.Frames(5);
+            return PlayerActionManager.GetPlayerForID(1);
+        }
+
+        static void Press(ActionKey key, bool down) { ReInput.SetButton(0, (int)key, down); GameRun.Frames(1); }
+
+        [Fact]
+        public void APlayerFiresHisGunWithTheShotKey()
+        {
+            PlayerActionManager player = Spawn();
+            Weapon gun = player.basicWeaponTriggerer.weapon;
+            Assert.IsType<ProjectilesWeapon>(gun);
+
+            Press(ActionKey.Shot, true);
+            Press(ActionKey.Shot, false);
+            GameRun.Frames(20);
+
+            Assert.Equal(98, target.health);
+            Assert.Equal(5, gun.clipLoader.totalUsesLeft);
+            Assert.Empty(EngineLoop.exceptions);
         }
     }
 }
