@@ -80,7 +80,7 @@ public class Damage {
                 shouldCreateNew = true;
                 result = new Damage[length];
             }
-        } else if (result.Length != length) {
+        } else if (result.Length != length || result == damages) {
             shouldCreateNew = true;
             result = new Damage[length];
         }

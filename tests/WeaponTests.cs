@@ -137,6 +137,72 @@ namespace Game.Tests
 
             Assert.Equal(98, target.health);
             Assert.Equal(5, gun.clipLoader.totalUsesLeft);
+
+            // Aiming up at 60 degrees snaps to the 45 degree sector of four: the shot flies over the target.
+            ReInput.SetAxis(0, 0, 0.5f);
+            ReInput.SetAxis(0, 1, 0.87f);
+            GameRun.Frames(2);
+            Assert.Equal(45f, ((ProjectilesWeapon)gun).weaponMuzzle.eulerAngles.z, 2);
+            Press(ActionKey.Shot, true);
+            Press(ActionKey.Shot, false);
+            GameRun.Frames(20);
+            Assert.Equal(98, target.health);
+            Assert.Equal(4, gun.clipLoader.totalUsesLeft);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        /// <summary>An auxiliary triggerer placed on the player as the auxiliary weapon perk places it.</summary>
+        static WeaponAttackTriggerer Aux(PlayerActionManager player, string prefab)
+        {
+            var triggerer = Object.Instantiate(Resources.Load<GameObject>("Weapons/Triggerers/" + prefab), player.transform, false).GetComponent<WeaponAttackTriggerer>();
+            player.AssignWeaponTriggerer(triggerer, WeaponItemOnSale.WeaponRole.Auxiliar);
+            GameRun.Frames(1);
+            return triggerer;
+        }
+
+        [Fact]
+        public void ThePlayersMovesInvincibilityAndCoinsFireTheirTriggerers()
+        {
+            PlayerActionManager player = Spawn();
+            Aux(player, "HitFall");
+            Aux(player, "Spin");
+            var reactor = player.gameObject.AddComponent<DR_TemporaryInvincible>();
+            Aux(player, "WhileInvulnerable");
+            var coins = Aux(player, "OnMoneyPicked");
+            var ratios = new System.Collections.Generic.List<float>();
+            coins.weapon.attackListeners += (w, ratio) => ratios.Add(ratio);
+
+            // A jump, then jump with the stick down: the hit fall fires on landing.
+            player.moveController.canHitFall = true;
+            Press(ActionKey.Jump, true);
+            GameRun.Frames(10);
+            Press(ActionKey.Jump, false);
+            ReInput.SetAxis(0, 1, -1f);
+            Press(ActionKey.Jump, true); Press(ActionKey.Jump, false);
+            ReInput.SetAxis(0, 1, 0f);
+            GameRun.Frames(60);
+            Assert.Equal(99, target.health);
+
+            player.moveController.canFlip = true;
+            Press(ActionKey.Flip, true); Press(ActionKey.Flip, false);
+            GameRun.Frames(30);
+            Assert.Equal(96, target.health);
+
+            reactor.ActivateInvincibility(0.5f);
+            GameRun.Frames(30);
+            Assert.Equal(86, target.health);
+
+            Army.GetArmy(target.teamID).AddDamageable(target);  // as a target beacon enlists what it places
+            // Each coin fires one critical hit (factor = coin value) at the enemy; the charge is the time since the last one.
+            Object.Instantiate(Resources.Load<GameObject>("Pickups/Coin5"), player.transform.position, Quaternion.identity);
+            GameRun.Frames(10);
+            Object.Instantiate(Resources.Load<GameObject>("Pickups/Coin5"), player.transform.position, Quaternion.identity);
+            GameRun.Frames(30);
+            Assert.Equal(71, target.health);
+            Assert.Equal(10, player.money);
+            Assert.Equal(2, ratios.Count);
+            Assert.Equal(1f, ratios[0]);
+            Assert.True(ratios[1] < 0.5f);
             Assert.Empty(EngineLoop.exceptions);
         }
     }
