@@ -27,6 +27,10 @@ namespace Game.Tests
         [InlineData("Sword", 3f)]
         [InlineData("Laser", 0f)]
         [InlineData("Mine", 3f)]
+        [InlineData("FlareGun", 0f)]
+        [InlineData("LimeGun", 0f)]
+        [InlineData("OrbitalCannon", 0f)]
+        [InlineData("ShellGun", 0f)]
         public void EachWeaponHitsItsTargetAndSpendsAUse(string prefab, float x)
         {
             Weapon weapon = Arm(prefab, x);
@@ -37,6 +41,19 @@ namespace Game.Tests
             Assert.Empty(EngineLoop.exceptions);
         }
     
+        [Theory]
+        [InlineData("ChasingGun")]
+        [InlineData("AutoAimGun")]
+        public void AHomingOrAutoAimedShotReachesATargetOffItsAim(string prefab)
+        {
+            Weapon weapon = Arm(prefab, 0f);
+            weapon.transform.rotation = Quaternion.Euler(0f, 0f, 50f);
+            weapon.Attack(0f, target);
+            GameRun.Frames(60);
+            Assert.Equal(98, target.health);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
         [Fact]
         public void ADelayedLoaderWaitsItsDelayThenFiresInBatchesWithoutEnd()
         {
