@@ -31,6 +31,7 @@ namespace Game.Tests
         [InlineData("LimeGun", 0f)]
         [InlineData("OrbitalCannon", 0f)]
         [InlineData("ShellGun", 0f)]
+        [InlineData("Stringer", 0f)]
         public void EachWeaponHitsItsTargetAndSpendsAUse(string prefab, float x)
         {
             Weapon weapon = Arm(prefab, x);
@@ -50,6 +51,23 @@ namespace Game.Tests
             weapon.transform.rotation = Quaternion.Euler(0f, 0f, 50f);
             weapon.Attack(0f, target);
             GameRun.Frames(60);
+            Assert.Equal(98, target.health);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
+        public void ATouchWeaponHitsWhatItSweepsOnceAndAnAnimatedOneOnItsHitFrame()
+        {
+            var touch = Arm("TouchBlade", 2f);
+            touch.AttackContinuous(null);
+            for (int i = 0; i < 10; i++) { touch.transform.position += new Vector3(0.3f, 0f, 0f); GameRun.Frames(1); }
+            Assert.Equal(98, target.health);
+
+            Weapon club = Arm("Club", 3f);
+            club.Attack(0f, target);
+            GameRun.Frames(2);
+            Assert.Equal(100, target.health);
+            club.GetComponent<AttackWithAnimatedWeapon>().Attack();  // the animation's hit-frame event
             Assert.Equal(98, target.health);
             Assert.Empty(EngineLoop.exceptions);
         }
