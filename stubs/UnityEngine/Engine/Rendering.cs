@@ -57,6 +57,7 @@ namespace UnityEngine
         public void SetFloat(int nameID, float value) => values[nameID] = value;
         public void SetColor(int nameID, Color value) => values[nameID] = value;
         public void SetVector(int nameID, Vector4 value) => values[nameID] = value;
+        public Color GetColor(int nameID) => values.TryGetValue(nameID, out object value) ? (Color)value : new Color(0f, 0f, 0f, 0f);
 
         internal void CopyFrom(MaterialPropertyBlock other)
         {
