@@ -103,5 +103,55 @@ namespace Game.Tests
             Assert.Equal(Mathf.Lerp(0.2f, 1f, 24f / 49f), tint.material.GetColor(Shader.PropertyToID("_TintColor")).a, 4);
             Assert.Empty(EngineLoop.exceptions);
         }
+
+        [Fact]
+        public void PartsWholesStagesReactorsAndCriticalsFollowTheirRules()
+        {
+            GameRun.Boot("DamageArena");
+            var meta = Find<MetaDamageable>("Meta");
+            var stepped = Find<SteppedDamageable>("Stepped");
+            Assert.Equal(0, meta.ReceiveDamage(Hit(9), null, TeamID.Player1, null));
+            meta.diesWithOneDeath = true;
+            int deaths = 0;
+            meta.listeners += d => deaths++;
+            Find<Damageable>("Head").ForceDeath();
+            Assert.True(meta.isDead && Find<Damageable>("Body").isDead);
+            Assert.Equal(1, deaths);
+
+            Assert.Equal(1, stepped.ReceiveDamage(Hit(1), null, TeamID.Player1, null));
+            Assert.Equal(0, stepped.ReceiveDamage(Hit(1), null, TeamID.Player1, null));
+            GameRun.Frames(20);
+            Assert.Equal(1, stepped.ReceiveDamage(Hit(5), null, TeamID.Player1, null));
+            Assert.Equal(1, stepped.currentStep);
+            Assert.Equal(1, stepped.health);
+
+            var body = new GameObject("Shielded").AddComponent<Damageable>();
+            body.initialHealth = 20;
+            body.SetCurrentHealth(20);
+            var shield = body.gameObject.AddComponent<DR_RestrictToType>();
+            shield.defenseType = DamageType.Plasma;
+            shield.amountAllowed = 3;
+            shield.AttachReactorToDamageable(body);
+            Assert.Equal(0, body.ReceiveDamage(Hit(4), null, TeamID.Player1, null));
+            Assert.Equal(0, body.ReceiveDamage(Hit(2, DamageType.Plasma), null, TeamID.Player1, null));
+            Assert.Equal(1, body.ReceiveDamage(Hit(2, DamageType.Plasma), null, TeamID.Player1, null));
+            Assert.Equal(4, body.ReceiveDamage(Hit(4), null, TeamID.Player1, null));
+
+            var hammer = Find<HitWeapon>("Hammer");
+            var swapper = new GameObject("Swap");
+            swapper.transform.parent = hammer.transform;
+            var swap = swapper.AddComponent<WeaponDamagesModifier>();
+            swap.damageType = DamageType.Plasma;
+            swap.damageAmountIncrease = 1;
+            GameRun.Frames(1);
+            Assert.Equal(DamageType.Plasma, hammer.damages[0].type);
+            Assert.Equal(3, hammer.damages[0].amount);
+            Object.Destroy(swap);
+            GameRun.Frames(1);
+            Assert.Equal(DamageType.Normal, hammer.damages[0].type);
+            Assert.Equal(2, hammer.damages[0].amount);
+            Assert.Equal(1f, hammer.damages[0].factor);
+            Assert.Empty(EngineLoop.exceptions);
+        }
     }
 }
