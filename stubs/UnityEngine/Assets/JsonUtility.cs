@@ -182,6 +182,18 @@ namespace UnityEngine
                 items.CopyTo(array, 0);
                 return array;
             }
+            if (v.ValueKind == JsonValueKind.Array && t.IsValueType && t.Namespace == "UnityEngine")
+            {
+                object boxed = existing ?? Activator.CreateInstance(t);
+                System.Reflection.FieldInfo[] fs = Serializer.SerializedFields(t);
+                int i = 0;
+                foreach (JsonElement item in v.EnumerateArray())
+                {
+                    if (i < fs.Length) fs[i].SetValue(boxed, ReadValue(item, fs[i].FieldType, null, resolve));
+                    i++;
+                }
+                return boxed;
+            }
             object obj = existing ?? Empty(t);
             ReadInto(obj, v, resolve);
             return obj;
