@@ -310,6 +310,8 @@ public class MissionEntrance : MonoBehaviour, IPlayerInteractable, UIMissionDesc
 			missionUI.Hide();
 		}
 
+		// Balances the pause made in UseByPlayer, so the mission's level does not start frozen.
+		PauseInGame.Resume();
 		MissionManager.instance.StartMission(mission);
 	}
 
