@@ -18,16 +18,13 @@ namespace Game.Tests
             perks.SelectPerkForPlayer(player, toughness);
             perks.SelectPerkForPlayer(player, toughness);
             Assert.Equal(2, perks.PerkLevelForPlayer(toughness, 1));
-            Assert.Equal(140, player.damageable.initialHealth);
+            Assert.Equal(50, player.damageable.initialHealth);
             Assert.Single(player.GetComponentsInChildren<HealthIncrementPerk>());
             Assert.Equal(0, toughness.currentLevel);
 
             // A new scene and a new player: the stored level is put back on it.
-            SceneManager.LoadScene("Shop");
-            GameRun.Frames(1);
-            var next = Object.Instantiate(Resources.Load<GameObject>("Shop/Player")).GetComponent<PlayerActionManager>();
-            next.Initialize();
-            Assert.Equal(140, next.damageable.initialHealth);
+            var next = StoreTests.Spawn(false);
+            Assert.Equal(50, next.damageable.initialHealth);
             Assert.Empty(EngineLoop.exceptions);
         }
 

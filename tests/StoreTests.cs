@@ -6,17 +6,16 @@ namespace Game.Tests
 {
     public class StoreTests
     {
-        /// <summary>Boots, loads the store scene and spawns a player as GameSetupProfile does: instance, free starting weapon, Initialize.</summary>
-        internal static PlayerActionManager Spawn()
+        /// <summary>Loads the store scene (booting first unless asked not to) and sets up the single-player level as a
+        /// loaded mission level does: the session's player with its starting pistol at the room's spawn point.</summary>
+        internal static PlayerActionManager Spawn(bool boot = true)
         {
-            GameRun.Boot();
+            if (boot) GameRun.Boot();
             UnityEngine.SceneManagement.SceneManager.LoadScene("Shop");
             GameRun.Frames(1);
-            var player = Object.Instantiate(Resources.Load<GameObject>("Shop/Player")).GetComponent<PlayerActionManager>();
-            CharacterInventory.InventoryForPlayerID(player.playerID).SetDefaultItems(new[] { Resources.Load<ItemOnSale>("Items/Pistol") });
-            player.Initialize();
+            GameSetupManager.instance.Initialize();
             GameRun.Frames(2);
-            return player;
+            return PlayerActionManager.GetPlayers().Single(p => p != null);
         }
 
         [Fact]
@@ -27,7 +26,7 @@ namespace Game.Tests
             Assert.Subset(items.Keys.ToHashSet(), new[] { "Ammo", "Repair", "Shotgun", "Toughness" }.ToHashSet());
             var inventory = CharacterInventory.InventoryForPlayerID(1);
             player.SetMoneyDirectly(200, false, false);
-            player.damageable.ModifyHealth(-50, null);
+            player.damageable.ModifyHealth(-8, null);
 
             Assert.True(items["Shotgun"].PurchaseForPlayer(player));
             Assert.True(inventory.IsItemEquipped(items["Shotgun"]));
@@ -37,7 +36,7 @@ namespace Game.Tests
             int usesLeft = clip.totalUsesLeft;
             Assert.True(items["Ammo"].PurchaseForPlayer(player));
             Assert.True(items["Repair"].PurchaseForPlayer(player));
-            Assert.Equal(70, player.damageable.health);
+            Assert.Equal(7, player.damageable.health);
             Assert.Equal(200 - 100 - 20 - 30, player.totalMoney);
 
             // The perk costs 50 and the player has 50 left; the Upgrades page costing double, it can't be had.
@@ -49,7 +48,7 @@ namespace Game.Tests
             GameSessionManager.instance.ModifyCostFactorForCategory(ItemOnSale.Category.Upgrades, 1f);
             Assert.True(items["Toughness"].PurchaseForPlayer(player));
             Assert.Equal(0, player.totalMoney);
-            Assert.Equal(120, player.damageable.initialHealth);
+            Assert.Equal(30, player.damageable.initialHealth);
             Assert.Equal(usesLeft + clip.usesPerReload, clip.totalUsesLeft);
             Assert.Empty(EngineLoop.exceptions);
         }
