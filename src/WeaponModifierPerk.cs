@@ -8,6 +8,10 @@ using System.Collections.Generic;
 public abstract class WeaponModifierPerk : GenericPerk
 {
     protected PlayerActionManager player;
+    /// <summary>
+    /// The copy this perk attached to its player.
+    /// </summary>
+    protected WeaponModifierPerk attachedPerk;
 
     protected List<WeaponAttackTriggerer> weaponTriggerersAttached = new List<WeaponAttackTriggerer>();
     /// <summary>
@@ -66,12 +70,27 @@ public abstract class WeaponModifierPerk : GenericPerk
 
     protected override void InternalApplyToPlayer(PlayerActionManager player_, int level)  
     {
-        WeaponModifierPerk weaponModifierPerk = AttachToPlayer(player_);
-        // The copy takes this template's settings before Configure, because Configure reads the
-        // apply flags.
-        weaponModifierPerk.CopyFrom(this);
-        weaponModifierPerk.Configure(player_, level);
-        weaponModifierPerk.currentLevel = level;
+        // A level-up reuses the copy attached before: its previous level is taken off its weapons,
+        // then Configure applies the new one.
+        if (attachedPerk != null && attachedPerk.player == player_)
+        {
+            for (int i = 0; i < attachedPerk.weaponTriggerersAttached.Count; i++)
+            {
+                if (attachedPerk.weaponTriggerersAttached[i] != null)
+                {
+                    attachedPerk.RemoveFromWeaponTriggerer(attachedPerk.weaponTriggerersAttached[i]);
+                }
+            }
+        }
+        else
+        {
+            attachedPerk = AttachToPlayer(player_);
+            // The copy takes this template's settings before Configure, because Configure reads the
+            // apply flags.
+            attachedPerk.CopyFrom(this);
+        }
+        attachedPerk.Configure(player_, level);
+        attachedPerk.currentLevel = level;
     }
 
     protected virtual void Configure(PlayerActionManager player_, int level)

@@ -42,5 +42,40 @@ namespace Game.Tests
             Assert.True(Vector3.Distance(servo.transform.position, player.transform.position) < 3f);
             Assert.Empty(EngineLoop.exceptions);
         }
+
+        /// <summary>Selects each perk the given number of times on a fresh store player, checks its effect, then checks it
+        /// again on the player the next scene spawns, where the manager restores the stored levels.</summary>
+        static void AppliedAndRestored(System.Action<PlayerActionManager> buy, System.Action<PlayerActionManager> check, params (string path, int times)[] perks)
+        {
+            var player = StoreTests.Spawn();
+            buy?.Invoke(player);
+            foreach (var (path, times) in perks)
+            {
+                for (int i = 0; i < times; i++) PerksManager.instance.SelectPerkForPlayer(player, Resources.Load<GenericPerk>(path));
+            }
+            check(player);
+            check(StoreTests.Spawn(false));
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
+        public void WeaponModifierPerksChangeTheWeaponsOnceForTheirLevel()
+        {
+            AppliedAndRestored(player =>
+            {
+                player.SetMoneyDirectly(100, false, false);
+                Assert.True(Resources.Load<ItemOnSale>("Items/Shotgun").PurchaseForPlayer(player));
+            }, player =>
+            {
+                // A level-up reuses the copy the perk attached: level 2 of +2 damage is +4, not 2 + 4.
+                Assert.Single(player.GetComponents<DamageModifierPerk>());
+                var shotgun = (ProjectilesWeapon)player.specialWeaponTriggerer.weapon;
+                Assert.Equal(1 + 4, shotgun.damages[0].amount);
+                Assert.Equal(0.2f, shotgun.scatter, 3);
+                var critic = shotgun.GetComponent<WeaponAddCriticDamage>();
+                Assert.Equal(0.025f + 0.2f, critic.rate, 3);
+                Assert.Equal(10f, critic.factor, 3);
+            }, ("GunUpgrades/Damage", 2), ("GunUpgrades/Scatter", 2), ("GunUpgrades/Critic", 1));
+        }
     }
 }
