@@ -77,5 +77,21 @@ namespace Game.Tests
                 Assert.Equal(10f, critic.factor, 3);
             }, ("GunUpgrades/Damage", 2), ("GunUpgrades/Scatter", 2), ("GunUpgrades/Critic", 1));
         }
+
+        [Fact]
+        public void DefencePerksSoftenAHitGuardAfterItAndHealOverTime()
+        {
+            AppliedAndRestored(null, player =>
+            {
+                var damageable = player.damageable;
+                damageable.ReceiveDamage(new[] { new Damage { amount = 5 } }, null, TeamID.Independent, player.transform.position, null);
+                Assert.Equal(10 - 3, damageable.health);
+                Assert.Equal(2f + 0.75f, player.GetComponent<DR_TemporaryInvincible>().invincibilityTime, 3);
+                damageable.ReceiveDamage(new[] { new Damage { amount = 5 } }, null, TeamID.Independent, player.transform.position, null);
+                Assert.Equal(7, damageable.health);
+                GameRun.Frames(60);
+                Assert.Equal(8, damageable.health);
+            }, ("Perks/Armor", 1), ("Perks/Invincible", 2), ("Perks/Regeneration", 1));
+        }
     }
 }
