@@ -130,8 +130,9 @@ public abstract class CharacterLevelUpReward : PlayerLevelDelegate
             return false;
         }
 
+        // OnPlayerConfirms raises the level itself, so false keeps the caller from raising it again.
         OnPlayerConfirms();
-        return true;
+        return false;
     }
 
     protected void OnPlayerConfirms()

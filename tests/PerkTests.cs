@@ -93,5 +93,27 @@ namespace Game.Tests
                 Assert.Equal(8, damageable.health);
             }, ("Perks/Armor", 1), ("Perks/Invincible", 2), ("Perks/Regeneration", 1));
         }
+
+        [Fact]
+        public void ALevelUpOffersPerkCardsAndTheChosenCardGrantsItsPerk()
+        {
+            var player = StoreTests.Spawn();
+            player.xp = player.xpNextLevel;
+            GameRun.Frames(2);
+
+            Assert.Equal(1, player.currentLevel);
+            var cards = Object.FindObjectsOfType<PerkUI>();
+            Assert.Equal(3, cards.Length);
+            Assert.All(cards, card => Assert.Equal(card.perk.descriptiveName, card.nameLabel.text));
+            var chosen = cards[1].perk;
+            cards[1].Submit();
+            GameRun.Frames(10);
+            Assert.Equal(1, PerksManager.instance.PerkLevelForPlayer(chosen, player.playerID));
+            Assert.Equal(0, PerksManager.instance.PerkLevelForPlayer(cards[0].perk, player.playerID));
+            // Later picks of the same player are not granted.
+            cards[0].Submit();
+            Assert.Equal(0, PerksManager.instance.PerkLevelForPlayer(cards[0].perk, player.playerID));
+            Assert.Empty(EngineLoop.exceptions);
+        }
     }
 }
