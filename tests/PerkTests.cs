@@ -115,5 +115,37 @@ namespace Game.Tests
             Assert.Equal(0, PerksManager.instance.PerkLevelForPlayer(cards[0].perk, player.playerID));
             Assert.Empty(EngineLoop.exceptions);
         }
+
+        static void NextSession()
+        {
+            GameSessionManager.instance.StartNewSession(GameMode.Single, "Level_Tank");
+            GameRun.Frames(5);
+            Rewired.ReInput.SetButton(0, (int)ActionKey.MenuSubmit, true);
+            GameRun.Until(() => FlowTests.Players().Length > 0);
+            Rewired.ReInput.SetButton(0, (int)ActionKey.MenuSubmit, false);
+        }
+
+        [Fact]
+        public void ASkillPerkOfTheEndedSessionIsOfferedAndTheChosenOneGrantedOnTheNextJoin()
+        {
+            GameRun.Boot();
+            FlowTests.StartSession("Single");
+            var toughness = Resources.Load<GenericPerk>("Perks/Toughness");
+            PerksManager.instance.SelectPerkForPlayer(FlowTests.Players()[0], toughness);
+            GameSessionManager.instance.EndCurrentSession();
+
+            // The next session's level shows the screen; the chosen perk is granted when a player joins again.
+            NextSession();
+            UIStack.instance.PushUI(Resources.Load<GameObject>("Shop/PreviousPerks"));
+            GameRun.Frames(2);
+            var card = Assert.Single(Object.FindObjectsOfType<PerkUI>());
+            Assert.Same(toughness, card.perk);
+            card.Submit();
+            int level = PerksManager.instance.PerkLevelForPlayer(toughness, 1);
+            GameSessionManager.instance.EndCurrentSession();
+            NextSession();
+            Assert.Equal(level + 1, PerksManager.instance.PerkLevelForPlayer(toughness, 1));
+            Assert.Empty(EngineLoop.exceptions);
+        }
     }
 }
