@@ -56,7 +56,7 @@ public class WavesManager : MonoBehaviour
                 return 0;
             }
 
-            return wavesStartTimes[nextWaveIndex] - currentTime;
+            return nextStartTime - currentTime;
         }
     }
 
