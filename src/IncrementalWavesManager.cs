@@ -55,7 +55,7 @@ public class IncrementalWavesManager : WavesManager
 		get
 		{
 			// Ends only after the last wave has been sent and no tracked troop remains alive.
-			return hasReachedLastWave && CurrentNumberOfEnemiesIsBelow(1);
+			return hasReachedLastWave && !isSendingTroops && CurrentNumberOfEnemiesIsBelow(1);
 		}
 	}
 

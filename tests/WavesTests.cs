@@ -10,6 +10,8 @@ namespace Game.Tests
     {
         static UILabel Label(string name) { return GameObject.Find(name).GetComponent<UILabel>(); }
 
+        static void KillAll() { foreach (Troop troop in Army.GetArmy(TeamID.BadBoys).troopsAliveList.ToArray()) troop.damageable.ForceDeath(); }
+
         static int Alive() { return Army.GetArmy(TeamID.BadBoys).troopsAliveList.Count; }
 
         [Fact]
@@ -33,6 +35,30 @@ namespace Game.Tests
             Assert.Equal(5, manager.enemiesSent);
             Assert.Equal(5, Alive());
             Assert.Equal("5", Label("Count").text);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
+        public void IncrementalWavesGrowWaitForTheLastWavesTroopsAndEndOnceTheyAreKilled()
+        {
+            GameRun.Boot("IncrementalWavesArena");
+            var manager = (IncrementalWavesManager)WavesManager.instance;
+            int ended = 0;
+            manager.wavesListeners += m => { if (m.hasEnded) ended++; };
+            GameRun.Until(() => manager.enemiesSent == 1, 200);
+            Assert.Equal("1/3", Label("Count").text);
+            KillAll();
+            GameRun.Until(() => manager.enemiesSent == 3 && !manager.isSendingTroops, 200);
+            KillAll();
+            GameRun.Frames(2);
+            Assert.True(manager.hasReachedLastWave);
+            Assert.False(manager.hasEnded);
+            GameRun.Until(() => manager.enemiesSent == 6, 300);
+            Assert.Equal(0, ended);
+            KillAll();
+            GameRun.Until(() => ended == 1, 50);
+            Assert.True(manager.hasEnded);
+            Assert.Equal(1, ended);
             Assert.Empty(EngineLoop.exceptions);
         }
     }
