@@ -448,7 +448,7 @@ public class InfestationManager : MonoBehaviour
     protected void OnAreaChanged(int currentArea)
     {
         // Areas are restored only in vehicle scope, or when no MissionManager exists yet.
-        if (MissionManager.instanceAvailable && MissionManager.instance.currentScope != PlayerActionManager.PlayerScope.Vehicle)
+        if (MissionManager.instanceAvailable && !MissionManager.instance.playingVehicleLevel)
             return;
 
         if (monstersPerArea.ContainsKey(currentArea))

@@ -184,8 +184,8 @@ public class InfestedDistrict
         threatLevel = totalTroops * threatPerEnemy * (1 + hives.Count * threatFactorPerHive);
 
         // When no hives remain the district counts as saved, and this fires on every call while
-        // there are no hives.
-        if (isBeingInfested == false)
+        // there are no hives, unless its time has already run out.
+        if (isBeingInfested == false && mSecondsLeft >= 0f)
         {
             if (endListeners != null)
             {
