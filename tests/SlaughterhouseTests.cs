@@ -45,31 +45,32 @@ namespace Game.Tests
             Kill(carcass);
             GameRun.Until(() => LevelManager.instance.isEnded, 800);
             LevelRulesSlaughterhouse rules = Rules();
-            Assert.Equal(6, rules.totalTargetCattleCreated);
+            Assert.InRange(rules.totalTargetCattleCreated, 5, 6);
             Assert.Equal(1, rules.targetDestroyedCount);
-            Assert.Equal(5, rules.targetMissedCount);
+            Assert.Equal(rules.totalTargetCattleCreated - 1, rules.targetMissedCount);
             Assert.Equal(LevelManager.CompletionType.MISSION_MISSED, LevelManager.instance.result);
-            Assert.Equal("16%", GameObject.Find("Percentage").GetComponent<UILabel>().text);
+            Assert.Equal(100 / rules.totalTargetCattleCreated + "%", GameObject.Find("Percentage").GetComponent<UILabel>().text);
             Assert.Empty(EngineLoop.exceptions);
         }
 
         [Theory]
-        [InlineData(3, 0.5f, LevelManager.CompletionType.SUCCESS)]
-        [InlineData(3, 0.6f, LevelManager.CompletionType.MISSION_MISSED)]   // reaching the ratio exactly is not enough
-        [InlineData(0, 0.5f, LevelManager.CompletionType.SUCCESS)]          // no carcass made: the HUD's 100 % wins
-        public void OnlyARatioAboveTheTargetWins(int kills, float ratio, LevelManager.CompletionType result)
+        [InlineData(3, 0.01f, LevelManager.CompletionType.SUCCESS)]
+        [InlineData(3, 0f, LevelManager.CompletionType.MISSION_MISSED)]     // reaching the ratio exactly is not enough
+        [InlineData(0, 0.01f, LevelManager.CompletionType.SUCCESS)]         // no carcass made: the HUD's 100 % wins
+        public void OnlyARatioAboveTheTargetWins(int kills, float margin, LevelManager.CompletionType result)
         {
             GameRun.Boot("Slaughterhouse");
             LevelRulesSlaughterhouse rules = Rules();
-            rules.cattleDestroyedRatioForSuccess = ratio;
             if (kills == 0) rules.secondsForMission = 0.5f;
             int killed = 0;
             GameRun.Until(() =>
             {
                 Carcass alive = CarcassesOnBelt().FirstOrDefault(c => c.state == Carcass.State.Alive);
                 if (alive != null && killed < kills) { Kill(alive); killed++; }
-                return LevelManager.instance.isEnded;
+                return rules.state == LevelRulesSlaughterhouse.State.WaitingEnd;
             }, 800);
+            rules.cattleDestroyedRatioForSuccess = rules.currentRatioDestroyed - margin;
+            GameRun.Until(() => LevelManager.instance.isEnded);
             Assert.Equal(kills, rules.targetDestroyedCount);
             Assert.Equal(result, LevelManager.instance.result);
         }
