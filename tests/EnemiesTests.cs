@@ -1,0 +1,43 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>Enemy behaviours, each in a level made for it: the TroopArena pit and stand-in player, and a spawner
+    /// that makes the enemy through the TroopManager catalogue (or the enemy placed in the level, for traps and props).</summary>
+    public class EnemiesTests
+    {
+        static T[] Alive<T>() where T : Troop { return Army.GetArmy(TeamID.BadBoys).troopsAliveList.OfType<T>().ToArray(); }
+
+        static T Spawned<T>() where T : Troop { GameRun.Until(() => Alive<T>().Length > 0); return Alive<T>()[0]; }
+
+        static PlayerActionManager Player() { return PlayerActionManager.GetPlayers().Single(p => p != null); }
+
+        static Damage[] Hit(int amount) { return new[] { new Damage { amount = amount, type = DamageType.Normal } }; }
+
+        [Fact]
+        public void FootSoldiersWanderToThePlayerChaseWhoeverHitsThemWarnEachOtherAndRest()
+        {
+            GameRun.Boot("GenericTroopArena");
+            GameRun.Until(() => Alive<GenericTroop>().Length == 2);
+            GenericTroop a = Alive<GenericTroop>()[0], b = Alive<GenericTroop>()[1];
+            Assert.Equal(TroopState.Moving, a.troopState);
+            Assert.Equal(Player().transform, a.movementTarget);
+
+            var attacker = new GameObject("Attacker");
+            attacker.transform.position = a.transform.position + new Vector3(1.5f, 0, 0);
+            attacker.AddComponent<BoxCollider2D>();
+            GameRun.Frames(1);
+            a.damageable.ReceiveDamage(Hit(1), null, TeamID.Player1, attacker.transform);
+            Assert.Equal(TroopState.Chasing, a.troopState);
+            Assert.Equal(attacker.transform, a.movementTarget);
+            GameRun.Until(() => b.movementTarget == attacker.transform && b.troopState == TroopState.Chasing, 20);
+
+            attacker.transform.position += new Vector3(-12, 0, 0);
+            GameRun.Until(() => a.troopState == TroopState.Idle && a.movementTarget == null, 20);
+            GameRun.Until(() => a.troopState == TroopState.Moving, 60);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+    }
+}
