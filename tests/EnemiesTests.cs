@@ -39,5 +39,23 @@ namespace Game.Tests
             GameRun.Until(() => a.troopState == TroopState.Moving, 60);
             Assert.Empty(EngineLoop.exceptions);
         }
+
+        [Fact]
+        public void TheDogGrabsThePlayerBitesHimAndLetsGoWhenItDies()
+        {
+            GameRun.Boot("DogArena");
+            Dog dog = Spawned<Dog>();
+            var grabber = dog.GetComponent<VictimGrabber>();
+            PlayerActionManager player = Player();
+            GameRun.Until(() => grabber.grabbedVictim == player.damageable, 300);
+            Assert.Same(player.transform, dog.transform.parent);
+            Assert.Equal(TroopState.Attacking, dog.troopState);
+            GameRun.Until(() => player.damageable.health <= 8, 100);
+
+            dog.damageable.ForceDeath();
+            GameRun.Until(() => grabber.grabbedVictim == null, 100);
+            Assert.NotSame(player.transform, dog.transform.parent);
+            Assert.Empty(EngineLoop.exceptions);
+        }
     }
 }

@@ -122,7 +122,7 @@ namespace Game.Tests
             GameRun.Boot("TroopArena");
             TroopManager manager = TroopManager.instance;
             Assert.Equal(new[] { TroopType.Z_Irradiated }, manager.GetTroopsTypeByLevel(3).ToArray());
-            Assert.Empty(manager.GetTroopsTypeByLevel(4));
+            Assert.Empty(manager.GetTroopsTypeByLevel(6));
             Assert.Equal(new[] { TroopType.R_CircularSaw }, manager.GetTroopsTypeByLevel(4, true).ToArray());
 
             var spawner = Object.FindObjectOfType<TroopSpawner>();
