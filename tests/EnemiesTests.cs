@@ -57,5 +57,18 @@ namespace Game.Tests
             Assert.NotSame(player.transform, dog.transform.parent);
             Assert.Empty(EngineLoop.exceptions);
         }
+
+        [Fact]
+        public void TheFleaHopsUntilItLandsOnThePlayerAndHoldsHim()
+        {
+            GameRun.Boot("FleaSlugArena");
+            FleaSlug flea = Spawned<FleaSlug>();
+            var grabber = flea.GetComponent<VictimGrabber>();
+            float minX = 0, maxX = 0;
+            GameRun.Until(() => { minX = Mathf.Min(minX, flea.transform.position.x); maxX = Mathf.Max(maxX, flea.transform.position.x); return grabber.grabbedVictim != null; }, 1500);
+            Assert.Same(Player().damageable, grabber.grabbedVictim);
+            Assert.Equal(TroopState.Attacking, flea.troopState);
+            Assert.Empty(EngineLoop.exceptions);
+        }
     }
 }
