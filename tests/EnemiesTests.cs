@@ -70,5 +70,20 @@ namespace Game.Tests
             Assert.Equal(TroopState.Attacking, flea.troopState);
             Assert.Empty(EngineLoop.exceptions);
         }
+
+        [Fact]
+        public void TheSlugCrawlsAlongTheGroundDroppingLimeEveryHalfSecond()
+        {
+            GameRun.Boot("SlugArena");
+            Slug slug = Spawned<Slug>();
+            int limes = 0;
+            slug.limeWeapon.attackListeners += (w, ratio) => limes++;
+            Vector3 start = slug.transform.position;
+            GameRun.Frames(100);
+            Assert.InRange(limes, 3, 4);
+            Assert.NotEqual(start.x, slug.transform.position.x);
+            Assert.Equal(slug.army.teamID, slug.limeWeapon.teamID);
+            Assert.Empty(EngineLoop.exceptions);
+        }
     }
 }
