@@ -85,5 +85,18 @@ namespace Game.Tests
             Assert.Equal(slug.army.teamID, slug.limeWeapon.teamID);
             Assert.Empty(EngineLoop.exceptions);
         }
+
+        [Fact]
+        public void TheSkullHeadFliesToAPlayerAndBitesHimUntilHeDies()
+        {
+            GameRun.Boot("SkullHeadArena");
+            SkullHead skull = Spawned<SkullHead>();
+            PlayerActionManager player = Player();
+            Assert.Same(player.damageable, skull.currentTarget);
+            GameRun.Until(() => skull.troopState == TroopState.Attacking, 400);
+            GameRun.Until(() => player.damageable.isDead, 600);
+            Assert.Same(player.damageable, skull.currentTarget);
+            Assert.Empty(EngineLoop.exceptions);
+        }
     }
 }
