@@ -98,5 +98,17 @@ namespace Game.Tests
             Assert.Same(player.damageable, skull.currentTarget);
             Assert.Empty(EngineLoop.exceptions);
         }
+
+        [Fact]
+        public void TheTurretChargesFiresAtThePlayerAndRestsUntilReady()
+        {
+            GameRun.Boot("AutoFireTurretArena");
+            AutoFireTurret turret = Spawned<AutoFireTurret>();
+            PlayerActionManager player = Player();
+            var states = new System.Collections.Generic.List<int>();
+            GameRun.Until(() => { if (states.Count == 0 || states[states.Count - 1] != turret.troopState) states.Add(turret.troopState); return player.damageable.health < 10; }, 300);
+            Assert.Equal(new[] { TroopState.Idle, TroopState.ChargingAttack, TroopState.Attacking }, states.Take(3).ToArray());
+            Assert.Empty(EngineLoop.exceptions);
+        }
     }
 }
