@@ -49,12 +49,14 @@ namespace Game.Tests
             PlayerActionManager player = Player();
             GameRun.Until(() => grabber.grabbedVictim == player.damageable, 300);
             Assert.Same(player.transform, dog.transform.parent);
+            Assert.Equal(2.6f, player.moveController.maxSpeed, 3);
             Assert.Equal(TroopState.Attacking, dog.troopState);
             GameRun.Until(() => player.damageable.health <= 8, 100);
 
             dog.damageable.ForceDeath();
             GameRun.Until(() => grabber.grabbedVictim == null, 100);
             Assert.NotSame(player.transform, dog.transform.parent);
+            Assert.Equal(3f, player.moveController.maxSpeed, 3);
             Assert.Empty(EngineLoop.exceptions);
         }
 
@@ -92,7 +94,6 @@ namespace Game.Tests
             GameRun.Boot("SkullHeadArena");
             SkullHead skull = Spawned<SkullHead>();
             PlayerActionManager player = Player();
-            Assert.Same(player.damageable, skull.currentTarget);
             GameRun.Until(() => skull.troopState == TroopState.Attacking, 400);
             GameRun.Until(() => player.damageable.isDead, 600);
             Assert.Same(player.damageable, skull.currentTarget);

@@ -5,7 +5,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>Troops, damage and pickups in the TroopArena test level: a floor, the loot manager, a stand-in player
-    /// (a PlayerActionManager with its Damageable, left disabled as it has no move controller) and a spawner kept
+    /// (a PlayerActionManager with its Damageable and move controller, both left disabled) and a spawner kept
     /// topped up by a TroopRespawner.</summary>
     public class TroopsTests
     {
