@@ -1,0 +1,75 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>The Demolition test level: a building of 6 floors of 5 cells (8 x 4 units) built at random (rooms,
+    /// walls, floors, shafts with an elevator), two detonators, two bombs at 30 s a bomb and a vault, the bomb HUD, an
+    /// exit with the pending-bombs message, and the troop arena's stand-in player. Using a detonator or a bomb is the
+    /// call the player's interaction makes.</summary>
+    public class DemolitionTests
+    {
+        static BuildingLevelRules Rules() { return (BuildingLevelRules)LevelManager.instance.levelRules; }
+
+        static BombDevice[] Bombs() { return Rules().gameplayDecorator.devicesParent.GetComponentsInChildren<BombDevice>(); }
+
+        static BombDetonator[] Detonators() { return Rules().gameplayDecorator.detonatorsParent.GetComponentsInChildren<BombDetonator>(); }
+
+        static string Label(string name) { return GameObject.Find(name).GetComponent<UILabel>().text; }
+
+        static PlayerActionManager Boot()
+        {
+            GameRun.Boot("Demolition");
+            GameRun.Until(() => LevelManager.instance.started, 300);
+            return PlayerActionManager.GetPlayers().Single(p => p != null);
+        }
+
+        static void Arm(PlayerActionManager player, BombDetonator detonator, BombDevice bomb)
+        {
+            Assert.True(detonator.UseByPlayer(player));
+            player.transform.position = bomb.transform.position;
+            GameRun.Frames(2);
+            Assert.True(bomb.UseByPlayer(player));
+            GameRun.Frames(2);
+        }
+
+        [Fact]
+        public void TheBuildingIsBuiltWithItsBombsAndArmingEveryBombWins()
+        {
+            PlayerActionManager player = Boot();
+            BuildingStructureCreator creator = Rules().gameplayDecorator.structureDecorator.structureCreator;
+            Assert.Equal(6, creator.map.Length);
+            Assert.All(creator.map[5], d => Assert.False(d.Contains(Directions.Up)));
+            Assert.Equal(30, creator.nodes.Length);
+            Assert.NotEmpty(Object.FindObjectsOfType<BuildingCellGenericFloor>());
+            Assert.Contains(Object.FindObjectsOfType<BuildingCell>(), c => c.type == BuildingCell.CellType.Wall);
+            Assert.Equal(creator.elevators.Length, Object.FindObjectsOfType<Elevator>().Length);
+
+            BombDevice[] bombs = Bombs();
+            BombDetonator[] detonators = Detonators();
+            Assert.Equal(2, bombs.Length);
+            Assert.Equal(2, detonators.Length);
+            Assert.Single(Rules().vaults);
+            var spots = bombs.Select(b => b.transform.position).Concat(detonators.Select(d => d.transform.position)).Concat(Rules().vaults.Select(v => v.transform.position)).ToArray();
+            Assert.Equal(5, spots.Distinct().Count());
+            Assert.All(spots, p => Assert.InRange(Mathf.FloorToInt(p.y / 4), 1, 3));
+            Assert.All(bombs, b => Assert.Equal(72f, b.detonationSeconds));   // 2 bombs x 30 s, x 1.2 for one player
+
+            Arm(player, detonators[0], bombs[0]);
+            Assert.Equal(BombDevice.BombState.Armed, bombs[0].state);
+            Assert.Same(bombs[0], Rules().nextDeviceToExplode);
+            Assert.Equal("1", Label("Armed"));
+            Assert.Equal("/2", Label("Total"));
+            Assert.NotEqual("", Label("Time"));
+            Assert.Equal("1 bombs left", Object.FindObjectOfType<HelpWidgetUI>().messageLabel.text);
+            Assert.False(LevelManager.instance.isEnded);
+
+            Arm(player, detonators[1], bombs[1]);
+            Assert.True(Rules().bombsArmed);
+            Assert.Equal("M_BMAZE_BOMBSARMED", Label("Warning"));
+            Assert.Equal(LevelManager.CompletionType.SUCCESS, LevelManager.instance.result);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+    }
+}
