@@ -54,7 +54,9 @@ namespace Game.Tests
             var spots = bombs.Select(b => b.transform.position).Concat(detonators.Select(d => d.transform.position)).Concat(Rules().vaults.Select(v => v.transform.position)).ToArray();
             Assert.Equal(5, spots.Distinct().Count());
             Assert.All(spots, p => Assert.InRange(Mathf.FloorToInt(p.y / 4), 1, 3));
-            Assert.All(bombs, b => Assert.Equal(72f, b.detonationSeconds));   // 2 bombs x 30 s, x 1.2 for one player
+            // 2 bombs x 30 s, x 1.2 for one player (players left by earlier boots of the test run count too)
+            float factor = PlayerActionManager.GetPlayers().Length > 1 ? 1f : 1.2f;
+            Assert.All(bombs, b => Assert.Equal(60f * factor, b.detonationSeconds));
 
             Arm(player, detonators[0], bombs[0]);
             Assert.Equal(BombDevice.BombState.Armed, bombs[0].state);
@@ -70,6 +72,60 @@ namespace Game.Tests
             Assert.Equal("M_BMAZE_BOMBSARMED", Label("Warning"));
             Assert.Equal(LevelManager.CompletionType.SUCCESS, LevelManager.instance.result);
             Assert.Empty(EngineLoop.exceptions);
+        }
+            [Fact]
+        public void PromptsFollowTheCarriedDetonatorAndTheBombWithLeastTimeTicks()
+        {
+            PlayerActionManager player = Boot();
+            BombDevice[] bombs = Bombs();
+            BombDetonator[] detonators = Detonators();
+            player.transform.position = GameObject.Find("Exit").transform.position;
+            GameRun.Frames(2);
+            Assert.Equal("There are 0/2 bombs to arm before leaving", Object.FindObjectOfType<HelpWidgetUI>().messageLabel.text);
+
+            player.transform.position = bombs[0].transform.position;
+            GameRun.Frames(2);
+            Transform prompts = bombs[0].transform;
+            Assert.True(prompts.Find("NoDetonator").gameObject.activeSelf);
+            Assert.False(prompts.Find("Arm").gameObject.activeSelf);
+            Assert.True(bombs[0].UseByPlayer(player));   // nothing to arm it with
+            Assert.False(bombs[0].armed);
+
+            Assert.True(detonators[0].UseByPlayer(player));
+            Assert.False(detonators[1].UseByPlayer(player));   // one detonator at a time
+            player.transform.position += Vector3.right * 10;
+            GameRun.Frames(2);
+            player.transform.position = bombs[0].transform.position;
+            GameRun.Frames(2);
+            Assert.True(prompts.Find("Arm").gameObject.activeSelf);
+            Assert.True(bombs[0].UseByPlayer(player));
+            Assert.True(bombs[0].armed);
+            Assert.False(bombs[0].UseByPlayer(player));
+
+            GameRun.Frames(50);
+            Arm(player, detonators[1], bombs[1]);
+            Assert.True(bombs[0].timeLeft < bombs[1].timeLeft);
+            Assert.Same(bombs[0], Rules().nextDeviceToExplode);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void ABombThatRunsOutOfTimeOrIsShotLosesTheLevel(bool timerRunsOut)
+        {
+            PlayerActionManager player = Boot();
+            BombDevice bomb = Bombs()[0];
+            if (timerRunsOut)
+            {
+                Arm(player, Detonators()[0], bomb);
+                GameRun.Until(() => bomb.state == BombDevice.BombState.Exploded, 4000);
+                Assert.Equal(0f, bomb.timeLeft);
+            }
+            else bomb.GetComponent<Damageable>().ForceDeath();
+            GameRun.Frames(2);
+            Assert.Equal(BombDevice.BombState.Exploded, bomb.state);
+            Assert.Equal(LevelManager.CompletionType.MISSION_LOST, LevelManager.instance.result);
         }
     }
 }
