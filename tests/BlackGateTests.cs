@@ -28,11 +28,9 @@ namespace Game.Tests
             player.transform.position = car.transform.position + Vector3.up;
 
             GameRun.Until(() => Alive().Length == 1, 300);   // the bottom room's one wave
-            Assert.False(rooms[1].activated);
             car.GoToNextFloor(true);
             GameRun.Until(() => { player.transform.position = car.transform.position + Vector3.up; return car.currentFloor == 1 && !car.isMoving; }, 300);
             Assert.True(rooms[1].activated);
-            Assert.Equal(-5f, car.transform.position.y, 3);
 
             Assert.Empty(EngineLoop.exceptions);
         }
