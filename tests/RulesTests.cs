@@ -1,0 +1,63 @@
+using System.Linq;
+using Rewired;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>Level lifecycle, mission rules, scoring, results and statistics (J09–J13).</summary>
+    public class RulesTests
+    {
+        static void Press(int player, ActionKey key)
+        {
+            ReInput.SetButton(player, (int)key, true);
+            GameRun.Frames(2);
+            ReInput.SetButton(player, (int)key, false);
+            GameRun.Frames(2);
+        }
+
+        [Fact]
+        public void AMissionLevelLoadsStartsReachesItsGoalAndExitsIntoTheRewards()
+        {
+            GameRun.Boot("RulesLobby");
+            GameRun.Click("Play");
+            GameRun.Frames(10);
+            LevelManager level = LevelManager.instance;
+            Assert.Equal(LevelManager.State.CREATING, level.state);
+            Assert.Empty(FlowTests.Players());
+
+            Press(0, ActionKey.MenuSubmit);
+            Assert.Equal(LevelManager.State.WAITING, level.state);
+            PlayerActionManager player = Assert.Single(FlowTests.Players());
+            Assert.Equal("Instructions(Clone)", UIStack.instance.currentUI.name);
+
+            GameRun.Frames(30);
+            Press(ReInput.SystemPlayerId, ActionKey.MenuBack);
+            Assert.Equal(LevelManager.State.ENDED, level.state);
+            Assert.Equal(LevelManager.CompletionType.SUCCESS, level.result);
+            ZonePlotter zone = Object.FindObjectOfType<ZonePlotter>();
+            Assert.Equal(new Vector3(-1.5f, -1, 0), zone.vectorObject.vectorLine.points3[0]);
+
+            ReInput.SetAxis(0, 0, 1);
+            GameRun.Until(() => level.playersExited, 300);
+            ReInput.SetAxis(0, 0, 0);
+            Assert.True(player.transform.position.x > -1.5f);
+            Assert.Equal(Mission.State.Success, MissionManager.instance.lastMission.state);
+            Assert.NotNull(UIStack.instance.currentUI.GetComponent<UIMissionCompleteMultiMenu>());
+            GameRun.Frames(2);
+            Assert.Equal(200, player.money);
+
+            bool resultsDone = false;
+            level.levelResultsListener += () => resultsDone = true;
+            GameRun.Frames(30);
+            Assert.Equal("FINISH_REWARDS", Object.FindObjectOfType<UIMissionCompletePlayerSummary>().rewardInstructionsLabel.text);
+            Press(0, ActionKey.MenuSubmit);
+            Assert.Equal("Ended(Clone)", UIStack.instance.currentUI.name);
+            GameRun.Frames(30);
+            Press(ReInput.SystemPlayerId, ActionKey.MenuSubmit);
+            Assert.True(resultsDone);
+            Assert.Equal(200, player.money);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+    }
+}
