@@ -59,5 +59,38 @@ namespace Game.Tests
             Assert.Equal(200, player.money);
             Assert.Empty(EngineLoop.exceptions);
         }
+    
+        /// <summary>Boots the defend level, picks the single mode and lets the level start (no instructions screen).</summary>
+        static PlayerActionManager StartDefendLevel()
+        {
+            GameRun.Boot("RulesDefend");
+            GameRun.Click("Single");
+            GameRun.Frames(5);
+            Assert.Equal(LevelManager.State.STARTED, LevelManager.instance.state);
+            return Assert.Single(FlowTests.Players());
+        }
+
+        [Fact]
+        public void DefendIsMissedWhenTheTargetFallsAndLostWhenThePlayersDie()
+        {
+            StartDefendLevel();
+            LevelRulesDefend rules = Object.FindObjectOfType<LevelRulesDefend>();
+            Damageable target = Assert.Single(rules.damageableTargets);
+            PlayerDetector exit = GameObject.Find("Exit").GetComponent<PlayerDetector>();
+            Assert.False(exit.enabled);
+            target.ForceDeath();
+            GameRun.Frames(2);
+            Assert.Equal(LevelManager.State.ENDED, LevelManager.instance.state);
+            Assert.Equal(LevelManager.CompletionType.MISSION_MISSED, LevelManager.instance.result);
+            Assert.True(exit.enabled);
+
+            PlayerActionManager player = StartDefendLevel();
+            exit = GameObject.Find("Exit").GetComponent<PlayerDetector>();
+            player.damageable.ForceDeath();
+            GameRun.Frames(2);
+            Assert.Equal(LevelManager.CompletionType.DEAD, LevelManager.instance.result);
+            Assert.False(exit.enabled);
+            Assert.Empty(EngineLoop.exceptions);
+        }
     }
 }
