@@ -52,8 +52,8 @@ public class DamageReductionAbsPerk : GenericPerk
         DR_ReduceDamageAbs reducer = playerDamageable.gameObject.AddComponent<DR_ReduceDamageAbs>();
         reducer.AttachReactorToDamageable(playerDamageable);
         reducer.defenseType = defenseType;
-        // Total reduction scales with level: 2 per level at level 3 removes 6.
-        reducer.amountReduced = amountReduced * level;
+        // Each application adds the change from the current level: 2 per level at level 3 removes 6 in all.
+        reducer.amountReduced = amountReduced * (level - currentLevel);
     }
     #endregion
 }

@@ -53,7 +53,8 @@ public class DamageReductionRatioPerk : GenericPerk
         DR_ReduceDamageRatio reducer = playerDamageable.gameObject.AddComponent<DR_ReduceDamageRatio>();
         reducer.AttachReactorToDamageable(playerDamageable);
         reducer.defenseType = defenseType;
-        reducer.ratio = ratioReduced;
+        // The change from the current level, as the reducer added at each level-up keeps its own part.
+        reducer.ratio = ratioReduced * (level - currentLevel);
     }
     #endregion
 }

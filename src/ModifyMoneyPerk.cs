@@ -20,8 +20,21 @@ public class ModifyMoneyPerk : GenericPerk
     /// </summary>
     /// <param name="player"></param>
     /// <param name="level"></param>
+    /// <summary>
+    /// The money is given once: a character restored at a level it was already given (kept in the character data)
+    /// gets nothing again.
+    /// </summary>
+    protected override void RestoreForPlayer(PlayerActionManager player, int level)
+    {
+        if (BasePlayerPrefs<SessionPlayerPrefs>.GetInt(string.Format("{0}_{1}", ID, player.playerID), 0) < level)
+        {
+            base.RestoreForPlayer(player, level);
+        }
+    }
+
     protected override void InternalApplyToPlayer(PlayerActionManager player, int level)
     {
+        BasePlayerPrefs<SessionPlayerPrefs>.SetInt(string.Format("{0}_{1}", ID, player.playerID), level);
         if (amount != 0)
         {
             // Adds only the level change; dropping levels removes money.

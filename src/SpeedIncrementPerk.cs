@@ -52,9 +52,9 @@ public class SpeedIncrementPerk : GenericPerk
             return;
         }
 
-        // Ratio of the new level's multiplier to the old one, so moving from level 1 to 2 scales
-        // by 1.5/1.25 = 1.2.
-        this.factorApplied = (1.0f + (speedFactor * level)) / (1.0f + (speedFactor * currentLevel));
+        // The whole multiplier of the level, as Restore above took the previous one off: 0.25 at
+        // level 2 scales by 1.5.
+        this.factorApplied = 1.0f + (speedFactor * level);
         moveController.maxSpeed *= factorApplied;
         moveController.acceleration *= factorApplied;
     }

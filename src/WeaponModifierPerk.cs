@@ -42,12 +42,13 @@ public abstract class WeaponModifierPerk : GenericPerk
             WeaponAttackTriggerer triggerer = weaponTriggerersAttached[i];
             if(triggerer != null)
             {
+                // Undone while still listed, as the undo reads the triggerer's level from the lists.
+                RemoveFromWeaponTriggerer(triggerer);
                 weaponTriggerersAttached.Remove(triggerer);
                 // Steps back after removing, so the next element is not skipped. The level list is
                 // trimmed at the original index, i + 1.
                 i--;
                 
-                RemoveFromWeaponTriggerer(triggerer);
                 weaponTriggerersLevels.RemoveAt(i + 1);
             }
         }

@@ -78,20 +78,114 @@ namespace Game.Tests
             }, ("GunUpgrades/Damage", 2), ("GunUpgrades/Scatter", 2), ("GunUpgrades/Critic", 1));
         }
 
+        /// <summary>Fires the player's shotgun once to the right at a new dummy with the given health, and lets the shot land.</summary>
+        static Damageable Shoot(PlayerActionManager player, int health)
+        {
+            var dummy = Object.Instantiate(Resources.Load<GameObject>("Shop/Dummy")).GetComponent<Damageable>();
+            dummy.ModifyHealth(health - dummy.health, null);
+            // The next level's player starts with its basic weapon in hand.
+            if (!player.specialWeaponTriggerer.gameObject.activeInHierarchy) player.SwitchWeapons();
+            ((ProjectilesWeapon)player.specialWeaponTriggerer.weapon).ShotWithDirection(0, Vector3.right);
+            GameRun.Frames(10);
+            return dummy;
+        }
+
+        static void BuyShotgun(PlayerActionManager player)
+        {
+            player.SetMoneyDirectly(100, false, false);
+            Assert.True(Resources.Load<ItemOnSale>("Items/Shotgun").PurchaseForPlayer(player));
+        }
+
+        [Fact]
+        public void MoneyPerksPayOnceForTheirLevelAndForEachHitTakenKillCoinStretchAndWhile()
+        {
+            int money = 10;
+            AppliedAndRestored(BuyShotgun, player =>
+            {
+                // The 10 of the money perk were given once: the next level's player has the money it saved, no more.
+                Assert.Equal(money, player.money);
+                player.damageable.ReceiveDamage(new[] { new Damage { amount = 3 } }, null, TeamID.Independent, player.transform.position, null);
+                Assert.Equal(money += 3, player.money);
+                player.transform.position += Vector3.right * 2;
+                GameRun.Frames(1);
+                Assert.Equal(money += 2 * 2, player.money);
+                Object.Instantiate(Resources.Load<GameObject>("Pickups/Coin")).GetComponent<MoneyItem>().AssignToPlayer(player);
+                Assert.Equal(money += 2, player.money);
+                Assert.True(Shoot(player, 1).isDead);
+                Assert.Equal(money += 5, player.money);
+                GameRun.Frames(100);
+                Assert.Equal(money += 1, player.money);
+                // The scene loader saves the players' data before the next level.
+                UISceneLoader.willLoadListeners();
+            }, ("Perks/Fortune", 1), ("Perks/Insurance", 1), ("Perks/Walker", 1), ("Perks/Magnet", 1), ("Perks/Bounty", 1), ("Perks/Allowance", 1));
+        }
+
+        [Fact]
+        public void WeaponPerksActOnEachShotAndHitAndAreUndoneWithThePerk()
+        {
+            AppliedAndRestored(BuyShotgun, player =>
+            {
+                var shotgun = (ProjectilesWeapon)player.specialWeaponTriggerer.weapon;
+                Assert.Equal(1.2f, shotgun.damages[0].factor, 3);
+                Assert.Same(Resources.Load<GameObject>("Weapons/Bullet"), shotgun.bulletShellPrefab);
+                // A batch of 2 reloads 3.
+                shotgun.clipLoader.Use(4);
+                shotgun.clipLoader.ReloadClip(1);
+                Assert.Equal(3, shotgun.clipLoader.totalUsesLeft);
+
+                // 1 point, doubled by rage; the vampire heals a point per point dealt; the mirror shoots back too.
+                player.damageable.ModifyHealth(-5, null);
+                var dummy = Shoot(player, 20);
+                Assert.Equal(20 - 2, dummy.health);
+                Assert.Equal(5 + 2, player.damageable.health);
+                Assert.Contains(Object.FindObjectsOfType<Projectile>(), p => p.transform.position.x < player.transform.position.x);
+
+                // A perk taken off its player takes its change off the weapons.
+                Object.DestroyImmediate(player.GetComponent<DirectionalDamagePerk>());
+                Assert.Equal(1f, shotgun.damages[0].factor, 3);
+            }, ("GunUpgrades/DirectionalDamage", 1), ("GunUpgrades/RedHot", 1), ("GunUpgrades/ExtraReload", 1), ("GunUpgrades/Rage", 1), ("Perks/Vampire", 1), ("GunUpgrades/Mirror", 1));
+        }
+
+        [Fact]
+        public void MovementAndMiscPerksChangeSpeedDefenceFallLootAndLives()
+        {
+            int lives = 0;
+            AppliedAndRestored(player => lives = CharacterDataManager.instance.LivesLeft(), player =>
+            {
+                // The combined perk at level 2 gives its parts level 2 on the player's own copies: speed x1.5, a quarter of damage off per level.
+                Assert.Equal(5f * 1.5f, player.moveController.maxSpeed, 3);
+                Assert.Equal(0.5f, player.GetComponents<DR_ReduceDamageRatio>().Sum(r => r.ratio), 3);
+                Assert.Equal(0, Resources.Load<GenericPerk>("Perks/Combo").GetComponentInChildren<SpeedIncrementPerk>().currentLevel);
+                Assert.True(player.moveController.canHitFall);
+                Assert.Single(player.auxiliarTriggerers);
+                Assert.Equal(0.25f * 1.5f, LootManager.instance.itemProbabilities[0].probability, 3);
+                // The extra life is given once, not again for the next level's player.
+                Assert.Equal(lives + 1, CharacterDataManager.instance.LivesLeft());
+                player.damageable.ModifyHealth(-5, null);
+                player.transform.position += Vector3.right * 2;
+                GameRun.Frames(1);
+                Assert.Equal(5 + 2, player.damageable.health);
+            }, ("Perks/Combo", 2), ("Perks/HitFall", 1), ("Perks/Luck", 1), ("DefaultPerks/ExtraLife", 1), ("Perks/Mileage", 1));
+        }
+
         [Fact]
         public void DefencePerksSoftenAHitGuardAfterItAndHealOverTime()
         {
             AppliedAndRestored(null, player =>
             {
+                // Armor at level 2 takes 4 off a hit (each level-up added its full level on top), each of the two plates 1.
+                Assert.Equal(4, player.GetComponents<DR_ReduceDamageAbs>().Sum(r => r.amountReduced));
+                Assert.Equal(2, player.GetComponentsInChildren<DR_ReduceDamageAbs>().Count(r => r.name.StartsWith("Plate")));
+                Assert.Equal(1f, player.GetComponent<DR_ImmuneFlip>().avoidChance);
                 var damageable = player.damageable;
-                damageable.ReceiveDamage(new[] { new Damage { amount = 5 } }, null, TeamID.Independent, player.transform.position, null);
-                Assert.Equal(10 - 3, damageable.health);
+                damageable.ReceiveDamage(new[] { new Damage { amount = 8 } }, null, TeamID.Independent, player.transform.position, null);
+                Assert.Equal(10 - 2, damageable.health);
                 Assert.Equal(2f + 0.75f, player.GetComponent<DR_TemporaryInvincible>().invincibilityTime, 3);
-                damageable.ReceiveDamage(new[] { new Damage { amount = 5 } }, null, TeamID.Independent, player.transform.position, null);
-                Assert.Equal(7, damageable.health);
-                GameRun.Frames(60);
+                damageable.ReceiveDamage(new[] { new Damage { amount = 8 } }, null, TeamID.Independent, player.transform.position, null);
                 Assert.Equal(8, damageable.health);
-            }, ("Perks/Armor", 1), ("Perks/Invincible", 2), ("Perks/Regeneration", 1));
+                GameRun.Frames(60);
+                Assert.Equal(9, damageable.health);
+            }, ("Perks/Armor", 2), ("Perks/Spikes", 2), ("Perks/Flip", 1), ("Perks/Invincible", 2), ("Perks/Regeneration", 1));
         }
 
         [Fact]
