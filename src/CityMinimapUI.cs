@@ -81,6 +81,11 @@ public class CityMinimapUI : MonoBehaviour
 		{
 			cityDecorator.decorationEndListeners += OnCityDecorated;
 			PlayerActionManager.playerJoinedListeners += OnPlayerJoined;
+			// A city rebuilt from the session's data is decorated before this Start runs.
+			if (cityDecorator.progress >= 1f)
+			{
+				Initialize();
+			}
 		}
 		// With doNotUpdate set, the per-frame scroll is switched off.
 		base.enabled = !doNotUpdate;

@@ -177,7 +177,7 @@ public class CityStructureCreator : ILevelBuilder {
     /// <summary>
     /// About 33 ms of work per slice, roughly one frame at 30 fps.
     /// </summary>
-    private float updateInterval = 1.0f / 30f;
+    private float updateInterval = 1000.0f / 30f;
 
     /// <summary>
     /// Backing store for interactiveBuildings. Unlike the map data above, this field is per
@@ -382,8 +382,8 @@ public class CityStructureCreator : ILevelBuilder {
 
                         node.type = TopDownCell.CellType.Building;
                         node.areaID = areaID;
-                        node.x = Mathf.Clamp(x + sX, 0, width);
-                        node.y = Mathf.Clamp(y + sY, 0, height);
+                        node.x = Mathf.Clamp(x + sX, 0, width - 1);
+                        node.y = Mathf.Clamp(y + sY, 0, height - 1);
                         cityTextureMap.SetPixel(node.x, node.y, ColorForArea(areaID));
                         cityAreasTextureMap.SetPixel(node.x, node.y, ColorForAreaBW(areaID));
                         map[index] = node;

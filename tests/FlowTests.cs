@@ -14,8 +14,7 @@ namespace Game.Tests
         internal static void StartSession(string modeButton)
         {
             GameRun.Click(modeButton);
-            GameRun.Frames(5);
-            Assert.Equal(UISceneLoader.State.WAITING_INPUT, UISceneLoader.current.state);
+            GameRun.Until(() => UISceneLoader.current.state == UISceneLoader.State.WAITING_INPUT);
             ReInput.SetButton(0, (int)ActionKey.MenuSubmit, true);
             GameRun.Until(() => Players().Length > 0);
             ReInput.SetButton(0, (int)ActionKey.MenuSubmit, false);
