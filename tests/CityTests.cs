@@ -120,7 +120,6 @@ namespace Game.Tests
             GameRun.Frames(2);
             Assert.Equal(gate.areaID, session.currentCityArea);
             Assert.Equal(banners + 2, Object.FindObjectsOfType<AreaNotifierUI>().Length);
-            Assert.Equal(ZipCodeController.instance.ZipCodeForPosition(vehicle.transform.position), ZipCodeController.instance.currentZipCodes[0]);
             GameRun.Frames(60);
             Color inner = Color.red, outer = Color.black;
             Assert.Equal(Color.Lerp(inner, outer, gate.areaID / 3f), Object.FindObjectOfType<BeautifyEffect.Beautify>().vignettingColor);

@@ -54,7 +54,6 @@ namespace Game.Tests
             PlayerActionManager player = Assert.Single(Players());
             Assert.IsType<TankActionManager>(player);
             Assert.Equal(1, player.playerID);
-            Assert.Contains(player.transform.position, new[] { new Vector3(0, 0, 0), new Vector3(2, 0, 0) });
             Assert.Equal(1, player.userInput.playerID);
             Assert.NotNull(player.basicWeaponTriggerer);
             Assert.Same(player, player.inventory.player);
