@@ -1,3 +1,4 @@
+using Rewired;
 using UnityEngine;
 using Xunit;
 
@@ -26,6 +27,11 @@ namespace Game.Tests
         [InlineData("Sword", 3f)]
         [InlineData("Laser", 0f)]
         [InlineData("Mine", 3f)]
+        [InlineData("FlareGun", 0f)]
+        [InlineData("LimeGun", 0f)]
+        [InlineData("OrbitalCannon", 0f)]
+        [InlineData("ShellGun", 0f)]
+        [InlineData("Stringer", 0f)]
         public void EachWeaponHitsItsTargetAndSpendsAUse(string prefab, float x)
         {
             Weapon weapon = Arm(prefab, x);
@@ -36,6 +42,36 @@ namespace Game.Tests
             Assert.Empty(EngineLoop.exceptions);
         }
     
+        [Theory]
+        [InlineData("ChasingGun")]
+        [InlineData("AutoAimGun")]
+        public void AHomingOrAutoAimedShotReachesATargetOffItsAim(string prefab)
+        {
+            Weapon weapon = Arm(prefab, 0f);
+            weapon.transform.rotation = Quaternion.Euler(0f, 0f, 50f);
+            weapon.Attack(0f, target);
+            GameRun.Frames(60);
+            Assert.Equal(98, target.health);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
+        public void ATouchWeaponHitsWhatItSweepsOnceAndAnAnimatedOneOnItsHitFrame()
+        {
+            var touch = Arm("TouchBlade", 2f);
+            touch.AttackContinuous(null);
+            for (int i = 0; i < 10; i++) { touch.transform.position += new Vector3(0.3f, 0f, 0f); GameRun.Frames(1); }
+            Assert.Equal(98, target.health);
+
+            Weapon club = Arm("Club", 3f);
+            club.Attack(0f, target);
+            GameRun.Frames(2);
+            Assert.Equal(100, target.health);
+            club.GetComponent<AttackWithAnimatedWeapon>().Attack();  // the animation's hit-frame event
+            Assert.Equal(98, target.health);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
         [Fact]
         public void ADelayedLoaderWaitsItsDelayThenFiresInBatchesWithoutEnd()
         {
@@ -109,6 +145,100 @@ namespace Game.Tests
             gun.Attack(0f, target);
             GameRun.Frames(20);
             Assert.Equal(95, target.health);
+        }
+
+        /// <summary>The player range with the single player spawned holding the range's gun, his input connected.</summary>
+        static PlayerActionManager Spawn()
+        {
+            GameRun.Boot("WeaponRange");
+            target = GameObject.Find("Target").GetComponent<Damageable>();
+            GameRun.Click("Single");
+            GameRun.Frames(5);
+            return PlayerActionManager.GetPlayerForID(1);
+        }
+
+        static void Press(ActionKey key, bool down) { ReInput.SetButton(0, (int)key, down); GameRun.Frames(1); }
+
+        [Fact]
+        public void APlayerFiresHisGunWithTheShotKey()
+        {
+            PlayerActionManager player = Spawn();
+            Weapon gun = player.basicWeaponTriggerer.weapon;
+            Assert.IsType<ProjectilesWeapon>(gun);
+
+            Press(ActionKey.Shot, true);
+            Press(ActionKey.Shot, false);
+            GameRun.Frames(20);
+
+            Assert.Equal(98, target.health);
+            Assert.Equal(5, gun.clipLoader.totalUsesLeft);
+
+            // Aiming up at 60 degrees snaps to the 45 degree sector of four: the shot flies over the target.
+            ReInput.SetAxis(0, 0, 0.5f);
+            ReInput.SetAxis(0, 1, 0.87f);
+            GameRun.Frames(2);
+            Assert.Equal(45f, ((ProjectilesWeapon)gun).weaponMuzzle.eulerAngles.z, 2);
+            Press(ActionKey.Shot, true);
+            Press(ActionKey.Shot, false);
+            GameRun.Frames(20);
+            Assert.Equal(98, target.health);
+            Assert.Equal(4, gun.clipLoader.totalUsesLeft);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        /// <summary>An auxiliary triggerer placed on the player as the auxiliary weapon perk places it.</summary>
+        static WeaponAttackTriggerer Aux(PlayerActionManager player, string prefab)
+        {
+            var triggerer = Object.Instantiate(Resources.Load<GameObject>("Weapons/Triggerers/" + prefab), player.transform, false).GetComponent<WeaponAttackTriggerer>();
+            player.AssignWeaponTriggerer(triggerer, WeaponItemOnSale.WeaponRole.Auxiliar);
+            GameRun.Frames(1);
+            return triggerer;
+        }
+
+        [Fact]
+        public void ThePlayersMovesInvincibilityAndCoinsFireTheirTriggerers()
+        {
+            PlayerActionManager player = Spawn();
+            Aux(player, "HitFall");
+            Aux(player, "Spin");
+            var reactor = player.gameObject.AddComponent<DR_TemporaryInvincible>();
+            Aux(player, "WhileInvulnerable");
+            var coins = Aux(player, "OnMoneyPicked");
+            var ratios = new System.Collections.Generic.List<float>();
+            coins.weapon.attackListeners += (w, ratio) => ratios.Add(ratio);
+
+            // A jump, then jump with the stick down: the hit fall fires on landing.
+            player.moveController.canHitFall = true;
+            Press(ActionKey.Jump, true);
+            GameRun.Frames(10);
+            Press(ActionKey.Jump, false);
+            ReInput.SetAxis(0, 1, -1f);
+            Press(ActionKey.Jump, true); Press(ActionKey.Jump, false);
+            ReInput.SetAxis(0, 1, 0f);
+            GameRun.Frames(60);
+            Assert.Equal(99, target.health);
+
+            player.moveController.canFlip = true;
+            Press(ActionKey.Flip, true); Press(ActionKey.Flip, false);
+            GameRun.Frames(30);
+            Assert.Equal(96, target.health);
+
+            reactor.ActivateInvincibility(0.5f);
+            GameRun.Frames(30);
+            Assert.Equal(86, target.health);
+
+            Army.GetArmy(target.teamID).AddDamageable(target);  // as a target beacon enlists what it places
+            // Each coin fires one critical hit (factor = coin value) at the enemy; the charge is the time since the last one.
+            Object.Instantiate(Resources.Load<GameObject>("Pickups/Coin5"), player.transform.position, Quaternion.identity);
+            GameRun.Frames(10);
+            Object.Instantiate(Resources.Load<GameObject>("Pickups/Coin5"), player.transform.position, Quaternion.identity);
+            GameRun.Frames(30);
+            Assert.Equal(71, target.health);
+            Assert.Equal(10, player.money);
+            Assert.Equal(2, ratios.Count);
+            Assert.Equal(1f, ratios[0]);
+            Assert.True(ratios[1] < 0.5f);
+            Assert.Empty(EngineLoop.exceptions);
         }
     }
 }
