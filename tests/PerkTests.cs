@@ -119,7 +119,7 @@ namespace Game.Tests
         static void NextSession()
         {
             GameSessionManager.instance.StartNewSession(GameMode.Single, "Level_Tank");
-            GameRun.Frames(5);
+            GameRun.Until(() => UISceneLoader.current.state == UISceneLoader.State.WAITING_INPUT);
             Rewired.ReInput.SetButton(0, (int)ActionKey.MenuSubmit, true);
             GameRun.Until(() => FlowTests.Players().Length > 0);
             Rewired.ReInput.SetButton(0, (int)ActionKey.MenuSubmit, false);
