@@ -99,11 +99,13 @@ namespace Game.Tests
         [Fact]
         public void ABuildVersionChangeIsNoticedOnceAndTheLanguageCycles()
         {
+            GameRun.Boot();
             int changes = 0;
             BuildVersionNumbering.VersionEvent counter = () => changes++;
             BuildVersionNumbering.versionChangeListeners += counter;
             CustomPlayerPrefs.SetString("BUILD_VERSION", "1.2.3");
-            GameRun.Boot();
+            Host.Start.Boot();
+            GameRun.Frames(1);
             Assert.Equal(1, changes);
             Assert.True(BuildVersionNumbering.needsUpdate);
             Assert.Equal(1, BuildVersionNumbering.previousVersion);

@@ -13,7 +13,13 @@ namespace Game.Tests
         {
             string data = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("GAME_DATA_PATH", data);
+            EngineLoop.Reset();
+            FreshStatics.Restore();
             UnityEngine.Random.InitState(12345);
+            // The game's finalizers (prefs, pools, intermissions) run when the collector gets to them: let the last
+            // run's finish now rather than in the middle of this one.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
             Host.Start.Boot(scene);
             Frames(1);
         }

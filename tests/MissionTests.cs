@@ -12,6 +12,15 @@ namespace Game.Tests
     {
         static MissionEntrance Entrance(string name) { return GameObject.Find(name).GetComponent<MissionEntrance>(); }
 
+        /// <summary>A single session on the map, the vehicle driven to where the map's entrances were placed around the old spawn.</summary>
+        static void StartOnTheMap()
+        {
+            FlowTests.StartSession("Single");
+            GameRun.Frames(5);
+            FlowTests.Players()[0].transform.position = Vector3.zero;
+            GameRun.Frames(2);
+        }
+
         /// <summary>Player 1 presses and releases a key, a click.</summary>
         static void Press(ActionKey key)
         {
@@ -36,8 +45,7 @@ namespace Game.Tests
         static Mission EnterNearMission()
         {
             GameRun.Boot();
-            FlowTests.StartSession("Single");
-            GameRun.Frames(5);
+            StartOnTheMap();
             Mission mission = Entrance("EntranceNear").mission;
             Press(ActionKey.Use);
             Press(ActionKey.MenuSubmit);
@@ -49,8 +57,7 @@ namespace Game.Tests
         public void UsingAnEntranceShowsItsMissionRejectingResumesAndAcceptingStartsIt()
         {
             GameRun.Boot();
-            FlowTests.StartSession("Single");
-            GameRun.Frames(5);
+            StartOnTheMap();
             MissionEntrance entrance = Entrance("EntranceNear");
             Mission mission = entrance.mission;
             Assert.Equal(Type.Outskirts, mission.missionType);
@@ -181,8 +188,7 @@ namespace Game.Tests
         public void TheMapGuidesToTheSelectedMissionAlongTheRoads()
         {
             GameRun.Boot();
-            FlowTests.StartSession("Single");
-            GameRun.Frames(5);
+            StartOnTheMap();
             PlayerMissionSelector selector = Object.FindObjectOfType<PlayerMissionSelector>();
             Mission near = Entrance("EntranceNear").mission;
             Mission far = Entrance("EntranceFar").mission;
