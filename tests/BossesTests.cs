@@ -4,21 +4,42 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Bosses in the BossArena level: the stand-in player, a BossCodeSpawner that creates BloodyBob when the
+    /// <summary>Bosses in the BossArena level: the single-player choice, a BossCodeSpawner that creates the boss when the
     /// level starts, BossProgressionUpdate and the TroopDeathSequence that follows every boss created.</summary>
     public class BossesTests
     {
-        [Fact]
-        public void BloodyBobIsCreatedAtTheStartCallsAndHealsAndHisDeathRunsTheSequenceOnce()
+        static T Boss<T>(string scene = "BossArena") where T : Troop
         {
-            GameRun.Boot("BossArena");
-            BloodyBob bob = null;
-            GameRun.Until(() => (bob = Object.FindObjectsOfType<BloodyBob>().FirstOrDefault(b => b.gameObject.activeInHierarchy)) != null, 50);
+            GameRun.Boot(scene);
+            GameRun.Frames(2);
+            GameRun.Click("Single");
+            T boss = null;
+            GameRun.Until(() => (boss = Object.FindObjectsOfType<T>().FirstOrDefault(b => b.gameObject.activeInHierarchy)) != null, 50);
+            return boss;
+        }
+
+        [Fact]
+        public void BloodyBobSlashesAcrossTheScreenCallsAndHealsFightsCloseAndHisDeathRunsOnce()
+        {
+            BloodyBob bob = Boss<BloodyBob>();
+            Damageable player = Object.FindObjectOfType<PlayerActionManager>().damageable;
             Assert.Same(bob, Army.GetArmy(TeamID.BadBoys).troopsAliveList.Single());
+
+            GameRun.Until(() => bob.troopState == TroopState.Slash, 200);
+            GameRun.Until(() => bob.troopState == TroopState.WaitingEndOfAttack, 100);
+            Assert.True(Mathf.Abs(bob.transform.position.x - player.transform.position.x) > 5);
+            Assert.Equal(8, player.health);
+            bob.OnAttackAnimationEnded();
+
             bob.damageable.ReceiveDamage(new[] { new Damage { amount = 10 } }, null, TeamID.Player1, null);
-            GameRun.Until(() => bob.troopState == TroopState.ChargingAttack, 400);
+            GameRun.Until(() => bob.troopState == TroopState.ChargingAttack, 200);
             GameRun.Until(() => bob.troopState != TroopState.ChargingAttack, 100);
             Assert.Equal(35, bob.damageable.health);
+
+            Transform hit = bob.transform.Find("Hit");
+            player.transform.position = hit.position + hit.right;
+            GameRun.Until(() => bob.troopState == TroopState.Attacking, 100);
+            GameRun.Until(() => player.health < 8, 100);
 
             int defeated = 0;
             Troop.defeatedListeners += t => defeated++;
