@@ -70,8 +70,7 @@ public class TroopDeathSequence : MonoBehaviour
 		if(animator != null) {
 			ActionTriggerer actionTriggerer = animator.GetComponent<ActionTriggerer>();
 			if(actionTriggerer != null) {
-				// Listener is added on every death and never removed, so repeated deaths call
-				// OnDeathEnded more than once.
+				actionTriggerer.actionEvents.RemoveListener(OnDeathEnded);
 				actionTriggerer.actionEvents.AddListener(OnDeathEnded);
 			}
 			animator.transform.position = troopPosition;

@@ -48,6 +48,33 @@ namespace Game.Tests
             Troop.defeatedListeners = null;
             Assert.Equal(1, defeated);
             Assert.False(bob.gameObject.activeSelf);
+            Transform death = GameObject.Find("DeathAnimation").transform;
+            Assert.Equal(bob.transform.position, death.position);
+            death.GetComponent<ActionTriggerer>().ForceAct();
+            Assert.False(player.gameObject.activeSelf);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
+        public void EachBossKilledMakesTheNextStrongerAndTheSessionModifierWeakensIt()
+        {
+            BloodyBob first = Boss<BloodyBob>();
+            first.damageable.ReceiveDamage(new[] { new Damage { amount = 40 } }, null, TeamID.Player1, null);
+            GameRun.Frames(2);
+            Assert.Equal(1, GameSessionManager.instance.bossesKilled);
+
+            BossCodeSpawner spawner = Object.FindObjectOfType<BossCodeSpawner>();
+            spawner.CreateBoss();
+            BloodyBob second = Object.FindObjectsOfType<BloodyBob>().Single(b => b.gameObject.activeInHierarchy);
+            Assert.Equal(new[] { 50, 50 }, new[] { second.damageable.initialHealth, second.damageable.health });
+
+            new GameObject().AddComponent<ModifyBossHealth>().Attach();
+            second.damageable.ReceiveDamage(new[] { new Damage { amount = 50 } }, null, TeamID.Player1, null);
+            GameRun.Frames(2);
+            spawner.CreateBoss();
+            BloodyBob third = Object.FindObjectsOfType<BloodyBob>().Single(b => b.gameObject.activeInHierarchy);
+            Assert.Equal(40 + 20 - 6, third.damageable.health);
+            Assert.Equal(40, Resources.Load<GameObject>("Bosses/BloodyBob").GetComponent<Damageable>().initialHealth);
             Assert.Empty(EngineLoop.exceptions);
         }
     }
