@@ -77,5 +77,30 @@ namespace Game.Tests
             Assert.Equal(40, Resources.Load<GameObject>("Bosses/BloodyBob").GetComponent<Damageable>().initialHealth);
             Assert.Empty(EngineLoop.exceptions);
         }
+            [Fact]
+        public void ViciousVoltShootsThePlayerHisHealthIsHisPolesAndMoreShotsComeAsTheyBreak()
+        {
+            ViciousVolt volt = Boss<ViciousVolt>("ViciousVoltArena");
+            Damageable player = Object.FindObjectOfType<PlayerActionManager>().damageable;
+            Damageable[] poles = volt.GetComponentsInChildren<Damageable>().Where(d => d != volt.damageable).ToArray();
+            Assert.Equal(2, poles.Length);
+            Assert.Equal(40, volt.damageable.health);
+            GameRun.Until(() => player.health < 10, 100);
+
+            var gun = (ProjectilesWeapon)volt.weapon;
+            poles[0].ReceiveDamage(new[] { new Damage { amount = 15 } }, null, TeamID.Player1, null);
+            Assert.Equal(25, volt.damageable.health);
+            Assert.Equal(2, gun.projectilesPerShot);
+
+            int defeated = 0;
+            Troop.defeatedListeners += t => defeated++;
+            poles[0].ReceiveDamage(new[] { new Damage { amount = 5 } }, null, TeamID.Player1, null);
+            poles[1].ReceiveDamage(new[] { new Damage { amount = 20 } }, null, TeamID.Player1, null);
+            GameRun.Frames(2);
+            Troop.defeatedListeners = null;
+            Assert.Equal(1, defeated);
+            Assert.False(volt.gameObject.activeSelf);
+            Assert.Empty(EngineLoop.exceptions);
+        }
     }
 }
