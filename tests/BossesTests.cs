@@ -4,21 +4,42 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Bosses in the BossArena level: the stand-in player, a BossCodeSpawner that creates BloodyBob when the
+    /// <summary>Bosses in the BossArena level: the single-player choice, a BossCodeSpawner that creates the boss when the
     /// level starts, BossProgressionUpdate and the TroopDeathSequence that follows every boss created.</summary>
     public class BossesTests
     {
-        [Fact]
-        public void BloodyBobIsCreatedAtTheStartCallsAndHealsAndHisDeathRunsTheSequenceOnce()
+        static T Boss<T>(string scene = "BossArena") where T : Troop
         {
-            GameRun.Boot("BossArena");
-            BloodyBob bob = null;
-            GameRun.Until(() => (bob = Object.FindObjectsOfType<BloodyBob>().FirstOrDefault(b => b.gameObject.activeInHierarchy)) != null, 50);
+            GameRun.Boot(scene);
+            GameRun.Frames(2);
+            GameRun.Click("Single");
+            T boss = null;
+            GameRun.Until(() => (boss = Object.FindObjectsOfType<T>().FirstOrDefault(b => b.gameObject.activeInHierarchy)) != null, 50);
+            return boss;
+        }
+
+        [Fact]
+        public void BloodyBobSlashesAcrossTheScreenCallsAndHealsFightsCloseAndHisDeathRunsOnce()
+        {
+            BloodyBob bob = Boss<BloodyBob>();
+            Damageable player = Object.FindObjectOfType<PlayerActionManager>().damageable;
             Assert.Same(bob, Army.GetArmy(TeamID.BadBoys).troopsAliveList.Single());
+
+            GameRun.Until(() => bob.troopState == TroopState.Slash, 200);
+            GameRun.Until(() => bob.troopState == TroopState.WaitingEndOfAttack, 100);
+            Assert.True(Mathf.Abs(bob.transform.position.x - player.transform.position.x) > 5);
+            Assert.Equal(8, player.health);
+            bob.OnAttackAnimationEnded();
+
             bob.damageable.ReceiveDamage(new[] { new Damage { amount = 10 } }, null, TeamID.Player1, null);
-            GameRun.Until(() => bob.troopState == TroopState.ChargingAttack, 400);
+            GameRun.Until(() => bob.troopState == TroopState.ChargingAttack, 200);
             GameRun.Until(() => bob.troopState != TroopState.ChargingAttack, 100);
             Assert.Equal(35, bob.damageable.health);
+
+            Transform hit = bob.transform.Find("Hit");
+            player.transform.position = hit.position + hit.right;
+            GameRun.Until(() => bob.troopState == TroopState.Attacking, 100);
+            GameRun.Until(() => player.health < 8, 100);
 
             int defeated = 0;
             Troop.defeatedListeners += t => defeated++;
@@ -27,6 +48,58 @@ namespace Game.Tests
             Troop.defeatedListeners = null;
             Assert.Equal(1, defeated);
             Assert.False(bob.gameObject.activeSelf);
+            Transform death = GameObject.Find("DeathAnimation").transform;
+            Assert.Equal(bob.transform.position, death.position);
+            death.GetComponent<ActionTriggerer>().ForceAct();
+            Assert.False(player.gameObject.activeSelf);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
+        public void EachBossKilledMakesTheNextStrongerAndTheSessionModifierWeakensIt()
+        {
+            BloodyBob first = Boss<BloodyBob>();
+            first.damageable.ReceiveDamage(new[] { new Damage { amount = 40 } }, null, TeamID.Player1, null);
+            GameRun.Frames(2);
+            Assert.Equal(1, GameSessionManager.instance.bossesKilled);
+
+            BossCodeSpawner spawner = Object.FindObjectOfType<BossCodeSpawner>();
+            spawner.CreateBoss();
+            BloodyBob second = Object.FindObjectsOfType<BloodyBob>().Single(b => b.gameObject.activeInHierarchy);
+            Assert.Equal(new[] { 50, 50 }, new[] { second.damageable.initialHealth, second.damageable.health });
+
+            new GameObject().AddComponent<ModifyBossHealth>().Attach();
+            second.damageable.ReceiveDamage(new[] { new Damage { amount = 50 } }, null, TeamID.Player1, null);
+            GameRun.Frames(2);
+            spawner.CreateBoss();
+            BloodyBob third = Object.FindObjectsOfType<BloodyBob>().Single(b => b.gameObject.activeInHierarchy);
+            Assert.Equal(40 + 20 - 6, third.damageable.health);
+            Assert.Equal(40, Resources.Load<GameObject>("Bosses/BloodyBob").GetComponent<Damageable>().initialHealth);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+            [Fact]
+        public void ViciousVoltShootsThePlayerHisHealthIsHisPolesAndMoreShotsComeAsTheyBreak()
+        {
+            ViciousVolt volt = Boss<ViciousVolt>("ViciousVoltArena");
+            Damageable player = Object.FindObjectOfType<PlayerActionManager>().damageable;
+            Damageable[] poles = volt.GetComponentsInChildren<Damageable>().Where(d => d != volt.damageable).ToArray();
+            Assert.Equal(2, poles.Length);
+            Assert.Equal(40, volt.damageable.health);
+            GameRun.Until(() => player.health < 10, 100);
+
+            var gun = (ProjectilesWeapon)volt.weapon;
+            poles[0].ReceiveDamage(new[] { new Damage { amount = 15 } }, null, TeamID.Player1, null);
+            Assert.Equal(25, volt.damageable.health);
+            Assert.Equal(2, gun.projectilesPerShot);
+
+            int defeated = 0;
+            Troop.defeatedListeners += t => defeated++;
+            poles[0].ReceiveDamage(new[] { new Damage { amount = 5 } }, null, TeamID.Player1, null);
+            poles[1].ReceiveDamage(new[] { new Damage { amount = 20 } }, null, TeamID.Player1, null);
+            GameRun.Frames(2);
+            Troop.defeatedListeners = null;
+            Assert.Equal(1, defeated);
+            Assert.False(volt.gameObject.activeSelf);
             Assert.Empty(EngineLoop.exceptions);
         }
     }
