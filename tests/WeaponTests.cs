@@ -32,6 +32,7 @@ namespace Game.Tests
         [InlineData("OrbitalCannon", 0f)]
         [InlineData("ShellGun", 0f)]
         [InlineData("Stringer", 0f)]
+        [InlineData("Hook", 0f)]
         public void EachWeaponHitsItsTargetAndSpendsAUse(string prefab, float x)
         {
             Weapon weapon = Arm(prefab, x);
@@ -70,6 +71,43 @@ namespace Game.Tests
             club.GetComponent<AttackWithAnimatedWeapon>().Attack();  // the animation's hit-frame event
             Assert.Equal(98, target.health);
             Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
+        public void ARamHurtsByItsSpeedAndAPoolHurtsWhatEntersIt()
+        {
+            // Collisions and triggers reach a weapon that is idle (disabled), as Unity sends them.
+            Weapon ram = Arm("Ram", 1f);
+            ram.GetComponent<Rigidbody2D>().velocity = new Vector2(5f, 0f);
+            GameRun.Frames(40);
+            Assert.Equal(90, target.health);  // 2 x speed 5
+
+            ram.transform.position = new Vector3(1f, 0f, 0f);
+            GameRun.Frames(2);
+            ram.GetComponent<Rigidbody2D>().velocity = new Vector2(1.25f, 0f);
+            GameRun.Frames(100);
+            Assert.Equal(89, target.health);  // 2 x 1.25, scaled by half between the speed limits 0.5 and 2
+
+            Weapon pool = Arm("AcidPool", 1f);
+            pool.transform.position = new Vector3(4f, 0f, 0f);
+            GameRun.Frames(5);
+            Assert.Equal(98, target.health);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
+        public void ASprayerHurtsOnlyWhenItsParticlesHit()
+        {
+            Weapon sprayer = Arm("Sprayer", 1f);
+            sprayer.Attack(0f, target);
+            // The engine's part: its particles report the collisions the particle system holds.
+            sprayer.SendMessage("OnParticleCollision", target.gameObject);
+            Assert.Equal(100, target.health);
+            sprayer.GetComponent<ParticleSystem>().SetCollisionEvents(target.gameObject, 3);
+            sprayer.SendMessage("OnParticleCollision", target.gameObject);
+            sprayer.SendMessage("OnParticleCollision", target.gameObject);
+            Assert.Equal(96, target.health);  // 40 x the damage factor 0.05, each report
+            Assert.Equal(5, sprayer.clipLoader.totalUsesLeft);
         }
 
         [Fact]

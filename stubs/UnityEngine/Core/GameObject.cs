@@ -289,12 +289,13 @@ namespace UnityEngine
             return ms.FirstOrDefault(m => m.GetParameters().Length == 0) ?? ms.FirstOrDefault(m => m.GetParameters().Length == 1 && arg == null);
         }
 
-        internal static bool Send(GameObject go, string name, object arg)
+        /// <summary>toDisabled: physics messages reach disabled behaviours too, as in Unity.</summary>
+        internal static bool Send(GameObject go, string name, object arg, bool toDisabled = false)
         {
             bool any = false;
             foreach (Component c in go.mComponents.ToArray())
             {
-                if (c.mDestroyed || (c is Behaviour b && !b.enabled)) continue;
+                if (c.mDestroyed || (c is Behaviour b && !b.enabled && !toDisabled)) continue;
                 MethodInfo m = Find(c.GetType(), name, arg);
                 if (m == null) continue;
                 any = true;

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine.ParticleSystem): keeps its settings and play state; simulates no particles.
+// Stand-in for the Unity engine (UnityEngine.ParticleSystem): keeps its settings and play state; simulates no particles, so its collision events are those the host or a test sets.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -95,11 +95,25 @@ namespace UnityEngine
         {
         }
 
-        /// <summary>No particle collides, so there are no events.</summary>
+        private readonly Dictionary<GameObject, int> collisionCounts = new Dictionary<GameObject, int>();
+
+        /// <summary>Not Unity's: the engine's part, telling how many of this system's particles hit go.</summary>
+        public void SetCollisionEvents(GameObject go, int count)
+        {
+            collisionCounts[go] = count;
+        }
+
+        /// <summary>The events set for go with SetCollisionEvents, else none.</summary>
         public int GetCollisionEvents(GameObject go, List<ParticleCollisionEvent> collisionEvents)
         {
             collisionEvents.Clear();
-            return 0;
+            int count;
+            collisionCounts.TryGetValue(go, out count);
+            for (int i = 0; i < count; i++)
+            {
+                collisionEvents.Add(new ParticleCollisionEvent());
+            }
+            return count;
         }
 
         /// <summary>Plays on awake, as a new system does in Unity.</summary>

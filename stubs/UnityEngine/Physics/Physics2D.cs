@@ -564,10 +564,10 @@ namespace UnityEngine
                 arg = new Collision2D { collider = other, rigidbody = otherBody, relativeVelocity = v - own, point = point };
             }
             GameObject go = self.gameObject;
-            go.SendMessage(name, arg, SendMessageOptions.DontRequireReceiver);
+            Messages.Send(go, name, arg, true);
             if (selfBody != null && selfBody.gameObject != go)
             {
-                selfBody.gameObject.SendMessage(name, arg, SendMessageOptions.DontRequireReceiver);
+                Messages.Send(selfBody.gameObject, name, arg, true);
             }
         }
     }
