@@ -278,5 +278,39 @@ namespace Game.Tests
             Assert.True(ratios[1] < 0.5f);
             Assert.Empty(EngineLoop.exceptions);
         }
+
+        [Fact]
+        public void AFullyChargedShotStartsBulletTimeForItsInterval()
+        {
+            GameRun.Boot("WeaponRange");
+            target = GameObject.Find("Target").GetComponent<Damageable>();
+            Object.Instantiate(Resources.Load<GameObject>("Weapons/BulletTime"));
+            GameRun.Click("Single");
+            GameRun.Frames(5);
+            PlayerActionManager player = PlayerActionManager.GetPlayerForID(1);
+            var triggerer = Object.Instantiate(Resources.Load<GameObject>("Weapons/Triggerers/ChargeGun"), player.transform, false).GetComponent<WeaponAttackTriggerer>();
+            player.AssignWeaponTriggerer(triggerer, WeaponItemOnSale.WeaponRole.Basic);
+            GameRun.Frames(1);
+
+            // A short hold: a plain shot, no bullet time.
+            Press(ActionKey.Shot, true);
+            GameRun.Frames(10);
+            Press(ActionKey.Shot, false);
+            GameRun.Frames(20);
+            Assert.Equal(98, target.health);
+            Assert.Equal(1f, Time.timeScale);
+
+            // Held past the weapon's charge time: a charged shot (five times the damage) and half speed for a second.
+            Press(ActionKey.Shot, true);
+            GameRun.Frames(30);
+            Press(ActionKey.Shot, false);
+            GameRun.Frames(5);
+            Assert.Equal(0.5f, Time.timeScale);
+            GameRun.Frames(40);
+            Assert.Equal(88, target.health);
+            GameRun.Frames(20);
+            Assert.Equal(1f, Time.timeScale);
+            Assert.Empty(EngineLoop.exceptions);
+        }
     }
 }
