@@ -312,5 +312,31 @@ namespace Game.Tests
             Assert.Equal(1f, Time.timeScale);
             Assert.Empty(EngineLoop.exceptions);
         }
+
+        [Fact]
+        public void KillsCloseEnoughTogetherStartAKillingSpree()
+        {
+            PlayerActionManager player = Spawn();
+            var spree = player.gameObject.AddComponent<PlayerKillingSpree>();
+            spree.player = player;
+            spree.enemiesToEnable = 2;
+            spree.secondsBetweenEnemies = 1f;
+            GameRun.Frames(75);  // the first window runs out with no kill
+
+            Object.Instantiate(Resources.Load<GameObject>("Weapons/Dummy"), new Vector3(2f, 0.5f, 0f), Quaternion.identity);
+            Object.Instantiate(Resources.Load<GameObject>("Weapons/Dummy"), new Vector3(3f, 0.5f, 0f), Quaternion.identity);
+            for (int i = 0; i < 2; i++)
+            {
+                Assert.False(spree.isSpreeEnabled);
+                Press(ActionKey.Shot, true);
+                Press(ActionKey.Shot, false);
+                GameRun.Frames(15);
+            }
+            // The kill that opened the window counts.
+            Assert.True(spree.isSpreeEnabled);
+            Assert.Equal(1f, spree.ratio);
+            Assert.Equal(100, target.health);
+            Assert.Empty(EngineLoop.exceptions);
+        }
     }
 }
