@@ -163,6 +163,27 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AClipAnimatorShowsTheLoaderStateUntilItIsDestroyed()
+        {
+            Weapon gun = Arm("ClipGun", 0f);
+            Animator animator = gun.GetComponent<Animator>();
+            Assert.True(animator.GetBool(WeaponClipLoaderAnimator.hashed_B_BatchLoaded));
+            for (int i = 0; i < 3; i++) { GameRun.Frames(10); gun.Attack(0f, target); }  // three shots empty the batch
+            Assert.False(animator.GetBool(WeaponClipLoaderAnimator.hashed_B_BatchLoaded));
+            GameRun.Frames(30);
+            Assert.True(animator.GetBool(WeaponClipLoaderAnimator.hashed_B_BatchLoaded));
+
+            // Once destroyed it leaves the loader's events: the bools stay as they were.
+            Object.Destroy(gun.transform.Find("Clip").gameObject);
+            GameRun.Frames(1);
+            for (int i = 0; i < 3; i++) { GameRun.Frames(10); gun.Attack(0f, target); }
+            Assert.True(gun.IsDepleted());
+            Assert.False(animator.GetBool(WeaponClipLoaderAnimator.hashed_B_Empty));
+            Assert.True(animator.GetBool(WeaponClipLoaderAnimator.hashed_B_BatchLoaded));
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
         public void AShotgunFansItsProjectilesAroundTheAim()
         {
             var shotgun = (ProjectilesWeapon)Arm("Shotgun", 0f);
