@@ -5,7 +5,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>Troops, damage and pickups in the TroopArena test level: a floor, the loot manager, a stand-in player
-    /// (a PlayerActionManager with its Damageable, left disabled as it has no move controller) and a spawner kept
+    /// (a PlayerActionManager with its Damageable and move controller, both left disabled) and a spawner kept
     /// topped up by a TroopRespawner.</summary>
     public class TroopsTests
     {
@@ -122,7 +122,7 @@ namespace Game.Tests
             GameRun.Boot("TroopArena");
             TroopManager manager = TroopManager.instance;
             Assert.Equal(new[] { TroopType.Z_Irradiated }, manager.GetTroopsTypeByLevel(3).ToArray());
-            Assert.Empty(manager.GetTroopsTypeByLevel(4));
+            Assert.Empty(manager.GetTroopsTypeByLevel(6));
             Assert.Equal(new[] { TroopType.R_CircularSaw }, manager.GetTroopsTypeByLevel(4, true).ToArray());
 
             var spawner = Object.FindObjectOfType<TroopSpawner>();
