@@ -111,5 +111,25 @@ namespace Game.Tests
             Assert.Equal(new[] { TroopState.Idle, TroopState.ChargingAttack, TroopState.Attacking }, states.Take(3).ToArray());
             Assert.Empty(EngineLoop.exceptions);
         }
+    
+
+        [Fact]
+        public void TheSmashaLowersOverThePlayerDropsCrushingHimShakesTheCameraAndRisesBack()
+        {
+            GameRun.Boot("SmashaArena");
+            Smasha smasha = Object.FindObjectOfType<Smasha>();
+            PlayerActionManager player = Player();
+            Vector3 start = smasha.transform.position;
+            Assert.Equal(0.5f, smasha.landingPosition.y, 3);
+            var states = new System.Collections.Generic.List<int>();
+            for (int f = 0; f < 300 && states.Count < 7; f++) { GameRun.Frames(1); if (states.Count == 0 || states[states.Count - 1] != smasha.troopState) states.Add(smasha.troopState); }
+            Assert.Equal(new[] { TroopState.Idle, TroopState.Moving, TroopState.WaitingBeforeAttack, TroopState.Attacking, TroopState.WaitingEndOfAttack, TroopState.Rising, TroopState.Idle }, states);
+            Assert.True(player.damageable.isDead);
+            Assert.NotNull(Camera.main.transform.parent);
+            Assert.Equal(start.y, smasha.transform.position.y, 3);
+            GameRun.Frames(50);
+            Assert.Equal(TroopState.Idle, smasha.troopState);
+            Assert.Empty(EngineLoop.exceptions);
+        }
     }
 }
