@@ -131,5 +131,33 @@ namespace Game.Tests
             Assert.Equal(TroopState.Idle, smasha.troopState);
             Assert.Empty(EngineLoop.exceptions);
         }
+
+        [Fact]
+        public void TheWanderingEyeSeesThePlayerInItsConeNarrowsItAsItChargesAndFiresItsBeam()
+        {
+            GameRun.Boot("WanderingEyeArena");
+            Random.InitState(3);
+            WanderingEye eye = Spawned<WanderingEye>();
+            PlayerActionManager player = Player();
+            Vector3 spawnedAt = eye.transform.position;
+            Assert.False(eye.CanSee(player.transform));
+            int shots = 0;
+            float narrowest = eye.fieldOfView;
+            eye.weapon.attackListeners += (w, ratio) => shots++;
+            GameRun.Until(() => { narrowest = Mathf.Min(narrowest, eye.fieldOfView); return player.damageable.health < 10; }, 600);
+            Assert.Equal(1, shots);
+            Assert.NotEqual(spawnedAt, eye.transform.position);
+            Assert.Equal(15f, narrowest, 1);
+            Assert.True(eye.CanSee(player.transform));
+
+            var wall = new GameObject("Wall");
+            wall.AddComponent<BoxCollider2D>();
+            wall.transform.position = (eye.transform.position + player.transform.position) / 2;
+            Assert.False(eye.CanSee(player.transform));
+            Vector3 seenFrom = eye.transform.position;
+            GameRun.Frames(600);
+            Assert.NotEqual(seenFrom, eye.transform.position);
+            Assert.Empty(EngineLoop.exceptions);
+        }
     }
 }

@@ -161,5 +161,51 @@ namespace Game.Tests
             Assert.Equal(spawner.transform.position, saw.transform.position);
             Assert.Empty(EngineLoop.exceptions);
         }
+
+        [Fact]
+        public void TheLevelsFilterCapsLevelsForbidsTypesAndItsForbiddenAttributesWinOverMandatoryTypes()
+        {
+            GameRun.Boot("TroopFilterArena");
+            GameRun.Until(() => FirstTroop() != null);
+            Assert.Equal(TroopType.R_CircularSaw, FirstTroop().type);
+            TroopManager manager = TroopManager.instance;
+            Assert.Empty(manager.GetTroopsTypeByLevel(3));
+            Assert.Empty(manager.GetTroopsTypeByLevel(5));
+
+            var filter = Object.FindObjectOfType<TroopFilter>();
+            filter.maxLevel = 0;
+            filter.troopsForbidden = new TroopType[0];
+            filter.troopsMandatory = new[] { TroopType.Z_Skull_Head, TroopType.Z_Dogbie };
+            filter.attributesForbidden = TroopAttributes.Flying;
+            filter.FilterTroops();
+            Assert.Equal(new[] { TroopType.Z_Irradiated }, manager.GetTroopsTypeByLevel(3).ToArray());
+            Assert.Equal(new[] { TroopType.Z_Dogbie, TroopType.Z_Slug, TroopType.R_FleaSlug, TroopType.Z_Dogbie }, manager.GetTroopsTypeByLevel(5).ToArray());
+        }
+
+        [Fact]
+        public void AnArmyRunsItsTroopsAtItsOwnTimeScaleAndFacesTheFirstOtherTeamThatIsNotIndependent()
+        {
+            GameRun.Boot("TroopArena");
+            GameRun.Until(() => FirstTroop() != null);
+            Troop troop = FirstTroop();
+            Army army = troop.army;
+            army.timeScale = 0;
+            GameRun.Frames(1);
+            float held = troop.transform.position.x;
+            GameRun.Frames(20);
+            Assert.Equal(held, troop.transform.position.x);
+            army.timeScale = 1;
+            GameRun.Frames(20);
+            Assert.NotEqual(held, troop.transform.position.x);
+
+            Assert.Equal(TeamID.Player1, army.enemyArmy.teamID);
+            var bystanders = new GameObject("Bystanders").AddComponent<Army>();
+            bystanders.teamID = TeamID.Independent;
+            Army.armies.Remove(bystanders);
+            Army.armies.Insert(0, bystanders);
+            Assert.Same(army.enemyArmy, Army.GetOpposingArmy(TeamID.BadBoys));
+            Assert.Same(army, Army.GetOpposingArmy(TeamID.Player2));
+            Assert.Empty(EngineLoop.exceptions);
+        }
     }
 }
