@@ -159,5 +159,26 @@ namespace Game.Tests
             Assert.NotEqual(seenFrom, eye.transform.position);
             Assert.Empty(EngineLoop.exceptions);
         }
+
+        [Fact]
+        public void TheTopDownTurretTurnsToThePlayerShowsThatFrameAndFiresUntilHeLeavesItsCircle()
+        {
+            GameRun.Boot("TopDownTurretArena");
+            TopDownTurret turret = Spawned<TopDownTurret>();
+            PlayerActionManager player = Player();
+            int shots = 0;
+            turret.weapon.attackListeners += (w, ratio) => shots++;
+            GameRun.Until(() => player.damageable.health < 9, 300);
+            Assert.Equal(TroopState.Attacking, turret.troopState);
+            Assert.Equal(323.13f, turret.lookAtPosition.transformToRotate.eulerAngles.z, 1);
+            Assert.Equal(1, turret.GetComponent<Animator>().GetInteger(TopDownTurret.hashed_I_Orientation));
+
+            player.transform.position += new Vector3(10, 0, 0);
+            GameRun.Until(() => turret.troopState == TroopState.Idle, 20);
+            int fired = shots;
+            GameRun.Frames(60);
+            Assert.Equal(fired, shots);
+            Assert.Empty(EngineLoop.exceptions);
+        }
     }
 }
