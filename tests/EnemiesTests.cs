@@ -180,5 +180,24 @@ namespace Game.Tests
             Assert.Equal(fired, shots);
             Assert.Empty(EngineLoop.exceptions);
         }
+
+        [Fact]
+        public void TheRailingsTurretRidesItsRailInBurstsFiringDownOnThePlayer()
+        {
+            GameRun.Boot("RailingsTurretArena");
+            RailingsTurret turret = Object.FindObjectOfType<RailingsTurret>();
+            PlayerActionManager player = Player();
+            GameRun.Until(() => turret.troopState == TroopState.Idle, 150);
+            GameRun.Until(() => turret.troopState == TroopState.Attacking, 100);
+            float from = turret.transform.position.x;
+            GameRun.Until(() => turret.troopState == TroopState.Idle, 150);
+            float stop = turret.transform.position.x;
+            Assert.True(stop > from + 2);
+            GameRun.Frames(10);
+            Assert.Equal(stop, turret.transform.position.x);
+            Assert.Equal(3f, turret.transform.position.y);
+            GameRun.Until(() => player.damageable.health < 10, 400);
+            Assert.Empty(EngineLoop.exceptions);
+        }
     }
 }
