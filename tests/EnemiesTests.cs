@@ -199,5 +199,31 @@ namespace Game.Tests
             GameRun.Until(() => player.damageable.health < 10, 400);
             Assert.Empty(EngineLoop.exceptions);
         }
+
+        [Fact]
+        public void PropsActAroundThePlayerTheBirdFliesOffTheSignBlinksWhileHeIsNearAndAFastContainerHitsHim()
+        {
+            GameRun.Boot("PropsArena");
+            PlayerActionManager player = Player();
+            GameObject bird = GameObject.Find("Bird"), light = GameObject.Find("Light");
+            Vector3 perch = bird.transform.position;
+            int blinks = 0;
+            bool wasOn = true;
+            GameRun.Until(() => { if (light.activeSelf != wasOn) { blinks++; wasOn = light.activeSelf; } return blinks >= 4; }, 60);
+            Assert.True(bird.transform.position.y > perch.y + 0.5f);
+
+            var container = GameObject.Find("Container").GetComponent<Rigidbody2D>();
+            container.velocity = new Vector2(1, 0);
+            GameRun.Frames(30);
+            Assert.Equal(10, player.damageable.health);
+            container.velocity = new Vector2(4, 0);
+            GameRun.Until(() => player.damageable.health == 8, 100);
+
+            player.transform.position += new Vector3(10, 0, 0);
+            GameRun.Frames(2);
+            Assert.True(light.activeSelf);
+            GameRun.Until(() => bird == null, 100);
+            Assert.Empty(EngineLoop.exceptions);
+        }
     }
 }
