@@ -111,5 +111,119 @@ namespace Game.Tests
             Assert.Equal(new[] { TroopState.Idle, TroopState.ChargingAttack, TroopState.Attacking }, states.Take(3).ToArray());
             Assert.Empty(EngineLoop.exceptions);
         }
+    
+
+        [Fact]
+        public void TheSmashaLowersOverThePlayerDropsCrushingHimShakesTheCameraAndRisesBack()
+        {
+            GameRun.Boot("SmashaArena");
+            Smasha smasha = Object.FindObjectOfType<Smasha>();
+            PlayerActionManager player = Player();
+            Vector3 start = smasha.transform.position;
+            Assert.Equal(0.5f, smasha.landingPosition.y, 3);
+            var states = new System.Collections.Generic.List<int>();
+            for (int f = 0; f < 300 && states.Count < 7; f++) { GameRun.Frames(1); if (states.Count == 0 || states[states.Count - 1] != smasha.troopState) states.Add(smasha.troopState); }
+            Assert.Equal(new[] { TroopState.Idle, TroopState.Moving, TroopState.WaitingBeforeAttack, TroopState.Attacking, TroopState.WaitingEndOfAttack, TroopState.Rising, TroopState.Idle }, states);
+            Assert.True(player.damageable.isDead);
+            Assert.NotNull(Camera.main.transform.parent);
+            Assert.Equal(start.y, smasha.transform.position.y, 3);
+            GameRun.Frames(50);
+            Assert.Equal(TroopState.Idle, smasha.troopState);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
+        public void TheWanderingEyeSeesThePlayerInItsConeNarrowsItAsItChargesAndFiresItsBeam()
+        {
+            GameRun.Boot("WanderingEyeArena");
+            Random.InitState(3);
+            WanderingEye eye = Spawned<WanderingEye>();
+            PlayerActionManager player = Player();
+            Vector3 spawnedAt = eye.transform.position;
+            Assert.False(eye.CanSee(player.transform));
+            int shots = 0;
+            float narrowest = eye.fieldOfView;
+            eye.weapon.attackListeners += (w, ratio) => shots++;
+            GameRun.Until(() => { narrowest = Mathf.Min(narrowest, eye.fieldOfView); return player.damageable.health < 10; }, 600);
+            Assert.Equal(1, shots);
+            Assert.NotEqual(spawnedAt, eye.transform.position);
+            Assert.Equal(15f, narrowest, 1);
+            Assert.True(eye.CanSee(player.transform));
+
+            var wall = new GameObject("Wall");
+            wall.AddComponent<BoxCollider2D>();
+            wall.transform.position = (eye.transform.position + player.transform.position) / 2;
+            Assert.False(eye.CanSee(player.transform));
+            Vector3 seenFrom = eye.transform.position;
+            GameRun.Frames(600);
+            Assert.NotEqual(seenFrom, eye.transform.position);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
+        public void TheTopDownTurretTurnsToThePlayerShowsThatFrameAndFiresUntilHeLeavesItsCircle()
+        {
+            GameRun.Boot("TopDownTurretArena");
+            TopDownTurret turret = Spawned<TopDownTurret>();
+            PlayerActionManager player = Player();
+            int shots = 0;
+            turret.weapon.attackListeners += (w, ratio) => shots++;
+            GameRun.Until(() => player.damageable.health < 9, 300);
+            Assert.Equal(TroopState.Attacking, turret.troopState);
+            Assert.Equal(323.13f, turret.lookAtPosition.transformToRotate.eulerAngles.z, 1);
+            Assert.Equal(1, turret.GetComponent<Animator>().GetInteger(TopDownTurret.hashed_I_Orientation));
+
+            player.transform.position += new Vector3(10, 0, 0);
+            GameRun.Until(() => turret.troopState == TroopState.Idle, 20);
+            int fired = shots;
+            GameRun.Frames(60);
+            Assert.Equal(fired, shots);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
+        public void TheRailingsTurretRidesItsRailInBurstsFiringDownOnThePlayer()
+        {
+            GameRun.Boot("RailingsTurretArena");
+            RailingsTurret turret = Object.FindObjectOfType<RailingsTurret>();
+            PlayerActionManager player = Player();
+            GameRun.Until(() => turret.troopState == TroopState.Idle, 150);
+            GameRun.Until(() => turret.troopState == TroopState.Attacking, 100);
+            float from = turret.transform.position.x;
+            GameRun.Until(() => turret.troopState == TroopState.Idle, 150);
+            float stop = turret.transform.position.x;
+            Assert.True(stop > from + 2);
+            GameRun.Frames(10);
+            Assert.Equal(stop, turret.transform.position.x);
+            Assert.Equal(3f, turret.transform.position.y);
+            GameRun.Until(() => player.damageable.health < 10, 400);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
+        public void PropsActAroundThePlayerTheBirdFliesOffTheSignBlinksWhileHeIsNearAndAFastContainerHitsHim()
+        {
+            GameRun.Boot("PropsArena");
+            PlayerActionManager player = Player();
+            GameObject bird = GameObject.Find("Bird"), light = GameObject.Find("Light");
+            Vector3 perch = bird.transform.position;
+            int blinks = 0;
+            bool wasOn = true;
+            GameRun.Until(() => { if (light.activeSelf != wasOn) { blinks++; wasOn = light.activeSelf; } return blinks >= 4; }, 60);
+            Assert.True(bird.transform.position.y > perch.y + 0.5f);
+
+            var container = GameObject.Find("Container").GetComponent<Rigidbody2D>();
+            container.velocity = new Vector2(1, 0);
+            GameRun.Frames(30);
+            Assert.Equal(10, player.damageable.health);
+            container.velocity = new Vector2(4, 0);
+            GameRun.Until(() => player.damageable.health == 8, 100);
+
+            player.transform.position += new Vector3(10, 0, 0);
+            GameRun.Frames(2);
+            Assert.True(light.activeSelf);
+            GameRun.Until(() => bird == null, 100);
+            Assert.Empty(EngineLoop.exceptions);
+        }
     }
 }
