@@ -52,5 +52,46 @@ namespace Game.Tests
             Assert.Equal(usesLeft + clip.usesPerReload, clip.totalUsesLeft);
             Assert.Empty(EngineLoop.exceptions);
         }
+    
+        static void Press(ActionKey key)
+        {
+            Rewired.ReInput.SetButton(0, (int)key, true);
+            GameRun.Frames(3);
+            Rewired.ReInput.SetButton(0, (int)key, false);
+            GameRun.Frames(30);
+        }
+
+        [Fact]
+        public void UsingTheStoreEntranceOpensTheStoreWhereThePlayerBuysAndIsShownWhatHeCantAfford()
+        {
+            var player = Spawn();
+            player.SetMoneyDirectly(40, false, false);
+            player.damageable.ModifyHealth(-8, null);
+            GameRun.Frames(30);
+            Press(ActionKey.Use);
+            var page = Object.FindObjectOfType<InventoryOnSaleUI>();
+            var rows = page.grid.GetComponentsInChildren<ItemOnSaleUI>();
+            Assert.Equal(new[] { "ITEM_AMMO:20", "ITEM_REPAIR:30" }, rows.Select(r => r.nameLabel.text + ":" + r.costLabel.text));
+
+            // The selected row opens the purchase form; its button buys.
+            Press(ActionKey.MenuSubmit);
+            Assert.Equal("20", Object.FindObjectOfType<StorePurchaseSubmenu>().GetComponentInChildren<UILabel>().text);
+            GameRun.Click("Buy");
+            Assert.Equal(20, player.totalMoney);
+            Assert.Equal("PURCHASE_SUCCESS", page.descriptionLabel.text);
+            Assert.True(rows[0].animator.GetBool(ItemOnSaleUI.hashed_B_Success));
+
+            // Repair costs 30: its row plays the failed purchase.
+            Rewired.ReInput.SetAxis(0, 11, -1);
+            GameRun.Frames(2);
+            Rewired.ReInput.SetAxis(0, 11, 0);
+            GameRun.Frames(2);
+            Assert.Same(rows[1], page.selectedItemUI);
+            Press(ActionKey.MenuSubmit);
+            Assert.False(rows[1].animator.GetBool(ItemOnSaleUI.hashed_B_Success));
+            Assert.Equal(20, player.totalMoney);
+            Assert.Equal(2, player.damageable.health);
+            Assert.Empty(EngineLoop.exceptions);
+        }
     }
 }

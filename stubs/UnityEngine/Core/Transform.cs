@@ -72,6 +72,9 @@ namespace UnityEngine
         public void SetParent(Transform p, bool worldPositionStays)
         {
             if (p == mParent) return;
+            // As Unity does, a transform is not made a child of itself or of its own children.
+            for (Transform t = p; t != null; t = t.mParent)
+                if (t == this) { Debug.LogError("Cannot set the parent of " + name + " to itself or its child"); return; }
             Vector3 pos = position;
             Quaternion rot = rotation;
             Vector3 scale = lossyScale;
