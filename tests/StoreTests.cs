@@ -80,6 +80,8 @@ namespace Game.Tests
             Assert.Equal(20, player.totalMoney);
             Assert.Equal("PURCHASE_SUCCESS", page.descriptionLabel.text);
             Assert.True(rows[0].animator.GetBool(ItemOnSaleUI.hashed_B_Success));
+            // The store raises the price of ammo by half at each sale.
+            Assert.Equal(30, rows[0].item.GetCostForPlayerID(1));
 
             // Repair costs 30: its row plays the failed purchase.
             Rewired.ReInput.SetAxis(0, 11, -1);
@@ -91,7 +93,42 @@ namespace Game.Tests
             Assert.False(rows[1].animator.GetBool(ItemOnSaleUI.hashed_B_Success));
             Assert.Equal(20, player.totalMoney);
             Assert.Equal(2, player.damageable.health);
+
+            // A sale halves the supplies, on top of what was set before.
+            var sale = Object.Instantiate(Resources.Load<GameObject>("Stores/Sale")).GetComponent<ModifyItemCategoryCost>();
+            sale.ApplyCost();
+            sale.ApplyCost();
+            Assert.Equal(8, rows[1].item.GetCostForPlayerID(1)); // 30 × ½ × ½, rounded
+            // Closed, the store gives the controls back to the game (an open one would leave them to the next boot).
+            Object.Destroy(UIStack.instance.currentUI);
+            GameRun.Frames(1);
             Assert.Empty(EngineLoop.exceptions);
         }
-    }
+    
+        [Fact]
+        public void AnUpgradeBoughtToItsUnlockedLevelLeavesThePageAndTheCursorStaysInPlace()
+        {
+            var player = Spawn();
+            player.SetMoneyDirectly(1000, false, false);
+            var page = UIStack.instance.PushUI(Resources.Load<GameObject>("Stores/Upgrades")).GetComponent<WeaponUpgradeInventorySaleUI>();
+            page.playerInventory = CharacterInventory.InventoryForPlayerID(1);
+            var perks = new[] { "Toughness", "Armor", "Luck" }.Select(n => Resources.Load<GenericPerk>("Perks/" + n)).ToList();
+            page.ShowUpgrades(perks.Select(p => new Pair<GenericPerk, int>(p, 1)).ToList());
+            GameRun.Frames(2);
+            string Names() => string.Join(",", page.grid.GetComponentsInChildren<PerkItemOnSaleUI>().Select(r => r.nameLabel.text));
+            Assert.Equal("PERK_TOUGHNESS,PERK_ARMOR,PERK_LUCK", Names());
+
+            // Armor, in the middle, is bought to its unlocked level: the cursor stays on the second row, now Luck.
+            page.ItemSelected(page.grid.GetComponentsInChildren<PerkItemOnSaleUI>()[1]);
+            page.TryPurchase();
+            Assert.Equal(1, PerksManager.instance.PerkLevelForPlayer(perks[1], 1));
+            Assert.Equal("PERK_TOUGHNESS,PERK_LUCK", Names());
+            Assert.Same(perks[2], ((PerkItemOnSale)page.selectedItem).perk);
+            // The last row bought, the cursor moves up to the new last row.
+            page.TryPurchase();
+            Assert.Equal("PERK_TOUGHNESS", Names());
+            Assert.Same(perks[0], ((PerkItemOnSale)page.selectedItem).perk);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+}
 }
