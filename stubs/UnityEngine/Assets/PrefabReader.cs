@@ -9,7 +9,8 @@
 // { "ref": "Resources/Path" } (another prefab, asset or text asset) or { "local": "Child/Path" } /
 // { "local": "Child/Path", "component": "TypeName" } (an object of the same prefab; "" is the root).
 // A listed Transform or [RequireComponent] component already there is reused, not added twice.
-// A ScriptableObject asset, "Path/Name.asset.json", is { "type": "Namespace.Class", "fields": { ... } }.
+// A ScriptableObject asset, "Path/Name.asset.json", is { "type": "Namespace.Class", "fields": { ... } }; the same file
+// with another asset type (e.g. "UnityEngine.AnimatorOverrideController") makes a plain asset of that type.
 // Placeholder art, "Path/Name.sprite.json", is a blank sprite: { "width": w, "height": h, "pixelsPerUnit": p }.
 using System;
 using System.Collections.Generic;
@@ -35,11 +36,12 @@ namespace UnityEngine
             }
         }
 
-        internal static ScriptableObject ReadAsset(string json, Action<Object> register)
+        internal static Object ReadAsset(string json, Action<Object> register)
         {
             using (JsonDocument doc = JsonDocument.Parse(json))
             {
-                ScriptableObject asset = ScriptableObject.CreateInstance(FindType(doc.RootElement.GetProperty("type").GetString()));
+                Type type = FindType(doc.RootElement.GetProperty("type").GetString());
+                Object asset = typeof(ScriptableObject).IsAssignableFrom(type) ? ScriptableObject.CreateInstance(type) : (Object)Activator.CreateInstance(type);
                 register(asset);
                 if (doc.RootElement.TryGetProperty("fields", out JsonElement f)) JsonFields.ReadInto(asset, f, (v, t) => Resolve(v, t, null));
                 return asset;
