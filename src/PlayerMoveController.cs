@@ -637,7 +637,8 @@ public class PlayerMoveController : MonoBehaviour {
 			jumpState = JumpState.Available;
 			currentJumpTime = JUMP_AVAILABLE_VALUE;
 			euler.y += 180f;
-			transform.eulerAngles = euler;
+			// The body keeps facing the wall: the side detectors turn with it, so turning away
+			// would lose the wall every other frame. lookDirection mirrors the aim instead.
 			return;
 		} else {
 			// Leaving the wall starts the grace period. canJump stays true until

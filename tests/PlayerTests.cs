@@ -18,6 +18,85 @@ namespace Game.Tests
 
         static T Get<T>(PlayerActionManager player, string child) where T : Component { return player.transform.Find(child).GetComponent<T>(); }
 
+        /// <summary>Boots the platform level and clicks a mode button, which spawns the characters.</summary>
+        static PlayerActionManager[] StartLevel(string mode)
+        {
+            GameRun.Boot("PlayerLevel");
+            GameRun.Click(mode);
+            GameRun.Frames(10);
+            return FlowTests.Players();
+        }
+
+        [Fact]
+        public void TheCharacterRunsJumpsCrouchesRollsClimbsAndHitFallsInThePlatformLevel()
+        {
+            PlayerActionManager player = Assert.Single(StartLevel("Single"));
+            PlayerMoveController move = player.moveController;
+            Assert.True(move.isLanded);
+            bool hitTheGround = false;
+            move.hitFallingListeners += (controller, justLanded) => hitTheGround |= justLanded;
+
+            ReInput.SetAxis(0, 0, 1);
+            GameRun.Frames(20);
+            Assert.InRange(move.rigidbody.velocity.x, 4f, move.maxSpeed * 1.05f);
+            ReInput.SetAxis(0, 0, 0);
+            Press(0, ActionKey.Jump, 10);
+            Assert.False(move.isLanded);
+            Assert.True(player.transform.position.y > 1.5f);
+            GameRun.Until(() => move.isLanded);
+
+            ReInput.SetAxis(0, 1, -1);
+            GameRun.Frames(2);
+            Assert.True(move.isCrouching);
+            Assert.Equal(0.8f, player.GetComponent<BoxCollider2D>().size.y);
+            ReInput.SetAxis(0, 1, 0);
+            GameRun.Frames(2);
+            Assert.False(move.isCrouching);
+            Press(0, ActionKey.Flip);
+            Assert.True(move.isFlipping);
+            GameRun.Until(() => !move.isFlipping);
+
+            // Into the wall: the slide down it holds while the stick pushes, and a second jump kicks off it.
+            ReInput.SetAxis(0, 0, 1);
+            GameRun.Until(() => player.transform.position.x > 7.6f);
+            Press(0, ActionKey.Jump);
+            Assert.True(move.isDragging);
+            Assert.Equal(0f, player.transform.eulerAngles.y);
+            GameRun.Frames(2);
+            Assert.True(move.isDragging);
+            Assert.InRange(move.rigidbody.velocity.y, -move.velocityWhenDragging, -0.9f * move.velocityWhenDragging);
+            Press(0, ActionKey.Jump);
+            Assert.True(move.rigidbody.velocity.x < -2f && move.rigidbody.velocity.y > 2f);
+            ReInput.SetAxis(0, 0, 0);
+            GameRun.Until(() => move.isLanded);
+
+            // Up the ladder, across to the platform, then a hit-fall back down.
+            ReInput.SetAxis(0, 0, -1);
+            GameRun.Until(() => player.transform.position.x < -3.5f);
+            ReInput.SetAxis(0, 0, 0);
+            GameRun.Frames(60);
+            ReInput.SetAxis(0, 1, 1);
+            GameRun.Frames(60);
+            Assert.True(move.isClimbingLadder);
+            Assert.Equal(-6f, player.transform.position.x);
+            Assert.True(player.transform.position.y > 3.5f);
+            ReInput.SetAxis(0, 1, 0);
+            ReInput.SetAxis(0, 0, -1);
+            Press(0, ActionKey.Jump);
+            Assert.False(move.isClimbingLadder);
+            GameRun.Until(() => move.isLanded);
+            ReInput.SetAxis(0, 0, 0);
+            Assert.InRange(player.transform.position.y, 4.75f, 5f);
+            Press(0, ActionKey.Jump);
+            ReInput.SetAxis(0, 1, -1);
+            Press(0, ActionKey.Jump);
+            Assert.True(move.isHitFalling);
+            GameRun.Until(() => move.isLanded);
+            Assert.True(hitTheGround);
+            Assert.False(move.isHitFalling);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
         [Fact]
         public void TheVehicleDrivesFacingItsWayBurstsAndSkidsToATurbo()
         {
