@@ -98,6 +98,100 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheCharacterPicksMoneyToALevelCarriesACrateTakesAShotgunAndSwitchesToIt()
+        {
+            PlayerActionManager player = Assert.Single(StartLevel("Single"));
+            WeaponAttackTriggerer pistol = player.basicWeaponTriggerer;
+            int levelUps = 0;
+            player.levelListeners += p => levelUps++;
+
+            ReInput.SetAxis(0, 0, 1);
+            GameRun.Until(() => player.transform.position.x > 1.3f);
+            Assert.Equal(70, player.money);
+            Assert.Equal(70, player.xp);
+            Assert.Equal(1, player.currentLevel);
+            Assert.Equal(1, levelUps);
+            Assert.Equal(65 + 102, player.xpNextLevel);
+
+            Press(0, ActionKey.Use);
+            Assert.True(player.isCarryingItem);
+            Assert.Equal(player.weaponMuzzle, GameObject.Find("Crate").transform.parent);
+            Assert.Equal(3.5f, player.moveController.maxSpeed);
+            Assert.False(player.moveController.canClimbLadders);
+            Assert.False(pistol.canAttack);
+
+            GameRun.Until(() => player.transform.position.x > 3.2f);
+            Press(0, ActionKey.Use);
+            ReInput.SetAxis(0, 0, 0);
+            Assert.True(player.isCarryingItem);
+            Assert.Null(GameObject.Find("ShotgunPickup"));
+            WeaponAttackTriggerer shotgun = player.specialWeaponTriggerer;
+            Assert.NotNull(shotgun);
+            Assert.False(shotgun.gameObject.activeSelf);
+            Assert.Equal(player.weaponMuzzle, shotgun.transform.parent);
+
+            Press(0, ActionKey.Switch);
+            Assert.Equal(WeaponItemOnSale.WeaponRole.Secondary, player.currentWeaponRole);
+            Assert.Same(shotgun, player.currentWeaponTriggerer);
+            Assert.True(shotgun.gameObject.activeSelf && !pistol.gameObject.activeSelf);
+
+            Press(0, ActionKey.Use);
+            Assert.False(player.isCarryingItem);
+            Assert.Null(GameObject.Find("Crate").transform.parent);
+            Assert.Equal(5f, player.moveController.maxSpeed);
+            GameRun.Frames(1);
+            Assert.True(shotgun.canAttack);
+            Press(0, ActionKey.Switch);
+            Assert.Same(pistol, player.currentWeaponTriggerer);
+            Assert.True(pistol.gameObject.activeSelf && !shotgun.gameObject.activeSelf);
+
+            player.SpendMoney(30);
+            Assert.Equal(40, player.money);
+            Assert.Equal(70, player.xp);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
+        public void InCooperativeTheOtherPlayerRevivesAKnockedOutOneAndTheAreasFollowThePlayers()
+        {
+            PlayerActionManager[] players = StartLevel("Cooperative");
+            Assert.Equal(2, players.Length);
+            PlayerActionManager one = players[0], two = players[1];
+            foreach (PlayerActionManager player in players) Assert.NotNull(player.transform.Find("Marker(Clone)"));
+            PlayerDetector exit = GameObject.Find("Exit").GetComponent<PlayerDetector>();
+            GameObject light = GameObject.Find("Lamp").transform.Find("Light").gameObject;
+            GameRun.Frames(10);
+            Assert.False(light.activeSelf);
+
+            ReInput.SetAxis(0, 0, 1);
+            GameRun.Until(() => one.transform.position.x > 5.5f);
+            ReInput.SetAxis(0, 0, 0);
+            GameRun.Frames(15);
+            Assert.True(light.activeSelf);
+            Assert.Equal(1, exit.numberOfPlayersDetected);
+            Assert.False(exit.arePlayersDetected);
+            Assert.Equal(0f, two.transform.position.x);
+
+            one.damageable.ReceiveRawDamage(20, TeamID.BadBoys, one.transform.position, null);
+            Assert.True(one.damageable.isDead);
+            Assert.False(one.moveController.enabled);
+            var selector = Object.FindObjectOfType<PlayersTargetSelector>();
+            for (int i = 0; i < 5; i++) Assert.Same(two.damageable, selector.SelectTarget(TeamID.BadBoys));
+
+            ReInput.SetAxis(1, 0, 1);
+            GameRun.Until(() => two.transform.position.x > one.transform.position.x - 0.8f);
+            ReInput.SetAxis(1, 0, 0);
+            Press(1, ActionKey.Use);
+            Assert.False(one.damageable.isDead);
+            Assert.Equal(5, one.damageable.health);
+            Assert.Equal(5, two.damageable.health);
+            Assert.True(one.moveController.enabled);
+            GameRun.Frames(30);
+            Assert.True(exit.arePlayersDetected);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
         public void TheVehicleDrivesFacingItsWayBurstsAndSkidsToATurbo()
         {
             GameRun.Boot();
