@@ -110,7 +110,8 @@ namespace Game.Tests
             Assert.Equal(70, player.money);
             Assert.Equal(70, player.xp);
             Assert.Equal(1, player.currentLevel);
-            Assert.Equal(1, levelUps);
+            Assert.Equal(2, levelUps);
+            Assert.Equal(3, Object.FindObjectsOfType<PerkUI>().Length);
             Assert.Equal(65 + 102, player.xpNextLevel);
 
             Press(0, ActionKey.Use);
@@ -157,6 +158,7 @@ namespace Game.Tests
             PlayerActionManager[] players = StartLevel("Cooperative");
             Assert.Equal(2, players.Length);
             PlayerActionManager one = players[0], two = players[1];
+            float twoStart = two.transform.position.x;
             foreach (PlayerActionManager player in players) Assert.NotNull(player.transform.Find("Marker(Clone)"));
             PlayerDetector exit = GameObject.Find("Exit").GetComponent<PlayerDetector>();
             GameObject light = GameObject.Find("Lamp").transform.Find("Light").gameObject;
@@ -170,7 +172,7 @@ namespace Game.Tests
             Assert.True(light.activeSelf);
             Assert.Equal(1, exit.numberOfPlayersDetected);
             Assert.False(exit.arePlayersDetected);
-            Assert.Equal(0f, two.transform.position.x);
+            Assert.Equal(twoStart, two.transform.position.x);
 
             one.damageable.ReceiveRawDamage(20, TeamID.BadBoys, one.transform.position, null);
             Assert.True(one.damageable.isDead);
