@@ -194,6 +194,85 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void SpendingTakesHeldMoneyBeforeTheBankAndXpCrossesOneLevelAtATimeOnlyWhileAlive()
+        {
+            PlayerActionManager player = Assert.Single(StartLevel("Single"));
+            player.money = 10;
+            player.savedMoney = 20;
+            player.totalMoney = 25;
+            Assert.Equal((5, 20), (player.money, player.savedMoney));
+            player.SpendMoney(20);
+            Assert.Equal((0, 5), (player.money, player.savedMoney));
+            player.money = -3;
+            Assert.Equal((0, 2), (player.money, player.savedMoney));
+            Assert.False(player.HasEnoughMoneyFor(3));
+
+            player.xp = 200;
+            Assert.Equal((1, 167), (player.currentMaxLevel, player.xpNextLevel));
+            player.xp = 100;
+            Assert.Equal(200, player.xp);
+            player.xp = 201;
+            Assert.Equal((2, 2, 422), (player.currentLevel, player.currentMaxLevel, player.xpNextLevel));
+
+            player.damageable.ReceiveRawDamage(20, TeamID.BadBoys, player.transform.position, null);
+            player.xp = 500;
+            Assert.Equal((2, 3), (player.currentLevel, player.currentMaxLevel));
+            Assert.True(player.HasLevelsPending());
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
+        public void AReviveNeedsADownedTargetAndAHealthyReviverAndSplitsTheReviversHealth()
+        {
+            PlayerActionManager[] players = StartLevel("Cooperative");
+            PlayerActionManager one = players[0], two = players[1];
+            RespawnPlayer respawn = one.GetComponent<RespawnPlayer>();
+            Assert.Equal(RespawnPlayer.ReviveResult.Fail, respawn.Revive(two));
+            one.damageable.ReceiveRawDamage(20, TeamID.BadBoys, one.transform.position, null);
+            Assert.Equal(RespawnPlayer.ReviveResult.Fail, respawn.Revive(one));
+
+            two.damageable.ReceiveRawDamage(9, TeamID.BadBoys, two.transform.position, null);
+            Assert.Equal(RespawnPlayer.ReviveResult.NotEnoughHealth, respawn.Revive(two));
+            Assert.True(one.damageable.isDead);
+
+            two.damageable.ModifyHealth(2, null);
+            Assert.Equal(RespawnPlayer.ReviveResult.Success, respawn.Revive(two));
+            Assert.Equal((1, 2), (one.damageable.health, two.damageable.health));
+            Assert.True(one.moveController.enabled);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
+        public void APlayerDetectorSeesPlayersSwapInOneFrameAndDropsTheDeadWhenAskedTo()
+        {
+            PlayerActionManager[] players = StartLevel("Cooperative");
+            PlayerActionManager one = players[0], two = players[1];
+            PlayerDetector exit = GameObject.Find("Exit").GetComponent<PlayerDetector>();
+            int calls = 0;
+            exit.listeners += d => calls++;
+            Vector3 inside = exit.transform.position, outside = new Vector3(-4, 0.8f, 0);
+
+            one.transform.position = inside;
+            two.transform.position = outside;
+            GameRun.Frames(1);
+            Assert.Equal(new[] { one }, exit.playersDetected);
+            Assert.Same(one, exit.lastPlayerDetected);
+            one.transform.position = outside;
+            two.transform.position = inside;
+            GameRun.Frames(1);
+            Assert.Equal(new[] { two }, exit.playersDetected);
+            Assert.Same(two, exit.lastPlayerDetected);
+            Assert.Equal(2, calls);
+
+            exit.onlyPlayersAlive = true;
+            two.damageable.ReceiveRawDamage(20, TeamID.BadBoys, two.transform.position, null);
+            GameRun.Frames(1);
+            Assert.Empty(exit.playersDetected);
+            Assert.Equal(3, calls);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
         public void TheVehicleDrivesFacingItsWayBurstsAndSkidsToATurbo()
         {
             GameRun.Boot();
@@ -205,13 +284,11 @@ namespace Game.Tests
 
             ReInput.SetAxis(0, 0, -1);
             GameRun.Frames(40);
-            System.Console.WriteLine("v " + rigidbody.velocity + " x " + player.transform.position);
             Assert.Equal("Left", player.animator.runtimeAnimatorController.name);
             Assert.InRange(rigidbody.velocity.x, -move.maxSpeed * 1.2f, -move.maxSpeed * 0.8f);
             Assert.Equal(Mathf.RoundToInt(25 * rigidbody.velocity.magnitude).ToString(), Get<UnityEngine.UI.Text>(player, "HUD/Speed").text);
 
             Press(0, ActionKey.Jump);
-            System.Console.WriteLine("v " + rigidbody.velocity + " x " + player.transform.position);
             Assert.Equal(2, move.bursts);
             Assert.Equal(2, Get<UnityEngine.UI.Slider>(player, "HUD/Bursts").value);
             Assert.True(rigidbody.velocity.x < -move.maxSpeed * 1.5f);
@@ -228,10 +305,35 @@ namespace Game.Tests
             float before = rigidbody.velocity.y;
             ReInput.SetButton(0, (int)ActionKey.Flip, false);
             GameRun.Frames(2);
-            System.Console.WriteLine("v " + rigidbody.velocity + " before " + before);
             Assert.True(rigidbody.velocity.y > before + 3f);
             Assert.False(move.skidding);
             Assert.Equal(TopDownMoveTurboSkidding.State.Empty, turbo.state);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+        [Fact]
+        public void BurstsWaitTheirCooldownRunOutAndReloadOneAtATime()
+        {
+            GameRun.Boot();
+            FlowTests.StartSession("Single");
+            var move = (TopDownMoveController)FlowTests.Players()[0].moveController;
+            GameRun.Frames(1);
+            var counts = new System.Collections.Generic.List<int>();
+            move.burstListeners += (controller, newBursts, initial, old) => counts.Add(newBursts);
+
+            Press(0, ActionKey.Jump);
+            Press(0, ActionKey.Jump);
+            Assert.Equal(new[] { 2 }, counts);
+            GameRun.Until(() => move.nextBurstLoaded);
+            Press(0, ActionKey.Jump);
+            GameRun.Until(() => move.nextBurstLoaded);
+            Press(0, ActionKey.Jump);
+            float emptied = InGameTime.time;
+            GameRun.Until(() => move.nextBurstLoaded);
+            Press(0, ActionKey.Jump);
+            Assert.Equal(new[] { 2, 1, 0 }, counts);
+            // The last burst adds the empty-tank penalty to the reload.
+            GameRun.Until(() => move.bursts == 1, 400);
+            Assert.InRange(InGameTime.time - emptied, 5.4f, 5.6f);
             Assert.Empty(EngineLoop.exceptions);
         }
     }
