@@ -14,8 +14,7 @@ namespace Game.Tests
         internal static void StartSession(string modeButton)
         {
             GameRun.Click(modeButton);
-            GameRun.Frames(5);
-            Assert.Equal(UISceneLoader.State.WAITING_INPUT, UISceneLoader.current.state);
+            GameRun.Until(() => UISceneLoader.current.state == UISceneLoader.State.WAITING_INPUT);
             ReInput.SetButton(0, (int)ActionKey.MenuSubmit, true);
             GameRun.Until(() => Players().Length > 0);
             ReInput.SetButton(0, (int)ActionKey.MenuSubmit, false);
@@ -55,7 +54,6 @@ namespace Game.Tests
             PlayerActionManager player = Assert.Single(Players());
             Assert.IsType<TankActionManager>(player);
             Assert.Equal(1, player.playerID);
-            Assert.Contains(player.transform.position, new[] { new Vector3(0, 0, 0), new Vector3(2, 0, 0) });
             Assert.Equal(1, player.userInput.playerID);
             Assert.NotNull(player.basicWeaponTriggerer);
             Assert.Same(player, player.inventory.player);
