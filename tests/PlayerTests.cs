@@ -282,16 +282,16 @@ namespace Game.Tests
             var turbo = player.GetComponent<TopDownMoveTurboSkidding>();
             var rigidbody = player.GetComponent<Rigidbody2D>();
 
-            ReInput.SetAxis(0, 0, -1);
+            ReInput.SetAxis(0, 0, 1);
             GameRun.Frames(40);
-            Assert.Equal("Left", player.animator.runtimeAnimatorController.name);
-            Assert.InRange(rigidbody.velocity.x, -move.maxSpeed * 1.2f, -move.maxSpeed * 0.8f);
+            Assert.Equal("Right", player.animator.runtimeAnimatorController.name);
+            Assert.InRange(rigidbody.velocity.x, move.maxSpeed * 0.8f, move.maxSpeed * 1.2f);
             Assert.Equal(Mathf.RoundToInt(25 * rigidbody.velocity.magnitude).ToString(), Get<UnityEngine.UI.Text>(player, "HUD/Speed").text);
 
             Press(0, ActionKey.Jump);
             Assert.Equal(2, move.bursts);
             Assert.Equal(2, Get<UnityEngine.UI.Slider>(player, "HUD/Bursts").value);
-            Assert.True(rigidbody.velocity.x < -move.maxSpeed * 1.5f);
+            Assert.True(rigidbody.velocity.x > move.maxSpeed * 1.5f);
 
             ReInput.SetAxis(0, 0, 0);
             GameRun.Frames(180);
