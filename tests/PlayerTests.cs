@@ -287,6 +287,7 @@ namespace Game.Tests
             Assert.Equal("Right", player.animator.runtimeAnimatorController.name);
             Assert.InRange(rigidbody.velocity.x, move.maxSpeed * 0.8f, move.maxSpeed * 1.2f);
             Assert.Equal(Mathf.RoundToInt(25 * rigidbody.velocity.magnitude).ToString(), Get<UnityEngine.UI.Text>(player, "HUD/Speed").text);
+            Assert.True(player.transform.Find("CameraLead").position.x > player.transform.position.x + 1f);
 
             Press(0, ActionKey.Jump);
             Assert.Equal(2, move.bursts);
@@ -302,6 +303,8 @@ namespace Game.Tests
             Assert.True(move.skidding);
             Assert.Equal(TopDownMoveTurboSkidding.State.Loading, turbo.state);
             GameRun.Until(() => turbo.turboLoaded, 200);
+            GameRun.Frames(5);
+            Assert.True(Get<ParticleSystem>(player, "HUD").GetEmissionRateOverTime() > 5f);
             float before = rigidbody.velocity.y;
             ReInput.SetButton(0, (int)ActionKey.Flip, false);
             GameRun.Frames(2);
