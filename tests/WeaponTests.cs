@@ -32,6 +32,7 @@ namespace Game.Tests
         [InlineData("OrbitalCannon", 0f)]
         [InlineData("ShellGun", 0f)]
         [InlineData("Stringer", 0f)]
+        [InlineData("Hook", 0f)]
         public void EachWeaponHitsItsTargetAndSpendsAUse(string prefab, float x)
         {
             Weapon weapon = Arm(prefab, x);
@@ -70,6 +71,43 @@ namespace Game.Tests
             club.GetComponent<AttackWithAnimatedWeapon>().Attack();  // the animation's hit-frame event
             Assert.Equal(98, target.health);
             Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
+        public void ARamHurtsByItsSpeedAndAPoolHurtsWhatEntersIt()
+        {
+            // Collisions and triggers reach a weapon that is idle (disabled), as Unity sends them.
+            Weapon ram = Arm("Ram", 1f);
+            ram.GetComponent<Rigidbody2D>().velocity = new Vector2(5f, 0f);
+            GameRun.Frames(40);
+            Assert.Equal(90, target.health);  // 2 x speed 5
+
+            ram.transform.position = new Vector3(1f, 0f, 0f);
+            GameRun.Frames(2);
+            ram.GetComponent<Rigidbody2D>().velocity = new Vector2(1.25f, 0f);
+            GameRun.Frames(100);
+            Assert.Equal(89, target.health);  // 2 x 1.25, scaled by half between the speed limits 0.5 and 2
+
+            Weapon pool = Arm("AcidPool", 1f);
+            pool.transform.position = new Vector3(4f, 0f, 0f);
+            GameRun.Frames(5);
+            Assert.Equal(98, target.health);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
+        public void ASprayerHurtsOnlyWhenItsParticlesHit()
+        {
+            Weapon sprayer = Arm("Sprayer", 1f);
+            sprayer.Attack(0f, target);
+            // The engine's part: its particles report the collisions the particle system holds.
+            sprayer.SendMessage("OnParticleCollision", target.gameObject);
+            Assert.Equal(100, target.health);
+            sprayer.GetComponent<ParticleSystem>().SetCollisionEvents(target.gameObject, 3);
+            sprayer.SendMessage("OnParticleCollision", target.gameObject);
+            sprayer.SendMessage("OnParticleCollision", target.gameObject);
+            Assert.Equal(96, target.health);  // 40 x the damage factor 0.05, each report
+            Assert.Equal(5, sprayer.clipLoader.totalUsesLeft);
         }
 
         [Fact]
@@ -122,6 +160,27 @@ namespace Game.Tests
             Assert.False(gun.IsDepleted());
             Assert.True(gun.isReloadFull);
             Assert.Equal("3", ui.usesLabel.text);
+        }
+
+        [Fact]
+        public void AClipAnimatorShowsTheLoaderStateUntilItIsDestroyed()
+        {
+            Weapon gun = Arm("ClipGun", 0f);
+            Animator animator = gun.GetComponent<Animator>();
+            Assert.True(animator.GetBool(WeaponClipLoaderAnimator.hashed_B_BatchLoaded));
+            for (int i = 0; i < 3; i++) { GameRun.Frames(10); gun.Attack(0f, target); }  // three shots empty the batch
+            Assert.False(animator.GetBool(WeaponClipLoaderAnimator.hashed_B_BatchLoaded));
+            GameRun.Frames(30);
+            Assert.True(animator.GetBool(WeaponClipLoaderAnimator.hashed_B_BatchLoaded));
+
+            // Once destroyed it leaves the loader's events: the bools stay as they were.
+            Object.Destroy(gun.transform.Find("Clip").gameObject);
+            GameRun.Frames(1);
+            for (int i = 0; i < 3; i++) { GameRun.Frames(10); gun.Attack(0f, target); }
+            Assert.True(gun.IsDepleted());
+            Assert.False(animator.GetBool(WeaponClipLoaderAnimator.hashed_B_Empty));
+            Assert.True(animator.GetBool(WeaponClipLoaderAnimator.hashed_B_BatchLoaded));
+            Assert.Empty(EngineLoop.exceptions);
         }
 
         [Fact]
@@ -238,6 +297,66 @@ namespace Game.Tests
             Assert.Equal(2, ratios.Count);
             Assert.Equal(1f, ratios[0]);
             Assert.True(ratios[1] < 0.5f);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
+        public void AFullyChargedShotStartsBulletTimeForItsInterval()
+        {
+            GameRun.Boot("WeaponRange");
+            target = GameObject.Find("Target").GetComponent<Damageable>();
+            Object.Instantiate(Resources.Load<GameObject>("Weapons/BulletTime"));
+            GameRun.Click("Single");
+            GameRun.Frames(5);
+            PlayerActionManager player = PlayerActionManager.GetPlayerForID(1);
+            var triggerer = Object.Instantiate(Resources.Load<GameObject>("Weapons/Triggerers/ChargeGun"), player.transform, false).GetComponent<WeaponAttackTriggerer>();
+            player.AssignWeaponTriggerer(triggerer, WeaponItemOnSale.WeaponRole.Basic);
+            GameRun.Frames(1);
+
+            // A short hold: a plain shot, no bullet time.
+            Press(ActionKey.Shot, true);
+            GameRun.Frames(10);
+            Press(ActionKey.Shot, false);
+            GameRun.Frames(20);
+            Assert.Equal(98, target.health);
+            Assert.Equal(1f, Time.timeScale);
+
+            // Held past the weapon's charge time: a charged shot (five times the damage) and half speed for a second.
+            Press(ActionKey.Shot, true);
+            GameRun.Frames(30);
+            Press(ActionKey.Shot, false);
+            GameRun.Frames(5);
+            Assert.Equal(0.5f, Time.timeScale);
+            GameRun.Frames(40);
+            Assert.Equal(88, target.health);
+            GameRun.Frames(20);
+            Assert.Equal(1f, Time.timeScale);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
+        public void KillsCloseEnoughTogetherStartAKillingSpree()
+        {
+            PlayerActionManager player = Spawn();
+            var spree = player.gameObject.AddComponent<PlayerKillingSpree>();
+            spree.player = player;
+            spree.enemiesToEnable = 2;
+            spree.secondsBetweenEnemies = 1f;
+            GameRun.Frames(75);  // the first window runs out with no kill
+
+            Object.Instantiate(Resources.Load<GameObject>("Weapons/Dummy"), new Vector3(2f, 0.5f, 0f), Quaternion.identity);
+            Object.Instantiate(Resources.Load<GameObject>("Weapons/Dummy"), new Vector3(3f, 0.5f, 0f), Quaternion.identity);
+            for (int i = 0; i < 2; i++)
+            {
+                Assert.False(spree.isSpreeEnabled);
+                Press(ActionKey.Shot, true);
+                Press(ActionKey.Shot, false);
+                GameRun.Frames(15);
+            }
+            // The kill that opened the window counts.
+            Assert.True(spree.isSpreeEnabled);
+            Assert.Equal(1f, spree.ratio);
+            Assert.Equal(100, target.health);
             Assert.Empty(EngineLoop.exceptions);
         }
     }
