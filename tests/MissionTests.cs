@@ -12,12 +12,16 @@ namespace Game.Tests
     {
         static MissionEntrance Entrance(string name) { return GameObject.Find(name).GetComponent<MissionEntrance>(); }
 
-        /// <summary>A single session on the map, the vehicle driven to where the map's entrances were placed around the old spawn.</summary>
+        /// <summary>A single session on the map, the vehicle driven to the map's entrances. They start before the city is
+        /// built, so their missions are the outskirts' (area -1): the session's map is left empty, as outside the city.</summary>
         static void StartOnTheMap()
         {
             FlowTests.StartSession("Single");
             GameRun.Frames(5);
-            FlowTests.Players()[0].transform.position = Vector3.zero;
+            PlayerActionManager vehicle = FlowTests.Players()[0];
+            GameSessionManager.instance.AssignMapInfo(new CityStructureCreator.NodeInfo[0], 0, 0, Vector2.one, new Bounds(), 1, Vector2.zero);
+            vehicle.transform.position = Vector3.zero;
+            GameSessionManager.instance.PlayerEnteredArea(vehicle);
             GameRun.Frames(2);
         }
 
