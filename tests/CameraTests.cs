@@ -110,10 +110,13 @@ namespace Game.Tests
         [Fact]
         public void TheLetterBoxKeepsSixteenByNine()
         {
+            BootArena();
             Screen.SetResolution(1440, 1080, true, 60);
             try
             {
-                Camera camera = BootArena();
+                Host.Start.Boot("Arena");
+                GameRun.Frames(2);
+                Camera camera = Camera.main;
                 Assert.Equal(0.125f, camera.rect.y, 4);
                 Assert.Equal(0.75f, camera.rect.height, 4);
             }

@@ -6,9 +6,10 @@ using System.Reflection;
 
 namespace Game.Tests
 {
-    /// <summary>Each boot of a test is a new run of the game, as a new process would be: the game's static fields go back
-    /// to the values they had before the first boot (collections to copies of their first contents), so no test sees
-    /// what an earlier one left in a static. (The engine stand-in resets itself in EngineLoop.Reset.)</summary>
+    /// <summary>Each boot of a test is a new run of the game, as a new process would be: the static fields of the game and
+    /// of the stand-ins go back to the values they had before the first boot (collections to copies of their first
+    /// contents), so no test sees what an earlier one left in a static. The stand-ins' own frame hooks, which their
+    /// static constructors register once, stay.</summary>
     static class FreshStatics
     {
         static List<(FieldInfo field, object value)> sFirst;
@@ -30,7 +31,7 @@ namespace Game.Tests
         static IEnumerable<FieldInfo> Fields()
         {
             var types = new HashSet<Type>();
-            foreach (Assembly assembly in new[] { typeof(InGameTime).Assembly })
+            foreach (Assembly assembly in new[] { typeof(InGameTime).Assembly, typeof(UnityEngine.Object).Assembly })
             {
                 foreach (Type type in assembly.GetTypes())
                 {
@@ -41,7 +42,8 @@ namespace Game.Tests
                 }
             }
             return types.SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                .Where(f => !f.IsLiteral && !(f.IsInitOnly && !(typeof(IList).IsAssignableFrom(f.FieldType) || typeof(IDictionary).IsAssignableFrom(f.FieldType))));
+                .Where(f => !f.IsLiteral && !(f.DeclaringType.Assembly == typeof(UnityEngine.Object).Assembly && typeof(Delegate).IsAssignableFrom(f.FieldType))
+                    && !(f.IsInitOnly && !(typeof(IList).IsAssignableFrom(f.FieldType) || typeof(IDictionary).IsAssignableFrom(f.FieldType))));
         }
 
         static object Copy(object value)
