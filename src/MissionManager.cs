@@ -367,6 +367,9 @@ public class MissionManager : MonoBehaviour
 			InfestationManager.instance.Initialize();
 		}
 		missionStartTime = InGameTime.time;
+		// Once the rewards are shown, the game goes on to the next level.
+		LevelManager.instance.levelResultsListener -= LoadNextLevel;
+		LevelManager.instance.levelResultsListener += LoadNextLevel;
 	}
 	
 	public void OnMissionCompleted(LevelManager.CompletionType completionType, LevelManager.State state)

@@ -1,0 +1,89 @@
+using System.Linq;
+using Rewired;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>Results, rewards and statistics (J12, J13).</summary>
+    public class ResultsTests
+    {
+        static void Press(int player, ActionKey key)
+        {
+            ReInput.SetButton(player, (int)key, true);
+            GameRun.Frames(2);
+            ReInput.SetButton(player, (int)key, false);
+            GameRun.Frames(2);
+        }
+
+        [Fact]
+        public void AWonMissionGrantsEachRewardOnceShowsItsNewsAndMovesOn()
+        {
+            GameRun.Boot("ResultsLobby");
+            GameRun.Click("Play");
+            GameRun.Frames(10);
+            Press(0, ActionKey.MenuSubmit);
+            PlayerActionManager player = Assert.Single(FlowTests.Players());
+            Animator banner = GameObject.Find("Banner").GetComponent<Animator>();
+            GameRun.Frames(30);
+            Assert.Null(GameObject.Find("Key"));
+            Press(ReInput.SystemPlayerId, ActionKey.MenuBack);
+            Assert.True(banner.GetBool(HashedParameters.TR_VICTORY));
+            GameRun.Until(() => LevelManager.instance.playersExited, 60);
+            GameRun.Frames(60);
+            Assert.Equal(20, player.money);
+            for (int i = 0; i < 6 && UIStack.instance.currentUI.name != "Ended(Clone)"; i++)
+            {
+                Press(0, ActionKey.MenuSubmit);
+                GameRun.Frames(30);
+            }
+            Assert.Equal(20 + 3 + 100, player.money);
+            Assert.Equal("NEWS_TUTORIAL_SUCCESS", Object.FindObjectOfType<BreakingNewsUI>().GetComponentInChildren<UILabel>().text);
+
+            Press(ReInput.SystemPlayerId, ActionKey.MenuSubmit);
+            GameRun.Frames(10);
+            Assert.Equal("Level_Tank", SceneManager.GetActiveScene().name);
+            Assert.Equal(20 + 3 + 100, player.money);
+            CharacterStatistics session = StatisticsManager.instance.SessionStatisticsForPlayer(1);
+            Mission.MissionStats stats = session.missionStats[Mission.MissionType.Tutorial];
+            Assert.Equal(1, stats.timesSucceeded); // recorded at the level end, not again on the next scene load
+            Assert.Empty(EngineLoop.exceptions);
+        }
+            /// <summary>Plays the defend level in the given mode until every player is dead (the first killed by the last), then pushes the game-over screen.</summary>
+        static PlayerActionManager[] LoseDefend(string mode)
+        {
+            GameRun.Boot("ResultsDefend");
+            GameRun.Click(mode);
+            GameRun.Frames(5);
+            PlayerActionManager[] players = FlowTests.Players();
+            players[0].money += 5;
+            players[0].damageable.ForceDeath(players[players.Length - 1].transform);
+            if (players.Length > 1)
+                players[1].damageable.ForceDeath();
+            Assert.Equal(LevelManager.CompletionType.DEAD, LevelManager.instance.result);
+            UIStack.instance.PushUI(Resources.Load<GameObject>("Results/GameOver")); // as a loss action would (none in the game pushes a UI)
+            GameRun.Frames(2);
+            return players;
+        }
+
+        [Fact]
+        public void TheLossSummaryTellsASelfKillFromATeamKillAndComparesEachPlayerWithTheOther()
+        {
+            LoseDefend("Single");
+            Assert.StartsWith("LOSS_SELF_SINGLE_", GameObject.Find("Message").GetComponent<UILabel>().text);
+            CharacterStatistics stats = StatisticsManager.instance.SessionStatisticsForPlayer(1);
+            Assert.Equal((1, -1, 5), (stats.deaths, stats.lastKiller, stats.money));
+
+            LoseDefend("Cooperative");
+            Assert.StartsWith("LOSS_TR_MULTI_", GameObject.Find("Message").GetComponent<UILabel>().text);
+            PlayerStatisticsUI[] panels = Object.FindObjectsOfType<PlayerStatisticsUI>().OrderBy(p => p.playerID).ToArray();
+            Assert.Equal(new[] { 1, 2 }, panels.Select(p => p.playerID));
+            Assert.Equal(panels[0].betterColor, panels[0].moneyLabel.color);
+            Assert.Equal(panels[1].worseColor, panels[1].moneyLabel.color);
+            Assert.Equal("+$5 / -$0", panels[0].moneyLabel.text);
+            Assert.Equal(new[] { -2, 0 }, new[] { 1, 2 }.Select(id => StatisticsManager.instance.SessionStatisticsForPlayer(id).lastKiller));
+            Assert.Empty(EngineLoop.exceptions);
+        }
+    }
+}
