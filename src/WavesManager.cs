@@ -221,7 +221,7 @@ public class WavesManager : MonoBehaviour
     /// </summary>
     public virtual void SendNextWave()
     {
-        if (!isNextWaveReady)
+        if (!mIsNextWaveReady)
             return;
 
         StopAllCoroutines();
@@ -255,7 +255,7 @@ public class WavesManager : MonoBehaviour
             nextStartTime = wavesStartTimes[nextWaveIndex];
             isNextWaveReady = false;
 
-            while (!isNextWaveReady)
+            while (!mIsNextWaveReady)
             {            
                 currentTime += InGameTime.deltaTime;
                 if (currentTime >= nextStartTime)

@@ -88,5 +88,99 @@ namespace Game.Tests
             Assert.False(exit.enabled);
             Assert.Empty(EngineLoop.exceptions);
         }
+            [Fact]
+        public void DefendIsWonOnceTheLastWaveIsSentAndItsEnemiesAreKilled()
+        {
+            PlayerActionManager player = StartDefendLevel();
+            player.gameObject.SetActive(false);
+            WavesManager waves = WavesManager.instance;
+            bool endReported = false;
+            waves.wavesListeners += w => endReported = w.hasEnded;
+            GameRun.Until(() => endReported, 600);
+            Assert.Equal(5, waves.enemiesSent);
+            Assert.False(LevelManager.instance.isEnded);
+            foreach (Troop troop in Army.GetArmy(TeamID.BadBoys).troopsAliveList.ToArray()) troop.damageable.ForceDeath();
+            GameRun.Frames(2);
+            Assert.True(LevelManager.instance.isEnded);
+            Assert.Equal(LevelManager.CompletionType.SUCCESS, LevelManager.instance.result);
+            LevelRules rules = LevelManager.instance.levelRules;
+            Assert.Equal(130, rules.ScoreByPlayer(player));
+            Assert.True(rules.IsPerfectScore());
+            Assert.Equal("SCORE_NAME_PERFECT", rules.LocalizedNameForScore(130));
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
+        public void KillingTheLastRoomsBossWinsAndTheEscapeCountdownThenLoses()
+        {
+            GameRun.Boot("RulesEscape");
+            GameRun.Until(() => LevelManager.instance.started, 100);
+            var rules = (LevelRulesKillAndEscape)LevelManager.instance.levelRules;
+            Room final = ((RoomRandomBuilder)rules.levelBuilder).lastRoom;
+            var player = Object.Instantiate(Resources.Load<GameObject>("TroopArena/Player"));
+            player.transform.position = final.transform.position;
+            Troop boss = null;
+            rules.bossCreatedListeners += t => boss = t;
+            GameRun.Until(() => boss != null, 100);
+            Assert.False(LevelManager.instance.isEnded);
+            boss.damageable.ForceDeath();
+            GameRun.Frames(2);
+            Assert.True(rules.bossKilled);
+            Assert.True(LevelManager.instance.isEnded);
+            Assert.Equal(LevelManager.CompletionType.SUCCESS, LevelManager.instance.result);
+            Assert.InRange(rules.secondsLeft, 1f, rules.levelBuilder.RoomsInMainPath());
+            GameRun.Until(() => LevelManager.instance.result != LevelManager.CompletionType.SUCCESS, 400);
+            Assert.Equal(LevelManager.CompletionType.MISSION_LOST, LevelManager.instance.result);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
+        public void DifficultyWaitsForTheLevelThenRisesOverEachStageAsStagesShortenToTheirMinimum()
+        {
+            GameRun.Boot("RulesDefend");
+            LevelDifficultyController difficulty = LevelDifficultyController.instance;
+            Assert.False(difficulty.enabled);
+            var stages = new System.Collections.Generic.List<float>();
+            LevelDifficultyController.stageListeners += (d, stage) => stages.Add(d.totalTime);
+            GameRun.Click("Single");
+            GameRun.Until(() => difficulty.totalTime >= 0.5f, 100);
+            Assert.Equal(0.25f, LevelDifficultyController.difficultyLevel, 2);
+            GameRun.Until(() => stages.Count == 3, 300);
+            Assert.InRange(stages[0], 1f, 1.05f);
+            Assert.InRange(stages[1] - stages[0], 0.75f, 0.8f);
+            Assert.InRange(stages[2] - stages[1], 0.75f, 0.8f);
+            Assert.Equal(3, LevelDifficultyController.currentStage);
+            GameRun.Frames(1);
+            Assert.InRange(LevelDifficultyController.difficultyLevel, 1.05f * 1.05f * 1.05f * 0.3f, 0.37f);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        /// <summary>Each score delegate asked at the start of its level, with the stand-in player where the level has none:
+        /// nothing yet done, so the score is the full health points (plus full target/time points where they count).</summary>
+        [Theory]
+        [InlineData("RulesDefend", "Defend", 120, true, "SCORE_NAME_PERFECT")]
+        [InlineData("RulesEscape", "KillTarget", 80, true, "SCORE_NAME_GOOD")]
+        [InlineData("RulesEscape", "KillTargetAndEscape", 80, true, "SCORE_NAME_GOOD")]
+        [InlineData("RoomDungeon", "ClearNeighbourhood", 200, true, "SCORE_NAME_PERFECT")]
+        [InlineData("Demolition", "Demolition", 120, false, "SCORE_NAME_PERFECT")]
+        [InlineData("Hospital", "Hospital", 60, false, "SCORE_NAME_GOOD")]
+        [InlineData("Slaughterhouse", "Slaughterhouse", 70, true, "SCORE_NAME_GOOD")]
+        public void EachScoreDelegateScoresAPlayerJudgesPerfectionAndNamesTheRank(string scene, string score, int points, bool perfect, string rank)
+        {
+            GameRun.Boot(scene);
+            if (scene == "RulesDefend") GameRun.Click("Single");
+            GameRun.Until(() => LevelManager.instance.started, 300);
+            if (PlayerActionManager.GetPlayers().Length == 0) Object.Instantiate(Resources.Load<GameObject>("TroopArena/Player"));
+            LevelRules rules = LevelManager.instance.levelRules;
+            var scoring = (LevelRulesScoreDelegate)Resources.Load<ScriptableObject>("Rules/Scores/" + score);
+            scoring.OnLevelStarted(rules);
+            PlayerActionManager player = PlayerActionManager.GetPlayers().First(p => p != null);
+            Assert.Equal(points, scoring.ScoreByPlayer(rules, player));
+            Assert.Equal(perfect, scoring.IsPerfectScore(rules));
+            Assert.Equal(perfect, scoring.IsPerfectScoreAtExit(rules));
+            Assert.Equal(rank, scoring.LocalizedNameForScore(points));
+            Assert.Equal("", scoring.LocalizedNameForScore(201));
+            Assert.Empty(EngineLoop.exceptions);
+        }
     }
 }
