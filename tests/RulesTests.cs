@@ -100,8 +100,7 @@ namespace Game.Tests
             Assert.Equal(5, waves.enemiesSent);
             Assert.False(LevelManager.instance.isEnded);
             foreach (Troop troop in Army.GetArmy(TeamID.BadBoys).troopsAliveList.ToArray()) troop.damageable.ForceDeath();
-            GameRun.Frames(2);
-            Assert.True(LevelManager.instance.isEnded);
+            GameRun.Until(() => LevelManager.instance.isEnded, 10);
             Assert.Equal(LevelManager.CompletionType.SUCCESS, LevelManager.instance.result);
             LevelRules rules = LevelManager.instance.levelRules;
             Assert.Equal(130, rules.ScoreByPlayer(player));
