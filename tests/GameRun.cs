@@ -32,6 +32,15 @@ namespace Game.Tests
             if (!EngineLoop.RunUntil(condition, maxFrames)) throw new Xunit.Sdk.XunitException("condition not reached in " + maxFrames + " frames");
         }
 
+        /// <summary>A player (by Rewired id) presses and releases a button.</summary>
+        public static void Press(int player, ActionKey key)
+        {
+            Rewired.ReInput.SetButton(player, (int)key, true);
+            Frames(2);
+            Rewired.ReInput.SetButton(player, (int)key, false);
+            Frames(2);
+        }
+
         /// <summary>The click message NGUI sends to a named object.</summary>
         public static void Click(string objectName)
         {

@@ -25,15 +25,6 @@ namespace Game.Tests
             GameRun.Frames(2);
         }
 
-        /// <summary>Player 1 presses and releases a key, a click.</summary>
-        static void Press(ActionKey key)
-        {
-            ReInput.SetButton(0, (int)key, true);
-            GameRun.Frames(2);
-            ReInput.SetButton(0, (int)key, false);
-            GameRun.Frames(2);
-        }
-
         /// <summary>Submit on the loading screen until the new level spawned its players.</summary>
         static void PassLoader(string scene)
         {
@@ -51,8 +42,8 @@ namespace Game.Tests
             GameRun.Boot();
             StartOnTheMap();
             Mission mission = Entrance("EntranceNear").mission;
-            Press(ActionKey.Use);
-            Press(ActionKey.MenuSubmit);
+            GameRun.Press(0, ActionKey.Use);
+            GameRun.Press(0, ActionKey.MenuSubmit);
             PassLoader("Mission_Outskirts");
             return mission;
         }
@@ -66,19 +57,19 @@ namespace Game.Tests
             Mission mission = entrance.mission;
             Assert.Equal(Type.Outskirts, mission.missionType);
 
-            Press(ActionKey.Use);
+            GameRun.Press(0, ActionKey.Use);
             UIMissionDescription ui = entrance.missionDescriptionUI;
             Assert.True(ui.gameObject.activeSelf && PauseInGame.isPaused);
             Assert.Same(mission, ui.mission);
             Assert.Equal("MISSION_OUTSKIRTS", ui.nameLabel.text);
             Assert.Equal("MISSION_OUTSKIRTS_DESC", ui.descriptionLabel.text);
 
-            Press(ActionKey.MenuBack);
+            GameRun.Press(0, ActionKey.MenuBack);
             Assert.False(ui.gameObject.activeSelf || PauseInGame.isPaused);
             Assert.Equal("Level_Tank", SceneManager.GetActiveScene().name);
 
-            Press(ActionKey.Use);
-            Press(ActionKey.MenuSubmit);
+            GameRun.Press(0, ActionKey.Use);
+            GameRun.Press(0, ActionKey.MenuSubmit);
             PassLoader("Mission_Outskirts");
             Assert.False(PauseInGame.isPaused);
             Assert.Same(mission, MissionManager.instance.currentMission);
@@ -108,7 +99,7 @@ namespace Game.Tests
             Assert.Same(mission, Entrance("EntranceNear").mission);
             Assert.Same(Entrance("EntranceFar").mission, Object.FindObjectOfType<PlayerMissionSelector>().selectedMission);
 
-            Press(ActionKey.Use);
+            GameRun.Press(0, ActionKey.Use);
             Assert.Null(Entrance("EntranceNear").missionDescriptionUI);
             Assert.False(PauseInGame.isPaused);
             Assert.Empty(EngineLoop.exceptions);
@@ -201,7 +192,7 @@ namespace Game.Tests
             Assert.Equal(new[] { near, far }, rows.Select(r => r.mission));
             Assert.Equal("Mission_Outskirts", rows[0].missionSprite.spriteName);
 
-            Press(ActionKey.Switch);
+            GameRun.Press(0, ActionKey.Switch);
             Assert.Same(far, selector.selectedMission);
             Assert.True(rows[1].animator.GetBool(TargetDistanceUI.hashed_B_Selected) && !rows[0].animator.GetBool(TargetDistanceUI.hashed_B_Selected));
             GameRun.Frames(60);

@@ -9,39 +9,31 @@ namespace Game.Tests
     /// <summary>Results, rewards and statistics (J12, J13).</summary>
     public class ResultsTests
     {
-        static void Press(int player, ActionKey key)
-        {
-            ReInput.SetButton(player, (int)key, true);
-            GameRun.Frames(2);
-            ReInput.SetButton(player, (int)key, false);
-            GameRun.Frames(2);
-        }
-
         [Fact]
         public void AWonMissionGrantsEachRewardOnceShowsItsNewsAndMovesOn()
         {
             GameRun.Boot("ResultsLobby");
             GameRun.Click("Play");
             GameRun.Frames(10);
-            Press(0, ActionKey.MenuSubmit);
+            GameRun.Press(0, ActionKey.MenuSubmit);
             PlayerActionManager player = Assert.Single(FlowTests.Players());
             Animator banner = GameObject.Find("Banner").GetComponent<Animator>();
             GameRun.Frames(30);
             Assert.Null(GameObject.Find("Key"));
-            Press(ReInput.SystemPlayerId, ActionKey.MenuBack);
+            GameRun.Press(ReInput.SystemPlayerId, ActionKey.MenuBack);
             Assert.True(banner.GetBool(HashedParameters.TR_VICTORY));
             GameRun.Until(() => LevelManager.instance.playersExited, 60);
             GameRun.Frames(60);
             Assert.Equal(20, player.money);
             for (int i = 0; i < 6 && UIStack.instance.currentUI.name != "Ended(Clone)"; i++)
             {
-                Press(0, ActionKey.MenuSubmit);
+                GameRun.Press(0, ActionKey.MenuSubmit);
                 GameRun.Frames(30);
             }
             Assert.Equal(20 + 3 + 100, player.money);
             Assert.Equal("NEWS_TUTORIAL_SUCCESS", Object.FindObjectOfType<BreakingNewsUI>().GetComponentInChildren<UILabel>().text);
 
-            Press(ReInput.SystemPlayerId, ActionKey.MenuSubmit);
+            GameRun.Press(ReInput.SystemPlayerId, ActionKey.MenuSubmit);
             GameRun.Frames(10);
             Assert.Equal("Level_Tank", SceneManager.GetActiveScene().name);
             Assert.Equal(20 + 3 + 100, player.money);

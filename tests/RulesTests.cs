@@ -8,14 +8,6 @@ namespace Game.Tests
     /// <summary>Level lifecycle, mission rules, scoring, results and statistics (J09–J13).</summary>
     public class RulesTests
     {
-        static void Press(int player, ActionKey key)
-        {
-            ReInput.SetButton(player, (int)key, true);
-            GameRun.Frames(2);
-            ReInput.SetButton(player, (int)key, false);
-            GameRun.Frames(2);
-        }
-
         [Fact]
         public void AMissionLevelLoadsStartsReachesItsGoalAndExitsIntoTheRewards()
         {
@@ -26,13 +18,13 @@ namespace Game.Tests
             Assert.Equal(LevelManager.State.CREATING, level.state);
             Assert.Empty(FlowTests.Players());
 
-            Press(0, ActionKey.MenuSubmit);
+            GameRun.Press(0, ActionKey.MenuSubmit);
             Assert.Equal(LevelManager.State.WAITING, level.state);
             PlayerActionManager player = Assert.Single(FlowTests.Players());
             Assert.Equal("Instructions(Clone)", UIStack.instance.currentUI.name);
 
             GameRun.Frames(30);
-            Press(ReInput.SystemPlayerId, ActionKey.MenuBack);
+            GameRun.Press(ReInput.SystemPlayerId, ActionKey.MenuBack);
             Assert.True(level.state == LevelManager.State.ENDED || level.state == LevelManager.State.EXITED, "the tutorial is won as it starts");
             Assert.Equal(LevelManager.CompletionType.SUCCESS, level.result);
             ZonePlotter zone = Object.FindObjectOfType<ZonePlotter>();
@@ -47,10 +39,10 @@ namespace Game.Tests
             level.levelResultsListener += () => resultsDone = true;
             GameRun.Frames(30);
             Assert.Equal("FINISH_REWARDS", Object.FindObjectOfType<UIMissionCompletePlayerSummary>().rewardInstructionsLabel.text);
-            Press(0, ActionKey.MenuSubmit);
+            GameRun.Press(0, ActionKey.MenuSubmit);
             Assert.Equal("Ended(Clone)", UIStack.instance.currentUI.name);
             GameRun.Frames(30);
-            Press(ReInput.SystemPlayerId, ActionKey.MenuSubmit);
+            GameRun.Press(ReInput.SystemPlayerId, ActionKey.MenuSubmit);
             Assert.True(resultsDone);
             Assert.Equal(20, player.money);
             Assert.Empty(EngineLoop.exceptions);

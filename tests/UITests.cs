@@ -6,14 +6,6 @@ namespace Game.Tests
 {
     public class UITests
     {
-        static void Press(int player, ActionKey key)
-        {
-            ReInput.SetButton(player, (int)key, true);
-            GameRun.Frames(2);
-            ReInput.SetButton(player, (int)key, false);
-            GameRun.Frames(2);
-        }
-
         [Fact]
         public void PauseButtonPushesThePauseMenuAndBackPopsIt()
         {
@@ -27,7 +19,7 @@ namespace Game.Tests
             Assert.True(PauseInGame.isPaused);
             Assert.NotNull(UIStack.instance.currentUI.GetComponent<UIMultiPlayerMenuController>());
 
-            Press(ReInput.SystemPlayerId, ActionKey.MenuBack);
+            GameRun.Press(ReInput.SystemPlayerId, ActionKey.MenuBack);
             Assert.Same(hud, UIStack.instance.currentUI);
             Assert.False(PauseInGame.isPaused);
             Assert.Empty(EngineLoop.exceptions);
@@ -63,10 +55,10 @@ namespace Game.Tests
             Move(1, 0);
             Assert.Equal(quality, QualitySettings.GetQualityLevel());
 
-            Press(ReInput.SystemPlayerId, ActionKey.MenuSubmit);
+            GameRun.Press(ReInput.SystemPlayerId, ActionKey.MenuSubmit);
             Assert.False(Screen.fullScreen);
 
-            Press(ReInput.SystemPlayerId, ActionKey.MenuBack);
+            GameRun.Press(ReInput.SystemPlayerId, ActionKey.MenuBack);
             GameRun.Frames(1);
             Assert.Equal(1280, CustomPlayerPrefs.GetInt("SCREEN_H", 0));
             Assert.False(CustomPlayerPrefs.GetBool("FULLSSCREEN", true));
