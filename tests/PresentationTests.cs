@@ -47,5 +47,51 @@ namespace Game.Tests
             Assert.NotEqual(1f, audio.pitch);
             Assert.Empty(EngineLoop.exceptions);
         }
+
+        [Fact]
+        public void TheTextHelpersCopyMirrorAndShake()
+        {
+            GameRun.Boot("Presentation");
+            Transform root = GameObject.Find("Presentation").transform;
+            var title = root.Find("Title").GetComponent<TextMeshProUGUIReplicator>();
+            var shadow = root.Find("Title/Shadow").GetComponent<TMPro.TextMeshProUGUI>();
+            var caption = root.Find("Caption").GetComponent<TMPro.TextMeshProUGUI>();
+            Assert.Equal("WAVE 1", caption.text); // mimicked in the first LateUpdate
+            title.SetText("WAVE 2");
+            title.fontSize = 50f;
+            Assert.Equal("WAVE 2", shadow.text);
+            Assert.Equal(50f, shadow.fontSize);
+            GameRun.Frames(1);
+            Assert.Equal("WAVE 1", caption.text); // followed again only once re-enabled
+            MimicText mimic = caption.GetComponent<MimicText>();
+            mimic.enabled = false;
+            mimic.enabled = true;
+            GameRun.Frames(1);
+            Assert.Equal("WAVE 2", caption.text);
+            Assert.Equal(50f, caption.fontSize);
+
+            Transform score = root.Find("Score");
+            score.GetComponent<TextCopy>().CopyText();
+            UnityEngine.UI.Text copy = score.Find("Copy").GetComponent<UnityEngine.UI.Text>();
+            Assert.Equal(("120", 20, Color.red), (copy.text, copy.fontSize, copy.color));
+
+            var letter = new System.Collections.Generic.List<UnityEngine.UI.UIVertex>();
+            for (int i = 0; i < 6; i++)
+            {
+                letter.Add(new UnityEngine.UI.UIVertex { position = new Vector3(i, 0f, 0f) });
+            }
+            var mesh = new UnityEngine.UI.VertexHelper();
+            mesh.AddUIVertexTriangleStream(letter);
+            score.GetComponent<UnityEngine.UI.ShakeLettersEffect>().ModifyMesh(mesh);
+            mesh.GetUIVertexStream(letter);
+            float dy = letter[0].position.y;
+            Assert.NotEqual(0f, dy);
+            Assert.InRange(dy, -2f, 2f); // amount 2, along y only
+            for (int i = 0; i < 6; i++)
+            {
+                Assert.Equal(new Vector3(i, dy, 0f), letter[i].position); // the letter's vertices move together
+            }
+            Assert.Empty(EngineLoop.exceptions);
+        }
     }
 }
