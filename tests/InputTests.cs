@@ -248,7 +248,13 @@ namespace Game.Tests
         [Fact]
         public void ARowTakesTheNextKeyAndThePlayerPlaysWithIt()
         {
-            Open();
+            GameRun.Boot();
+            FlowTests.StartSession("Single");
+            GameRun.Click("Pause");
+            GameRun.Frames(30);
+            GameRun.Click("Controls");
+            GameRun.Frames(1);
+            menu = UnityEngine.Object.FindObjectOfType<InputsControllerForPlayer>().gameObject;
             Assert.Equal(8, menu.GetComponentsInChildren<UIMappingButton>().Length);
             Assert.Equal("J", Glyph(ActionKey.Shot));
 
