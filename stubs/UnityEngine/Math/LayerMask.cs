@@ -23,8 +23,6 @@ namespace UnityEngine
 
         public static void SetLayerName(int layer, string name) => names[layer] = name ?? "";
 
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? names[layer] : "";
-
         public static int NameToLayer(string layerName)
         {
             if (!string.IsNullOrEmpty(layerName))
@@ -35,17 +33,6 @@ namespace UnityEngine
                 }
             }
             return -1;
-        }
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (string n in layerNames)
-            {
-                int layer = NameToLayer(n);
-                if (layer != -1) mask |= 1 << layer;
-            }
-            return mask;
         }
     }
 }

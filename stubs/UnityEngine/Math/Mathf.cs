@@ -42,23 +42,6 @@ namespace UnityEngine
             Math.Abs(target - current) <= maxDelta ? target : current + Sign(target - current) * maxDelta;
 
         public static float Repeat(float t, float length) => Clamp(t - Floor(t / length) * length, 0f, length);
-        public static float PingPong(float t, float length) => length - Math.Abs(Repeat(t, length * 2f) - length);
-
-        public static float DeltaAngle(float current, float target)
-        {
-            float d = Repeat(target - current, 360f);
-            return d > 180f ? d - 360f : d;
-        }
-
-        public static float LerpAngle(float a, float b, float t) => a + DeltaAngle(a, b) * Clamp01(t);
-
-        public static int ClosestPowerOfTwo(int value)
-        {
-            int p = 1;
-            while (p * 2 <= value) p *= 2;
-            return value - p < p * 2 - value ? p : p * 2;
-        }
-
         public static bool Approximately(float a, float b) =>
             Math.Abs(b - a) < Math.Max(1e-6f * Math.Max(Math.Abs(a), Math.Abs(b)), Epsilon * 8f);
     }

@@ -16,17 +16,12 @@ namespace UnityEngine
         private static readonly List<Collider2D> sColliders = new List<Collider2D>();
         private static readonly List<Rigidbody2D> sBodies = new List<Rigidbody2D>();
         private static readonly HashSet<Pair> sIgnored = new HashSet<Pair>();
-        private static readonly int[] sLayerMatrix = new int[32];
         private static Dictionary<Pair, Contact> sContacts = new Dictionary<Pair, Contact>();
         private static readonly List<RaycastHit2D> sHits = new List<RaycastHit2D>();
         private static readonly List<Collider2D> sFound = new List<Collider2D>();
 
         static Physics2D()
         {
-            for (int i = 0; i < 32; i++)
-            {
-                sLayerMatrix[i] = -1;
-            }
             EngineLoop.fixedStepListeners += Step;
         }
 
@@ -94,25 +89,6 @@ namespace UnityEngine
             {
                 sIgnored.Remove(pair);
             }
-        }
-
-        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
-        {
-            if (ignore)
-            {
-                sLayerMatrix[layer1] &= ~(1 << layer2);
-                sLayerMatrix[layer2] &= ~(1 << layer1);
-            }
-            else
-            {
-                sLayerMatrix[layer1] |= 1 << layer2;
-                sLayerMatrix[layer2] |= 1 << layer1;
-            }
-        }
-
-        public static bool GetIgnoreLayerCollision(int layer1, int layer2)
-        {
-            return (sLayerMatrix[layer1] & (1 << layer2)) == 0;
         }
 
         // ---- Queries ----
@@ -424,7 +400,7 @@ namespace UnityEngine
 
         private static bool Collides(Collider2D x, Collider2D y)
         {
-            return !sIgnored.Contains(new Pair(x, y, false)) && !GetIgnoreLayerCollision(x.gameObject.layer, y.gameObject.layer);
+            return !sIgnored.Contains(new Pair(x, y, false));
         }
 
         private static bool IsDynamic(Rigidbody2D body)
