@@ -44,7 +44,6 @@ public abstract class DamageModifier : MonoBehaviour {
 	}
 
 	void Start() {
-		InitializeWeapon ();
 		if (autoAttachToWeapon)
 			AutoAttach ();
 	}

@@ -18,6 +18,7 @@ public class TargetHealthBarUI : MonoBehaviour
 
 	public bool destroyOnTargetDead = true;
 
+	[SerializeField]
 	protected Damageable mDamageable;
 
 	#region Properties

@@ -74,7 +74,7 @@ public class WanderingEye : Troop {
 
         if(seek != null) {
             // Each arrival starts a fresh wait-then-move cycle.
-            seek.callOnArrive = () => StartCoroutine(OnTargetPositionReached());
+            seek.callOnArrive = () => StartCoroutine("OnTargetPositionReached");
         }
 
         while(true) {
@@ -129,8 +129,8 @@ public class WanderingEye : Troop {
 
         // After maxSecondsToMove a new cycle starts even if the point was never reached, so the
         // eye cannot stall on an unreachable spot.
-        StopCoroutine(OnTargetPositionReached());
-        StartCoroutine(OnTargetPositionReached());
+        StopCoroutine("OnTargetPositionReached");
+        StartCoroutine("OnTargetPositionReached");
     }
 
     protected System.Collections.IEnumerator ChargeBeam() {

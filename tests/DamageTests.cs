@@ -62,7 +62,6 @@ namespace Game.Tests
             var crate = Find<Damageable>("Crate");
             Object.Destroy(crate.GetComponent<DamageForTime>());
             var target = crate.GetComponentInChildren<TargetHealthBarUI>();
-            target.SetTarget(crate, "Crate");
             Transform camera = Camera.main.transform;
             Vector3 cameraAt = camera.localPosition;
             GameRun.Frames(1);
@@ -101,6 +100,32 @@ namespace Game.Tests
             Assert.Equal(1f, tint.material.GetColor(Shader.PropertyToID("_TintColor")).a);
             body.ModifyHealth(25, null);
             Assert.Equal(Mathf.Lerp(0.2f, 1f, 24f / 49f), tint.material.GetColor(Shader.PropertyToID("_TintColor")).a, 4);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
+        public void AHitPlayerFeelsHisPadRumbleByTheDamageAndInFullOnDeath()
+        {
+            GameRun.Boot("WeaponRange");
+            GameRun.Click("Single");
+            GameRun.Frames(2);
+            var player = PlayerActionManager.GetPlayerForID(1);
+            int id = Rewired.ReInput.ConnectJoystick(System.Guid.Empty, new[] { "X" }, new[] { "A" });
+            var pad = (Rewired.Joystick)Rewired.ReInput.controllers.GetController(Rewired.ControllerType.Joystick, id);
+            player.userInput.AddController(Rewired.ControllerType.Joystick, id);
+
+            player.damageable.ReceiveDamage(Hit(6), null, TeamID.BadBoys, null);
+            Assert.Equal(Mathf.Lerp(0.1f, 1f, 0.4f), pad.vibrationLevel, 4);
+            Assert.Equal(Mathf.Lerp(0.1f, 0.4f, 0.4f), pad.vibrationDuration, 4);
+            player.damageable.ModifyHealth(3, null);
+            Assert.Equal(Mathf.Lerp(0.1f, 0.4f, 0.4f), pad.vibrationDuration, 4);
+            player.userInput.SetVibrationEnabled(false);
+            player.damageable.ReceiveDamage(Hit(3), null, TeamID.BadBoys, null);
+            Assert.Equal(Mathf.Lerp(0.1f, 0.4f, 0.4f), pad.vibrationDuration, 4);
+            player.userInput.SetVibrationEnabled(true);
+            player.damageable.ForceDeath();
+            Assert.Equal(1f, pad.vibrationLevel);
+            Assert.Equal(0.4f, pad.vibrationDuration);
             Assert.Empty(EngineLoop.exceptions);
         }
 

@@ -161,6 +161,22 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void UnseenTheWanderingEyeRoamsToOneNewPointEachCycleOnceItsFirstCycleRunsOut()
+        {
+            GameRun.Boot("WanderingEyeArena");
+            WanderingEye eye = Spawned<WanderingEye>();
+            Player().transform.position += new Vector3(0, -100, 0);
+            var seek = eye.GetComponent<SteeringSeek>();
+            GameRun.Frames(700);
+            // Arriving starts a cycle each frame the eye is on its point; the first to run out stops the others.
+            int moves = 0;
+            Vector3 point = seek.targetPos;
+            for (int f = 0; f < 1200; f++) { GameRun.Frames(1); if (seek.targetPos != point) { moves++; point = seek.targetPos; } }
+            Assert.InRange(moves, 1, 3);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
         public void TheTopDownTurretTurnsToThePlayerShowsThatFrameAndFiresUntilHeLeavesItsCircle()
         {
             GameRun.Boot("TopDownTurretArena");

@@ -21,7 +21,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AWeaponIsTakenByUseAmmoByTouchAndAChargeStationBuffsTheWeaponOnceUntilItRecovers()
+        public void AWeaponIsTakenByUseAndAmmoByTouch()
         {
             var player = StoreTests.Spawn();
             player.transform.position = new Vector3(6, 0.3f, 0);
@@ -43,13 +43,37 @@ namespace Game.Tests
             Assert.True(ammo == null);
             Assert.Equal(usesLeft + clip.usesPerReload, clip.totalUsesLeft);
 
-            var station = Drop("Pickups/ChargeStation", player).GetComponent<ChargeStation>();
-            var pistol = player.basicWeaponTriggerer.weapon;
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
+        public void TheChargeStationBoostsTheGunForItsShotsAndRecovers()
+        {
+            GameRun.Boot("ChargeStationRange");
+            GameRun.Click("Single");
+            GameRun.Frames(5);
+            var target = GameObject.Find("Target").GetComponent<Damageable>();
+            var station = Object.FindObjectOfType<ChargeStation>();
+            Weapon gun = PlayerActionManager.GetPlayerForID(1).basicWeaponTriggerer.weapon;
             Use();
-            Assert.Equal(DamageType.Fire, pistol.GetComponent<WeaponDamagesModifier>().damageType);
+            Assert.Equal(DamageType.Fire, gun.damages[0].type);
             Assert.True(station.reloading);
-            Assert.False(station.UseByPlayer(player));
-            GameRun.Frames(60);
+            Assert.False(station.UseByPlayer(PlayerActionManager.GetPlayerForID(1)));
+
+            // The station's three shots hit for 2 + 2, then the gun's damage is as it was.
+            var hits = new System.Collections.Generic.List<int>();
+            target.listenersDamage += (d, amount, p, dir) => hits.Add(amount);
+            for (int shot = 0; shot < 3; shot++)
+            {
+                Rewired.ReInput.SetButton(0, (int)ActionKey.Shot, true);
+                GameRun.Frames(2);
+                Rewired.ReInput.SetButton(0, (int)ActionKey.Shot, false);
+                GameRun.Frames(30);
+            }
+            Assert.Equal(new[] { 4, 4, 4 }, hits);
+            Assert.Equal(DamageType.Normal, gun.damages[0].type);
+            Assert.Equal(2, gun.damages[0].amount);
+            Assert.Equal(6, gun.clipLoader.numberOfUses);
             Assert.False(station.reloading);
             Assert.Empty(EngineLoop.exceptions);
         }

@@ -1,4 +1,4 @@
-// Stand-in for Rewired (Controller, Keyboard, Joystick): element values are set by the host or a test through ReInput.
+// Stand-in for Rewired (Controller, Keyboard, Joystick): element values are set by the host or a test through ReInput; a joystick keeps its last vibration.
 using System;
 using System.Collections.Generic;
 
@@ -63,9 +63,14 @@ namespace Rewired
             return elementId >= 0 && elementId < elementNames.Length;
         }
 
-        /// <summary>No motors here: the call is accepted and does nothing.</summary>
+        /// <summary>The level and duration of the last SetVibration call, any motor (no motors here: nothing runs them down).</summary>
+        public float vibrationLevel { get; private set; }
+        public float vibrationDuration { get; private set; }
+
         public void SetVibration(int motorIndex, float motorLevel, float duration)
         {
+            vibrationLevel = motorLevel;
+            vibrationDuration = duration;
         }
     }
 }
