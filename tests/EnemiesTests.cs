@@ -177,6 +177,70 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void MiceRunBetweenTheWallsAndOneAtATimeHidesInTheHoleAndComesBackOut()
+        {
+            GameRun.Boot("MouseArena");
+            GameRun.Frames(1);
+            MouseProp[] mice = Object.FindObjectsOfType<MouseProp>();
+            var hole = Object.FindObjectOfType<MouseHole>();
+            Assert.Equal(2, mice.Length);
+            var hidden = new bool[2];
+            int hides = 0, turns = 0;
+            float[] facing = mice.Select(m => m.transform.eulerAngles.y).ToArray();
+            for (int f = 1; f <= 1500; f++)
+            {
+                GameRun.Frames(1);
+                for (int i = 0; i < 2; i++)
+                {
+                    Assert.InRange(mice[i].transform.position.x, -4.5f, 4.5f);
+                    if (mice[i].transform.eulerAngles.y != facing[i]) { turns++; facing[i] = mice[i].transform.eulerAngles.y; }
+                    // The hide and show clips end half a second after their trigger, with the animation's event.
+                    var animator = mice[i].GetComponent<Animator>();
+                    bool hide = animator.GetBool(HashedParameters.TR_HIDE), show = animator.GetBool(HashedParameters.TR_SHOW);
+                    if (f % 25 != 0 || !(hide || show)) continue;
+                    if (hide)
+                    {
+                        hides++;
+                        Assert.Equal(hole.transform.position.x, mice[i].transform.position.x);
+                        Assert.False(hole.HideMouse(mice[1 - i]));
+                    }
+                    hidden[i] = hide;
+                    Assert.False(hidden[0] && hidden[1]);
+                    animator.ResetTrigger(HashedParameters.TR_HIDE);
+                    animator.ResetTrigger(HashedParameters.TR_SHOW);
+                    mice[i].OnAnimationEnded();
+                }
+            }
+            Assert.InRange(hides, 2, 10);
+            Assert.True(turns >= 4);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
+        public void TheCarriedCrateGoesLimpInHisHandsAndLeavesThemWhenItBreaks()
+        {
+            GameRun.Boot("CarrierArena");
+            GameRun.Click("Single");
+            GameRun.Frames(5);
+            PlayerActionManager player = PlayerActionManager.GetPlayerForID(1);
+            var crate = GameObject.Find("Crate");
+            GameRun.Press(0, ActionKey.Use);
+            Assert.True(player.isCarryingItem);
+            Assert.Same(player.weaponMuzzle, crate.transform.parent);
+            Assert.Equal(RigidbodyType2D.Kinematic, crate.GetComponent<Rigidbody2D>().bodyType);
+            Assert.True(crate.GetComponent<BoxCollider2D>().isTrigger);
+
+            var other = new GameObject("Other").AddComponent<GenericCarrier>();
+            Assert.False(other.PickUpItem(crate.GetComponent<GenericPortableItem>()));
+            crate.GetComponent<Damageable>().ReceiveDamage(new[] { new Damage { amount = 2 } }, null, TeamID.BadBoys, null);
+            Assert.False(player.isCarryingItem);
+            Assert.Null(crate.transform.parent);
+            Assert.Equal(RigidbodyType2D.Dynamic, crate.GetComponent<Rigidbody2D>().bodyType);
+            Assert.False(crate.GetComponent<BoxCollider2D>().isTrigger);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
         public void TheTopDownTurretTurnsToThePlayerShowsThatFrameAndFiresUntilHeLeavesItsCircle()
         {
             GameRun.Boot("TopDownTurretArena");
