@@ -241,6 +241,32 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheBunnyCellCrawlsToThePlayerGrabsHimBlowsItsBombThenRepairsAHurtAlly()
+        {
+            GameRun.Boot("BunnyCellArena");
+            BunnyCell bunny = Spawned<BunnyCell>();
+            PlayerActionManager player = Player();
+            var grabber = bunny.GetComponent<VictimGrabber>();
+            GameRun.Until(() => grabber.grabbedVictim == player.damageable, 300);
+            Assert.Equal(TroopState.Attacking, bunny.troopState);
+            Assert.Same(player.transform, bunny.transform.parent);
+            Assert.Equal(10, player.damageable.health);
+            GameRun.Until(() => player.damageable.isDead, 100);
+            GameRun.Until(() => bunny.troopState == TroopState.Moving, 100);
+            Assert.Null(grabber.grabbedVictim);
+
+            var ally = new GameObject("Ally").AddComponent<Damageable>();
+            ally.gameObject.AddComponent<BoxCollider2D>();
+            ally.transform.position = bunny.transform.position + bunny.transform.right * 1.5f;
+            ally.initialHealth = 30;
+            ally.SetCurrentHealth(5);
+            GameRun.Until(() => bunny.troopState == TroopState.Repairing, 20);
+            GameRun.Until(() => bunny.troopState == TroopState.Moving, 100);
+            Assert.Equal(30, ally.health);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
         public void TheTopDownTurretTurnsToThePlayerShowsThatFrameAndFiresUntilHeLeavesItsCircle()
         {
             GameRun.Boot("TopDownTurretArena");
