@@ -126,6 +126,48 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void KillingTheBossFlaggedTroopOfTheWaveWinsTheKillTargetLevel()
+        {
+            GameRun.Boot("RulesBoss");
+            GameRun.Click("Single");
+            GameRun.Frames(5);
+            var rules = (LevelRulesKillTarget)LevelManager.instance.levelRules;
+            Troop boss = null;
+            rules.bossCreatedListeners += t => boss = t;
+            GameRun.Until(() => boss != null, 100);
+            Assert.IsType<BloodyBob>(boss);
+            Object.FindObjectsOfType<Troop>().Single(t => t != boss).damageable.ForceDeath();
+            GameRun.Frames(2);
+            Assert.False(LevelManager.instance.isEnded);
+            boss.damageable.ForceDeath();
+            GameRun.Frames(2);
+            Assert.True(rules.bossKilled);
+            Assert.Equal(LevelManager.CompletionType.SUCCESS, LevelManager.instance.result);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        /// <summary>The kill-target level's player joins after its start (the mode is picked in the level); the stand-in
+        /// player of the dungeon (clear the neighbourhood) is there before the rooms are built and the level starts.</summary>
+        [Theory]
+        [InlineData("RulesBoss")]
+        [InlineData("RoomDungeon")]
+        public void TheLevelIsLostWhenEveryPlayerIsDeadWhetherThereAtTheStartOrJoiningAfter(string scene)
+        {
+            GameRun.Boot(scene);
+            if (scene == "RulesBoss") GameRun.Frames(2);
+            Assert.Equal(scene == "RulesBoss", LevelManager.instance.started);
+            if (scene == "RulesBoss") GameRun.Click("Single");
+            else Object.Instantiate(Resources.Load<GameObject>("TroopArena/Player"));
+            GameRun.Until(() => LevelManager.instance.started, 100);
+            PlayerActionManager player = Assert.Single(FlowTests.Players());
+            player.damageable.ForceDeath();
+            GameRun.Frames(2);
+            Assert.Equal(LevelManager.State.ENDED, LevelManager.instance.state);
+            Assert.Equal(LevelManager.CompletionType.DEAD, LevelManager.instance.result);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
         public void DifficultyWaitsForTheLevelThenRisesOverEachStageAsStagesShortenToTheirMinimum()
         {
             GameRun.Boot("RulesDefend");
@@ -143,6 +185,41 @@ namespace Game.Tests
             Assert.Equal(3, LevelDifficultyController.currentStage);
             GameRun.Frames(1);
             Assert.InRange(LevelDifficultyController.difficultyLevel, 1.05f * 1.05f * 1.05f * 0.3f, 0.37f);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        /// <summary>The demolition score on the Demolition level (its building laid out at random): full health and time
+        /// points at the start, a vault's points for the player who brought it down; perfect at the exit only with no vault
+        /// standing and the armed bomb rushed (within 25 s + 5 s a bomb).</summary>
+        [Fact]
+        public void TheDemolitionScoreCountsTheVaultsThePlayerDestroysAndIsPerfectOnlyWhenTheBombIsRushed()
+        {
+            BombDevice[] bombs = new BombDevice[0];
+            for (int attempt = 0; attempt < 5 && bombs.Length == 0; attempt++)
+            {
+                GameRun.Boot("Demolition");
+                GameRun.Until(() => LevelManager.instance.started, 300);
+                bombs = ((BuildingLevelRules)LevelManager.instance.levelRules).gameplayDecorator.devicesParent.GetComponentsInChildren<BombDevice>();
+            }
+            var rules = (BuildingLevelRules)LevelManager.instance.levelRules;
+            var scoring = (LevelRulesScoreDelegate)Resources.Load<ScriptableObject>("Rules/Scores/Demolition");
+            scoring.OnLevelStarted(rules);
+            PlayerActionManager player = PlayerActionManager.GetPlayers().Single(p => p != null);
+            Assert.Equal(120, scoring.ScoreByPlayer(rules, player));
+            Assert.Equal("SCORE_NAME_PERFECT", scoring.LocalizedNameForScore(120));
+            Assert.False(scoring.IsPerfectScore(rules));
+            foreach (Damageable vault in rules.vaults) vault.ForceDeath(player.transform);
+            Assert.Equal(120 + 40 * rules.vaults.Length, scoring.ScoreByPlayer(rules, player));
+            Assert.True(scoring.IsPerfectScoreAtExit(rules));
+
+            Assert.True(rules.gameplayDecorator.detonatorsParent.GetComponentInChildren<BombDetonator>().UseByPlayer(player));
+            player.transform.position = bombs[0].transform.position;
+            GameRun.Frames(2);
+            Assert.True(bombs[0].UseByPlayer(player));
+            GameRun.Frames(2);
+            Assert.True(scoring.IsPerfectScoreAtExit(rules));
+            GameRun.Frames(Mathf.CeilToInt((25 + 5 * bombs.Length) / Time.fixedDeltaTime) + 10);
+            Assert.False(scoring.IsPerfectScoreAtExit(rules));
             Assert.Empty(EngineLoop.exceptions);
         }
 
