@@ -304,8 +304,9 @@ public class CharacterStatistics
 		Mission.MissionStats missionStat;
 		if (missionStats.TryGetValue(missionType, out missionStat))
 		{
-			var timesTried = missionStat.timesTried;
-			var newTimesTried = timesTried + 1;
+			// The try itself was counted when the mission started (MissionStarted).
+			var newTimesTried = missionStat.timesTried;
+			var timesTried = newTimesTried - 1;
 			// Running average, e.g. average 30 over 2 tries plus a 60 second run gives (60 + 60) /
 			// 3 = 40.
 			missionStat.avgTimeSpent = (missionStat.avgTimeSpent * timesTried + missionTime) / newTimesTried;

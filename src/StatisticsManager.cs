@@ -533,7 +533,8 @@ public class StatisticsManager : MonoBehaviour
     protected void OnPlayerGotMoney (PlayerActionManager player, int amount) {
         if (amount == 0 || player == null) return;
 
-        var stats = missionPlayerStatistics[player.playerID - 1];
+        // Money had after the mission stats went into the session (the rewards) goes to the session itself.
+        var stats = (missionStatsCombined ? sessionPlayerStatistics : missionPlayerStatistics)[player.playerID - 1];
         if (amount > 0) {
             stats.money += amount;
         } else {

@@ -25,12 +25,15 @@ namespace Game.Tests
             GameRun.Until(() => LevelManager.instance.playersExited, 60);
             GameRun.Frames(60);
             Assert.Equal(20, player.money);
-            for (int i = 0; i < 6 && UIStack.instance.currentUI.name != "Ended(Clone)"; i++)
+            for (int i = 0; i < 12 && UIStack.instance.currentUI.name != "Ended(Clone)"; i++)
             {
                 GameRun.Press(0, ActionKey.MenuSubmit);
                 GameRun.Frames(30);
             }
             Assert.Equal(20 + 3 + 100, player.money);
+            // The skill reward's one card (no pick before its 2 s are up: the card is picked for the player).
+            Assert.Equal(1, PerksManager.instance.PerkLevelForPlayer(Resources.Load<GenericPerk>("Perks/Toughness"), 1));
+            Assert.Equal(30, player.damageable.initialHealth);
             Assert.Equal("NEWS_TUTORIAL_SUCCESS", Object.FindObjectOfType<BreakingNewsUI>().GetComponentInChildren<UILabel>().text);
 
             GameRun.Press(ReInput.SystemPlayerId, ActionKey.MenuSubmit);
@@ -39,9 +42,31 @@ namespace Game.Tests
             Assert.Equal(20 + 3 + 100, player.money);
             CharacterStatistics session = StatisticsManager.instance.SessionStatisticsForPlayer(1);
             Mission.MissionStats stats = session.missionStats[Mission.MissionType.Tutorial];
-            Assert.Equal(1, stats.timesSucceeded); // recorded at the level end, not again on the next scene load
+            Assert.Equal((1, 1), (stats.timesTried, stats.timesSucceeded)); // recorded at the level end, not again on the next scene load
+            Assert.Equal(20 + 3 + 100, session.money); // the rewards, had after the level end, too
             Assert.Empty(EngineLoop.exceptions);
         }
+        /// <summary>The lobby mission's unlock reward: outside the city (area -1) there is nothing to unlock; in the city's
+        /// first area, of its two weapons (one shown in its stores from the start) the reward shows the other.</summary>
+        [Fact]
+        public void TheUnlockRewardShowsAWeaponOfTheCityAreaStillHiddenAndNothingOutsideTheCity()
+        {
+            GameRun.Boot("ResultsLobby");
+            var reward = GameObject.Find("Unlock").GetComponent<MissionReward_UnlockWeapon>();
+            Assert.Null(reward.CreateRewardUIForPlayer(null, null));
+            reward.GrantReward(null);
+            Assert.False(reward.isGranted);
+
+            GameSessionManager.instance.currentCityArea = 0; // as the city sets it when the vehicle drives into that area
+            ItemOnSale[] items = GameSessionManager.instance.AvailableItemsAtArea(0);
+            Assert.Equal(new[] { false, true }, items.Select(item => item.hiddenAtStart).OrderBy(hidden => hidden));
+            reward.CreateRewardUIForPlayer(null, null);
+            reward.GrantReward(null);
+            Assert.True(reward.isGranted);
+            Assert.All(items, item => Assert.False(item.hiddenAtStart));
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
             /// <summary>Plays the defend level in the given mode until every player is dead (the first killed by the last), then pushes the game-over screen.</summary>
         static PlayerActionManager[] LoseDefend(string mode)
         {
