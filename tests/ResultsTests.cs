@@ -46,6 +46,7 @@ namespace Game.Tests
             Assert.Equal(20 + 3 + 100, session.money); // the rewards, had after the level end, too
             Assert.Empty(EngineLoop.exceptions);
         }
+
         /// <summary>The lobby mission's unlock reward: outside the city (area -1) there is nothing to unlock; in the city's
         /// first area, of its two weapons (one shown in its stores from the start) the reward shows the other.</summary>
         [Fact]
@@ -64,6 +65,26 @@ namespace Game.Tests
             reward.GrantReward(null);
             Assert.True(reward.isGranted);
             Assert.All(items, item => Assert.False(item.hiddenAtStart));
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        /// <summary>The lobby mission's weapon-upgrade reward, for a player who holds every gun upgrade at level 1 (as bought
+        /// in the stores): two of them, drawn at random, may now be raised to level 2.</summary>
+        [Fact]
+        public void TheWeaponUpgradeRewardUnlocksTheNextLevelOfTwoUpgradesThePlayerHolds()
+        {
+            GameRun.Boot("ResultsLobby");
+            GameRun.Click("Play");
+            GameRun.Frames(10);
+            GameRun.Press(0, ActionKey.MenuSubmit);
+            PlayerActionManager player = Assert.Single(FlowTests.Players());
+            GenericPerk[] upgrades = Resources.LoadAll<GameObject>("GunUpgrades").Select(g => g.GetComponent<GenericPerk>()).ToArray();
+            foreach (GenericPerk perk in upgrades) PerksManager.instance.SelectPerkForPlayer(player, perk);
+            var reward = GameObject.Find("Upgrade").GetComponent<MissionReward_WeaponUpgrade>();
+            Assert.Null(reward.CreateRewardUIForPlayer(player, null));
+            int[] unlocked = upgrades.Select(perk => PerksManager.instance.PerkByIDUnlockedLevelForPlayer(perk.ID, 1)).ToArray();
+            Assert.Equal(2, unlocked.Count(level => level == 2));
+            Assert.Equal(upgrades.Length - 2, unlocked.Count(level => level == 1));
             Assert.Empty(EngineLoop.exceptions);
         }
 

@@ -208,6 +208,8 @@ namespace Game.Tests
             Assert.Equal(120, scoring.ScoreByPlayer(rules, player));
             Assert.Equal("SCORE_NAME_PERFECT", scoring.LocalizedNameForScore(120));
             Assert.False(scoring.IsPerfectScore(rules));
+            Assert.Equal(rules.vaults.Length == 0, scoring.IsPerfectScoreAtExit(rules)); // a vault standing spoils it
+            scoring.OnLevelStarted(rules);
             foreach (Damageable vault in rules.vaults) vault.ForceDeath(player.transform);
             Assert.Equal(120 + 40 * rules.vaults.Length, scoring.ScoreByPlayer(rules, player));
             Assert.True(scoring.IsPerfectScoreAtExit(rules));
