@@ -334,6 +334,102 @@ namespace Game.Tests
             Assert.Empty(EngineLoop.exceptions);
         }
 
+        static bool Playing(Component component, string eventField)
+        {
+            var wrapper = (GARNOVO.FMODExtensions.FMODEventWrapper)component.GetType().GetField(eventField,
+                System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.FlattenHierarchy).GetValue(component);
+            FMOD.Studio.PLAYBACK_STATE state;
+            wrapper.audioEvent.getPlaybackState(out state);
+            return state == FMOD.Studio.PLAYBACK_STATE.PLAYING;
+        }
+
+        [Fact]
+        public void AChargingGunGlowsFillsItsBarSoundsAndItsShotKicksThePlayerBack()
+        {
+            PlayerActionManager player = Spawn();
+            var gun = Object.Instantiate(Resources.Load<GameObject>("Weapons/Triggerers/ChargeGun"), player.transform, false);
+            player.AssignWeaponTriggerer(gun.GetComponent<WeaponAttackTriggerer>(), WeaponItemOnSale.WeaponRole.Basic);
+            GameRun.Frames(1);
+            var glow = gun.transform.Find("Glow").GetComponent<SpriteRenderer>();
+            var bar = gun.transform.Find("Charge").GetComponent<UISlider>();
+            var reload = gun.transform.Find("Reload").GetComponent<UnityEngine.UI.Slider>();
+            var effect = gun.GetComponent<WeaponChargeEffect>();
+            var audio = gun.GetComponent<WeaponAudio>();
+
+            // Held: the glow and the bar grow with the charge, the loading sound plays, and the charged sound once full.
+            Press(ActionKey.Shot, true);
+            GameRun.Frames(12);
+            Assert.True(glow.enabled);
+            Assert.Equal(0.48f, glow.transform.localScale.x, 2);
+            Assert.Equal(0.48f, bar.value, 2);
+            Assert.True(Playing(effect, "loadingEvent"));
+            Assert.False(Playing(effect, "chargedEvent"));
+            GameRun.Frames(15);
+            Assert.True(Playing(effect, "chargedEvent"));
+
+            // Released: the glow and loading sound stop, the player is pushed back five times harder than by a plain shot,
+            // the cooldown bar refills, and the hit sounds.
+            float x = player.transform.position.x;
+            Press(ActionKey.Shot, false);
+            Assert.False(glow.enabled);
+            Assert.False(Playing(effect, "loadingEvent"));
+            Assert.Equal(-5f, player.GetComponent<Rigidbody2D>().velocity.x, 2);
+            GameRun.Frames(2);
+            Assert.Equal(0.4f, reload.value, 2);  // 0.04 s of the 0.1 s cooldown
+            GameRun.Frames(28);
+            Assert.True(player.transform.position.x < x - 1f);
+            Assert.Equal(90, target.health);
+            Assert.True(Playing(audio, "damageEvent"));
+
+            // Two taps empty the batch: the reload sounds. Three more spend the gun (the player puts it away); fired again
+            // it sounds its empty click.
+            System.Action tap = () => { Press(ActionKey.Shot, true); GameRun.Frames(5); Press(ActionKey.Shot, false); GameRun.Frames(6); };
+            tap(); tap();
+            Assert.True(Playing(audio, "reloadEvent"));
+            GameRun.Frames(30);
+            tap(); tap(); tap();
+            Assert.False(Playing(audio, "cannotAttackEvent"));
+            gun.GetComponent<Weapon>().Attack();
+            Assert.True(Playing(audio, "cannotAttackEvent"));
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
+        public void ALaserHumsWhileItFiresAndAHookClanksWhereItStops()
+        {
+            Weapon laser = Arm("Laser", 0f);
+            var hum = laser.GetComponent<ContinuousWeaponAudio>();
+            var beam = ((GARNOVO.FMODExtensions.FMODEventWrapper)typeof(ContinuousWeaponAudio).GetField("attackEvent",
+                System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(hum)).audioEvent;
+            FMOD.Studio.ParameterInstance activity;
+            beam.getParameter("TR_Generic", out activity);
+            float value;
+            laser.AttackContinuous(target);
+            GameRun.Frames(5);
+            Assert.True(Playing(hum, "attackEvent"));
+            activity.getValue(out value);
+            Assert.Equal(1f, value);
+            laser.StopAttack();
+            GameRun.Frames(2);
+            activity.getValue(out value);
+            Assert.Equal(0f, value);
+            Assert.True(Playing(hum, "attackEvent"));  // the beam winds down while the laser is out
+            laser.gameObject.SetActive(false);
+            Assert.False(Playing(hum, "attackEvent"));
+
+            // Aimed up past the target, the hook reaches the end of its range and clanks there.
+            Weapon hook = Arm("Hook", 0f);
+            hook.transform.rotation = Quaternion.Euler(0f, 0f, 90f);
+            var clank = hook.GetComponent<HookWeaponAudio>();
+            hook.Attack(0f, null);
+            GameRun.Frames(60);
+            Assert.True(Playing(clank, "hitObstaclesEvent"));
+            Assert.InRange(((GARNOVO.FMODExtensions.FMODEventWrapper)typeof(HookWeaponAudio).GetField("hitObstaclesEvent",
+                System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(clank)).audioEvent.attributes.position.y, 5.5f, 6f);  // at the hook's tip
+            Assert.Equal(100, target.health);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
         [Fact]
         public void KillsCloseEnoughTogetherStartAKillingSpree()
         {
