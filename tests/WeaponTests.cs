@@ -1,3 +1,4 @@
+using System.Linq;
 using Rewired;
 using UnityEngine;
 using Xunit;
@@ -431,11 +432,112 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AThrowersPreviewFollowsItsChargeAndShowsWhereTheGrenadeFlies()
+        {
+            PlayerActionManager player = Spawn();
+            var thrower = Object.Instantiate(Resources.Load<GameObject>("Weapons/Triggerers/GrenadeThrower"), player.transform, false);
+            player.AssignWeaponTriggerer(thrower.GetComponent<WeaponAttackTriggerer>(), WeaponItemOnSale.WeaponRole.Basic);
+            var plotter = thrower.GetComponent<WeaponTrajectoryPlotter>();
+            var path = (Vectrosity.VectorLine)typeof(WeaponTrajectoryPlotter).GetField("line", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(plotter);
+            ReInput.SetAxis(0, 1, 1f);  // aimed straight up
+            GameRun.Frames(2);
+            Assert.Equal(WeaponTrajectoryPlotter.State.Hidden, plotter.state);
+            Assert.False(path.active);
+
+            Press(ActionKey.Shot, true);
+            GameRun.Frames(10);
+            Assert.Equal(WeaponTrajectoryPlotter.State.Loading, plotter.state);
+            Assert.True(path.active);
+            Assert.True(Playing(plotter, "aimingEvent"));
+            GameRun.Frames(20);
+            Assert.Equal(WeaponTrajectoryPlotter.State.Full, plotter.state);
+
+            // Released: the path drawn at the throw is kept; the grenade flies along it (the path is in screen points).
+            Projectile grenade = null;
+            thrower.GetComponent<ThrowingWeapon>().shotListeners += (p, t, ratio, direction) => grenade = p;
+            Press(ActionKey.Shot, false);
+            Assert.Equal(WeaponTrajectoryPlotter.State.Shot, plotter.state);
+            Assert.False(Playing(plotter, "aimingEvent"));
+            for (int i = 0; i < 12; i++)
+            {
+                GameRun.Frames(1);
+                Vector3 at = Camera.main.WorldToScreenPoint(grenade.transform.position);
+                Assert.True(path.points3.Min(p => Vector2.Distance(p, at)) < 15f);  // half the 28 pixels between the drawn points
+            }
+            GameRun.Frames(40);  // the path stays a second after the throw
+            Assert.Equal(WeaponTrajectoryPlotter.State.Hidden, plotter.state);
+            Assert.False(path.active);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
+        public void TheHudShowsThePlayersWeaponsTheirUsesAndHisMoney()
+        {
+            PlayerActionManager player = Spawn();
+            Transform hud = GameObject.Find("P1").transform;
+            WeaponUsesUI Slot(string slot) { return hud.Find("Weapons/" + slot).GetComponentInChildren<WeaponUsesUI>(); }
+            Assert.Equal("6", Slot("Basic").usesLabel.text);
+            Assert.Null(Slot("Secondary"));
+            Assert.Equal("0", hud.Find("Money").GetComponent<UILabel>().text);
+
+            Press(ActionKey.Shot, true);
+            Press(ActionKey.Shot, false);
+            Assert.Equal("5", Slot("Basic").usesLabel.text);
+
+            // A second weapon gets its own widget; a coin picked up shows in the wallet.
+            var gun = Object.Instantiate(Resources.Load<GameObject>("Weapons/Triggerers/ChargeGun"), player.transform, false);
+            player.AssignWeaponTriggerer(gun.GetComponent<WeaponAttackTriggerer>(), WeaponItemOnSale.WeaponRole.Secondary);
+            GameRun.Frames(1);
+            Assert.Equal("6", Slot("Secondary").usesLabel.text);
+
+            Object.Instantiate(Resources.Load<GameObject>("Pickups/Coin5"), player.transform.position, Quaternion.identity);
+            GameRun.Frames(10);
+            Assert.Equal("5", hud.Find("Money").GetComponent<UILabel>().text);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
+        public void AGrenadeThrownJustAfterAFlipOrAtTheTopOfAJumpGoesFullyCharged()
+        {
+            PlayerActionManager player = Spawn();
+            var ratios = new System.Collections.Generic.List<float>();
+            player.supportWeaponTriggerer.weapon.attackListeners += (w, ratio) => ratios.Add(ratio);
+            player.moveController.canFlip = true;
+            var hover = player.GetComponentInChildren<ChargeShotOnHover>();
+
+            // Held a fifth of a second on the ground: a weak throw.
+            Press(ActionKey.Grenade, true);
+            GameRun.Frames(10);
+            Press(ActionKey.Grenade, false);
+            GameRun.Frames(30);
+
+            // Let go as the flip ends: full charge, and the next flip follows on its own.
+            Press(ActionKey.Grenade, true);
+            Press(ActionKey.Flip, true); Press(ActionKey.Flip, false);
+            GameRun.Until(() => !player.moveController.isFlipping, 100);
+            Press(ActionKey.Grenade, false);
+            GameRun.Frames(10);
+            Assert.True(player.moveController.isFlipping);
+            GameRun.Frames(60);
+
+            // Let go at the top of a jump, aiming down: full charge.
+            ReInput.SetAxis(0, 1, -1f);
+            Press(ActionKey.Grenade, true);
+            Press(ActionKey.Jump, true);
+            GameRun.Until(() => hover.chargeShots, 100);
+            Assert.False(player.moveController.canJump);  // in the air
+            Press(ActionKey.Grenade, false);
+            Press(ActionKey.Jump, false);
+            GameRun.Frames(10);
+            Assert.Equal(new[] { 0.44f, 1f, 1f }, ratios.Select(r => (float)System.Math.Round(r, 2)));
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
         public void KillsCloseEnoughTogetherStartAKillingSpree()
         {
             PlayerActionManager player = Spawn();
-            var spree = player.gameObject.AddComponent<PlayerKillingSpree>();
-            spree.player = player;
+            var spree = player.GetComponentInChildren<PlayerKillingSpree>();
             spree.enemiesToEnable = 2;
             spree.secondsBetweenEnemies = 1f;
             GameRun.Frames(75);  // the first window runs out with no kill
@@ -453,6 +555,31 @@ namespace Game.Tests
             Assert.True(spree.isSpreeEnabled);
             Assert.Equal(1f, spree.ratio);
             Assert.Equal(100, target.health);
+            // While it lasts the player's basic gun hits two harder, the enemies slow to half speed, and the spree's
+            // counter shows no kill missing.
+            Army enemies = Army.GetOpposingArmy(player.army);
+            var label = player.transform.Find("Spree/Count").GetComponent<TMPro.TextMeshProUGUI>();
+            var animator = player.transform.Find("Spree").GetComponent<Animator>();
+            Assert.Equal("0", label.text);
+            Assert.True(animator.GetBool(HashedParameters.B_ACTIVE));
+            GameRun.Frames(30);
+            Assert.Equal(0.5f, enemies.timeScale);
+            Press(ActionKey.Shot, true);
+            Press(ActionKey.Shot, false);
+            GameRun.Frames(30);
+            Assert.Equal(96, target.health);
+
+            // Once it ends, all goes back and the counter shows two kills to go.
+            spree.secondsEnabled = 1f;
+            GameRun.Frames(30);
+            Assert.False(spree.isSpreeEnabled);
+            Assert.Equal("2", label.text);
+            Assert.False(animator.GetBool(HashedParameters.B_ACTIVE));
+            Assert.Equal(1f, enemies.timeScale);
+            Press(ActionKey.Shot, true);
+            Press(ActionKey.Shot, false);
+            GameRun.Frames(30);
+            Assert.Equal(94, target.health);
             Assert.Empty(EngineLoop.exceptions);
         }
     }
