@@ -396,6 +396,23 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void InTheAirALevelShotDoesNotPushThePlayerBack()
+        {
+            // The recoil in the air keeps only its up or down part.
+            PlayerActionManager player = Spawn();
+            var gun = Object.Instantiate(Resources.Load<GameObject>("Weapons/Triggerers/ChargeGun"), player.transform, false);
+            player.AssignWeaponTriggerer(gun.GetComponent<WeaponAttackTriggerer>(), WeaponItemOnSale.WeaponRole.Basic);
+            Press(ActionKey.Jump, true);
+            GameRun.Frames(10);
+            Press(ActionKey.Shot, true);
+            GameRun.Frames(6);
+            Press(ActionKey.Shot, false);
+            Assert.False(player.moveController.isLanded);
+            Assert.Equal(0f, player.GetComponent<Rigidbody2D>().velocity.x);
+            Assert.Equal(5, gun.GetComponent<Weapon>().clipLoader.totalUsesLeft);  // it did fire
+        }
+
+        [Fact]
         public void ALaserHumsWhileItFiresAndAHookClanksWhereItStops()
         {
             Weapon laser = Arm("Laser", 0f);
