@@ -41,17 +41,18 @@ namespace Game.Tests
             Assert.Equal(areas - 1, GameSessionManager.instance.currentCityArea);
             Assert.Equal(new Vector3(creator.width * 4, creator.height * 4, 0), decorator.levelBounds.size);
 
-            // The final boss holds the centre area's first building; each area gets one reward and one store, and one
-            // cannon more per area towards the centre.
+            // The final boss holds the centre area's first building; each area gets the mission manager's two missions,
+            // one reward and one store, and one cannon more per area towards the centre, as far as its buildings last.
             Node boss = creator.interactiveBuildings[0][0];
             Assert.Equal((TopDownCell.CellType.Mission, Mission.MissionType.FinalBoss), (boss.type, boss.missionType));
             Assert.IsType<TopDownMissionCell>(CellAt(boss.x, boss.y));
             for (int a = 0; a < areas; a++)
             {
                 var points = creator.interactiveBuildings[a];
+                Assert.Equal(2, points.Count(n => n.type == TopDownCell.CellType.Mission && n.missionType != Mission.MissionType.FinalBoss));
                 Assert.Equal(1, points.Count(n => n.type == TopDownCell.CellType.RewardBuilding));
                 Assert.Equal(1, points.Count(n => n.type == TopDownCell.CellType.Store));
-                Assert.Equal(Mathf.Min(areas - 1 - a, points.Count - (a == 0 ? 3 : 2)), points.Count(n => n.type == TopDownCell.CellType.OrbitalCannon));
+                Assert.Equal(Mathf.Min(areas - 1 - a, points.Count - (a == 0 ? 5 : 4)), points.Count(n => n.type == TopDownCell.CellType.OrbitalCannon));
             }
             // A road tile is chosen by its road neighbours: a straight run gets the linear piece.
             Node linear = creator.map.First(n => n.type == TopDownCell.CellType.Road && n.x > 0 && n.x < creator.width - 1
@@ -69,6 +70,21 @@ namespace Game.Tests
             Assert.Equal(new Vector2((creator.startingNode.x * 4f) / (creator.width * 4f), (creator.startingNode.y * 4f) / (creator.height * 4f)), map.uvRect.center);
             Assert.Equal(Localization.Get(GameSessionManager.CurrentCityAreaNameKey()), Object.FindObjectOfType<AreaNotifierUI>().GetComponentsInChildren<UILabel>()[0].text);
             Assert.True(TopDownGraph.instance.GetPath(vehicle.transform.position, decorator.PositionForCell(linear.x, linear.y)).Count > 1);
+
+            // Each mission tile holds the entrance of the mission made for its cell and area.
+            foreach (TopDownMissionCell cell in Object.FindObjectsOfType<TopDownMissionCell>())
+            {
+                Mission mission = cell.GetComponentInChildren<MissionEntrance>().mission;
+                Assert.Equal((cell.transform.position, creator.map[cell.x + cell.y * creator.width].areaID), (mission.transform.position, mission.areaId));
+            }
+            Assert.Equal(2, MissionManager.instance.GetCurrentMissions().Count);
+
+            // The camera may show the city and no more: driven to its corner, it stops at the city's edge.
+            Camera camera = Camera.main;
+            Assert.Equal((Vector2)decorator.levelBounds.min + Vector2.one * 0.25f, (Vector2)AdaptativeOrthographicCamera.instance.bottomLeftCorner);
+            vehicle.transform.position = decorator.PositionForCell(0, 0);
+            GameRun.Frames(200);
+            Assert.Equal(new Vector2(0.25f + camera.orthographicSize * camera.aspect, 0.25f + camera.orthographicSize), (Vector2)camera.transform.position);
             Assert.Empty(EngineLoop.exceptions);
         }
 

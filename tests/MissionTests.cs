@@ -10,19 +10,19 @@ namespace Game.Tests
     /// <summary>Missions (J07) and mission choice on the map (J08).</summary>
     public class MissionTests
     {
-        static MissionEntrance Entrance(string name) { return GameObject.Find(name).GetComponent<MissionEntrance>(); }
+        /// <summary>The entrance that the city's tile for the mission holds.</summary>
+        static MissionEntrance Entrance(Mission mission) { return MissionEntrance.EntranceForMission(mission); }
 
-        /// <summary>A single session on the map, the vehicle driven to the map's entrances. They start before the city is
-        /// built, so their missions are the outskirts' (area -1): the session's map is left empty, as outside the city.</summary>
-        static void StartOnTheMap()
+        /// <summary>A single session on the city's map: each mission tile holds its mission's entrance. The vehicle is
+        /// driven onto the entrance of its area's selected mission, the first of the area's two.</summary>
+        static MissionEntrance StartOnTheMap()
         {
             FlowTests.StartSession("Single");
             GameRun.Frames(5);
-            PlayerActionManager vehicle = FlowTests.Players()[0];
-            GameSessionManager.instance.AssignMapInfo(new CityStructureCreator.NodeInfo[0], 0, 0, Vector2.one, new Bounds(), 1, Vector2.zero);
-            vehicle.transform.position = Vector3.zero;
-            GameSessionManager.instance.PlayerEnteredArea(vehicle);
+            MissionEntrance entrance = Entrance(Object.FindObjectOfType<PlayerMissionSelector>().selectedMission);
+            FlowTests.Players()[0].transform.position = entrance.transform.position;
             GameRun.Frames(2);
+            return entrance;
         }
 
         /// <summary>Submit on the loading screen until the new level spawned its players.</summary>
@@ -36,33 +36,23 @@ namespace Game.Tests
             GameRun.Frames(2);
         }
 
-        /// <summary>A single session on the map, then the mission of the entrance beside the start accepted and its level entered.</summary>
-        static Mission EnterNearMission()
-        {
-            GameRun.Boot();
-            StartOnTheMap();
-            Mission mission = Entrance("EntranceNear").mission;
-            GameRun.Press(0, ActionKey.Use);
-            GameRun.Press(0, ActionKey.MenuSubmit);
-            PassLoader("Mission_Outskirts");
-            return mission;
-        }
-
         [Fact]
         public void UsingAnEntranceShowsItsMissionRejectingResumesAndAcceptingStartsIt()
         {
             GameRun.Boot();
-            StartOnTheMap();
-            MissionEntrance entrance = Entrance("EntranceNear");
+            MissionEntrance entrance = StartOnTheMap();
             Mission mission = entrance.mission;
-            Assert.Equal(Type.Outskirts, mission.missionType);
+            TopDownMissionCell cell = entrance.GetComponentInParent<TopDownMissionCell>();
+            Assert.Equal(Type.DefendSupplies, mission.missionType);
+            Assert.Equal(cell.transform.position, mission.transform.position);
+            Assert.Equal(GameSessionManager.instance.currentCityArea, mission.areaId);
 
             GameRun.Press(0, ActionKey.Use);
             UIMissionDescription ui = entrance.missionDescriptionUI;
             Assert.True(ui.gameObject.activeSelf && PauseInGame.isPaused);
             Assert.Same(mission, ui.mission);
-            Assert.Equal("MISSION_OUTSKIRTS", ui.nameLabel.text);
-            Assert.Equal("MISSION_OUTSKIRTS_DESC", ui.descriptionLabel.text);
+            Assert.Equal("MISSION_DEFENDSUPPLIES", ui.nameLabel.text);
+            Assert.Equal("MISSION_DEFENDSUPPLIES_DESC", ui.descriptionLabel.text);
 
             GameRun.Press(0, ActionKey.MenuBack);
             Assert.False(ui.gameObject.activeSelf || PauseInGame.isPaused);
@@ -70,7 +60,7 @@ namespace Game.Tests
 
             GameRun.Press(0, ActionKey.Use);
             GameRun.Press(0, ActionKey.MenuSubmit);
-            PassLoader("Mission_Outskirts");
+            PassLoader("Mission_DefendSupplies");
             Assert.False(PauseInGame.isPaused);
             Assert.Same(mission, MissionManager.instance.currentMission);
             Assert.False(MissionManager.instance.playingVehicleLevel);
@@ -81,7 +71,13 @@ namespace Game.Tests
         [Fact]
         public void AMissionWonIsRecordedAndTheMapShowsItDoneOnReturn()
         {
-            Mission mission = EnterNearMission();
+            GameRun.Boot();
+            MissionEntrance entrance = StartOnTheMap();
+            Mission mission = entrance.mission;
+            Vector3 place = entrance.transform.position;
+            GameRun.Press(0, ActionKey.Use);
+            GameRun.Press(0, ActionKey.MenuSubmit);
+            PassLoader("Mission_DefendSupplies");
             MissionManager manager = MissionManager.instance;
 
             LevelManager.instance.OnGameEnded(LevelManager.CompletionType.SUCCESS);
@@ -90,17 +86,21 @@ namespace Game.Tests
             Assert.Equal(Mission.State.Success, mission.state);
             Assert.Equal(Mission.State.Success, manager.LastMissionResult());
             Assert.Equal(1, manager.missionsSuccessful);
-            Assert.Equal(1, manager.GetDifficultyLevelForMissionType(Type.Outskirts));
+            Assert.Equal(1, manager.GetDifficultyLevelForMissionType(Type.DefendSupplies));
 
             manager.LoadNextLevel();
             PassLoader("Level_Tank");
             Assert.True(manager.playingVehicleLevel);
-            Assert.IsType<TankActionManager>(Assert.Single(FlowTests.Players()));
-            Assert.Same(mission, Entrance("EntranceNear").mission);
-            Assert.Same(Entrance("EntranceFar").mission, Object.FindObjectOfType<PlayerMissionSelector>().selectedMission);
+            PlayerActionManager vehicle = Assert.IsType<TankActionManager>(Assert.Single(FlowTests.Players()));
+            entrance = Entrance(mission);
+            Assert.Equal(place, entrance.transform.position);
+            Mission other = Object.FindObjectOfType<PlayerMissionSelector>().selectedMission;
+            Assert.Equal((Type.Hospital, Mission.State.Pending), (other.missionType, other.state));
 
+            vehicle.transform.position = place;
+            GameRun.Frames(2);
             GameRun.Press(0, ActionKey.Use);
-            Assert.Null(Entrance("EntranceNear").missionDescriptionUI);
+            Assert.Null(entrance.missionDescriptionUI);
             Assert.False(PauseInGame.isPaused);
             Assert.Empty(EngineLoop.exceptions);
         }
@@ -183,14 +183,13 @@ namespace Game.Tests
         public void TheMapGuidesToTheSelectedMissionAlongTheRoads()
         {
             GameRun.Boot();
-            StartOnTheMap();
+            MissionEntrance nearEntrance = StartOnTheMap();
             PlayerMissionSelector selector = Object.FindObjectOfType<PlayerMissionSelector>();
-            Mission near = Entrance("EntranceNear").mission;
-            Mission far = Entrance("EntranceFar").mission;
-            Assert.Same(near, selector.selectedMission);
+            Mission near = nearEntrance.mission;
+            Mission far = selector.currentMissions.Single(m => m != near);
             TargetMissionUI[] rows = Object.FindObjectsOfType<TargetMissionUI>().OrderBy(r => r.mission == far).ToArray();
             Assert.Equal(new[] { near, far }, rows.Select(r => r.mission));
-            Assert.Equal("Mission_Outskirts", rows[0].missionSprite.spriteName);
+            Assert.Equal("Mission_DefendSupplies", rows[0].missionSprite.spriteName);
 
             GameRun.Press(0, ActionKey.Switch);
             Assert.Same(far, selector.selectedMission);
@@ -198,19 +197,18 @@ namespace Game.Tests
             GameRun.Frames(60);
             Vector3 player = FlowTests.Players()[0].transform.position;
             MissionPathIndicator indicator = Object.FindObjectOfType<MissionPathIndicator>();
-            Assert.Equal(new[] { player, new Vector3(12, 8, 0) }, indicator.path);
-            Assert.Equal(2, Object.FindObjectOfType<MissionGuideUI>().lineRenderer.positionCount);
-            Assert.Equal("MISSION_OUTSKIRTS_SHORT []", GameObject.Find("Selected").GetComponent<UILabel>().text);
+            // From the vehicle along the city's roads to the far mission's tile.
+            Vector3 target = Entrance(far).transform.position;
+            CityDecorator city = Object.FindObjectOfType<CityDecorator>();
+            Assert.Equal(player, indicator.path[0]);
+            Assert.Equal(target, indicator.path[indicator.path.Count - 1]);
+            Assert.True(indicator.path.Count > 3);
+            Assert.All(indicator.path.Skip(1).Take(indicator.path.Count - 2), p =>
+                Assert.Equal(TopDownCell.CellType.Road, city.NodeTypeAt(Mathf.RoundToInt(p.x / 4), Mathf.RoundToInt(p.y / 4))));
+            Assert.Equal(indicator.path.Count, Object.FindObjectOfType<MissionGuideUI>().lineRenderer.positionCount);
+            Assert.Equal("MISSION_HOSPITAL_SHORT [" + far.zipCode + "]", GameObject.Find("Selected").GetComponent<UILabel>().text);
             Assert.Equal(((int)(Vector3.Distance(player, far.transform.position) * 10)) + "m", GameObject.Find("Distance").GetComponent<UILabel>().text);
-
-            // The city's roads: the bottom row and the right column of a 3x3 map of 6-unit cells.
-            var map = new CityStructureCreator.NodeInfo[9];
-            foreach (int i in new[] { 0, 1, 2, 5, 8 }) map[i] = new CityStructureCreator.NodeInfo { x = i % 3, y = i / 3, type = TopDownCell.CellType.Road };
-            GameSessionManager.instance.AssignMapInfo(map, 3, 3, new Vector2(6, 6), new Bounds(new Vector3(6, 6, 0), new Vector3(12, 12, 0)), 1, Vector2.zero);
-            GameRun.Frames(60);
-            Assert.Equal(new[] { player, Vector3.zero, new Vector3(6, 0, 0), new Vector3(12, 0, 0), new Vector3(12, 6, 0), new Vector3(12, 8, 0) }, indicator.path);
-            GameRun.Until(() => indicator.transform.position == new Vector3(12, 0, 0));
-            GameRun.Until(() => indicator.transform.position == new Vector3(12, 8, 0));
+            GameRun.Until(() => (indicator.transform.position - indicator.path[2]).magnitude < 0.01f);
 
             // A district that gets its first hive shows a row with its zip code and time left.
             InfestedDistrict district = new InfestedDistrict { zipCode = 10001 };
@@ -229,7 +227,7 @@ namespace Game.Tests
             Camera camera = Camera.main;
             Object.FindObjectOfType<FocusCameraOnMission>().Focus();
             System.Func<Vector3, bool> at = p => (Vector2)camera.transform.position == (Vector2)p;
-            GameRun.Until(() => at(Entrance("EntranceNear").transform.position) || at(Entrance("EntranceFar").transform.position));
+            GameRun.Until(() => at(nearEntrance.transform.position));
             GameRun.Frames(1);
             Assert.False(GameObject.Find("Focus").GetComponent<FocusCamera>().enabled);
             Assert.Empty(EngineLoop.exceptions);
