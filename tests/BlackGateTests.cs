@@ -5,33 +5,40 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>The BlackGate test level: three rooms stacked bottom to top (Bottom, Floor, Top) with shafts between
-    /// them, the freight elevator with its lever and player detector, and waves that grow room by room (1, then 2).
-    /// The car is sent up as its lever does (GoToNextFloor): the lever's own check counts every player the test run
-    /// has left behind.</summary>
+    /// them, the freight elevator with its lever and player detector, and waves that grow room by room (1, then 2), their
+    /// troops walking into the rooms' spikes.</summary>
     public class BlackGateTests
     {
-        static Troop[] Alive() =>
-            Object.FindObjectsOfType<Troop>().Where(t => t.gameObject.activeInHierarchy && !t.damageable.isDead).ToArray();
-
         [Fact]
-        public void TheFreightElevatorStartsAtTheBottomAndStoppingAtARoomSendsItsWaves()
+        public void TheCarLocksAtEachStopUntilTheRoomsLastWaveDiesAndThenTheLeverTakesThePlayerUp()
         {
             GameRun.Boot("BlackGate");
-            GameRun.Until(() => LevelManager.instance.started, 300);
-            RoomRandomBuilder builder = GameObject.Find("Run").GetComponent<RoomRandomBuilder>();
-            Room[] rooms = builder.createdRooms;
+            GameRun.Click("Single");
+            GameRun.Until(() => LevelManager.instance.started && FlowTests.Players().Length == 1, 300);
+            Room[] rooms = GameObject.Find("Run").GetComponent<RoomRandomBuilder>().createdRooms;
             Assert.Equal(new[] { "Top", "Floor", "Bottom" }, rooms.Select(r => r.name.Replace("(Clone)", "")));
             ElevatorIndustrial car = Object.FindObjectOfType<ElevatorIndustrial>();
             Assert.Equal(new[] { -13f, -5f, 0f }, car.stops.Select(s => s.position.y));   // bottom's and floor's shafts, the top
-            Assert.Equal(-13f, car.transform.position.y);
-            var player = Object.Instantiate(Resources.Load<GameObject>("TroopArena/Player"));
-            player.transform.position = car.transform.position + Vector3.up;
+            IncrementalWavesManager waves = Object.FindObjectOfType<IncrementalWavesManager>();
+            Transform player = FlowTests.Players()[0].transform;
+            Assert.Equal(-12.2f, player.position.y, 3);   // on the car's deck at the bottom
 
-            GameRun.Until(() => Alive().Length == 1, 300);   // the bottom room's one wave
-            car.GoToNextFloor(true);
-            GameRun.Until(() => { player.transform.position = car.transform.position + Vector3.up; return car.currentFloor == 1 && !car.isMoving; }, 300);
+            GameRun.Press(0, ActionKey.Use);
+            GameRun.Until(() => car.currentFloor == 1 && !car.isMoving, 300);
             Assert.True(rooms[1].activated);
+            Assert.False(car.operative);
+            GameRun.Frames(30);
+            GameRun.Press(0, ActionKey.Use);   // refused while the room's wave is on
+            Assert.Equal((1, false), (car.currentFloor, car.isMoving));
 
+            GameRun.Until(() => car.operative, 300);
+            Assert.Equal(1, waves.currentWave);
+            GameRun.Press(0, ActionKey.Use);
+            GameRun.Until(() => car.currentFloor == 2 && !car.isMoving, 300);
+            Assert.False(car.operative);
+            GameRun.Until(() => car.operative, 600);
+            Assert.Equal(3, waves.currentWave);
+            Assert.Equal(0.8f, player.position.y, 3);
             Assert.Empty(EngineLoop.exceptions);
         }
     }
