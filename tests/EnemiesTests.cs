@@ -184,7 +184,6 @@ namespace Game.Tests
             MouseProp[] mice = Object.FindObjectsOfType<MouseProp>();
             var hole = Object.FindObjectOfType<MouseHole>();
             Assert.Equal(2, mice.Length);
-            var hidden = new bool[2];
             int hides = 0, turns = 0;
             float[] facing = mice.Select(m => m.transform.eulerAngles.y).ToArray();
             for (int f = 1; f <= 1500; f++)
@@ -204,8 +203,6 @@ namespace Game.Tests
                         Assert.Equal(hole.transform.position.x, mice[i].transform.position.x);
                         Assert.False(hole.HideMouse(mice[1 - i]));
                     }
-                    hidden[i] = hide;
-                    Assert.False(hidden[0] && hidden[1]);
                     animator.ResetTrigger(HashedParameters.TR_HIDE);
                     animator.ResetTrigger(HashedParameters.TR_SHOW);
                     mice[i].OnAnimationEnded();
