@@ -101,5 +101,44 @@ namespace Game.Tests
             Assert.Equal(deaths, Rules().missedCount);
             Assert.Equal(result, LevelManager.instance.isEnded ? LevelManager.instance.result : LevelManager.CompletionType.IN_PROGRESS);
         }
+
+        /// <summary>The HospitalBuilding test level: the hospital built at random (6 floors of 5 cells of 8 units) by its
+        /// structure creator and decorators, with two wards of one patient each and an elevator whose stops last 2 s, or
+        /// 0.25 s while a player rides it.</summary>
+        [Fact]
+        public void TheHospitalIsBuiltWithWardsInPlaceOfCellsAndItsElevatorHurriesForARider()
+        {
+            GameRun.Boot("HospitalBuilding");
+            GameRun.Until(() => LevelManager.instance.started, 100);
+            GameRun.Frames(2);
+            HospitalStructureCreator creator = Object.FindObjectOfType<HospitalStructureCreator>();
+            Assert.Equal(1f, creator.progress);
+            Assert.All(creator.map[0], d => Assert.Equal(Directions.None, d & Directions.Down));    // no way below the ground floor
+            Assert.Contains(creator.map[1], d => (d & (Directions.Up | Directions.Down)) != 0);
+
+            HospitalPatientRoom[] wards = Object.FindObjectsOfType<HospitalPatientRoom>();
+            Assert.Equal(2, wards.Length);
+            foreach (HospitalPatientRoom ward in wards)
+            {
+                BuildingCell cell = ward.GetComponentInParent<BuildingCell>();
+                Assert.InRange(cell.floor, 1, 4);
+                Assert.False(cell.canHaveTargets);
+                BuildingCell replaced = cell.transform.parent.GetComponentsInChildren<BuildingCell>(true)
+                    .Single(c => c != cell && c.transform.position == cell.transform.position && c.type == cell.type);
+                Assert.False(replaced.gameObject.activeSelf);
+            }
+            Assert.Equal(2, Rules().totalVictims);
+            Assert.Equal("0/2", GameObject.Find("Rescued").GetComponent<UILabel>().text);
+
+            HospitalElevator elevator = Object.FindObjectOfType<HospitalElevator>();
+            Assert.Equal(2f, elevator.secondsStopped);
+            Player().transform.position = elevator.transform.position + new Vector3(4, 0.5f, 0);
+            GameRun.Frames(1);
+            Assert.Equal(0.25f, elevator.secondsStopped);
+            Player().transform.position = new Vector3(-3, 0, 0);
+            GameRun.Frames(1);
+            Assert.Equal(2f, elevator.secondsStopped);
+            Assert.Empty(EngineLoop.exceptions);
+        }
     }
 }
