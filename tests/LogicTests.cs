@@ -23,5 +23,20 @@ namespace Game.Tests
             Assert.True(door.GetBool(Animator.StringToHash("T_Open")));
             Assert.Empty(EngineLoop.exceptions);
         }
+
+        [Fact]
+        public void ReEnablingADelayedTriggererRestartsItsDelayAndActsOnce()
+        {
+            GameRun.Boot("LogicStage");
+            var triggerer = GameObject.Find("Delayed").GetComponent<ActionTriggererOnEnable>();
+            Transform pin = triggerer.transform.Find("Pin");
+            GameRun.Frames(9);
+            triggerer.enabled = false;
+            triggerer.enabled = true;
+            GameRun.Frames(10);     // 0.3 s after the first enable: that wait was dropped
+            Assert.NotNull(pin.parent);
+            GameRun.Frames(6);
+            Assert.Null(pin.parent);
+        }
     }
 }
