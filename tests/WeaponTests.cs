@@ -1,3 +1,4 @@
+using System.Linq;
 using Rewired;
 using UnityEngine;
 using Xunit;
@@ -334,12 +335,226 @@ namespace Game.Tests
             Assert.Empty(EngineLoop.exceptions);
         }
 
+        static bool Playing(Component component, string eventField)
+        {
+            var wrapper = (GARNOVO.FMODExtensions.FMODEventWrapper)component.GetType().GetField(eventField,
+                System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.FlattenHierarchy).GetValue(component);
+            FMOD.Studio.PLAYBACK_STATE state;
+            wrapper.audioEvent.getPlaybackState(out state);
+            return state == FMOD.Studio.PLAYBACK_STATE.PLAYING;
+        }
+
+        [Fact]
+        public void AChargingGunGlowsFillsItsBarSoundsAndItsShotKicksThePlayerBack()
+        {
+            PlayerActionManager player = Spawn();
+            var gun = Object.Instantiate(Resources.Load<GameObject>("Weapons/Triggerers/ChargeGun"), player.transform, false);
+            player.AssignWeaponTriggerer(gun.GetComponent<WeaponAttackTriggerer>(), WeaponItemOnSale.WeaponRole.Basic);
+            GameRun.Frames(1);
+            var glow = gun.transform.Find("Glow").GetComponent<SpriteRenderer>();
+            var bar = gun.transform.Find("Charge").GetComponent<UISlider>();
+            var reload = gun.transform.Find("Reload").GetComponent<UnityEngine.UI.Slider>();
+            var effect = gun.GetComponent<WeaponChargeEffect>();
+            var audio = gun.GetComponent<WeaponAudio>();
+
+            // Held: the glow and the bar grow with the charge, the loading sound plays, and the charged sound once full.
+            Press(ActionKey.Shot, true);
+            GameRun.Frames(12);
+            Assert.True(glow.enabled);
+            Assert.Equal(0.48f, glow.transform.localScale.x, 2);
+            Assert.Equal(0.48f, bar.value, 2);
+            Assert.True(Playing(effect, "loadingEvent"));
+            Assert.False(Playing(effect, "chargedEvent"));
+            GameRun.Frames(15);
+            Assert.True(Playing(effect, "chargedEvent"));
+
+            // Released: the glow and loading sound stop, the player is pushed back five times harder than by a plain shot,
+            // the cooldown bar refills, and the hit sounds.
+            float x = player.transform.position.x;
+            Press(ActionKey.Shot, false);
+            Assert.False(glow.enabled);
+            Assert.False(Playing(effect, "loadingEvent"));
+            Assert.Equal(-5f, player.GetComponent<Rigidbody2D>().velocity.x, 2);
+            GameRun.Frames(2);
+            Assert.Equal(0.4f, reload.value, 2);  // 0.04 s of the 0.1 s cooldown
+            GameRun.Frames(28);
+            Assert.True(player.transform.position.x < x - 1f);
+            Assert.Equal(90, target.health);
+            Assert.True(Playing(audio, "damageEvent"));
+
+            // Two taps empty the batch: the reload sounds. Three more spend the gun (the player puts it away); fired again
+            // it sounds its empty click.
+            System.Action tap = () => { Press(ActionKey.Shot, true); GameRun.Frames(5); Press(ActionKey.Shot, false); GameRun.Frames(6); };
+            tap(); tap();
+            Assert.True(Playing(audio, "reloadEvent"));
+            GameRun.Frames(30);
+            tap(); tap(); tap();
+            Assert.False(Playing(audio, "cannotAttackEvent"));
+            gun.GetComponent<Weapon>().Attack();
+            Assert.True(Playing(audio, "cannotAttackEvent"));
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
+        public void InTheAirALevelShotDoesNotPushThePlayerBack()
+        {
+            // The recoil in the air keeps only its up or down part.
+            PlayerActionManager player = Spawn();
+            var gun = Object.Instantiate(Resources.Load<GameObject>("Weapons/Triggerers/ChargeGun"), player.transform, false);
+            player.AssignWeaponTriggerer(gun.GetComponent<WeaponAttackTriggerer>(), WeaponItemOnSale.WeaponRole.Basic);
+            Press(ActionKey.Jump, true);
+            GameRun.Frames(10);
+            Press(ActionKey.Shot, true);
+            GameRun.Frames(6);
+            Press(ActionKey.Shot, false);
+            Assert.False(player.moveController.isLanded);
+            Assert.Equal(0f, player.GetComponent<Rigidbody2D>().velocity.x);
+            Assert.Equal(5, gun.GetComponent<Weapon>().clipLoader.totalUsesLeft);  // it did fire
+        }
+
+        [Fact]
+        public void ALaserHumsWhileItFiresAndAHookClanksWhereItStops()
+        {
+            Weapon laser = Arm("Laser", 0f);
+            var hum = laser.GetComponent<ContinuousWeaponAudio>();
+            var beam = ((GARNOVO.FMODExtensions.FMODEventWrapper)typeof(ContinuousWeaponAudio).GetField("attackEvent",
+                System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(hum)).audioEvent;
+            FMOD.Studio.ParameterInstance activity;
+            beam.getParameter("TR_Generic", out activity);
+            float value;
+            laser.AttackContinuous(target);
+            GameRun.Frames(5);
+            Assert.True(Playing(hum, "attackEvent"));
+            activity.getValue(out value);
+            Assert.Equal(1f, value);
+            laser.StopAttack();
+            GameRun.Frames(2);
+            activity.getValue(out value);
+            Assert.Equal(0f, value);
+            Assert.True(Playing(hum, "attackEvent"));  // the beam winds down while the laser is out
+            laser.gameObject.SetActive(false);
+            Assert.False(Playing(hum, "attackEvent"));
+
+            // Aimed up past the target, the hook reaches the end of its range and clanks there.
+            Weapon hook = Arm("Hook", 0f);
+            hook.transform.rotation = Quaternion.Euler(0f, 0f, 90f);
+            var clank = hook.GetComponent<HookWeaponAudio>();
+            hook.Attack(0f, null);
+            GameRun.Frames(60);
+            Assert.True(Playing(clank, "hitObstaclesEvent"));
+            Assert.InRange(((GARNOVO.FMODExtensions.FMODEventWrapper)typeof(HookWeaponAudio).GetField("hitObstaclesEvent",
+                System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(clank)).audioEvent.attributes.position.y, 5.5f, 6f);  // at the hook's tip
+            Assert.Equal(100, target.health);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
+        public void AThrowersPreviewFollowsItsChargeAndShowsWhereTheGrenadeFlies()
+        {
+            PlayerActionManager player = Spawn();
+            var thrower = Object.Instantiate(Resources.Load<GameObject>("Weapons/Triggerers/GrenadeThrower"), player.transform, false);
+            player.AssignWeaponTriggerer(thrower.GetComponent<WeaponAttackTriggerer>(), WeaponItemOnSale.WeaponRole.Basic);
+            var plotter = thrower.GetComponent<WeaponTrajectoryPlotter>();
+            var path = (Vectrosity.VectorLine)typeof(WeaponTrajectoryPlotter).GetField("line", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(plotter);
+            ReInput.SetAxis(0, 1, 1f);  // aimed straight up
+            GameRun.Frames(2);
+            Assert.Equal(WeaponTrajectoryPlotter.State.Hidden, plotter.state);
+            Assert.False(path.active);
+
+            Press(ActionKey.Shot, true);
+            GameRun.Frames(10);
+            Assert.Equal(WeaponTrajectoryPlotter.State.Loading, plotter.state);
+            Assert.True(path.active);
+            Assert.True(Playing(plotter, "aimingEvent"));
+            GameRun.Frames(20);
+            Assert.Equal(WeaponTrajectoryPlotter.State.Full, plotter.state);
+
+            // Released: the path drawn at the throw is kept; the grenade flies along it (the path is in screen points).
+            Projectile grenade = null;
+            thrower.GetComponent<ThrowingWeapon>().shotListeners += (p, t, ratio, direction) => grenade = p;
+            Press(ActionKey.Shot, false);
+            Assert.Equal(WeaponTrajectoryPlotter.State.Shot, plotter.state);
+            Assert.False(Playing(plotter, "aimingEvent"));
+            for (int i = 0; i < 12; i++)
+            {
+                GameRun.Frames(1);
+                Vector3 at = Camera.main.WorldToScreenPoint(grenade.transform.position);
+                Assert.True(path.points3.Min(p => Vector2.Distance(p, at)) < 15f);  // half the 28 pixels between the drawn points
+            }
+            GameRun.Frames(40);  // the path stays a second after the throw
+            Assert.Equal(WeaponTrajectoryPlotter.State.Hidden, plotter.state);
+            Assert.False(path.active);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
+        public void TheHudShowsThePlayersWeaponsTheirUsesAndHisMoney()
+        {
+            PlayerActionManager player = Spawn();
+            Transform hud = GameObject.Find("P1").transform;
+            WeaponUsesUI Slot(string slot) { return hud.Find("Weapons/" + slot).GetComponentInChildren<WeaponUsesUI>(); }
+            Assert.Equal("6", Slot("Basic").usesLabel.text);
+            Assert.Null(Slot("Secondary"));
+            Assert.Equal("0", hud.Find("Money").GetComponent<UILabel>().text);
+
+            Press(ActionKey.Shot, true);
+            Press(ActionKey.Shot, false);
+            Assert.Equal("5", Slot("Basic").usesLabel.text);
+
+            // A second weapon gets its own widget; a coin picked up shows in the wallet.
+            var gun = Object.Instantiate(Resources.Load<GameObject>("Weapons/Triggerers/ChargeGun"), player.transform, false);
+            player.AssignWeaponTriggerer(gun.GetComponent<WeaponAttackTriggerer>(), WeaponItemOnSale.WeaponRole.Secondary);
+            GameRun.Frames(1);
+            Assert.Equal("6", Slot("Secondary").usesLabel.text);
+
+            Object.Instantiate(Resources.Load<GameObject>("Pickups/Coin5"), player.transform.position, Quaternion.identity);
+            GameRun.Frames(10);
+            Assert.Equal("5", hud.Find("Money").GetComponent<UILabel>().text);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
+        public void AGrenadeThrownJustAfterAFlipOrAtTheTopOfAJumpGoesFullyCharged()
+        {
+            PlayerActionManager player = Spawn();
+            var ratios = new System.Collections.Generic.List<float>();
+            player.supportWeaponTriggerer.weapon.attackListeners += (w, ratio) => ratios.Add(ratio);
+            player.moveController.canFlip = true;
+            var hover = player.GetComponentInChildren<ChargeShotOnHover>();
+
+            // Held a fifth of a second on the ground: a weak throw.
+            Press(ActionKey.Grenade, true);
+            GameRun.Frames(10);
+            Press(ActionKey.Grenade, false);
+            GameRun.Frames(30);
+
+            // Let go as the flip ends: full charge, and the next flip follows on its own.
+            Press(ActionKey.Grenade, true);
+            Press(ActionKey.Flip, true); Press(ActionKey.Flip, false);
+            GameRun.Until(() => !player.moveController.isFlipping, 100);
+            Press(ActionKey.Grenade, false);
+            GameRun.Frames(10);
+            Assert.True(player.moveController.isFlipping);
+            GameRun.Frames(60);
+
+            // Let go at the top of a jump, aiming down: full charge.
+            ReInput.SetAxis(0, 1, -1f);
+            Press(ActionKey.Grenade, true);
+            Press(ActionKey.Jump, true);
+            GameRun.Until(() => hover.chargeShots, 100);
+            Assert.False(player.moveController.canJump);  // in the air
+            Press(ActionKey.Grenade, false);
+            Press(ActionKey.Jump, false);
+            GameRun.Frames(10);
+            Assert.Equal(new[] { 0.44f, 1f, 1f }, ratios.Select(r => (float)System.Math.Round(r, 2)));
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
         [Fact]
         public void KillsCloseEnoughTogetherStartAKillingSpree()
         {
             PlayerActionManager player = Spawn();
-            var spree = player.gameObject.AddComponent<PlayerKillingSpree>();
-            spree.player = player;
+            var spree = player.GetComponentInChildren<PlayerKillingSpree>();
             spree.enemiesToEnable = 2;
             spree.secondsBetweenEnemies = 1f;
             GameRun.Frames(75);  // the first window runs out with no kill
@@ -357,6 +572,31 @@ namespace Game.Tests
             Assert.True(spree.isSpreeEnabled);
             Assert.Equal(1f, spree.ratio);
             Assert.Equal(100, target.health);
+            // While it lasts the player's basic gun hits two harder, the enemies slow to half speed, and the spree's
+            // counter shows no kill missing.
+            Army enemies = Army.GetOpposingArmy(player.army);
+            var label = player.transform.Find("Spree/Count").GetComponent<TMPro.TextMeshProUGUI>();
+            var animator = player.transform.Find("Spree").GetComponent<Animator>();
+            Assert.Equal("0", label.text);
+            Assert.True(animator.GetBool(HashedParameters.B_ACTIVE));
+            GameRun.Frames(30);
+            Assert.Equal(0.5f, enemies.timeScale);
+            Press(ActionKey.Shot, true);
+            Press(ActionKey.Shot, false);
+            GameRun.Frames(30);
+            Assert.Equal(96, target.health);
+
+            // Once it ends, all goes back and the counter shows two kills to go.
+            spree.secondsEnabled = 1f;
+            GameRun.Frames(30);
+            Assert.False(spree.isSpreeEnabled);
+            Assert.Equal("2", label.text);
+            Assert.False(animator.GetBool(HashedParameters.B_ACTIVE));
+            Assert.Equal(1f, enemies.timeScale);
+            Press(ActionKey.Shot, true);
+            Press(ActionKey.Shot, false);
+            GameRun.Frames(30);
+            Assert.Equal(94, target.health);
             Assert.Empty(EngineLoop.exceptions);
         }
     }
