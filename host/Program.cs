@@ -49,6 +49,16 @@ namespace Host
                 Console.WriteLine("Player " + player.playerID + " at " + player.transform.position + ", health "
                     + (player.damageable != null ? player.damageable.health.ToString() : "-") + ", money " + player.money);
             }
+            var others = new System.Collections.Generic.SortedDictionary<string, System.Collections.Generic.List<int>>();
+            foreach (Damageable damageable in UnityEngine.Object.FindObjectsOfType<Damageable>())
+            {
+                if (damageable.GetComponentInParent<PlayerActionManager>() != null) continue;
+                if (!others.ContainsKey(damageable.name)) others[damageable.name] = new System.Collections.Generic.List<int>();
+                others[damageable.name].Add(damageable.health);
+            }
+            var lines = new System.Collections.Generic.List<string>();
+            foreach (var pair in others) lines.Add(pair.Key + (pair.Value.Count == 1 ? " health " + pair.Value[0] : " x" + pair.Value.Count));
+            if (lines.Count > 0) Console.WriteLine("Others: " + string.Join(", ", lines));
         }
     }
 }
