@@ -14,7 +14,7 @@ namespace Game.Tests
 
         /// <summary>A single session on the map, the vehicle driven to the map's entrances. They start before the city is
         /// built, so their missions are the outskirts' (area -1): the session's map is left empty, as outside the city.</summary>
-        static void StartOnTheMap()
+        internal static void StartOnTheMap()
         {
             FlowTests.StartSession("Single");
             GameRun.Frames(5);
@@ -26,7 +26,7 @@ namespace Game.Tests
         }
 
         /// <summary>Submit on the loading screen until the new level spawned its players.</summary>
-        static void PassLoader(string scene)
+        internal static void PassLoader(string scene)
         {
             GameRun.Until(() => UISceneLoader.current.state == UISceneLoader.State.WAITING_INPUT);
             Assert.Equal(scene, SceneManager.GetActiveScene().name);

@@ -43,6 +43,44 @@ namespace Game.Tests
             Assert.Empty(EngineLoop.exceptions);
         }
 
+        [Fact]
+        public void EachServoKindSpawnsOnceAndFightsOrFollowsForThePlayer()
+        {
+            var player = StoreTests.Spawn();
+            foreach (var servo in new[] { "RobotHead", "SickGuy", "Smasha" }) PerksManager.instance.SelectPerkForPlayer(player, Resources.Load<GenericPerk>("Servos/" + servo));
+            GameRun.Frames(20);
+            var head = Object.FindObjectsOfType<ServoRobotHead>().Single();
+            var sickGuy = Object.FindObjectsOfType<ServoSickGuy>().Single();
+            var smasha = Object.FindObjectsOfType<ServoSmasha>().Single();
+
+            // The robot head's gun is the player's once; the shot key has it charge and fire.
+            var gun = head.GetComponentInChildren<WeaponAttackTriggerer>();
+            Assert.Single(player.auxiliarTriggerers, t => t == gun);
+            int uses = gun.weapon.clipLoader.totalUsesLeft;
+            GameRun.Press(0, ActionKey.Shot);
+            GameRun.Frames(30);
+            Assert.True(gun.weapon.clipLoader.totalUsesLeft < uses);
+
+            // The smasha dives onto an enemy a spawner brings in and hits it.
+            var troop = Object.Instantiate(Resources.Load<GameObject>("Troops/Z_Irradiated")).GetComponent<Troop>();
+            troop.transform.position = player.transform.position + Vector3.right * 4;
+            troop.Initialize();
+            var enemy = troop.damageable;
+            int health = enemy.health;
+            GameRun.Until(() => enemy.health < health, 300);
+            Assert.True(Vector3.Distance(smasha.transform.position, enemy.transform.position) < 0.2f);
+
+            // Left far behind, the sick guy teleports to the player once its vanishing and appearing are played.
+            Object.Destroy(enemy.gameObject);
+            player.transform.position += Vector3.left * 20;
+            GameRun.Frames(10);
+            sickGuy.OnAnimationEnded();
+            GameRun.Frames(2);
+            sickGuy.OnAnimationEnded();
+            Assert.True(Vector3.Distance(sickGuy.transform.position, player.transform.position) < 1f);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
         /// <summary>Selects each perk the given number of times on a fresh store player, checks its effect, then checks it
         /// again on the player the next scene spawns, where the manager restores the stored levels.</summary>
         static void AppliedAndRestored(System.Action<PlayerActionManager> buy, System.Action<PlayerActionManager> check, params (string path, int times)[] perks)
@@ -83,11 +121,28 @@ namespace Game.Tests
         {
             var dummy = Object.Instantiate(Resources.Load<GameObject>("Shop/Dummy")).GetComponent<Damageable>();
             dummy.ModifyHealth(health - dummy.health, null);
+            Fire(player);
+            return dummy;
+        }
+
+        static void Fire(PlayerActionManager player)
+        {
             // The next level's player starts with its basic weapon in hand.
             if (!player.specialWeaponTriggerer.gameObject.activeInHierarchy) player.SwitchWeapons();
             ((ProjectilesWeapon)player.specialWeaponTriggerer.weapon).ShotWithDirection(0, Vector3.right);
             GameRun.Frames(10);
-            return dummy;
+        }
+
+        /// <summary>Shoots a 1-health dummy with a new one behind it; returns the health left behind.</summary>
+        static int ShootThrough(PlayerActionManager player)
+        {
+            var behind = Object.Instantiate(Resources.Load<GameObject>("Shop/Dummy")).GetComponent<Damageable>();
+            behind.transform.position += Vector3.right * 2;
+            var first = Shoot(player, 1);
+            Assert.True(first.isDead);
+            Object.Destroy(first.gameObject);
+            Object.Destroy(behind.gameObject);
+            return behind.health;
         }
 
         static void BuyShotgun(PlayerActionManager player)
@@ -147,6 +202,48 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void HealthDamageShotThroughAndInstaKillPerksActOnTheShotsAndAreUndoneWithThePerks()
+        {
+            AppliedAndRestored(BuyShotgun, player =>
+            {
+                // +2 damage at full health, +1 at half health.
+                var shotgun = (ProjectilesWeapon)player.specialWeaponTriggerer.weapon;
+                Assert.Equal(1 + 2, shotgun.damages[0].amount);
+                player.damageable.ModifyHealth(-5, null);
+                Assert.Equal(1 + 1, shotgun.damages[0].amount);
+
+                // The insta kill, sure at level 2, kills what the shot goes through to, whatever its health.
+                Assert.Equal(0, ShootThrough(player));
+                // The shot kills a 1-health dummy and goes on into the next with the damage left, when there is some.
+                Object.DestroyImmediate(player.GetComponent<InstaKillPerk>());
+                Assert.Equal(20 - 1, ShootThrough(player));
+                Object.DestroyImmediate(player.GetComponent<IncreaseDamageWithHealthPerk>());
+                Assert.Equal(1, shotgun.damages[0].amount);
+                Assert.Equal(20, ShootThrough(player));
+            }, ("GunUpgrades/HealthDamage", 1), ("GunUpgrades/ShotThrough", 1), ("GunUpgrades/InstaKill", 2));
+        }
+
+        [Fact]
+        public void TheSpreePerkEasesTheKillingSpreeWhichAppliesItsPerksWhileItLasts()
+        {
+            AppliedAndRestored(BuyShotgun, player =>
+            {
+                // Level 1: a kill fewer, 2 s longer; while it lasts the spree applies the luck the player holds once more.
+                var spree = player.GetComponentInChildren<PlayerKillingSpree>();
+                Assert.Equal(3 - 1, spree.enemiesToEnable);
+                Assert.Equal(1f + 2f, spree.secondsEnabled, 3);
+                float Chance() => LootManager.instance.itemProbabilities[0].probability;
+                Assert.Equal(0.25f * 1.5f, Chance(), 3);
+                for (int i = 0; i < 2; i++) Object.Destroy(Shoot(player, 1).gameObject);
+                Assert.True(spree.isSpreeEnabled);
+                Assert.Equal(0.25f * 1.5f * 1.5f, Chance(), 3);
+                GameRun.Frames(150);
+                Assert.False(spree.isSpreeEnabled);
+                Assert.Equal(0.25f * 1.5f, Chance(), 3);
+            }, ("Perks/SpreeBoost", 1), ("Perks/Luck", 1));
+        }
+
+        [Fact]
         public void MovementAndMiscPerksChangeSpeedDefenceFallLootAndLives()
         {
             int lives = 0;
@@ -166,6 +263,33 @@ namespace Game.Tests
                 GameRun.Frames(1);
                 Assert.Equal(5 + 2, player.damageable.health);
             }, ("Perks/Combo", 2), ("Perks/HitFall", 1), ("Perks/Luck", 1), ("DefaultPerks/ExtraLife", 1), ("Perks/Mileage", 1));
+        }
+
+        [Fact]
+        public void PickRangeSlowdownAndRecoverPerksWidenThePickerSlowTheEnemiesAndHealOnTheAttackersDeath()
+        {
+            AppliedAndRestored(BuyShotgun, player =>
+            {
+                // The picker reaches 1.6 times as far: a coin beyond the body's reach is picked.
+                Assert.Equal(1.6f, player.transform.Find("Picker").localScale.x, 3);
+                int money = player.money;
+                var coin = Object.Instantiate(Resources.Load<GameObject>("Pickups/Coin"));
+                coin.transform.position = player.transform.position + Vector3.right * 1.2f;
+                GameRun.Frames(30);
+                Assert.Equal(money + 1, player.money);
+
+                // Two levels of slowdown, a tenth each.
+                Assert.Equal(0.8f, Army.GetOpposingArmy(player.army).timeScale, 3);
+
+                // Hit for 4 by a foe the player then kills while invincible: half the hit comes back, rounded up.
+                var foe = Object.Instantiate(Resources.Load<GameObject>("Shop/Dummy")).GetComponent<Damageable>();
+                foe.ModifyHealth(1 - foe.health, null);
+                player.damageable.ReceiveDamage(new[] { new Damage { amount = 4 } }, null, TeamID.Independent, player.transform.position, foe.transform);
+                Assert.Equal(10 - 4, player.damageable.health);
+                Fire(player);
+                Assert.True(foe.isDead);
+                Assert.Equal(10 - 4 + 2, player.damageable.health);
+            }, ("Perks/PickRange", 1), ("Perks/Slowdown", 2), ("Perks/Invincible", 1), ("Perks/Recover", 1));
         }
 
         [Fact]

@@ -130,5 +130,43 @@ namespace Game.Tests
             Assert.Same(perks[0], ((PerkItemOnSale)page.selectedItem).perk);
             Assert.Empty(EngineLoop.exceptions);
         }
+
+        [Fact]
+        public void MoneyLevelAndTheHealthOfEachScopeAreKeptThroughTheGamesSceneLoadsAndTheMissionHealSkipsTheVehicle()
+        {
+            GameRun.Boot();
+            MissionTests.StartOnTheMap();
+            var data = CharacterDataManager.instance;
+            var tank = FlowTests.Players()[0];
+            tank.SetMoneyDirectly(77, false, false);
+            tank.xp = 5;
+            tank.damageable.ModifyHealth(-3, null);
+            int tankHealth = tank.damageable.health;
+
+            // Into the mission: the character keeps the vehicle's money and xp, and has its own scope's health.
+            GameRun.Press(0, ActionKey.Use);
+            GameRun.Press(0, ActionKey.MenuSubmit);
+            MissionTests.PassLoader("Mission_Outskirts");
+            var hero = FlowTests.Players()[0];
+            Assert.Same(data, CharacterDataManager.instance);
+            Assert.Equal(77, hero.money);
+            Assert.Equal(5, hero.xp);
+            Assert.Equal(hero.damageable.initialHealth, hero.damageable.health);
+            hero.SetMoneyDirectly(50, false, false);
+            hero.damageable.ModifyHealth(-2, null);
+            // The mission-start heal, taken in a started mission, heals at once; the vehicle level gets none.
+            PerksManager.instance.SelectPerkForPlayer(hero, Resources.Load<GenericPerk>("Perks/Refresh"));
+            Assert.Equal(hero.damageable.initialHealth - 2 + 1, hero.damageable.health);
+
+            // Back on the map: the money spent in the mission, the vehicle's own health.
+            LevelManager.instance.OnGameEnded(LevelManager.CompletionType.SUCCESS);
+            LevelManager.instance.OnExitReached();
+            MissionManager.instance.LoadNextLevel();
+            MissionTests.PassLoader("Level_Tank");
+            tank = FlowTests.Players()[0];
+            Assert.Equal(50, tank.money);
+            Assert.Equal(tankHealth, tank.damageable.health);
+            Assert.Empty(EngineLoop.exceptions);
+        }
 }
 }
