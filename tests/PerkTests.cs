@@ -44,6 +44,27 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AServoBoughtAtTheStoreComesToTheSideOfThePlayer()
+        {
+            GameRun.Boot("ServoShop");
+            GameRun.Click("Single");
+            GameRun.Frames(30);
+            GameRun.Press(0, ActionKey.Use);
+            GameRun.Frames(20);
+            // The robot head on the first row of the upgrades, bought with the purse's 40.
+            Assert.Equal("RobotHead", Object.FindObjectOfType<InventoryOnSaleUI>().grid.GetComponentInChildren<ItemOnSaleUI>().item.name);
+            GameRun.Press(0, ActionKey.MenuSubmit);
+            GameRun.Click("Buy");
+            GameRun.Frames(60);
+            var player = FlowTests.Players().Single();
+            Assert.Equal(40 - 10, player.money);
+            var head = Object.FindObjectsOfType<Servo>().Single();
+            Assert.IsType<ServoRobotHead>(head);
+            Assert.True(Vector3.Distance(head.transform.position, player.transform.TransformPoint(1, 1, 0)) < 0.5f);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
         public void EachServoKindSpawnsOnceAndFightsOrFollowsForThePlayer()
         {
             var player = StoreTests.Spawn();
