@@ -34,6 +34,7 @@ public class InstaKillPerk : WeaponModifierPerk
 		var instaKillPerk = perk as InstaKillPerk;
 		if (instaKillPerk != null)
 		{
+			healthAbove = instaKillPerk.healthAbove;
 			healthThreshold = instaKillPerk.healthThreshold;
 			ratio = instaKillPerk.ratio;
 			damageEvent = instaKillPerk.damageEvent;

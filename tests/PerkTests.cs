@@ -233,7 +233,7 @@ namespace Game.Tests
                 player.damageable.ModifyHealth(-5, null);
                 Assert.Equal(1 + 1, shotgun.damages[0].amount);
 
-                // The insta kill, sure at level 2, kills what the shot goes through to, whatever its health.
+                // The insta kill, sure at level 2, kills what the shot goes through to (a 20-health dummy, above its threshold), whatever its health.
                 Assert.Equal(0, ShootThrough(player));
                 // The shot kills a 1-health dummy and goes on into the next with the damage left, when there is some.
                 Object.DestroyImmediate(player.GetComponent<InstaKillPerk>());
