@@ -251,15 +251,14 @@ namespace Game.Tests
             {
                 // Level 1: a kill fewer, 2 s longer; while it lasts the spree applies the luck the player holds once more.
                 var spree = player.GetComponentInChildren<PlayerKillingSpree>();
-                Assert.Equal(3 - 1, spree.enemiesToEnable);
-                Assert.Equal(1f + 2f, spree.secondsEnabled, 3);
+                Assert.Equal(10 - 1, spree.enemiesToEnable);
+                Assert.Equal(8f + 2f, spree.secondsEnabled, 3);
                 float Chance() => LootManager.instance.itemProbabilities[0].probability;
                 Assert.Equal(0.25f * 1.5f, Chance(), 3);
-                for (int i = 0; i < 2; i++) Object.Destroy(Shoot(player, 1).gameObject);
+                for (int i = 0; i < 9; i++) Object.Destroy(Shoot(player, 1).gameObject);
                 Assert.True(spree.isSpreeEnabled);
                 Assert.Equal(0.25f * 1.5f * 1.5f, Chance(), 3);
-                GameRun.Frames(150);
-                Assert.False(spree.isSpreeEnabled);
+                GameRun.Until(() => !spree.isSpreeEnabled, 2000);
                 Assert.Equal(0.25f * 1.5f, Chance(), 3);
             }, ("Perks/SpreeBoost", 1), ("Perks/Luck", 1));
         }

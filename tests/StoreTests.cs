@@ -146,7 +146,7 @@ namespace Game.Tests
             // Into the mission: the character keeps the vehicle's money and xp, and has its own scope's health.
             GameRun.Press(0, ActionKey.Use);
             GameRun.Press(0, ActionKey.MenuSubmit);
-            MissionTests.PassLoader("Mission_Outskirts");
+            MissionTests.PassLoader("Mission_DefendSupplies");
             var hero = FlowTests.Players()[0];
             Assert.Same(data, CharacterDataManager.instance);
             Assert.Equal(77, hero.money);
