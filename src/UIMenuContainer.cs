@@ -93,6 +93,13 @@ public class UIMenuContainer : MonoBehaviour, UINavigationInteractionInterface
         {
             currentNavigable.interactionDelegate = this;
         }
+        // The pane's own navigable hears the same player, so its back comes here too rather than
+        // popping the UIStack under a menu that has its own navigable.
+        UIControllerNavigable own = GetComponent<UIControllerNavigable>();
+        if (own != null)
+        {
+            own.interactionDelegate = this;
+        }
 
         if (controller != null)
         {
@@ -138,11 +145,16 @@ public class UIMenuContainer : MonoBehaviour, UINavigationInteractionInterface
     }
 
     /// <summary>
-    /// Back from the current menu: the custom action, else closing the menu. Returns false so the
-    /// controller does not pop the <see cref="UIStack"/> too.
+    /// Back from the current menu: the custom action, else closing the menu; back from another
+    /// navigable is dropped. Returns false so the controller does not pop the <see cref="UIStack"/>
+    /// too.
     /// </summary>
     public bool ShouldCancelSelection(UIControllerNavigable controller, UIInteractableComponent current)
     {
+        if (controller != currentNavigable)
+        {
+            return false;
+        }
         GameObject menu = currentMenu;
         if ((customBackAction == null || customBackAction(this)) && menu != null && menu == currentMenu)
         {

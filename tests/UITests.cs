@@ -1,3 +1,4 @@
+using System.Linq;
 using Rewired;
 using UnityEngine;
 using Xunit;
@@ -135,6 +136,35 @@ namespace Game.Tests
             GameRun.Frames(1);
             Assert.Equal(1, CustomPlayerPrefs.GetInt("CRT_PRESET_ID", -1));
             Assert.Equal(1.5f, CustomPlayerPrefs.GetFloat("CRT_PHOSPHOR_GAIN", 0f));
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
+        public void ThePauseMenuSplitsIntoAPanePerPlayerAndAnOpenMenuHoldsTheOthers()
+        {
+            GameRun.Boot();
+            FlowTests.StartSession("Cooperative");
+            GameRun.Click("Pause");
+            GameRun.Frames(30);
+            UIMenuContainer[] panes = UIStack.instance.currentUI.GetComponentsInChildren<UIMenuContainer>();
+            Assert.Equal(2, panes.Length);
+            UIControllerNavigable[] menus = panes.Select(p => p.GetComponentInChildren<UIMultiPlayerMenuLoader>().GetComponent<UIControllerNavigable>()).ToArray();
+            Assert.Equal(new[] { 1, 2 }, menus.Select(m => m.playerId));
+            Assert.Equal("Display", menus[1].selected.name);
+
+            GameRun.Press(1, ActionKey.MenuSubmit); // player 2's pad
+            Assert.NotNull(panes[1].GetComponentInChildren<SettingsController>());
+            Assert.Equal(2, panes[1].GetComponentInChildren<SettingsController>().GetComponent<UIControllerNavigable>().playerId);
+            UILabel hint = panes[0].transform.Find("PlayerMenu(Clone)/Close").GetComponent<UILabel>();
+            Assert.Equal("WAIT_FOR_PLAYER_TO_CLOSE", hint.text);
+            Assert.False(UIStack.instance.currentUI.GetComponent<UIMultiPlayerMenuController>().interactionEnabled);
+
+            GameRun.Frames(15); // the new menu's click delay
+            GameRun.Press(1, ActionKey.MenuBack);
+            Assert.Null(panes[1].GetComponentInChildren<SettingsController>());
+            Assert.NotNull(panes[1].GetComponentInChildren<UIMultiPlayerMenuLoader>());
+            Assert.Equal("EXIT", hint.text);
+            Assert.True(PauseInGame.isPaused);
             Assert.Empty(EngineLoop.exceptions);
         }
     }
