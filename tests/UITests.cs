@@ -167,5 +167,25 @@ namespace Game.Tests
             Assert.True(PauseInGame.isPaused);
             Assert.Empty(EngineLoop.exceptions);
         }
+
+        [Fact]
+        public void APlayersHudPanelFollowsItsHealthToTheKnockOut()
+        {
+            GameRun.Boot("RulesDefend");
+            GameRun.Click("Single");
+            GameRun.Frames(5);
+            Transform hud = GameObject.Find("HUD(Clone)").transform;
+            PlayerUI panel = hud.Find("P1").GetComponent<PlayerUI>();
+            Assert.False(hud.Find("P2").gameObject.activeSelf); // no second player joined
+            Assert.Equal(("P1", "10/10", "0"), (panel.playerIDLabel.text, panel.healthLabel.text, panel.levelLabel.text));
+
+            Damageable body = FlowTests.Players()[0].damageable;
+            body.ReceiveRawDamage(4, TeamID.Independent, Vector3.zero, null);
+            Assert.Equal("6/10", panel.healthLabel.text);
+            Assert.Equal(0.6f, panel.healthSlider.value, 3);
+            body.ReceiveRawDamage(10, TeamID.Independent, Vector3.zero, null);
+            Assert.Equal("KO_UI", panel.healthLabel.text);
+            Assert.Equal(0f, panel.healthSlider.value);
+        }
     }
 }
