@@ -125,5 +125,27 @@ namespace Game.Tests
                 Screen.SetResolution(1920, 1080, true, 60);
             }
         }
+
+        [Fact]
+        public void TheRigsCamerasFollowTheFramingIntoTheirTextureAndTheBackgroundDims()
+        {
+            Camera camera = BootArena();
+            Camera perspective = camera.transform.Find("Perspective").GetComponent<Camera>();
+            Camera pixels = camera.transform.Find("Pixels").GetComponent<Camera>();
+            Assert.Equal(3f * 5.625f, perspective.fieldOfView, 3); // (30/10 + 15/5) / 2 degrees a unit of size
+            Assert.Equal(5.625f, pixels.orthographicSize, 3);
+            Assert.True(pixels.enabled);
+            Assert.Equal((320, 180), (pixels.targetTexture.width, pixels.targetTexture.height)); // 16:9 screen
+            Assert.Null(pixels.GetComponent<RenderTextureAspectRatio>());
+            Color start = new Color(0.19f, 0.3f, 0.47f, 0f);
+            Assert.Equal(Color.Lerp(start, Color.black, 0.5f), camera.backgroundColor);
+
+            GameObject.Find("PlayerTwo").transform.position = new Vector3(15f, 1f, 0f);
+            GameRun.Frames(1);
+            Assert.True(camera.orthographicSize > 5.7f, "zooms out for the player further away");
+            Assert.Equal(camera.orthographicSize, pixels.orthographicSize);
+            Assert.Equal(3f * camera.orthographicSize, perspective.fieldOfView, 3);
+            Assert.Empty(EngineLoop.exceptions);
+        }
     }
 }

@@ -93,5 +93,33 @@ namespace Game.Tests
             }
             Assert.Empty(EngineLoop.exceptions);
         }
+
+        [Fact]
+        public void AFallingCrateSoundsItsSpeedAndItsLanding()
+        {
+            GameRun.Boot("Arena");
+            GameObject crate = GameObject.Find("Crate");
+            Rigidbody2D body = crate.GetComponent<Rigidbody2D>();
+            var slide = (GARNOVO.FMODExtensions.FMODEventWrapper)typeof(PlaySoundWithSpeed)
+                .GetField("audioEvent", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(crate.GetComponent<PlaySoundWithSpeed>());
+            FMOD.Studio.PLAYBACK_STATE state;
+            slide.audioEvent.getPlaybackState(out state);
+            Assert.Equal(FMOD.Studio.PLAYBACK_STATE.PLAYING, state);
+            var land = crate.GetComponent<FMODUnity.FMODStudioEventEmitter2D>();
+
+            GameRun.Until(() => body.velocity.magnitude > 3f, 100);
+            GameRun.Frames(1);
+            float speed = body.velocity.magnitude;
+            Assert.Equal((speed - 1f) / 4f, slide.GetParameter("Speed").GetValue(), 2); // 1 to 5 m/s maps onto 0 to 1
+            Assert.Null(land.instance);
+
+            GameRun.Until(() => land.instance != null, 200);
+            land.instance.getPlaybackState(out state);
+            Assert.Equal(FMOD.Studio.PLAYBACK_STATE.PLAYING, state);
+            Assert.Equal("event:/Arena/CrateLand", land.instance.path);
+            GameRun.Frames(5);
+            Assert.Equal(-0.25f, slide.GetParameter("Speed").GetValue(), 3); // at rest, below the range's start
+            Assert.Empty(EngineLoop.exceptions);
+        }
     }
 }

@@ -135,7 +135,7 @@ namespace UnityEngine
         }
 
         /// <summary>Sets the serialized fields of target that json names; resolve turns a JSON value into a UnityEngine.Object
-        /// (null: such fields are left as they are). Components also take public settable properties by name.</summary>
+        /// (null: such fields are left as they are). Components and textures also take public settable properties by name.</summary>
         internal static void ReadInto(object target, JsonElement json, Func<JsonElement, Type, Object> resolve)
         {
             if (json.ValueKind == JsonValueKind.Object)
@@ -149,7 +149,7 @@ namespace UnityEngine
                         f.SetValue(target, ReadValue(p.Value, f.FieldType, f.GetValue(target), resolve));
                         continue;
                     }
-                    PropertyInfo prop = target is Component ? target.GetType().GetProperty(p.Name, BindingFlags.Instance | BindingFlags.Public) : null;
+                    PropertyInfo prop = target is Component || target is Texture ? target.GetType().GetProperty(p.Name, BindingFlags.Instance | BindingFlags.Public) : null;
                     if (prop != null && prop.CanWrite && prop.CanRead && prop.GetIndexParameters().Length == 0 && IsSerializable(prop.PropertyType))
                     {
                         prop.SetValue(target, ReadValue(p.Value, prop.PropertyType, prop.GetValue(target), resolve));

@@ -5,7 +5,7 @@
 //     "components": [ { "type": "Namespace.Class+Nested", "fields": { "fieldName": value, ... } } ],
 //     "children": [ { same shape } ] }
 // Field values are JsonUtility's (numbers, enums as ints or names, strings, arrays, objects; an engine struct such as
-// a Vector2 or Color also as an array [x, y] / [r, g, b, a]); a component also takes
+// a Vector2 or Color also as an array [x, y] / [r, g, b, a]); a component or a texture asset also takes
 // public settable properties (e.g. "enabled": false). A field of a UnityEngine.Object type takes null,
 // { "ref": "Resources/Path" } (another prefab, asset or text asset) or { "local": "Child/Path" } /
 // { "local": "Child/Path", "component": "TypeName" } (an object of the same prefab; "" is the root).

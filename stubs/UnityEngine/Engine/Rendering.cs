@@ -163,6 +163,11 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
+        /// <summary>A render texture asset (its size read from its file).</summary>
+        public RenderTexture()
+        {
+        }
+
         public RenderTexture(int width, int height, int depth)
         {
             this.width = width;
