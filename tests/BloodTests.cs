@@ -83,6 +83,10 @@ namespace Game.Tests
 
             splatter.CreateSplat(new Vector2(1f, -2.3f), Color.red, 0.1f);
             splatter.CreateSplat(new Vector2(1f, 5f), Color.red, 0.1f);
+            splatter.CreateSplat(new Vector2(1.1f, 5.1f), Color.red, 0.1f);
+            Assert.Equal(2, splatter.ParticlesEstimatedAtPosition(new Vector3(1.2f, 5.2f))); // the same 0.25 cell, this frame
+            GameRun.Frames(1);
+            Assert.Equal(0, splatter.ParticlesEstimatedAtPosition(new Vector3(1.2f, 5.2f)));
             GameRun.Frames(100);
             BloodySplat onFloor = system.splats[0], inAir = system.splats[1];
             Assert.Equal(0.2f, onFloor.maxDistance, 3); // the floor 0.2 below stops it
@@ -93,7 +97,7 @@ namespace Game.Tests
 
             for (int i = 0; i < 1000; i++) splatter.CreateSplat(new Vector2(i, 5f), Color.red, 0.1f);
             Assert.Equal(1000, system.splatsCount);
-            Assert.Equal(998f, system.splats[0].position.x); // the ring overwrote the oldest
+            Assert.Equal(997f, system.splats[0].position.x); // the ring overwrote the oldest
             Assert.Empty(EngineLoop.exceptions);
         }
     }

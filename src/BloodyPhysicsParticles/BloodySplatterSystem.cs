@@ -143,10 +143,7 @@ namespace BloodyPhysicsParticles {
 
             currentTime = Time.time;
 
-            InitializeParticles();
-
-            splatsCount = 0;
-
+            // Made before the ring is pre-filled, as CreateSplat counts each splat in its cell.
             hitPartitions = new Dictionary<int, BloodyParticleSystem.HitData>();
 
             // A zero partition size would divide by zero, so cells fall back to one world unit.
@@ -155,6 +152,10 @@ namespace BloodyPhysicsParticles {
             } else {
                 invPartitionSize = 1f / partitionSize;
             }
+
+            InitializeParticles();
+
+            splatsCount = 0;
 
             // Meshes are built after the ring is allocated, because their count comes from
             // maxSplats.
@@ -307,6 +308,15 @@ namespace BloodyPhysicsParticles {
             particle.size = size * sizeFactor;
 
             splats[insertIndex] = particle;
+
+            int hash = HashPartitionVector2(position);
+            BloodyParticleSystem.HitData hitdata;
+            if ( hitPartitions.TryGetValue(hash, out hitdata) ) {
+                hitdata.impacts++;
+                hitPartitions[hash] = hitdata;
+            } else {
+                hitPartitions.Add(hash, new BloodyParticleSystem.HitData(position, 1));
+            }
 
             insertIndex++;
             if ( splatsCount < maxSplats ) splatsCount++;
