@@ -37,7 +37,7 @@ namespace Game.Tests
         }
 
         /// <summary>A single session on the map, then the mission of the entrance beside the start accepted and its level entered.</summary>
-        static Mission EnterNearMission()
+        internal static Mission EnterNearMission()
         {
             GameRun.Boot();
             StartOnTheMap();

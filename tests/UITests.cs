@@ -187,5 +187,16 @@ namespace Game.Tests
             Assert.Equal("KO_UI", panel.healthLabel.text);
             Assert.Equal(0f, panel.healthSlider.value);
         }
+
+        [Fact]
+        public void AMissionsLevelOpensOnItsIntroWhichThenGivesWay()
+        {
+            Mission mission = MissionTests.EnterNearMission();
+            GameObject intro = GameObject.Find("MissionIntro");
+            Assert.Equal(mission.missionNameKey, intro.transform.Find("Title").GetComponent<UILabel>().text);
+            Assert.Equal("MISSION_OUTSKIRTS", mission.missionNameKey);
+            GameRun.Until(() => !intro.activeSelf, 200);
+            Assert.Empty(EngineLoop.exceptions);
+        }
     }
 }
