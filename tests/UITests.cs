@@ -198,5 +198,36 @@ namespace Game.Tests
             GameRun.Until(() => !intro.activeSelf, 200);
             Assert.Empty(EngineLoop.exceptions);
         }
+
+        [Fact]
+        public void TheControlsRowsScrollToKeepTheSelectedOneInView()
+        {
+            GameRun.Boot();
+            FlowTests.StartSession("Single");
+            GameRun.Click("Pause");
+            GameRun.Frames(30);
+            GameRun.Click("Controls");
+            GameRun.Frames(20);
+            Transform menu = Object.FindObjectOfType<InputsControllerForPlayer>().transform;
+            UIControllerNavigable nav = menu.GetComponent<UIControllerNavigable>();
+            UIPanel view = menu.Find("View").GetComponent<UIPanel>();
+            float start = view.clipOffset.x;
+            void Step(float x)
+            {
+                ReInput.SetAxis(0, 10, x);
+                GameRun.Frames(2);
+                ReInput.SetAxis(0, 10, 0f);
+                GameRun.Frames(40);
+                Vector3 row = nav.selected.transform.position;
+                Assert.True(view.IsVisible(row - new Vector3(90f, 0f)) && view.IsVisible(row + new Vector3(90f, 0f)), "the whole row in view at " + row);
+            }
+            for (int i = 0; i < 4; i++) Step(1f); // rows 200 apart, a view 600 wide
+            Assert.Equal(4, nav.selected.transform.GetSiblingIndex());
+            Assert.Equal(start + 470f, view.clipOffset.x, 2); // the fifth row brought in whole from the right
+            for (int i = 0; i < 4; i++) Step(-1f);
+            Assert.Equal(0, nav.selected.transform.GetSiblingIndex());
+            Assert.Equal(start - 90f, view.clipOffset.x, 2); // and the first back from the left, a row's width in
+            Assert.Empty(EngineLoop.exceptions);
+        }
     }
 }
