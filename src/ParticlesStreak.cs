@@ -39,7 +39,7 @@ public class ParticlesStreak : MonoBehaviour
 	void Update ()
 	{
 		// deathTime is set by Streak to now plus the particle duration, and after that the object
-		// goes back to its pool once.
+		// goes back to its pool once; without one, a RecyclableStreak beside it recycles it.
 		if (Time.time > deathTime)
 		{
 			enabled = false;
@@ -47,6 +47,10 @@ public class ParticlesStreak : MonoBehaviour
 			{
 				recyclePool.Destroy (this);
 				recyclePool = null;
+			}
+			else
+			{
+				SendMessage ("RecycleStreak", this, SendMessageOptions.DontRequireReceiver);
 			}
 		}
 	}

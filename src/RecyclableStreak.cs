@@ -35,10 +35,12 @@ public class RecyclableStreak : RecyclableObject
     }
 
     /// <summary>
-    /// Recycles this whole object; the streak argument is not used.
+    /// Recycles this whole object, called by the streak once it has run. The streak, which turned
+    /// itself off, is turned on again while inactive, so it streaks when the pool hands it out.
     /// </summary>
     protected void RecycleStreak(ParticlesStreak streak)
     {
         Recycle();
+        streak.enabled = true;
     }
 }

@@ -100,5 +100,23 @@ namespace Game.Tests
             Assert.Equal(997f, system.splats[0].position.x); // the ring overwrote the oldest
             Assert.Empty(EngineLoop.exceptions);
         }
+
+        [Fact]
+        public void ARecyclableStreakGoesBackToItsPoolOnceItHasRun()
+        {
+            GameRun.Boot("Arena");
+            EffectInstantiator effects = new GameObject("Effects").AddComponent<EffectInstantiator>();
+            effects.effectPrefab = Resources.Load<GameObject>("Effects/BloodStreak").GetComponent<RecyclableObject>();
+            RecyclableObject streak = effects.CreateEffect();
+            Assert.True(streak.GetComponent<ParticleSystem>().isPlaying);
+            GameRun.Frames(200);
+            Assert.True(streak.gameObject.activeSelf); // the particles' 5 s
+            GameRun.Frames(60);
+            Assert.False(streak.gameObject.activeSelf);
+            streak.GetComponent<ParticleSystem>().Stop();
+            Assert.Same(streak, effects.CreateEffect());
+            Assert.True(streak.GetComponent<ParticleSystem>().isPlaying); // streaks again
+            Assert.Empty(EngineLoop.exceptions);
+        }
     }
 }
