@@ -191,10 +191,14 @@ namespace Game.Tests
         [Fact]
         public void AMissionsLevelOpensOnItsIntroWhichThenGivesWay()
         {
-            Mission mission = MissionTests.EnterNearMission();
+            GameRun.Boot();
+            Mission mission = MissionTests.StartOnTheMap().mission;
+            GameRun.Press(0, ActionKey.Use);
+            GameRun.Press(0, ActionKey.MenuSubmit);
+            MissionTests.PassLoader("Mission_DefendSupplies");
             GameObject intro = GameObject.Find("MissionIntro");
-            Assert.Equal(mission.missionNameKey, intro.transform.Find("Title").GetComponent<UILabel>().text);
-            Assert.Equal("MISSION_OUTSKIRTS", mission.missionNameKey);
+            Assert.Equal("MISSION_DEFENDSUPPLIES", intro.transform.Find("Title").GetComponent<UILabel>().text);
+            Assert.Same(mission, MissionManager.instance.currentMission);
             GameRun.Until(() => !intro.activeSelf, 200);
             Assert.Empty(EngineLoop.exceptions);
         }
