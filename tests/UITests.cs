@@ -1,3 +1,4 @@
+using System.Linq;
 using Rewired;
 using UnityEngine;
 using Xunit;
@@ -135,6 +136,101 @@ namespace Game.Tests
             GameRun.Frames(1);
             Assert.Equal(1, CustomPlayerPrefs.GetInt("CRT_PRESET_ID", -1));
             Assert.Equal(1.5f, CustomPlayerPrefs.GetFloat("CRT_PHOSPHOR_GAIN", 0f));
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
+        public void ThePauseMenuSplitsIntoAPanePerPlayerAndAnOpenMenuHoldsTheOthers()
+        {
+            GameRun.Boot();
+            FlowTests.StartSession("Cooperative");
+            GameRun.Click("Pause");
+            GameRun.Frames(30);
+            UIMenuContainer[] panes = UIStack.instance.currentUI.GetComponentsInChildren<UIMenuContainer>();
+            Assert.Equal(2, panes.Length);
+            UIControllerNavigable[] menus = panes.Select(p => p.GetComponentInChildren<UIMultiPlayerMenuLoader>().GetComponent<UIControllerNavigable>()).ToArray();
+            Assert.Equal(new[] { 1, 2 }, menus.Select(m => m.playerId));
+            Assert.Equal("Display", menus[1].selected.name);
+
+            GameRun.Press(1, ActionKey.MenuSubmit); // player 2's pad
+            Assert.NotNull(panes[1].GetComponentInChildren<SettingsController>());
+            Assert.Equal(2, panes[1].GetComponentInChildren<SettingsController>().GetComponent<UIControllerNavigable>().playerId);
+            UILabel hint = panes[0].transform.Find("PlayerMenu(Clone)/Close").GetComponent<UILabel>();
+            Assert.Equal("WAIT_FOR_PLAYER_TO_CLOSE", hint.text);
+            Assert.False(UIStack.instance.currentUI.GetComponent<UIMultiPlayerMenuController>().interactionEnabled);
+
+            GameRun.Frames(15); // the new menu's click delay
+            GameRun.Press(1, ActionKey.MenuBack);
+            Assert.Null(panes[1].GetComponentInChildren<SettingsController>());
+            Assert.NotNull(panes[1].GetComponentInChildren<UIMultiPlayerMenuLoader>());
+            Assert.Equal("EXIT", hint.text);
+            Assert.True(PauseInGame.isPaused);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
+        public void APlayersHudPanelFollowsItsHealthToTheKnockOut()
+        {
+            GameRun.Boot("RulesDefend");
+            GameRun.Click("Single");
+            GameRun.Frames(5);
+            Transform hud = GameObject.Find("HUD(Clone)").transform;
+            PlayerUI panel = hud.Find("P1").GetComponent<PlayerUI>();
+            Assert.False(hud.Find("P2").gameObject.activeSelf); // no second player joined
+            Assert.Equal(("P1", "10/10", "0"), (panel.playerIDLabel.text, panel.healthLabel.text, panel.levelLabel.text));
+
+            Damageable body = FlowTests.Players()[0].damageable;
+            body.ReceiveRawDamage(4, TeamID.Independent, Vector3.zero, null);
+            Assert.Equal("6/10", panel.healthLabel.text);
+            Assert.Equal(0.6f, panel.healthSlider.value, 3);
+            body.ReceiveRawDamage(10, TeamID.Independent, Vector3.zero, null);
+            Assert.Equal("KO_UI", panel.healthLabel.text);
+            Assert.Equal(0f, panel.healthSlider.value);
+        }
+
+        [Fact]
+        public void AMissionsLevelOpensOnItsIntroWhichThenGivesWay()
+        {
+            GameRun.Boot();
+            Mission mission = MissionTests.StartOnTheMap().mission;
+            GameRun.Press(0, ActionKey.Use);
+            GameRun.Press(0, ActionKey.MenuSubmit);
+            MissionTests.PassLoader("Mission_DefendSupplies");
+            GameObject intro = GameObject.Find("MissionIntro");
+            Assert.Equal("MISSION_DEFENDSUPPLIES", intro.transform.Find("Title").GetComponent<UILabel>().text);
+            Assert.Same(mission, MissionManager.instance.currentMission);
+            GameRun.Until(() => !intro.activeSelf, 200);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
+        public void TheControlsRowsScrollToKeepTheSelectedOneInView()
+        {
+            GameRun.Boot();
+            FlowTests.StartSession("Single");
+            GameRun.Click("Pause");
+            GameRun.Frames(30);
+            GameRun.Click("Controls");
+            GameRun.Frames(20);
+            Transform menu = Object.FindObjectOfType<InputsControllerForPlayer>().transform;
+            UIControllerNavigable nav = menu.GetComponent<UIControllerNavigable>();
+            UIPanel view = menu.Find("View").GetComponent<UIPanel>();
+            float start = view.clipOffset.x;
+            void Step(float x)
+            {
+                ReInput.SetAxis(0, 10, x);
+                GameRun.Frames(2);
+                ReInput.SetAxis(0, 10, 0f);
+                GameRun.Frames(40);
+                Vector3 row = nav.selected.transform.position;
+                Assert.True(view.IsVisible(row - new Vector3(90f, 0f)) && view.IsVisible(row + new Vector3(90f, 0f)), "the whole row in view at " + row);
+            }
+            for (int i = 0; i < 4; i++) Step(1f); // rows 200 apart, a view 600 wide
+            Assert.Equal(4, nav.selected.transform.GetSiblingIndex());
+            Assert.Equal(start + 470f, view.clipOffset.x, 2); // the fifth row brought in whole from the right
+            for (int i = 0; i < 4; i++) Step(-1f);
+            Assert.Equal(0, nav.selected.transform.GetSiblingIndex());
+            Assert.Equal(start - 90f, view.clipOffset.x, 2); // and the first back from the left, a row's width in
             Assert.Empty(EngineLoop.exceptions);
         }
     }
