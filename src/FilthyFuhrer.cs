@@ -286,6 +286,7 @@ public class FilthyFuhrer : Troop, IRoomModifier
     {
         if (changedState || agent.isStopped)
         {
+            targetStateTime = secondsWalking;
             agent.Play();
         }
 

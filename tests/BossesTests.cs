@@ -102,5 +102,47 @@ namespace Game.Tests
             Assert.False(volt.gameObject.activeSelf);
             Assert.Empty(EngineLoop.exceptions);
         }
+
+        static void Hit(Damageable d, int amount, Vector3 direction)
+        {
+            d.ReceiveDamage(new[] { new Damage { amount = amount } }, null, TeamID.Player1, d.transform.position - direction, direction, null);
+        }
+
+        [Fact]
+        public void FilthyFuhrerPukesScreamsChasingShotsAtAFarPlayerShieldsOnHeavyDamageAndDiesOnce()
+        {
+            FilthyFuhrer fuhrer = Boss<FilthyFuhrer>("FilthyFuhrerArena");
+            Damageable player = Object.FindObjectOfType<PlayerActionManager>().damageable;
+            player.transform.position = new Vector3(8, 0.3f, 0);
+            GameRun.Until(() => fuhrer.troopState == TroopState.Call, 400);
+            GameRun.Until(() => player.health < 10, 300);
+
+            GameRun.Until(() => fuhrer.troopState == TroopState.Idle, 150);
+            player.transform.position = fuhrer.transform.position - fuhrer.transform.right * 2;
+            int health = player.health;
+            GameRun.Until(() => fuhrer.troopState == TroopState.Puke, 100);
+            GameRun.Until(() => player.health < health, 60);
+
+            player.transform.position = new Vector3(8, 0.3f, 0);
+            GameRun.Until(() => fuhrer.troopState == TroopState.Idle, 100);
+            Hit(fuhrer.damageable, 6, Vector3.left);
+            Assert.Equal(TroopState.Idle, fuhrer.troopState);
+            Hit(fuhrer.damageable, 6, Vector3.left);
+            Assert.Equal(TroopState.Shield, fuhrer.troopState);
+            GameRun.Frames(1);
+            Assert.True(fuhrer.shieldCollider.enabled);
+            GameRun.Until(() => fuhrer.troopState != TroopState.Shield, 100);
+            Assert.False(fuhrer.shieldCollider.enabled);
+
+            int defeated = 0;
+            Troop.defeatedListeners += t => defeated++;
+            Hit(fuhrer.damageable, 60, Vector3.left);
+            GameRun.Frames(5);
+            Troop.defeatedListeners = null;
+            Assert.Equal(1, defeated);
+            Assert.Equal(1, GameSessionManager.instance.bossesKilled);
+            Assert.Equal(fuhrer.transform.position, GameObject.Find("DeathAnimation").transform.position);
+            Assert.Empty(EngineLoop.exceptions);
+        }
     }
 }
