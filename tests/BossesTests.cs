@@ -144,5 +144,60 @@ namespace Game.Tests
             Assert.Equal(fuhrer.transform.position, GameObject.Find("DeathAnimation").transform.position);
             Assert.Empty(EngineLoop.exceptions);
         }
+
+        static Projectile Shoot(Vector3 from, Troop at)
+        {
+            Projectile bullet = Object.Instantiate(Resources.Load<GameObject>("Weapons/Bullet")).GetComponent<Projectile>();
+            bullet.damages = new[] { new Damage { amount = 5 } };
+            bullet.attackingTeam = TeamID.Player1;
+            bullet.ResetTargetsHit();
+            bullet.transform.position = from;
+            bullet.Shot(at.transform.position - from, 10, null, null);
+            return bullet;
+        }
+
+        [Fact]
+        public void TommyTamerComesWithTwoBulldogbiesTorpedoesFromUnderThePlayerDeflectsShotsWhileCallingAndDiesOnce()
+        {
+            TommyTamer tommy = Boss<TommyTamer>("TommyTamerArena");
+            Damageable player = Object.FindObjectOfType<PlayerActionManager>().damageable;
+            Troop[] dogs = Army.GetArmy(TeamID.BadBoys).troopsAliveList.Where(t => t.type == TroopType.Z_Bulldogbie).ToArray();
+            Assert.Equal(2, dogs.Length);
+            foreach (Troop dog in dogs) dog.damageable.ReceiveDamage(new[] { new Damage { amount = 3 } }, null, TeamID.Player1, null);
+
+            GameRun.Until(() => tommy.troopState == TroopState.Torpedo, 300);
+            GameRun.Frames(1);
+            Transform torpedo = GameObject.Find("Torpedo(Clone)").transform;
+            Assert.Equal(player.transform.position.x, torpedo.position.x, 2);
+            GameRun.Until(() => tommy.troopState == TroopState.WaitingEndOfAttack, 100);
+            Assert.Equal(7, player.health);
+            tommy.OnAttackAnimationEnded();
+            Assert.Equal(TroopState.Idle, tommy.troopState);
+
+            player.transform.position = new Vector3(15, 0.3f, 0);
+            GameRun.Until(() =>
+            {
+                if (tommy.troopState == TroopState.WaitingEndOfAttack) tommy.OnAttackAnimationEnded();
+                return tommy.troopState == TroopState.Call;
+            }, 600);
+            GameRun.Frames(1);
+            Projectile bullet = Shoot(tommy.transform.position + Vector3.right * 3, tommy);
+            GameRun.Until(() => bullet.attackingTeam == TeamID.BadBoys, 50);
+            Assert.Equal(50, tommy.damageable.health);
+            GameRun.Until(() => tommy.troopState != TroopState.Call, 150);
+            bullet = Shoot(tommy.transform.position + Vector3.right * 3, tommy);
+            GameRun.Until(() => tommy.damageable.health < 50, 50);
+            Assert.Equal(TeamID.Player1, bullet.attackingTeam);
+
+            int defeated = 0;
+            Troop.defeatedListeners += t => defeated++;
+            tommy.damageable.ReceiveDamage(new[] { new Damage { amount = 50 } }, null, TeamID.Player1, null);
+            GameRun.Frames(5);
+            Troop.defeatedListeners = null;
+            Assert.Equal(1, defeated);
+            Assert.False(tommy.gameObject.activeSelf);
+            Assert.Equal(tommy.transform.position, GameObject.Find("DeathAnimation").transform.position);
+            Assert.Empty(EngineLoop.exceptions);
+        }
     }
 }
