@@ -113,9 +113,11 @@ namespace Game.Tests
         {
             FilthyFuhrer fuhrer = Boss<FilthyFuhrer>("FilthyFuhrerArena");
             Damageable player = Object.FindObjectOfType<PlayerActionManager>().damageable;
-            player.transform.position = new Vector3(8, 0.3f, 0);
+            player.transform.position = new Vector3(15, 0.3f, 0);
             GameRun.Until(() => fuhrer.troopState == TroopState.Call, 400);
-            GameRun.Until(() => player.health < 10, 300);
+            player.transform.position = fuhrer.transform.position + new Vector3(6, 0.3f, 0);
+            GameRun.Until(() => player.health < 10, 100);
+            Assert.Equal(TroopState.Call, fuhrer.troopState);
 
             GameRun.Until(() => fuhrer.troopState == TroopState.Idle, 150);
             player.transform.position = fuhrer.transform.position - fuhrer.transform.right * 2;
@@ -163,7 +165,7 @@ namespace Game.Tests
             Damageable player = Object.FindObjectOfType<PlayerActionManager>().damageable;
             Troop[] dogs = Army.GetArmy(TeamID.BadBoys).troopsAliveList.Where(t => t.type == TroopType.Z_Bulldogbie).ToArray();
             Assert.Equal(2, dogs.Length);
-            foreach (Troop dog in dogs) dog.damageable.ReceiveDamage(new[] { new Damage { amount = 3 } }, null, TeamID.Player1, null);
+            foreach (Troop dog in dogs) dog.damageable.ReceiveDamage(new[] { new Damage { amount = 5 } }, null, TeamID.Player1, null);
 
             GameRun.Until(() => tommy.troopState == TroopState.Torpedo, 300);
             GameRun.Frames(1);
@@ -197,6 +199,55 @@ namespace Game.Tests
             Assert.Equal(1, defeated);
             Assert.False(tommy.gameObject.activeSelf);
             Assert.Equal(tommy.transform.position, GameObject.Find("DeathAnimation").transform.position);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
+        public void FinalBossStandsAtAPointOfHisRoomStrikesShootsBurnsSlidesRisesToHisSecondStageAndDiesOnce()
+        {
+            FinalBoss boss = Boss<FinalBoss>("FinalBossArena");
+            Damageable player = Object.FindObjectOfType<PlayerActionManager>().damageable;
+            Room room = Object.FindObjectOfType<Room>();
+            int Attack() => boss.animator.GetInteger(HashedParameters.I_WEAPON);
+            Assert.Contains(boss.transform.position, room.auxiliarPlaceholders.Select(p => p.position));
+
+            GameRun.Until(() => Attack() == 2, 100);
+            GameRun.Until(() => player.health < 10, 100);
+            boss.weapon.AnimationEnded();
+            GameRun.Until(() => Attack() == 3, 100);
+            GameRun.Until(() => player.health < 9, 100);
+            boss.weapon.AnimationEnded();
+            GameRun.Until(() => Attack() == 6, 100);
+            GameRun.Until(() => player.health < 8, 100);
+            GameRun.Until(() => Attack() == 0, 100);
+            Vector3 standing = boss.transform.position;
+            GameRun.Until(() =>
+            {
+                if (Attack() == 2 || Attack() == 3 || Attack() == 4) boss.weapon.AnimationEnded();
+                return Attack() == 5;
+            }, 1000);
+            GameRun.Until(() => Attack() != 5, 200);
+            Assert.Equal(room.auxiliarPlaceholders.Single(p => p.position != standing).position, boss.transform.position);
+
+            var stepped = (SteppedDamageable)boss.damageable;
+            stepped.ReceiveDamage(new[] { new Damage { amount = 30 } }, null, TeamID.Player1, null);
+            Assert.Equal((1, 30), (stepped.currentStep, stepped.health));
+            GameRun.Frames(1);
+            Assert.False(stepped.enabled);
+            boss.CustomAnimationEvent();
+            GameRun.Frames(60);
+            Assert.True(stepped.enabled);
+            Assert.True(boss.transform.Find("Floating").GetComponent<Collider2D>().enabled);
+            Assert.False(boss.GetComponent<Collider2D>().enabled);
+
+            int defeated = 0;
+            Troop.defeatedListeners += t => defeated++;
+            stepped.ReceiveDamage(new[] { new Damage { amount = 30 } }, null, TeamID.Player1, null);
+            GameRun.Frames(5);
+            Troop.defeatedListeners = null;
+            Assert.Equal(1, defeated);
+            Assert.Equal(1, GameSessionManager.instance.bossesKilled);
+            Assert.Equal(boss.transform.position, GameObject.Find("DeathAnimation").transform.position);
             Assert.Empty(EngineLoop.exceptions);
         }
     }
