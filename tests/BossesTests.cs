@@ -170,7 +170,8 @@ namespace Game.Tests
             GameRun.Until(() => tommy.troopState == TroopState.Torpedo, 300);
             GameRun.Frames(1);
             Transform torpedo = GameObject.Find("Torpedo(Clone)").transform;
-            Assert.Equal(player.transform.position.x, torpedo.position.x, 2);
+            Assert.True(new Vector2(player.transform.position.x, -0.5f) == (Vector2)torpedo.position);
+            Assert.True(torpedo.localScale.x < 0);
             GameRun.Until(() => tommy.troopState == TroopState.WaitingEndOfAttack, 100);
             Assert.Equal(7, player.health);
             tommy.OnAttackAnimationEnded();
@@ -249,6 +250,77 @@ namespace Game.Tests
             Assert.Equal(1, GameSessionManager.instance.bossesKilled);
             Assert.Equal(boss.transform.position, GameObject.Find("DeathAnimation").transform.position);
             Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
+        public void FilthyFuhrerShieldsOnOneHeavyHitOrAHitOnHisShieldButNotOnALightHitWhileCoolingDownOrCalling()
+        {
+            FilthyFuhrer fuhrer = Boss<FilthyFuhrer>("FilthyFuhrerArena");
+            Object.FindObjectOfType<PlayerActionManager>().transform.position = new Vector3(15, 0.3f, 0);
+            GameRun.Frames(100);
+            Hit(fuhrer.damageable, 6, Vector3.left);
+            Assert.NotEqual(TroopState.Shield, fuhrer.troopState);
+            Hit(fuhrer.damageable, 11, Vector3.left);
+            Assert.Equal(TroopState.Shield, fuhrer.troopState);
+
+            GameRun.Until(() => fuhrer.troopState != TroopState.Shield, 100);
+            Hit(fuhrer.shieldDamageable, 1, Vector3.left);
+            Assert.NotEqual(TroopState.Shield, fuhrer.troopState);
+            GameRun.Frames(110);
+            Hit(fuhrer.shieldDamageable, 1, Vector3.left);
+            Assert.Equal(TroopState.Shield, fuhrer.troopState);
+
+            GameRun.Until(() => fuhrer.troopState == TroopState.Call, 400);
+            Hit(fuhrer.damageable, 20, Vector3.left);
+            Assert.Equal(TroopState.Call, fuhrer.troopState);
+        }
+
+        [Fact]
+        public void TommyTamersTorpedoTurnsToThePlayerAndRisesUnderTommyHimselfWhenNoGroundIsUnderThePlayer()
+        {
+            TommyTamer tommy = Boss<TommyTamer>("TommyTamerArena");
+            Damageable player = Object.FindObjectOfType<PlayerActionManager>().damageable;
+            foreach (Troop dog in Army.GetArmy(TeamID.BadBoys).troopsAliveList.Where(t => t.type == TroopType.Z_Bulldogbie).ToArray())
+                dog.damageable.ReceiveDamage(new[] { new Damage { amount = 5 } }, null, TeamID.Player1, null);
+            player.transform.position = new Vector3(25, 0.3f, 0);
+
+            GameRun.Until(() => tommy.troopState == TroopState.Torpedo, 300);
+            GameRun.Frames(1);
+            Transform torpedo = GameObject.Find("Torpedo(Clone)").transform;
+            Assert.Equal((tommy.transform.position, Vector3.up), (torpedo.position, torpedo.up));
+            GameRun.Until(() => tommy.troopState == TroopState.WaitingEndOfAttack, 100);
+            Assert.Equal(10, player.health);
+        }
+
+        [Fact]
+        public void FinalBossFightsCloseAtOnceThrowsHisTentacleOnlyWithinItsReachAndIgnoresTheStageEventInHisFirstStage()
+        {
+            FinalBoss boss = Boss<FinalBoss>("FinalBossArena");
+            Damageable player = Object.FindObjectOfType<PlayerActionManager>().damageable;
+            int Attack() => boss.animator.GetInteger(HashedParameters.I_WEAPON);
+            player.transform.position = boss.transform.position + boss.transform.right * 1.5f + Vector3.down * 0.7f;
+            GameRun.Until(() => Attack() == 1, 10);
+            GameRun.Until(() => player.health < 10, 10);
+            boss.weapon.AnimationEnded();
+            boss.CustomAnimationEvent();
+            Assert.Equal(0, ((SteppedDamageable)boss.damageable).currentStep);
+
+            HookWeapon tentacle = boss.GetComponentInChildren<HookWeapon>();
+            player.transform.position = boss.transform.position + boss.transform.right * 9 + Vector3.down * 0.7f;
+            GameRun.Until(() =>
+            {
+                if (Attack() == 2 || Attack() == 3) boss.weapon.AnimationEnded();
+                return Attack() == 6;
+            }, 300);
+            GameRun.Until(() => Attack() == 0, 100);
+            GameRun.Frames(60);
+            Assert.Equal(0, Attack());
+            Assert.False(tentacle.isAttacking);
+
+            int health = player.health;
+            player.transform.position = boss.transform.position + boss.transform.right * 4 + Vector3.down * 0.7f;
+            GameRun.Until(() => Attack() == 4, 100);
+            GameRun.Until(() => player.health < health, 100);
         }
     }
 }
