@@ -118,6 +118,7 @@ namespace Game.Tests
             player.transform.position = fuhrer.transform.position + new Vector3(6, 0.3f, 0);
             GameRun.Until(() => player.health < 10, 100);
             Assert.Equal(TroopState.Call, fuhrer.troopState);
+            KillReinforcements();
 
             GameRun.Until(() => fuhrer.troopState == TroopState.Idle, 150);
             player.transform.position = fuhrer.transform.position - fuhrer.transform.right * 2;
@@ -145,6 +146,14 @@ namespace Game.Tests
             Assert.Equal(1, GameSessionManager.instance.bossesKilled);
             Assert.Equal(fuhrer.transform.position, GameObject.Find("DeathAnimation").transform.position);
             Assert.Empty(EngineLoop.exceptions);
+        }
+
+        /// <summary>Waits for the wave the boss's call starts in his room (two zombies) and kills it.</summary>
+        static void KillReinforcements()
+        {
+            Troop[] Zombies() => Army.GetArmy(TeamID.BadBoys).troopsAliveList.Where(t => t.type == TroopType.Z_Irradiated).ToArray();
+            GameRun.Until(() => Zombies().Length == 2, 100);
+            foreach (Troop zombie in Zombies()) zombie.damageable.ReceiveDamage(new[] { new Damage { amount = 3 } }, null, TeamID.Player1, null);
         }
 
         static Projectile Shoot(Vector3 from, Troop at)
@@ -187,6 +196,7 @@ namespace Game.Tests
             Projectile bullet = Shoot(tommy.transform.position + Vector3.right * 3, tommy);
             GameRun.Until(() => bullet.attackingTeam == TeamID.BadBoys, 50);
             Assert.Equal(50, tommy.damageable.health);
+            KillReinforcements();
             GameRun.Until(() => tommy.troopState != TroopState.Call, 150);
             bullet = Shoot(tommy.transform.position + Vector3.right * 3, tommy);
             GameRun.Until(() => tommy.damageable.health < 50, 50);
