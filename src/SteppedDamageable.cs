@@ -8,12 +8,19 @@ public class SteppedDamageable : Damageable {
 	[SerializeField] protected int[] initialHealths = new int[1];
 	public DamageableEvent stepListeners;
 	public int currentStep { get; protected set; }
+	protected int[] baseHealths;
 	
 	public override void Initialize(bool forcedUpdate = false) {
 		if (health > 0 && forcedUpdate == false) {
 			return;
 		}
 		
+		// The stages as first set are kept, so bonuses given to a pooled boss do not pile up on reuse.
+		if (baseHealths == null) {
+			baseHealths = (int[])initialHealths.Clone();
+		} else {
+			baseHealths.CopyTo(initialHealths, 0);
+		}
 		currentStep = 0;
 		// Always starts again from the first stage.
 		initialHealth = initialHealths[currentStep];

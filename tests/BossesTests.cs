@@ -332,5 +332,28 @@ namespace Game.Tests
             GameRun.Until(() => Attack() == 4, 100);
             GameRun.Until(() => player.health < health, 100);
         }
+
+        [Fact]
+        public void AFinalBossTakenBackFromThePoolGetsTheBonusForBossesKilledOnceSplitAcrossHisStages()
+        {
+            FinalBoss boss = Boss<FinalBoss>("FinalBossArena");
+            BossCodeSpawner spawner = Object.FindObjectOfType<BossCodeSpawner>();
+            int SecondStageHealth()
+            {
+                boss = Object.FindObjectsOfType<FinalBoss>().Single(b => b.gameObject.activeInHierarchy);
+                boss.damageable.ReceiveDamage(new[] { new Damage { amount = boss.damageable.health } }, null, TeamID.Player1, null);
+                GameRun.Frames(1);
+                boss.CustomAnimationEvent();
+                GameRun.Frames(60);
+                int health = boss.damageable.health;
+                boss.damageable.ReceiveDamage(new[] { new Damage { amount = health } }, null, TeamID.Player1, null);
+                GameRun.Frames(5);
+                spawner.CreateBoss();
+                return health;
+            }
+            Assert.Equal(new[] { 30, 38, 45 }, new[] { SecondStageHealth(), SecondStageHealth(), SecondStageHealth() });
+            Assert.Equal(3, GameSessionManager.instance.bossesKilled);
+            Assert.Empty(EngineLoop.exceptions);
+        }
     }
 }
