@@ -263,6 +263,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void FilthyFuhrerRestsForHisSecondsIdleAndWalksForHisSecondsWalking()
+        {
+            FilthyFuhrer fuhrer = Boss<FilthyFuhrer>("FilthyFuhrerArena");
+            Object.FindObjectOfType<PlayerActionManager>().transform.position = new Vector3(15, 0.3f, 0);
+            GameRun.Until(() => fuhrer.troopState == TroopState.Idle, 200);
+            float rest = InGameTime.time;
+            GameRun.Until(() => fuhrer.troopState == TroopState.Moving, 200);
+            float walk = InGameTime.time;
+            GameRun.Until(() => fuhrer.troopState == TroopState.Idle, 200);
+            Assert.Equal(fuhrer.secondsIdle, walk - rest, 1);
+            Assert.Equal(fuhrer.secondsWalking, InGameTime.time - walk, 1);
+        }
+
+        [Fact]
         public void FilthyFuhrerShieldsOnOneHeavyHitOrAHitOnHisShieldButNotOnALightHitWhileCoolingDownOrCalling()
         {
             FilthyFuhrer fuhrer = Boss<FilthyFuhrer>("FilthyFuhrerArena");
