@@ -71,5 +71,6 @@ public class SteppedDamageable : Damageable {
 			accumulated += individualAmount;
 			individualAmount = Mathf.FloorToInt(((float)amount - accumulated) / (subs - i - 1));
 		}
+		initialHealth = initialHealths[currentStep];
 	}
 }

@@ -352,10 +352,11 @@ namespace Game.Tests
         {
             FinalBoss boss = Boss<FinalBoss>("FinalBossArena");
             BossCodeSpawner spawner = Object.FindObjectOfType<BossCodeSpawner>();
-            int SecondStageHealth()
+            (int, int) StagesHealth()
             {
                 boss = Object.FindObjectsOfType<FinalBoss>().Single(b => b.gameObject.activeInHierarchy);
-                boss.damageable.ReceiveDamage(new[] { new Damage { amount = boss.damageable.health } }, null, TeamID.Player1, null);
+                int first = boss.damageable.health;
+                boss.damageable.ReceiveDamage(new[] { new Damage { amount = first } }, null, TeamID.Player1, null);
                 GameRun.Frames(1);
                 boss.CustomAnimationEvent();
                 GameRun.Frames(60);
@@ -363,9 +364,9 @@ namespace Game.Tests
                 boss.damageable.ReceiveDamage(new[] { new Damage { amount = health } }, null, TeamID.Player1, null);
                 GameRun.Frames(5);
                 spawner.CreateBoss();
-                return health;
+                return (first, health);
             }
-            Assert.Equal(new[] { 30, 38, 45 }, new[] { SecondStageHealth(), SecondStageHealth(), SecondStageHealth() });
+            Assert.Equal(new[] { (30, 30), (37, 38), (45, 45) }, new[] { StagesHealth(), StagesHealth(), StagesHealth() });
             Assert.Equal(3, GameSessionManager.instance.bossesKilled);
             Assert.Empty(EngineLoop.exceptions);
         }
