@@ -520,6 +520,12 @@ public partial class TommyTamer : Troop, IRoomModifier
             return;
         }
 
+        // The muzzle follows the enemy only during the tracking time, then stays so players can dodge.
+        if (timeInState < torpedoTrackingTime)
+        {
+            PlaceTorpedoMuzzle();
+        }
+
         if (currentWeapon != null)
         {
             // Charge follows time in state. Once it passes timeToCharge the weapon fires with the

@@ -317,6 +317,27 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TommyTamersTorpedoFollowsThePlayerForItsTrackingTimeThenStaysSoHeCanDodgeIt()
+        {
+            TommyTamer tommy = Boss<TommyTamer>("TommyTamerArena");
+            Damageable player = Object.FindObjectOfType<PlayerActionManager>().damageable;
+            foreach (Troop dog in Army.GetArmy(TeamID.BadBoys).troopsAliveList.Where(t => t.type == TroopType.Z_Bulldogbie).ToArray())
+                dog.damageable.ReceiveDamage(new[] { new Damage { amount = 5 } }, null, TeamID.Player1, null);
+            GameRun.Until(() => tommy.troopState == TroopState.Torpedo, 300);
+            GameRun.Frames(2);
+            player.transform.position = new Vector3(2, 0.3f, 0);
+            GameRun.Frames(5);
+            Transform torpedo = GameObject.Find("Torpedo(Clone)").transform;
+            Assert.Equal(2, torpedo.position.x, 2);
+
+            GameRun.Frames(25);
+            player.transform.position = new Vector3(6, 0.3f, 0);
+            GameRun.Until(() => tommy.troopState == TroopState.WaitingEndOfAttack, 100);
+            Assert.Equal(2, torpedo.position.x, 2);
+            Assert.Equal(10, player.health);
+        }
+
+        [Fact]
         public void FinalBossFightsCloseAtOnceThrowsHisTentacleOnlyWithinItsReachAndIgnoresTheStageEventInHisFirstStage()
         {
             FinalBoss boss = Boss<FinalBoss>("FinalBossArena");
