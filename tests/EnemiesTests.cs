@@ -161,6 +161,109 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void UnseenTheWanderingEyeRoamsToOneNewPointEachCycleOnceItsFirstCycleRunsOut()
+        {
+            GameRun.Boot("WanderingEyeArena");
+            WanderingEye eye = Spawned<WanderingEye>();
+            Player().transform.position += new Vector3(0, -100, 0);
+            var seek = eye.GetComponent<SteeringSeek>();
+            GameRun.Frames(700);
+            // Arriving starts a cycle each frame the eye is on its point; the first to run out stops the others.
+            int moves = 0;
+            Vector3 point = seek.targetPos;
+            for (int f = 0; f < 1200; f++) { GameRun.Frames(1); if (seek.targetPos != point) { moves++; point = seek.targetPos; } }
+            Assert.InRange(moves, 1, 3);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
+        public void MiceRunBetweenTheWallsAndOneAtATimeHidesInTheHoleAndComesBackOut()
+        {
+            GameRun.Boot("MouseArena");
+            GameRun.Frames(1);
+            MouseProp[] mice = Object.FindObjectsOfType<MouseProp>();
+            var hole = Object.FindObjectOfType<MouseHole>();
+            Assert.Equal(2, mice.Length);
+            int hides = 0, turns = 0;
+            float[] facing = mice.Select(m => m.transform.eulerAngles.y).ToArray();
+            for (int f = 1; f <= 1500; f++)
+            {
+                GameRun.Frames(1);
+                for (int i = 0; i < 2; i++)
+                {
+                    Assert.InRange(mice[i].transform.position.x, -4.5f, 4.5f);
+                    if (mice[i].transform.eulerAngles.y != facing[i]) { turns++; facing[i] = mice[i].transform.eulerAngles.y; }
+                    // The hide and show clips end half a second after their trigger, with the animation's event.
+                    var animator = mice[i].GetComponent<Animator>();
+                    bool hide = animator.GetBool(HashedParameters.TR_HIDE), show = animator.GetBool(HashedParameters.TR_SHOW);
+                    if (f % 25 != 0 || !(hide || show)) continue;
+                    if (hide)
+                    {
+                        hides++;
+                        Assert.Equal(hole.transform.position.x, mice[i].transform.position.x);
+                        Assert.False(hole.HideMouse(mice[1 - i]));
+                    }
+                    animator.ResetTrigger(HashedParameters.TR_HIDE);
+                    animator.ResetTrigger(HashedParameters.TR_SHOW);
+                    mice[i].OnAnimationEnded();
+                }
+            }
+            Assert.InRange(hides, 2, 10);
+            Assert.True(turns >= 4);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
+        public void TheCarriedCrateGoesLimpInHisHandsAndLeavesThemWhenItBreaks()
+        {
+            GameRun.Boot("CarrierArena");
+            GameRun.Click("Single");
+            GameRun.Frames(5);
+            PlayerActionManager player = PlayerActionManager.GetPlayerForID(1);
+            var crate = GameObject.Find("Crate");
+            GameRun.Press(0, ActionKey.Use);
+            Assert.True(player.isCarryingItem);
+            Assert.Same(player.weaponMuzzle, crate.transform.parent);
+            Assert.Equal(RigidbodyType2D.Kinematic, crate.GetComponent<Rigidbody2D>().bodyType);
+            Assert.True(crate.GetComponent<BoxCollider2D>().isTrigger);
+
+            var other = new GameObject("Other").AddComponent<GenericCarrier>();
+            Assert.False(other.PickUpItem(crate.GetComponent<GenericPortableItem>()));
+            crate.GetComponent<Damageable>().ReceiveDamage(new[] { new Damage { amount = 2 } }, null, TeamID.BadBoys, null);
+            Assert.False(player.isCarryingItem);
+            Assert.Null(crate.transform.parent);
+            Assert.Equal(RigidbodyType2D.Dynamic, crate.GetComponent<Rigidbody2D>().bodyType);
+            Assert.False(crate.GetComponent<BoxCollider2D>().isTrigger);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
+        public void TheBunnyCellCrawlsToThePlayerGrabsHimBlowsItsBombThenRepairsAHurtAlly()
+        {
+            GameRun.Boot("BunnyCellArena");
+            BunnyCell bunny = Spawned<BunnyCell>();
+            PlayerActionManager player = Player();
+            var grabber = bunny.GetComponent<VictimGrabber>();
+            GameRun.Until(() => grabber.grabbedVictim == player.damageable, 300);
+            Assert.Equal(TroopState.Attacking, bunny.troopState);
+            Assert.Same(player.transform, bunny.transform.parent);
+            Assert.Equal(10, player.damageable.health);
+            GameRun.Until(() => player.damageable.isDead, 100);
+            GameRun.Until(() => bunny.troopState == TroopState.Moving, 100);
+            Assert.Null(grabber.grabbedVictim);
+
+            var ally = new GameObject("Ally").AddComponent<Damageable>();
+            ally.gameObject.AddComponent<BoxCollider2D>();
+            ally.transform.position = bunny.transform.position + bunny.transform.right * 1.5f;
+            ally.initialHealth = 30;
+            ally.SetCurrentHealth(5);
+            GameRun.Until(() => bunny.troopState == TroopState.Repairing, 20);
+            GameRun.Until(() => bunny.troopState == TroopState.Moving, 100);
+            Assert.Equal(30, ally.health);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
         public void TheTopDownTurretTurnsToThePlayerShowsThatFrameAndFiresUntilHeLeavesItsCircle()
         {
             GameRun.Boot("TopDownTurretArena");

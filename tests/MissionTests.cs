@@ -15,7 +15,7 @@ namespace Game.Tests
 
         /// <summary>A single session on the city's map: each mission tile holds its mission's entrance. The vehicle is
         /// driven onto the entrance of its area's selected mission, the first of the area's two.</summary>
-        static MissionEntrance StartOnTheMap()
+        internal static MissionEntrance StartOnTheMap()
         {
             FlowTests.StartSession("Single");
             GameRun.Frames(5);
@@ -26,7 +26,7 @@ namespace Game.Tests
         }
 
         /// <summary>Submit on the loading screen until the new level spawned its players.</summary>
-        static void PassLoader(string scene)
+        internal static void PassLoader(string scene)
         {
             GameRun.Until(() => UISceneLoader.current.state == UISceneLoader.State.WAITING_INPUT);
             Assert.Equal(scene, SceneManager.GetActiveScene().name);
