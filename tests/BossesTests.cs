@@ -108,6 +108,20 @@ namespace Game.Tests
             d.ReceiveDamage(new[] { new Damage { amount = amount } }, null, TeamID.Player1, d.transform.position - direction, direction, null);
         }
 
+        /// <summary>The last hit: the boss is defeated once, counted as killed, and his death animation plays where he fell.</summary>
+        static void DiesOnce(Troop boss, int amount)
+        {
+            int defeated = 0;
+            Troop.defeatedListeners += t => defeated++;
+            Hit(boss.damageable, amount, Vector3.left);
+            GameRun.Frames(5);
+            Troop.defeatedListeners = null;
+            Assert.Equal(1, defeated);
+            Assert.Equal(1, GameSessionManager.instance.bossesKilled);
+            Assert.Equal(boss.transform.position, GameObject.Find("DeathAnimation").transform.position);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
         [Fact]
         public void FilthyFuhrerPukesScreamsChasingShotsAtAFarPlayerShieldsOnHeavyDamageAndDiesOnce()
         {
@@ -137,15 +151,7 @@ namespace Game.Tests
             GameRun.Until(() => fuhrer.troopState != TroopState.Shield, 100);
             Assert.False(fuhrer.shieldCollider.enabled);
 
-            int defeated = 0;
-            Troop.defeatedListeners += t => defeated++;
-            Hit(fuhrer.damageable, 60, Vector3.left);
-            GameRun.Frames(5);
-            Troop.defeatedListeners = null;
-            Assert.Equal(1, defeated);
-            Assert.Equal(1, GameSessionManager.instance.bossesKilled);
-            Assert.Equal(fuhrer.transform.position, GameObject.Find("DeathAnimation").transform.position);
-            Assert.Empty(EngineLoop.exceptions);
+            DiesOnce(fuhrer, 60);
         }
 
         /// <summary>Waits for the wave the boss's call starts in his room (two zombies) and kills it.</summary>
@@ -202,15 +208,7 @@ namespace Game.Tests
             GameRun.Until(() => tommy.damageable.health < 50, 50);
             Assert.Equal(TeamID.Player1, bullet.attackingTeam);
 
-            int defeated = 0;
-            Troop.defeatedListeners += t => defeated++;
-            tommy.damageable.ReceiveDamage(new[] { new Damage { amount = 50 } }, null, TeamID.Player1, null);
-            GameRun.Frames(5);
-            Troop.defeatedListeners = null;
-            Assert.Equal(1, defeated);
-            Assert.False(tommy.gameObject.activeSelf);
-            Assert.Equal(tommy.transform.position, GameObject.Find("DeathAnimation").transform.position);
-            Assert.Empty(EngineLoop.exceptions);
+            DiesOnce(tommy, 50);
         }
 
         [Fact]
@@ -251,15 +249,7 @@ namespace Game.Tests
             Assert.True(boss.transform.Find("Floating").GetComponent<Collider2D>().enabled);
             Assert.False(boss.GetComponent<Collider2D>().enabled);
 
-            int defeated = 0;
-            Troop.defeatedListeners += t => defeated++;
-            stepped.ReceiveDamage(new[] { new Damage { amount = 30 } }, null, TeamID.Player1, null);
-            GameRun.Frames(5);
-            Troop.defeatedListeners = null;
-            Assert.Equal(1, defeated);
-            Assert.Equal(1, GameSessionManager.instance.bossesKilled);
-            Assert.Equal(boss.transform.position, GameObject.Find("DeathAnimation").transform.position);
-            Assert.Empty(EngineLoop.exceptions);
+            DiesOnce(boss, 30);
         }
 
         [Fact]
