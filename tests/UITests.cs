@@ -94,7 +94,7 @@ namespace Game.Tests
         [Fact]
         public void TheHudShowsTheLevelsValues()
         {
-            GameRun.Boot("Level_Tank");
+            GameRun.Boot("RulesDefend");
             GameRun.Frames(1);
             var countDown = UIStack.instance.PushFloatingUI(Resources.Load<GameObject>("UI/CountDown"), true).GetComponent<CountDownUI>();
             countDown.timeLeft = 75.5f;
@@ -186,6 +186,18 @@ namespace Game.Tests
             body.ReceiveRawDamage(10, TeamID.Independent, Vector3.zero, null);
             Assert.Equal("KO_UI", panel.healthLabel.text);
             Assert.Equal(0f, panel.healthSlider.value);
+        }
+
+        [Fact]
+        public void TheCitysHudPanelShowsTheVehiclesHealth()
+        {
+            GameRun.Boot();
+            FlowTests.StartSession("Single");
+            GameRun.Frames(5);
+            Transform hud = UIStack.instance.currentUI.transform;
+            Assert.False(hud.Find("P2").gameObject.activeSelf);
+            FlowTests.Players()[0].damageable.ReceiveRawDamage(5, TeamID.Independent, Vector3.zero, null);
+            Assert.Equal("15/20", hud.Find("P1").GetComponent<PlayerUI>().healthLabel.text); // the vehicle scope's live health
         }
 
         [Fact]
