@@ -6,7 +6,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>The Mall test level: a street built by the mall randomizer at x -20 (an entrance, three cells of 10 units
-    /// drawn from a lot with a house and a spawner slot and a store holding the target, an exit), its basement cells the
+    /// drawn from a lot (a room) with a house, a spawner slot and a supply beacon, and a store whose counter gets the target, an exit), its basement cells the
     /// safe area of the atomic bomb launched at each 2 s stage (1 s to explode, 0.5 s of hazard), and the stand-in
     /// player in the street at x 3.</summary>
     public class MallTests
@@ -15,11 +15,15 @@ namespace Game.Tests
         public void TheStreetIsBuiltWithHousesAndShelterAndTheBombKillsThePlayerOutsideIt()
         {
             GameRun.Boot("Mall");
-            GameRun.Until(() => LevelManager.instance.started, 30);
             var street = Object.FindObjectOfType<MallLevelRandomizer>();
-            Assert.Equal(1f, street.progress);
+            GameRun.Until(() => street.progress == 1f, 30);
             Assert.Equal(new[] { -10f, 0f, 10f }, street.basementCells.Select(c => c.transform.position.x));
-            Assert.Single(street.basementCells, c => ((MallCell)c).isMallCell);
+            var store = (MallCell)Assert.Single(street.basementCells, c => ((MallCell)c).isMallCell);
+            // The target randomizer puts the target on the store's counter, the resources one a health item on one lot.
+            ResourceBeacon counter = store.GetComponentInChildren<ResourceBeacon>();
+            Assert.Equal(counter.transform.position, counter.resourceCreated.transform.position);
+            Assert.Equal("Target(Clone)", counter.resourceCreated.name);
+            Assert.Single(street.GetComponentsInChildren<ResourceBeacon>(), b => !b.isFree && b.resourceCreated.GetComponent<HealthItem>() != null);
             Assert.Equal(20f, street.GetComponentsInChildren<MallCell>().Last().transform.position.x);
             foreach (HouseBuilder lot in street.GetComponentsInChildren<HouseBuilder>())
             {
@@ -28,7 +32,10 @@ namespace Game.Tests
                 Assert.All(house, (c, i) => Assert.Equal(new Vector3(lot.transform.position.x, 2 + 3 * i, 0), c.transform.position));
                 Assert.Equal(new Vector3(lot.transform.position.x + 2, -1.5f, 0), lot.GetComponentInChildren<TroopSpawner>().transform.position);
                 Assert.Null(lot.transform.Find("Slot"));
+                // The lot's room holds its house's generator (on the base) as soon as it is built (not only once it starts).
+                Assert.Equal(new[] { house[0].GetComponent<EnemyGenerator>() }, lot.GetComponent<Room>().generators);
             }
+            GameRun.Until(() => LevelManager.instance.started, 30);
 
             // The basement cells (x -15..15) are the launcher's nuke-safe area, drawn while a bomb falls.
             PlayerDetector shelter = GameObject.Find("Shelter").GetComponent<PlayerDetector>();
