@@ -128,10 +128,10 @@ namespace Game.Tests
             Assert.Equal(Type.BlackGateBuilding, gate.missionType);
             Assert.Equal(here, gate.transform.position);
             Assert.Same(manager.transform, gate.transform.parent);
-            Assert.Null(manager.GetMissionForCityArea(1, Vector3.one * 9, 4, Type.FinalBoss));
+            Assert.Null(manager.GetMissionForCityArea(1, Vector3.one * 9, 4, Type.Bank));
             Assert.Null(manager.GetMissionForCityArea(1, Vector3.one * 9, 4, MissionTypeUtils.CommonMissions, false));
             Assert.Null(manager.GetMissionForCityArea(-2, here, 4));
-            Assert.Equal(new[] { Type.DefendSupplies, Type.Hospital }, manager.GetMissionPrefabsToPlace().Select(m => m.missionType));
+            Assert.Equal(new[] { Type.DefendSupplies, Type.Hospital, Type.FinalBoss }, manager.GetMissionPrefabsToPlace().Select(m => m.missionType));
         }
 
         [Fact]
