@@ -1,6 +1,7 @@
 // The start's timed player inputs: a text file of lines "<frame> <player> <action> <value>" (an action by its
 // ActionKey name or Rewired id; a button is down while its value is over 0.5), or "<frame> click <object>" (the
-// click message NGUI sends to a named object). Lines starting with '#' are comments.
+// click message NGUI sends to a named object), or "<frame> key <KeyCode> <0|1>" (a keyboard key pressed or released).
+// Lines starting with '#' are comments.
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -34,6 +35,14 @@ namespace Host
                     GameObject target = GameObject.Find(parts[2]);
                     if (target != null) target.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
                     else Debug.LogWarning("Inputs: nothing to click named " + parts[2]);
+                    continue;
+                }
+                if (parts[1] == "key")
+                {
+                    var key = (KeyCode)System.Enum.Parse(typeof(KeyCode), parts[2]);
+                    bool down = parts.Length <= 3 || parts[3] != "0";
+                    Input.SetKey(key, down);
+                    ReInput.SetKey(key, down);
                     continue;
                 }
                 int player = int.Parse(parts[1], CultureInfo.InvariantCulture);

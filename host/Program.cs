@@ -7,7 +7,7 @@ namespace Host
 {
     public static class Program
     {
-        const string Usage = "usage: host [frames] [--scene NAME] [--mode GAME_MODE] [--inputs FILE]";
+        const string Usage = "usage: host [frames] [--scene NAME] [--mode GAME_MODE] [--seed N] [--inputs FILE]";
 
         public static int Main(string[] args)
         {
@@ -20,6 +20,7 @@ namespace Host
                 if (int.TryParse(args[i], out int n)) frames = n;
                 else if (args[i] == "--scene" && i + 1 < args.Length) scene = args[++i];
                 else if (args[i] == "--mode" && i + 1 < args.Length) mode = args[++i];
+                else if (args[i] == "--seed" && i + 1 < args.Length && int.TryParse(args[i + 1], out int seed)) { UnityEngine.Random.InitState(seed); i++; }
                 else if (args[i] == "--inputs" && i + 1 < args.Length) inputs = Inputs.FromFile(args[++i]);
                 else { Console.Error.WriteLine(Usage); return 2; }
             }
