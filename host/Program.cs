@@ -60,6 +60,39 @@ namespace Host
             var lines = new System.Collections.Generic.List<string>();
             foreach (var pair in others) lines.Add(pair.Key + (pair.Value.Count == 1 ? " health " + pair.Value[0] : " x" + pair.Value.Count));
             if (lines.Count > 0) Console.WriteLine("Others: " + string.Join(", ", lines));
+            if (LevelManager.instanceAvailable)
+            {
+                LevelManager level = LevelManager.instance;
+                Console.WriteLine("Level: " + level.state + (level.isEnded ? ", result " + level.result : ""));
+            }
+            GameObject hud = null;
+            if (UIStack.instance != null)
+            {
+                Transform stack = UIStack.instance.transform;
+                hud = stack.childCount > 0 ? stack.GetChild(0).gameObject : null;
+                if (hud != null) Console.WriteLine("HUD " + Screen(hud));
+                GameObject top = UIStack.instance.currentUI;
+                if (top != null && top != hud) Console.WriteLine("Screen " + Screen(top));
+            }
+            // Screens shown outside the stack, such as a mission's description on the map.
+            foreach (Canvas screen in UnityEngine.Object.FindObjectsOfType<Canvas>())
+            {
+                if (screen.transform.parent == null) Console.WriteLine("Screen " + Screen(screen.gameObject));
+            }
+        }
+
+        /// <summary>A screen's name and the text of its visible labels, as a player reads them.</summary>
+        static string Screen(GameObject screen)
+        {
+            var texts = new System.Collections.Generic.List<string>();
+            foreach (Component c in screen.GetComponentsInChildren<Component>())
+            {
+                string text = c is UILabel label ? (label.isVisible ? label.text : null)
+                    : c is UnityEngine.UI.Text uiText ? (uiText.isActiveAndEnabled ? uiText.text : null)
+                    : c is TMPro.TMP_Text tmp && tmp.isActiveAndEnabled ? tmp.text : null;
+                if (!string.IsNullOrEmpty(text)) texts.Add(text.Replace("\n", " ").Trim());
+            }
+            return screen.name + ": " + string.Join(" | ", texts);
         }
     }
 }

@@ -9,7 +9,7 @@ namespace Game.Tests
     /// <summary>Each boot of a test is a new run of the game, as a new process would be: the static fields of the game and
     /// of the stand-ins go back to the values they had before the first boot (collections to copies of their first
     /// contents), so no test sees what an earlier one left in a static. The stand-ins' own frame hooks, which their
-    /// static constructors register once, stay.</summary>
+    /// static constructors register once, stay; the game's handlers on them go.</summary>
     static class FreshStatics
     {
         static List<(FieldInfo field, object value)> sFirst;
@@ -26,7 +26,21 @@ namespace Game.Tests
                 if (!field.IsInitOnly) field.SetValue(null, Copy(value));
                 else Refill(field.GetValue(null), value);
             }
+            // The game's handlers on the stand-ins' events (sceneLoaded, quitting…) belong to the last run.
+            foreach (FieldInfo field in sHooks)
+            {
+                Delegate hooks = (Delegate)field.GetValue(null);
+                foreach (Delegate hook in hooks?.GetInvocationList() ?? new Delegate[0])
+                {
+                    if (hook.Method.DeclaringType.Assembly == typeof(InGameTime).Assembly) hooks = Delegate.Remove(hooks, hook);
+                }
+                field.SetValue(null, hooks);
+            }
         }
+
+        static readonly FieldInfo[] sHooks = typeof(UnityEngine.Object).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters)
+            .SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            .Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType) && !f.IsInitOnly && !f.IsLiteral).ToArray();
 
         static IEnumerable<FieldInfo> Fields()
         {

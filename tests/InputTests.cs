@@ -265,7 +265,17 @@ namespace Game.Tests
             ReInput.SetKey(KeyCode.P, true);
             GameRun.Frames(1);
             Assert.True(one.GetButton(ActionKey.Shot));
-            Close();
+            ReInput.SetKey(KeyCode.P, false);
+            GameRun.Frames(30);
+            GameRun.Press(0, ActionKey.MenuBack);
+            Assert.Null(UnityEngine.Object.FindObjectOfType<InputsControllerForPlayer>());
+
+            // The next boot reads the remapped key back from the saved prefs.
+            GameRun.Reboot();
+            one = UserInputManager.instance.UserInputForID(1);
+            ReInput.SetKey(KeyCode.P, true);
+            GameRun.Frames(1);
+            Assert.True(one.GetButton(ActionKey.Shot));
             Assert.Empty(EngineLoop.exceptions);
         }
 

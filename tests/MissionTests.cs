@@ -13,16 +13,24 @@ namespace Game.Tests
         /// <summary>The entrance that the city's tile for the mission holds.</summary>
         static MissionEntrance Entrance(Mission mission) { return MissionEntrance.EntranceForMission(mission); }
 
-        /// <summary>A single session on the city's map: each mission tile holds its mission's entrance. The vehicle is
-        /// driven onto the entrance of its area's selected mission, the first of the area's two.</summary>
+        /// <summary>A single session on the city's map (seed 9): each mission tile holds its mission's entrance. The vehicle
+        /// is driven by the map's input file onto the entrance of its area's selected mission, the first of the area's two.</summary>
         internal static MissionEntrance StartOnTheMap()
         {
-            FlowTests.StartSession("Single");
-            GameRun.Frames(5);
+            GameRun.Boot(seed: 9);
+            Host.Menu.ChooseMode(GameMode.Single);
+            Host.Start.Run(240 - Time.frameCount, Host.Inputs.FromFile(System.IO.Path.Combine(System.AppContext.BaseDirectory, "Resources", "Missions", "map-inputs.txt")));
             MissionEntrance entrance = Entrance(Object.FindObjectOfType<PlayerMissionSelector>().selectedMission);
-            FlowTests.Players()[0].transform.position = entrance.transform.position;
-            GameRun.Frames(2);
+            Assert.True(entrance.GetComponent<Collider2D>().bounds.Contains(FlowTests.Players()[0].transform.position));
             return entrance;
+        }
+
+        [Fact]
+        public void FromTheStartThePlayerDrivesOntoAnEntranceAndItsMissionIsDescribed()
+        {
+            string output = GameRun.RunHost("280", "--mode", "Single", "--seed", "9", "--inputs", "Missions/map-inputs.txt");
+            Assert.Contains("Screen MissionDescription(Clone): MISSION_DEFENDSUPPLIES | MISSION_DEFENDSUPPLIES_DESC", output);
+            Assert.True(PauseInGame.isPaused);
         }
 
         /// <summary>Submit on the loading screen until the new level spawned its players.</summary>
@@ -39,7 +47,6 @@ namespace Game.Tests
         [Fact]
         public void UsingAnEntranceShowsItsMissionRejectingResumesAndAcceptingStartsIt()
         {
-            GameRun.Boot();
             MissionEntrance entrance = StartOnTheMap();
             Mission mission = entrance.mission;
             TopDownMissionCell cell = entrance.GetComponentInParent<TopDownMissionCell>();
@@ -71,7 +78,6 @@ namespace Game.Tests
         [Fact]
         public void AMissionWonIsRecordedAndTheMapShowsItDoneOnReturn()
         {
-            GameRun.Boot();
             MissionEntrance entrance = StartOnTheMap();
             Mission mission = entrance.mission;
             Vector3 place = entrance.transform.position;
@@ -182,7 +188,6 @@ namespace Game.Tests
         [Fact]
         public void TheMapGuidesToTheSelectedMissionAlongTheRoads()
         {
-            GameRun.Boot();
             MissionEntrance nearEntrance = StartOnTheMap();
             PlayerMissionSelector selector = Object.FindObjectOfType<PlayerMissionSelector>();
             Mission near = nearEntrance.mission;
@@ -200,7 +205,7 @@ namespace Game.Tests
             // From the vehicle along the city's roads to the far mission's tile.
             Vector3 target = Entrance(far).transform.position;
             CityDecorator city = Object.FindObjectOfType<CityDecorator>();
-            Assert.Equal(player, indicator.path[0]);
+            Assert.True((player - indicator.path[0]).magnitude < 0.01f);
             Assert.Equal(target, indicator.path[indicator.path.Count - 1]);
             Assert.True(indicator.path.Count > 3);
             Assert.All(indicator.path.Skip(1).Take(indicator.path.Count - 2), p =>

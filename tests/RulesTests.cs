@@ -9,6 +9,14 @@ namespace Game.Tests
     public class RulesTests
     {
         [Fact]
+        public void TheStartsEndReportShowsTheLevelsResultAndTheScreenOnTop()
+        {
+            string output = GameRun.RunHost("150", "--scene", "RulesLobby", "--inputs", "Rules/inputs.txt");
+            Assert.Contains("Level: EXITED, result SUCCESS", output);
+            Assert.Contains("Screen MissionComplete(Clone): FINISH_REWARDS", output);
+        }
+
+        [Fact]
         public void AMissionLevelLoadsStartsReachesItsGoalAndExitsIntoTheRewards()
         {
             GameRun.Boot("RulesLobby");

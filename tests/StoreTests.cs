@@ -134,7 +134,6 @@ namespace Game.Tests
         [Fact]
         public void MoneyLevelAndTheHealthOfEachScopeAreKeptThroughTheGamesSceneLoadsAndTheMissionHealSkipsTheVehicle()
         {
-            GameRun.Boot();
             MissionTests.StartOnTheMap();
             var data = CharacterDataManager.instance;
             var tank = FlowTests.Players()[0];

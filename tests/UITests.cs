@@ -203,7 +203,6 @@ namespace Game.Tests
         [Fact]
         public void AMissionsLevelOpensOnItsIntroWhichThenGivesWay()
         {
-            GameRun.Boot();
             Mission mission = MissionTests.StartOnTheMap().mission;
             GameRun.Press(0, ActionKey.Use);
             GameRun.Press(0, ActionKey.MenuSubmit);

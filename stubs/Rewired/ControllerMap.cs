@@ -116,13 +116,6 @@ namespace Rewired
             }
             return axisContribution == Pole.Negative ? -Math.Abs(value) : Math.Abs(value);
         }
-
-        internal ActionElementMap Copy(ControllerMap owner)
-        {
-            ActionElementMap m = (ActionElementMap)MemberwiseClone();
-            m.controllerMap = owner;
-            return m;
-        }
     }
 
     public struct ElementAssignment

@@ -12,7 +12,6 @@ namespace Rewired
         static InputManager sManager;
         static readonly List<Player> sPlayers = new List<Player>();
         static readonly List<InputMapper> sMappers = new List<InputMapper>();
-        static readonly Dictionary<string, ActionElementMap[]> sSaved = new Dictionary<string, ActionElementMap[]>();
         internal static long activityCounter;
         static int sNextJoystickId;
 
@@ -117,7 +116,7 @@ namespace Rewired
             EngineLoop.endOfFrameListeners += OnEndOfFrame;
         }
 
-        /// <summary>The manager is gone: players, actions, saved maps and all input states go with it.</summary>
+        /// <summary>The manager is gone: players, actions and all input states go with it (saved maps stay in PlayerPrefs).</summary>
         internal static void Shutdown(InputManager manager)
         {
             if (sManager != manager)
@@ -128,7 +127,6 @@ namespace Rewired
             players = null;
             sPlayers.Clear();
             sMappers.Clear();
-            sSaved.Clear();
             mapping.actions.Clear();
             controllers.joysticks.Clear();
             controllers.Keyboard.values.Clear();
@@ -168,8 +166,7 @@ namespace Rewired
                     && !maps.Exists(m => m.categoryId == b.categoryId && m.layoutId == b.layoutId))
                 {
                     var map = new ControllerMap(playerId, controllerType, controllerId, b.categoryId, b.layoutId);
-                    ActionElementMap[] saved;
-                    map.entries = sSaved.TryGetValue(SaveKey(map), out saved) ? Copy(saved, map) : DefaultEntries(playerId, map);
+                    map.entries = LoadSaved(map) ?? DefaultEntries(playerId, map);
                     maps.Add(map);
                 }
             }
@@ -208,12 +205,46 @@ namespace Rewired
 
         static string SaveKey(ControllerMap map)
         {
-            return map.playerId + "/" + map.controllerType + "/" + map.categoryId + "/" + map.layoutId;
+            return "Rewired/" + map.playerId + "/" + map.controllerType + "/" + map.categoryId + "/" + map.layoutId;
         }
 
-        static List<ActionElementMap> Copy(ActionElementMap[] source, ControllerMap owner)
+        /// <summary>One saved binding, as JsonUtility writes it to PlayerPrefs.</summary>
+        [Serializable]
+        class SavedEntry
         {
-            return new List<ActionElementMap>(Array.ConvertAll(source, e => e.Copy(owner)));
+            public int actionId;
+            public ControllerElementType elementType;
+            public int elementIdentifierId;
+            public string elementIdentifierName;
+            public Pole axisContribution;
+            public AxisRange axisRange;
+        }
+
+        [Serializable]
+        class SavedMap
+        {
+            public SavedEntry[] entries;
+        }
+
+        static void Save(ControllerMap map)
+        {
+            var saved = new SavedMap { entries = map.entries.ConvertAll(e => new SavedEntry { actionId = e.actionId, elementType = e.elementType,
+                elementIdentifierId = e.elementIdentifierId, elementIdentifierName = e.elementIdentifierName,
+                axisContribution = e.axisContribution, axisRange = e.axisRange }).ToArray() };
+            PlayerPrefs.SetString(SaveKey(map), JsonUtility.ToJson(saved));
+        }
+
+        /// <summary>The map's bindings as last saved, or null when it was never saved.</summary>
+        static List<ActionElementMap> LoadSaved(ControllerMap map)
+        {
+            string json = PlayerPrefs.GetString(SaveKey(map), null);
+            if (json == null)
+            {
+                return null;
+            }
+            return new List<ActionElementMap>(Array.ConvertAll(JsonUtility.FromJson<SavedMap>(json).entries, e => new ActionElementMap { actionId = e.actionId,
+                controllerMap = map, elementType = e.elementType, elementIdentifierId = e.elementIdentifierId,
+                elementIdentifierName = e.elementIdentifierName, axisContribution = e.axisContribution, axisRange = e.axisRange }));
         }
 
         public class PlayerHelper
@@ -301,7 +332,7 @@ namespace Rewired
             }
         }
 
-        /// <summary>Keeps each player's edited maps in memory; Load puts them back and new joystick maps start from them.</summary>
+        /// <summary>Keeps each player's edited maps in PlayerPrefs; Load puts them back and new maps start from them.</summary>
         public class UserDataStore
         {
             public void Save()
@@ -310,7 +341,7 @@ namespace Rewired
                 {
                     foreach (ControllerMap m in p.controllers.maps.all)
                     {
-                        sSaved[SaveKey(m)] = Copy(m.entries.ToArray(), m).ToArray();
+                        ReInput.Save(m);
                     }
                 }
             }
@@ -321,11 +352,7 @@ namespace Rewired
                 {
                     foreach (ControllerMap m in p.controllers.maps.all)
                     {
-                        ActionElementMap[] saved;
-                        if (sSaved.TryGetValue(SaveKey(m), out saved))
-                        {
-                            m.entries = Copy(saved, m);
-                        }
+                        m.entries = LoadSaved(m) ?? m.entries;
                     }
                 }
             }
