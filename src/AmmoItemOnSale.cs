@@ -41,11 +41,11 @@ public class AmmoItemOnSale : ItemOnSale {
                 weapon.ReloadWeaponLoads(reloads);
             }
             else {
-                if(!reloadAll) noNulls = false;
+                noNulls = false;
             }
         }
         else {
-            if(!reloadAll) noNulls = false;
+            noNulls = false;
         }
 
         if(reloadAll) {
@@ -54,6 +54,7 @@ public class AmmoItemOnSale : ItemOnSale {
                 Weapon weapon = triggerer.weapon;
                 if(weapon != null) {
                     weapon.ReloadWeaponLoads(reloads);
+                    return true;
                 }
                 else {
                     if(!noNulls) return false;

@@ -65,6 +65,7 @@ namespace Game.Tests
         public void UsingTheStoreEntranceOpensTheStoreWhereThePlayerBuysAndIsShownWhatHeCantAfford()
         {
             var player = Spawn();
+            Object.FindObjectOfType<Store>().ItemsOnSale().Single(i => i.name == "Shotgun").PurchaseForPlayer(player, true);  // for the ammo to reload
             player.SetMoneyDirectly(40, false, false);
             player.damageable.ModifyHealth(-8, null);
             GameRun.Frames(30);
@@ -105,6 +106,24 @@ namespace Game.Tests
             Assert.Empty(EngineLoop.exceptions);
         }
     
+        [Fact]
+        public void AmmoIsNotSoldToAPlayerWithNeitherASecondaryNorASupportWeapon()
+        {
+            GameRun.Boot("StoreFront");
+            GameRun.Click("Single");
+            GameRun.Frames(30);
+            var player = PlayerActionManager.GetPlayerForID(1);
+            Assert.Equal(40, player.totalMoney);  // the purse at the spawn point
+            Press(ActionKey.Use);
+            Press(ActionKey.MenuSubmit);
+            GameRun.Click("Buy");
+            Assert.Equal(40, player.totalMoney);
+            Assert.Equal("PURCHASE_FAIL", Object.FindObjectOfType<InventoryOnSaleUI>().descriptionLabel.text);
+            Object.Destroy(UIStack.instance.currentUI);  // closed, as the test above closes it
+            GameRun.Frames(1);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
         [Fact]
         public void AnUpgradeBoughtToItsUnlockedLevelLeavesThePageAndTheCursorStaysInPlace()
         {
