@@ -514,6 +514,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheRangesInputsThrowAWeakGrenadeThenAFullyChargedOneWhereTheStickAims()
+        {
+            GameRun.Boot("WeaponRange");
+            var inputs = Host.Inputs.FromFile(System.IO.Path.Combine(System.AppContext.BaseDirectory, "Resources", "Weapons", "inputs.txt"));
+            Host.Start.Run(5, inputs);
+            var throws = new System.Collections.Generic.List<string>();
+            ((ThrowingWeapon)PlayerActionManager.GetPlayerForID(1).supportWeaponTriggerer.weapon).shotListeners +=
+                (p, t, ratio, direction) => throws.Add(ratio.ToString("0.0") + " " + direction);
+            Host.Start.Run(195, inputs);
+            // Level, then aimed down at the top of the jump: the aim holds where the stick points.
+            Assert.Equal(new[] { "0.4 (1.00, 0.00, 0.00)", "1.0 (0.00, -1.00, 0.00)" }, throws);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
         public void AGrenadeThrownJustAfterAFlipOrAtTheTopOfAJumpGoesFullyCharged()
         {
             PlayerActionManager player = Spawn();
