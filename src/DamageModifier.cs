@@ -12,6 +12,7 @@ public abstract class DamageModifier : MonoBehaviour {
 	protected int previousNumberOfUses = -1;
 	protected int currentNumberOfUses;
 	protected int previousCurrentNumberOfUses;
+	protected int previousTotalUsesLeft;
 	public bool autoAttachToWeapon = true;
 
 	[HideInInspector]
@@ -33,6 +34,7 @@ public abstract class DamageModifier : MonoBehaviour {
 				if (previousClip != null) {
 					previousClip.numberOfUses = previousNumberOfUses;
 					previousClip.currentNumberOfUses = previousCurrentNumberOfUses;
+					previousClip.SetTotalUsesLeft(previousTotalUsesLeft);
 				}
 				RestoreEffect ();
 			}
@@ -80,6 +82,7 @@ public abstract class DamageModifier : MonoBehaviour {
 				if (clipLoader != null) {
 					previousNumberOfUses = clipLoader.numberOfUses;
 					previousCurrentNumberOfUses = clipLoader.currentNumberOfUses;
+					previousTotalUsesLeft = clipLoader.totalUsesLeft;
 				}
 
 				currentNumberOfUses = numberOfUses;
