@@ -74,13 +74,14 @@ public class EnemiesLeftUI : MonoBehaviour
 		}
 	}
 
-	private void UpdateUI()
+	private void UpdateUI(int dying = 0)
 	{
 		int num = 0;
 		if (TroopManager.instanceAvailable)
 		{
-			// One alive troop is excluded from the count; the result never goes below zero.
-			num = TroopManager.instance.troopsAlive - 1;
+			// A troop being defeated is still counted alive, so it is taken off; the result never
+			// goes below zero.
+			num = TroopManager.instance.troopsAlive - dying;
 			if (num < 0)
 			{
 				num = 0;
@@ -119,6 +120,6 @@ public class EnemiesLeftUI : MonoBehaviour
 
 	private void OnTroopDead(Troop troop)
 	{
-		UpdateUI();
+		UpdateUI(1);
 	}
 }

@@ -237,11 +237,12 @@ public class TroopManager : MonoBehaviour
 			for (int k = 0; k < num2; k++)
 			{
 				// Disposing here neither calls ToLimbo nor destroys bosses, so pre-built bosses
-				// stay pooled. These constructions still count toward troopsCreated until
-				// LoadTroopsForFaction resets the counters.
+				// stay pooled.
 				this.DisposeTroop(list2[k], false, false);
 			}
 		}
+		// The pooled copies are not alive: they are not counted as created.
+		this.troopsCreated = 0;
 	}
 
 	public static bool CheckResult(TroopManager.TroopConstructionResult result)

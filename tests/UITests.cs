@@ -112,6 +112,18 @@ namespace Game.Tests
         }
     
         [Fact]
+        public void TheHudCountsTheEnemiesLeftInTheLevel()
+        {
+            // The troop manager's pooled copies are not counted, nor is a new troop left out.
+            GameRun.Boot("RulesBoss");
+            GameRun.Click("Single");
+            GameRun.Until(() => Object.FindObjectsOfType<Troop>().Count(t => t.gameObject.activeInHierarchy) == 2, 200);
+            GameRun.Frames(100);
+            Assert.Equal("2", GameObject.Find("EnemiesLeft").transform.Find("Count").GetComponent<UILabel>().text);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
         public void PauseEffectsFollowThePauseAndTheCrtScreenSavesAPreset()
         {
             GameRun.Boot();
