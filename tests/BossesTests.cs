@@ -29,7 +29,7 @@ namespace Game.Tests
             GameRun.Until(() => bob.troopState == TroopState.WaitingEndOfAttack, 100);
             Assert.True(Mathf.Abs(bob.transform.position.x - player.transform.position.x) > 5);
             Assert.Equal(8, player.health);
-            bob.OnAttackAnimationEnded();
+            GameRun.Until(() => bob.troopState != TroopState.WaitingEndOfAttack, 50);
 
             bob.damageable.ReceiveDamage(new[] { new Damage { amount = 10 } }, null, TeamID.Player1, null);
             GameRun.Until(() => bob.troopState == TroopState.ChargingAttack, 200);
@@ -50,8 +50,7 @@ namespace Game.Tests
             Assert.False(bob.gameObject.activeSelf);
             Transform death = GameObject.Find("DeathAnimation").transform;
             Assert.Equal(bob.transform.position, death.position);
-            death.GetComponent<ActionTriggerer>().ForceAct();
-            Assert.False(player.gameObject.activeSelf);
+            GameRun.Until(() => !player.gameObject.activeSelf, 100);
             Assert.Empty(EngineLoop.exceptions);
         }
 
@@ -189,15 +188,10 @@ namespace Game.Tests
             Assert.True(torpedo.localScale.x < 0);
             GameRun.Until(() => tommy.troopState == TroopState.WaitingEndOfAttack, 100);
             Assert.Equal(7, player.health);
-            tommy.OnAttackAnimationEnded();
-            Assert.Equal(TroopState.Idle, tommy.troopState);
+            GameRun.Until(() => tommy.troopState == TroopState.Idle, 100);
 
             player.transform.position = new Vector3(15, 0.3f, 0);
-            GameRun.Until(() =>
-            {
-                if (tommy.troopState == TroopState.WaitingEndOfAttack) tommy.OnAttackAnimationEnded();
-                return tommy.troopState == TroopState.Call;
-            }, 600);
+            GameRun.Until(() => tommy.troopState == TroopState.Call, 600);
             GameRun.Frames(1);
             Projectile bullet = Shoot(tommy.transform.position + Vector3.right * 3, tommy);
             GameRun.Until(() => bullet.attackingTeam == TeamID.BadBoys, 50);
@@ -222,19 +216,13 @@ namespace Game.Tests
 
             GameRun.Until(() => Attack() == 2, 100);
             GameRun.Until(() => player.health < 10, 100);
-            boss.weapon.AnimationEnded();
             GameRun.Until(() => Attack() == 3, 100);
             GameRun.Until(() => player.health < 9, 100);
-            boss.weapon.AnimationEnded();
             GameRun.Until(() => Attack() == 6, 100);
             GameRun.Until(() => player.health < 8, 100);
             GameRun.Until(() => Attack() == 0, 100);
             Vector3 standing = boss.transform.position;
-            GameRun.Until(() =>
-            {
-                if (Attack() == 2 || Attack() == 3 || Attack() == 4) boss.weapon.AnimationEnded();
-                return Attack() == 5;
-            }, 1000);
+            GameRun.Until(() => Attack() == 5, 1000);
             GameRun.Until(() => Attack() != 5, 200);
             Assert.Equal(room.auxiliarPlaceholders.Single(p => p.position != standing).position, boss.transform.position);
 
@@ -243,9 +231,7 @@ namespace Game.Tests
             Assert.Equal((1, 30), (stepped.currentStep, stepped.health));
             GameRun.Frames(1);
             Assert.False(stepped.enabled);
-            boss.CustomAnimationEvent();
-            GameRun.Frames(60);
-            Assert.True(stepped.enabled);
+            GameRun.Until(() => stepped.enabled, 150);
             Assert.True(boss.transform.Find("Floating").GetComponent<Collider2D>().enabled);
             Assert.False(boss.GetComponent<Collider2D>().enabled);
 
@@ -336,17 +322,12 @@ namespace Game.Tests
             player.transform.position = boss.transform.position + boss.transform.right * 1.5f + Vector3.down * 0.7f;
             GameRun.Until(() => Attack() == 1, 10);
             GameRun.Until(() => player.health < 10, 10);
-            boss.weapon.AnimationEnded();
             boss.CustomAnimationEvent();
             Assert.Equal(0, ((SteppedDamageable)boss.damageable).currentStep);
 
             HookWeapon tentacle = boss.GetComponentInChildren<HookWeapon>();
             player.transform.position = boss.transform.position + boss.transform.right * 9 + Vector3.down * 0.7f;
-            GameRun.Until(() =>
-            {
-                if (Attack() == 2 || Attack() == 3) boss.weapon.AnimationEnded();
-                return Attack() == 6;
-            }, 300);
+            GameRun.Until(() => Attack() == 6, 300);
             GameRun.Until(() => Attack() == 0, 100);
             GameRun.Frames(60);
             Assert.Equal(0, Attack());
@@ -369,8 +350,7 @@ namespace Game.Tests
                 int first = boss.damageable.health;
                 boss.damageable.ReceiveDamage(new[] { new Damage { amount = first } }, null, TeamID.Player1, null);
                 GameRun.Frames(1);
-                boss.CustomAnimationEvent();
-                GameRun.Frames(60);
+                GameRun.Until(() => boss.damageable.enabled, 150);
                 int health = boss.damageable.health;
                 boss.damageable.ReceiveDamage(new[] { new Damage { amount = health } }, null, TeamID.Player1, null);
                 GameRun.Frames(5);

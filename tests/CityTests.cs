@@ -110,8 +110,7 @@ namespace Game.Tests
             // His first stage falls, he rises (his animation's event) to the second, whose fall is his death.
             boss.damageable.ReceiveDamage(new[] { new Damage { amount = 30 } }, null, TeamID.Player1, null);
             GameRun.Frames(1);
-            boss.CustomAnimationEvent();
-            GameRun.Until(() => boss.damageable.enabled, 100);
+            GameRun.Until(() => boss.damageable.enabled, 150);
             Assert.False(LevelManager.instance.isEnded);
             boss.damageable.ReceiveDamage(new[] { new Damage { amount = 30 } }, null, TeamID.Player1, null);
             GameRun.Until(() => LevelManager.instance.isEnded, 100);

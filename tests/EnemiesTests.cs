@@ -186,6 +186,7 @@ namespace Game.Tests
             Assert.Equal(2, mice.Length);
             int hides = 0, turns = 0;
             float[] facing = mice.Select(m => m.transform.eulerAngles.y).ToArray();
+            bool[] hiding = new bool[2];
             for (int f = 1; f <= 1500; f++)
             {
                 GameRun.Frames(1);
@@ -193,19 +194,15 @@ namespace Game.Tests
                 {
                     Assert.InRange(mice[i].transform.position.x, -4.5f, 4.5f);
                     if (mice[i].transform.eulerAngles.y != facing[i]) { turns++; facing[i] = mice[i].transform.eulerAngles.y; }
-                    // The hide and show clips end half a second after their trigger, with the animation's event.
-                    var animator = mice[i].GetComponent<Animator>();
-                    bool hide = animator.GetBool(HashedParameters.TR_HIDE), show = animator.GetBool(HashedParameters.TR_SHOW);
-                    if (f % 25 != 0 || !(hide || show)) continue;
-                    if (hide)
+                    // The hide and show clips end with the animation's event, which moves the mouse on.
+                    bool hide = mice[i].GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Hide");
+                    if (hide && !hiding[i])
                     {
                         hides++;
                         Assert.Equal(hole.transform.position.x, mice[i].transform.position.x);
                         Assert.False(hole.HideMouse(mice[1 - i]));
                     }
-                    animator.ResetTrigger(HashedParameters.TR_HIDE);
-                    animator.ResetTrigger(HashedParameters.TR_SHOW);
-                    mice[i].OnAnimationEnded();
+                    hiding[i] = hide;
                 }
             }
             Assert.InRange(hides, 2, 10);

@@ -94,11 +94,7 @@ namespace Game.Tests
             // Left far behind, the sick guy teleports to the player once its vanishing and appearing are played.
             Object.Destroy(enemy.gameObject);
             player.transform.position += Vector3.left * 20;
-            GameRun.Frames(10);
-            sickGuy.OnAnimationEnded();
-            GameRun.Frames(2);
-            sickGuy.OnAnimationEnded();
-            Assert.True(Vector3.Distance(sickGuy.transform.position, player.transform.position) < 1f);
+            GameRun.Until(() => Vector3.Distance(sickGuy.transform.position, player.transform.position) < 1f, 60);
             Assert.Empty(EngineLoop.exceptions);
         }
 

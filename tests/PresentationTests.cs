@@ -38,7 +38,7 @@ namespace Game.Tests
             dust.Play(new Vector3(3f, 0f, 0f), s => ended = s);
             Assert.True(dust.gameObject.activeSelf);
             Assert.True(dust.animator.GetBool(HashedParameters.TR_GENERIC));
-            dust.AnimationFinished(); // the clip's end event
+            GameRun.Until(() => ended != null, 50); // the clip's end event
             Assert.Same(dust, ended);
 
             AudioSource audio = root.GetComponent<AudioSource>();

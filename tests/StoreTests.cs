@@ -82,6 +82,8 @@ namespace Game.Tests
             Assert.True(rows[0].animator.GetBool(ItemOnSaleUI.hashed_B_Success));
             // The store raises the price of ammo by half at each sale.
             Assert.Equal(30, rows[0].item.GetCostForPlayerID(1));
+            Assert.Equal("20", rows[0].costLabel.text);
+            GameRun.Until(() => rows[0].costLabel.text == "30", 50); // the row's purchase animation ends and shows it
 
             // Repair costs 30: its row plays the failed purchase.
             Rewired.ReInput.SetAxis(0, 11, -1);

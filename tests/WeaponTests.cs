@@ -69,8 +69,7 @@ namespace Game.Tests
             club.Attack(0f, target);
             GameRun.Frames(2);
             Assert.Equal(100, target.health);
-            club.GetComponent<AttackWithAnimatedWeapon>().Attack();  // the animation's hit-frame event
-            Assert.Equal(98, target.health);
+            GameRun.Until(() => target.health == 98, 20);  // the animation's hit-frame event
             Assert.Empty(EngineLoop.exceptions);
         }
 

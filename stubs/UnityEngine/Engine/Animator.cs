@@ -1,4 +1,8 @@
-// Stand-in for the Unity engine (UnityEngine.Animator and friends): keeps parameters and the current state; plays no clips.
+// Stand-in for the Unity engine (UnityEngine.Animator and friends): keeps parameters and the current state; plays no
+// clips, so a state of the prefab's animator data names its animation events, sent when the state reaches their time:
+//   { "type": "UnityEngine.Animator", "fields": { "states": [ { "name": "Hide", "conditions": [ { "parameter": "TR_Hide" } ],
+//     "length": 0.5, "events": [ { "functionName": "OnAnimationEnded", "time": 0.5 } ] } ] } }
+using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -25,6 +29,34 @@ namespace UnityEngine
         }
     }
 
+    /// <summary>A clip's event: the function sent to the animator's object at its time (seconds into the state).</summary>
+    [Serializable]
+    public class AnimationEvent
+    {
+        public string functionName;
+        public float time;
+    }
+
+    /// <summary>An animator state's entry condition (not a Unity type): the parameter equals value (a bool or trigger is 0
+    /// or 1; a trigger is consumed when its state is entered).</summary>
+    [Serializable]
+    public class AnimatorCondition
+    {
+        public string parameter;
+        public float value = 1f;
+    }
+
+    /// <summary>A state of an animator's data (not a Unity type): its name, the conditions that enter it, its length in
+    /// seconds and its events.</summary>
+    [Serializable]
+    public class AnimatorState
+    {
+        public string name;
+        public AnimatorCondition[] conditions;
+        public float length = 1f;
+        public AnimationEvent[] events;
+    }
+
     public abstract class StateMachineBehaviour : ScriptableObject
     {
         public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
@@ -41,16 +73,23 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// Parameters are kept by hash whatever their type (a bool or trigger is 0 or 1). A state set by
-    /// Play lasts 1 second, as there are no clips; its normalizedTime grows with Update.
+    /// Parameters are kept by hash whatever their type (a bool or trigger is 0 or 1). Each update enters the first
+    /// listed state whose conditions all hold, consuming its triggers. The current state stays until its length has
+    /// passed, its other conditions fail, its trigger comes again or a state listed before it holds; then the first
+    /// state that holds is entered (itself again, if it still holds), else none. Its events are sent as its time passes
+    /// theirs. A state set by Play and not in the data lasts 1 second.
     /// </summary>
     public class Animator : Behaviour
     {
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public float speed { get; set; } = 1f;
+        public AnimatorState[] states = new AnimatorState[0];
 
         private readonly Dictionary<int, float> values = new Dictionary<int, float>();
+        private readonly HashSet<int> triggers = new HashSet<int>();
         private AnimatorStateInfo state = new AnimatorStateInfo { length = 1f };
+        [NonSerialized] private int current = -1;
+        [NonSerialized] private float timeInState;
 
         /// <summary>FNV-1a hash of the name: the same string always gives the same id.</summary>
         public static int StringToHash(string name)
@@ -70,7 +109,12 @@ namespace UnityEngine
         public void SetBool(int id, bool value) => SetFloat(id, value ? 1f : 0f);
         public bool GetBool(int id) => GetFloat(id) != 0f;
         public void SetTrigger(string name) => SetTrigger(StringToHash(name));
-        public void SetTrigger(int id) => SetBool(id, true);
+        public void SetTrigger(int id)
+        {
+            triggers.Add(id);
+            SetBool(id, true);
+        }
+
         public void ResetTrigger(int id) => SetBool(id, false);
 
         /// <summary>Makes the named state current ("Layer.State" or "State", base layer assumed).</summary>
@@ -80,14 +124,59 @@ namespace UnityEngine
             string fullPath = shortName == stateName ? "Base Layer." + stateName : stateName;
             state.shortNameHash = StringToHash(shortName);
             state.fullPathHash = StringToHash(fullPath);
-            state.normalizedTime = float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime;
+            current = Array.FindIndex(states, s => s.name == shortName);
+            state.length = current < 0 ? 1f : states[current].length;
+            timeInState = (float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime) * state.length;
+            state.normalizedTime = timeInState / state.length;
         }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => state;
 
         public void Update(float deltaTime)
         {
-            state.normalizedTime += deltaTime * speed / state.length;
+            Transition();
+            float from = timeInState, to = timeInState += deltaTime * speed;
+            state.normalizedTime = timeInState / state.length;
+            if (current < 0) return;
+            foreach (AnimationEvent e in states[current].events)
+            {
+                if (e.time >= from && e.time < to) gameObject.SendMessage(e.functionName);
+            }
+        }
+
+        /// <summary>Enters the first listed state that holds, as the class summary says, or none.</summary>
+        private void Transition()
+        {
+            bool ended = current >= 0 && timeInState > state.length;
+            for (int i = 0; i < states.Length; i++)
+            {
+                bool holds = true, triggered = true, hasTrigger = false;
+                foreach (AnimatorCondition c in states[i].conditions)
+                {
+                    int id = StringToHash(c.parameter);
+                    bool equal = GetFloat(id) == c.value;
+                    if (triggers.Contains(id))
+                    {
+                        hasTrigger = true;
+                        triggered &= equal;
+                    }
+                    else holds &= equal;
+                }
+                if (!holds) continue;
+                if (i == current && !ended && !(hasTrigger && triggered)) return;
+                if (!triggered) continue;
+                foreach (AnimatorCondition c in states[i].conditions)
+                {
+                    int id = StringToHash(c.parameter);
+                    if (triggers.Contains(id)) ResetTrigger(id);
+                }
+                Play(states[i].name);
+                return;
+            }
+            if (current < 0) return;
+            current = -1;
+            timeInState = 0f;
+            state = new AnimatorStateInfo { length = 1f };
         }
 
         private void Update()
