@@ -361,5 +361,28 @@ namespace Game.Tests
             Assert.Equal(3, GameSessionManager.instance.bossesKilled);
             Assert.Empty(EngineLoop.exceptions);
         }
+
+        /// <summary>The arena's input file (the player walks short of his reach and shoots): each of his attacks ends on his
+        /// animation's event, so he goes on attacking, rises to his second stage and falls to the shots.</summary>
+        [Fact]
+        public void TheFinalBossAttacksAgainAndAgainUntilThePlayersShotsKillHim()
+        {
+            GameRun.Boot("FinalBossArena");
+            var inputs = Host.Inputs.FromFile(System.IO.Path.Combine(System.AppContext.BaseDirectory, "Resources", "Bosses", "finalboss-arena-inputs.txt"));
+            FinalBoss boss = null;
+            int attacks = 0, attack = 0;
+            for (int f = 0; f < 800 && !(boss != null && boss.damageable.isDead); f++)
+            {
+                Host.Start.Run(1, inputs);
+                boss = boss ?? Object.FindObjectOfType<FinalBoss>();
+                int now = boss == null ? 0 : boss.animator.GetInteger(HashedParameters.I_WEAPON);
+                if (now != attack && now != 0) attacks++;
+                attack = now;
+            }
+            Assert.True(boss.damageable.isDead);
+            Assert.Equal(1, GameSessionManager.instance.bossesKilled);
+            Assert.InRange(attacks, 3, 20);
+            Assert.Empty(EngineLoop.exceptions);
+        }
     }
 }
