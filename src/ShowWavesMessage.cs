@@ -26,9 +26,9 @@ public class ShowWavesMessage : MonoBehaviour
         int totalWaves = manager.totalWaves;
         if (currentWave < totalWaves)
         {
-            // For example, wave 2 of 5 shows "2/5". Once currentWave reaches totalWaves, the end
-            // message is shown instead.
-            HelpWidgetUI.ShowHelpMessage(messageBody.Replace("{0}", currentWave + "/" + totalWaves), 4.0f);
+            // currentWave is zero-based when a wave starts, so wave 2 of 5 shows "2/5". Once
+            // currentWave reaches totalWaves, the end message is shown instead.
+            HelpWidgetUI.ShowHelpMessage(messageBody.Replace("{0}", (currentWave + 1) + "/" + totalWaves), 4.0f);
         }
         else
         {

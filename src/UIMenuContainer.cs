@@ -50,8 +50,8 @@ public class UIMenuContainer : MonoBehaviour, UINavigationInteractionInterface
 
     /// <summary>
     /// Shows the menu in this pane in place of the current one. Back from the menu comes here
-    /// through its own controller, or through the given one when it has none; the given controller
-    /// fetches the menu's interactables so it can navigate them.
+    /// through its own controller, or through the given one when it has none, which then fetches the
+    /// menu's interactables so it can navigate them.
     /// </summary>
     public void LoadMenu(GameObject menu, UIControllerNavigable controller)
     {
@@ -101,7 +101,9 @@ public class UIMenuContainer : MonoBehaviour, UINavigationInteractionInterface
             own.interactionDelegate = this;
         }
 
-        if (controller != null)
+        // Only a menu without a navigable of its own is navigated by the given controller: two
+        // navigables would each answer the same player's input.
+        if (controller != null && currentNavigable == controller)
         {
             controller.FetchComponents();
         }

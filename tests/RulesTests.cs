@@ -120,6 +120,9 @@ namespace Game.Tests
             Assert.True(LevelManager.instance.isEnded);
             Assert.Equal(LevelManager.CompletionType.SUCCESS, LevelManager.instance.result);
             Assert.InRange(rules.secondsLeft, 1f, rules.levelBuilder.RoomsInMainPath());
+            CountDownUI countDown = UIStack.instance.currentUI.GetComponentInChildren<CountDownUI>(); // the escape's time, over the HUD
+            Assert.StartsWith("00:0", countDown.transform.Find("Time").GetComponent<UILabel>().text);
+            Assert.True(countDown.GetComponent<Animator>().GetBool(HashedParameters.B_LOW));
             GameRun.Until(() => LevelManager.instance.result != LevelManager.CompletionType.SUCCESS, 400);
             Assert.Equal(LevelManager.CompletionType.MISSION_LOST, LevelManager.instance.result);
             Assert.Empty(EngineLoop.exceptions);

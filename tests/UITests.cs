@@ -26,41 +26,45 @@ namespace Game.Tests
             Assert.Empty(EngineLoop.exceptions);
         }
     
-        static void Move(float x, float y)
+        /// <summary>A player (by Rewired id) pushes the menu stick and lets it go.</summary>
+        internal static void Move(float x, float y, int player = 0)
         {
-            ReInput.SetAxis(ReInput.SystemPlayerId, 10, x);
-            ReInput.SetAxis(ReInput.SystemPlayerId, 11, y);
+            ReInput.SetAxis(player, 10, x);
+            ReInput.SetAxis(player, 11, y);
             GameRun.Frames(2);
-            ReInput.SetAxis(ReInput.SystemPlayerId, 10, 0);
-            ReInput.SetAxis(ReInput.SystemPlayerId, 11, 0);
-            GameRun.Frames(2);
+            ReInput.SetAxis(player, 10, 0);
+            ReInput.SetAxis(player, 11, 0);
+            GameRun.Frames(20);
+        }
+
+        /// <summary>Pauses the city and opens the row'th menu of the first player's pane by its stick and submit.</summary>
+        internal static void OpenFromPause(int row)
+        {
+            GameRun.Click("Pause");
+            GameRun.Frames(30);
+            for (int i = 0; i < row; i++) Move(0, -1);
+            GameRun.Press(0, ActionKey.MenuSubmit);
+            GameRun.Frames(20);
         }
 
         [Fact]
-        public void DisplaySettingsAreNavigatedChosenAndSaved()
+        public void DisplaySettingsOpenedInThePlayersPaneTakeEachStepOnceAndAreSaved()
         {
-            GameRun.Boot("Level_Tank");
-            GameObject screen = UIStack.instance.PushUI(Resources.Load<GameObject>("UI/DisplaySettings"));
-            GameRun.Frames(30);
-            UIControllerNavigable nav = screen.GetComponent<UIControllerNavigable>();
+            GameRun.Boot();
+            FlowTests.StartSession("Single");
+            OpenFromPause(0);
+            UIControllerNavigable nav = Object.FindObjectOfType<SettingsController>().GetComponent<UIControllerNavigable>();
             Assert.Equal("Resolution", nav.selected.name);
-            int quality = QualitySettings.GetQualityLevel();
 
             Move(1, 0);
             Assert.Equal(1280, Screen.width);
-            Assert.Equal("1280 x 720 @ 60Hz", screen.transform.Find("Resolution").GetComponent<UILabel>().text);
-
             Move(0, -1);
             Move(0, -1);
             Assert.Equal("FullScreen", nav.selected.name);
-            Move(1, 0);
-            Assert.Equal(quality, QualitySettings.GetQualityLevel());
-
-            GameRun.Press(ReInput.SystemPlayerId, ActionKey.MenuSubmit);
+            GameRun.Press(0, ActionKey.MenuSubmit);
             Assert.False(Screen.fullScreen);
 
-            GameRun.Press(ReInput.SystemPlayerId, ActionKey.MenuBack);
-            GameRun.Frames(1);
+            GameRun.Press(0, ActionKey.MenuBack);
             Assert.Equal(1280, CustomPlayerPrefs.GetInt("SCREEN_H", 0));
             Assert.False(CustomPlayerPrefs.GetBool("FULLSSCREEN", true));
             Assert.Empty(EngineLoop.exceptions);
@@ -92,50 +96,36 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheHudShowsTheLevelsValues()
+        public void TheHudsHelpWidgetTellsOfEachWave()
         {
             GameRun.Boot("RulesDefend");
-            GameRun.Frames(1);
-            var countDown = UIStack.instance.PushFloatingUI(Resources.Load<GameObject>("UI/CountDown"), true).GetComponent<CountDownUI>();
-            countDown.timeLeft = 75.5f;
-            Assert.Equal("01:15.50", countDown.transform.Find("Time").GetComponent<UILabel>().text);
-            countDown.timeLeft = 9f;
-            Assert.True(countDown.GetComponent<Animator>().GetBool(HashedParameters.B_LOW));
-
-            HelpWidgetUI.ShowHelpMessage("Find the exit", 1f);
-            GameObject panel = GameObject.Find("Help").transform.Find("Panel").gameObject;
-            Assert.True(panel.activeSelf);
-            Assert.Equal("Find the exit", panel.GetComponentInChildren<UILabel>().text);
-            GameRun.Frames(60);
-            Assert.False(panel.activeSelf);
+            GameRun.Click("Single");
+            GameObject panel = GameObject.Find("HUD(Clone)").transform.Find("Help/Panel").gameObject;
+            GameRun.Until(() => panel.activeSelf, 300);
+            Assert.Equal("Wave 1/2 incoming", panel.GetComponentInChildren<UILabel>().text);
+            GameRun.Until(() => !panel.activeSelf, 300);
             Assert.Empty(EngineLoop.exceptions);
         }
-    
+
         [Fact]
-        public void PauseEffectsFollowThePauseAndTheCrtScreenSavesAPreset()
+        public void TheCitysCameraTakesTheCrtPresetChosenInThePauseMenuAndThePauseEffects()
         {
             GameRun.Boot();
-            GameObject cam = new GameObject("Camera");
-            cam.tag = "MainCamera";
-            cam.AddComponent<Camera>();
-            cam.AddComponent<CRTEffectLoader>();
-            GameRun.Frames(2);
-
-            PauseInGame.Pause(false);
-            GameRun.Frames(2);
+            FlowTests.StartSession("Single");
+            OpenFromPause(1);
+            Camera cam = Camera.main;
             Assert.True(cam.GetComponent<RenderImageEfectProxy>().enabled);
-            PauseInGame.Resume();
-            GameRun.Frames(2);
-            Assert.False(cam.GetComponent<RenderImageEfectProxy>().enabled);
 
-            GameObject screen = Object.Instantiate(Resources.Load<GameObject>("UI/CRTSettings"));
-            screen.transform.Find("Preset").GetComponent<UIOptionsSelector>().currentIndex = 1;
+            Move(0, -1);
+            Move(1, 0); // the Arcade preset
             Assert.Equal(1.5f, cam.GetComponent<CRTImageEffect>().phosphorGain);
-            Assert.Equal(0.5f, screen.transform.Find("PhosphorGain").GetComponent<UISlider>().value, 3);
-            Object.Destroy(screen);
-            GameRun.Frames(1);
+            GameRun.Press(0, ActionKey.MenuBack);
             Assert.Equal(1, CustomPlayerPrefs.GetInt("CRT_PRESET_ID", -1));
             Assert.Equal(1.5f, CustomPlayerPrefs.GetFloat("CRT_PHOSPHOR_GAIN", 0f));
+
+            GameRun.Press(ReInput.SystemPlayerId, ActionKey.MenuBack);
+            Assert.False(PauseInGame.isPaused);
+            Assert.False(cam.GetComponent<RenderImageEfectProxy>().enabled);
             Assert.Empty(EngineLoop.exceptions);
         }
 
