@@ -333,24 +333,36 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ALevelUpOffersPerkCardsAndTheChosenCardGrantsItsPerk()
+        public void ALevelUpsCardIsPickedByThePlayersStickAndSubmitAndThePlayerWalksOn()
         {
-            var player = StoreTests.Spawn();
-            player.xp = player.xpNextLevel;
-            GameRun.Frames(2);
-
-            Assert.Equal(1, player.currentLevel);
+            GameRun.Boot("PlayerLevel");
+            GameRun.Click("Single");
+            GameRun.Frames(5);
+            var player = FlowTests.Players()[0];
+            Rewired.ReInput.SetAxis(0, 0, 1); // into the purse of 70
+            GameRun.Until(() => player.currentLevel == 1, 100);
+            Rewired.ReInput.SetAxis(0, 0, 0);
+            Assert.True(PauseInGame.isPaused);
+            UIMenuController panel = Object.FindObjectOfType<UIMenuController>();
+            GameRun.Until(() => !panel.stopInteraction, 200); // the cards shown one by one
             var cards = Object.FindObjectsOfType<PerkUI>();
             Assert.Equal(3, cards.Length);
             Assert.All(cards, card => Assert.Equal(card.perk.descriptiveName, card.nameLabel.text));
-            var chosen = cards[1].perk;
-            cards[1].Submit();
+
+            var first = panel.selected;
+            UITests.Move(1, 0);
+            Assert.NotSame(first, panel.selected);
+            var perks = cards.Select(card => card.perk).ToArray();
+            var chosen = ((PerkUI)panel.selected).perk;
+            GameRun.Press(0, ActionKey.MenuSubmit);
             GameRun.Frames(10);
-            Assert.Equal(1, PerksManager.instance.PerkLevelForPlayer(chosen, player.playerID));
-            Assert.Equal(0, PerksManager.instance.PerkLevelForPlayer(cards[0].perk, player.playerID));
-            // Later picks of the same player are not granted.
-            cards[0].Submit();
-            Assert.Equal(0, PerksManager.instance.PerkLevelForPlayer(cards[0].perk, player.playerID));
+            Assert.All(perks, perk => Assert.Equal(perk == chosen ? 1 : 0, PerksManager.instance.PerkLevelForPlayer(perk, player.playerID)));
+            Assert.Equal("HUD(Clone)", UIStack.instance.currentUI.name);
+            Assert.False(PauseInGame.isPaused);
+            float x = player.transform.position.x;
+            Rewired.ReInput.SetAxis(0, 0, -1);
+            GameRun.Frames(40);
+            Assert.True(player.transform.position.x < x - 1f);
             Assert.Empty(EngineLoop.exceptions);
         }
 

@@ -16,6 +16,17 @@ namespace Game.Tests
             GameRun.Frames(1);
         }
 
+        /// <summary>The purse on the way levels player 1 up: the level-up screen pauses the game until a card is picked.</summary>
+        static void PickALevelUpCard()
+        {
+            GameRun.Until(() => Object.FindObjectOfType<UIMenuController>() is UIMenuController cards && !cards.stopInteraction, 300);
+            Assert.Equal(3, Object.FindObjectsOfType<PerkUI>().Length);
+            GameRun.Frames(20); // the cards' click delay
+            GameRun.Press(0, ActionKey.MenuSubmit);
+            GameRun.Until(() => !PauseInGame.isPaused);
+            GameRun.Frames(10);
+        }
+
         static T Get<T>(PlayerActionManager player, string child) where T : Component { return player.transform.Find(child).GetComponent<T>(); }
 
         /// <summary>Boots the platform level and clicks a mode button, which spawns the characters.</summary>
@@ -39,6 +50,7 @@ namespace Game.Tests
             ReInput.SetAxis(0, 0, 1);
             GameRun.Frames(20);
             Assert.InRange(move.rigidbody.velocity.x, 4f, move.maxSpeed * 1.05f);
+            PickALevelUpCard();
             ReInput.SetAxis(0, 0, 0);
             Press(0, ActionKey.Jump, 10);
             Assert.False(move.isLanded);
@@ -106,12 +118,12 @@ namespace Game.Tests
             player.levelListeners += p => levelUps++;
 
             ReInput.SetAxis(0, 0, 1);
+            PickALevelUpCard();
             GameRun.Until(() => player.transform.position.x > 1.3f);
             Assert.Equal(70, player.money);
             Assert.Equal(70, player.xp);
             Assert.Equal(1, player.currentLevel);
             Assert.Equal(2, levelUps);
-            Assert.Equal(3, Object.FindObjectsOfType<PerkUI>().Length);
             Assert.Equal(65 + 102, player.xpNextLevel);
 
             Press(0, ActionKey.Use);
@@ -166,6 +178,7 @@ namespace Game.Tests
             Assert.False(light.activeSelf);
 
             ReInput.SetAxis(0, 0, 1);
+            PickALevelUpCard();
             GameRun.Until(() => one.transform.position.x > 5.5f);
             ReInput.SetAxis(0, 0, 0);
             GameRun.Frames(15);
