@@ -106,6 +106,26 @@ namespace Game.Tests
         }
     
         [Fact]
+        public void TheStoreIsLeftFromItsExitRowAndThePlayerWalksOn()
+        {
+            GameRun.Boot("StoreFront");
+            GameRun.Click("Single");
+            GameRun.Frames(28);
+            var player = FlowTests.Players()[0];
+            Press(ActionKey.Use);
+            Assert.NotNull(UIStack.instance.currentUI.GetComponent<StoreUI>());
+            UITests.Move(0, 1); // from the first row up to the exit, the last
+            Press(ActionKey.MenuBack);
+            Assert.Equal("HUD(Clone)", UIStack.instance.currentUI.name);
+
+            float x = player.transform.position.x;
+            Rewired.ReInput.SetAxis(0, 0, 1);
+            GameRun.Frames(20);
+            Assert.True(player.transform.position.x > x + 1f);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
         public void AnUpgradeBoughtToItsUnlockedLevelLeavesThePageAndTheCursorStaysInPlace()
         {
             var player = Spawn();
