@@ -1,6 +1,7 @@
 // The start's timed player inputs: a text file of lines "<frame> <player> <action> <value>" (an action by its
 // ActionKey name or Rewired id; a button is down while its value is over 0.5), or "<frame> click <object>" (the
-// click message NGUI sends to a named object), or "<frame> key <KeyCode> <0|1>" (a keyboard key pressed or released).
+// click message NGUI sends to a named object), or "<frame> key <KeyCode> <0|1>" (a keyboard key pressed or released),
+// or "<frame> pad connect" (a gamepad plugged in).
 // Lines starting with '#' are comments.
 using System.Collections.Generic;
 using System.Globalization;
@@ -13,6 +14,8 @@ namespace Host
     public class Inputs
     {
         readonly List<string[]> lines = new List<string[]>();
+        /// <summary>The hardware type of the gamepad that "pad connect" plugs in (the one the glyphs know).</summary>
+        static readonly System.Guid Gamepad = new System.Guid("5a1ee1c7-0000-4000-8000-000000000360");
 
         public Inputs(IEnumerable<string> text)
         {
@@ -35,6 +38,12 @@ namespace Host
                     GameObject target = GameObject.Find(parts[2]);
                     if (target != null) target.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
                     else Debug.LogWarning("Inputs: nothing to click named " + parts[2]);
+                    continue;
+                }
+                if (parts[1] == "pad" && parts[2] == "connect")
+                {
+                    ReInput.ConnectJoystick(Gamepad, new[] { "Left Stick X", "Left Stick Y" },
+                        new[] { "A", "B", "X", "Y", "Left Shoulder", "Right Shoulder", "View", "Menu" });
                     continue;
                 }
                 if (parts[1] == "key")

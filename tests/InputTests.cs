@@ -8,9 +8,9 @@ namespace Game.Tests
 {
     public class InputTests
     {
-        static readonly Guid Pad = new Guid("5a1ee1c7-0000-4000-8000-000000000360");
-        static readonly string[] PadAxes = { "Left Stick X", "Left Stick Y" };
-        static readonly string[] PadButtons = { "A", "B", "X", "Y", "Left Shoulder", "Right Shoulder", "View", "Menu" };
+        internal static readonly Guid Pad = new Guid("5a1ee1c7-0000-4000-8000-000000000360");
+        internal static readonly string[] PadAxes = { "Left Stick X", "Left Stick Y" };
+        internal static readonly string[] PadButtons = { "A", "B", "X", "Y", "Left Shoulder", "Right Shoulder", "View", "Menu" };
 
         /// <summary>Boots and lets the manager (loaded from Resources as the game does) make its inputs.</summary>
         static UserInputManager Start()
@@ -270,6 +270,27 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheControlsScreenSwitchesThePlayerToThePadAndBackToItsDefaults()
+        {
+            GameRun.Boot();
+            FlowTests.StartSession("Single");
+            ReInput.ConnectJoystick(InputTests.Pad, InputTests.PadAxes, InputTests.PadButtons);
+            UITests.OpenFromPause(2);
+            var controls = UnityEngine.Object.FindObjectOfType<InputsControllerForPlayer>();
+            Assert.Equal("KEYBOARD", controls.controllerTypeLabel.text);
+
+            UITests.Move(0, 1);
+            UITests.Move(1, 0);
+            Assert.Equal("GAMEPAD", controls.controllerTypeLabel.text);
+            Assert.Equal(1, CustomPlayerPrefs.GetInt("CTYPE_0", -1));
+            for (int i = 0; i < 3; i++) UITests.Move(0, -1); // past the rows and the vibration toggle to Restore
+            GameRun.Press(0, ActionKey.MenuSubmit);
+            Assert.Equal("KEYBOARD", controls.controllerTypeLabel.text);
+            Assert.Equal(0, CustomPlayerPrefs.GetInt("CTYPE_0", -1));
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
         public void AClashSwapsWithinThePlayerAsksAgainAcrossPlayersAndDefaultsComeBack()
         {
             Open();
@@ -284,7 +305,7 @@ namespace Game.Tests
             GameRun.Frames(300);
             Assert.Equal("K", Glyph(ActionKey.Shot));
 
-            menu.GetComponent<InputsControllerForPlayer>().RestoreToDefaultsForCurrentPlayer();
+            GameRun.Click("Restore");
             GameRun.Frames(1);
             Assert.Equal("J", Glyph(ActionKey.Shot));
             Assert.Equal("K", Glyph(ActionKey.Jump));
