@@ -45,10 +45,29 @@ namespace Host
                 if (UnityEngine.Object.FindObjectOfType(type) != null) up.Add(type.Name);
             }
             Console.WriteLine("Up: " + string.Join(", ", up));
+            if (UIStack.instance != null && UIStack.instance.currentUI != null)
+            {
+                var texts = new System.Collections.Generic.List<string>();
+                foreach (UILabel label in UIStack.instance.currentUI.GetComponentsInChildren<UILabel>())
+                {
+                    if (!string.IsNullOrEmpty(label.text)) texts.Add(label.text);
+                }
+                Console.WriteLine("Screen: " + UIStack.instance.currentUI.name.Replace("(Clone)", "") + (texts.Count > 0 ? " | " + string.Join(" | ", texts) : ""));
+            }
             foreach (PlayerActionManager player in UnityEngine.Object.FindObjectsOfType<PlayerActionManager>())
             {
+                var perks = new System.Collections.Generic.List<string>();
+                if (PerksManager.instanceAvailable)
+                {
+                    foreach (PerksManager.PerkLevelInfo info in PerksManager.instance.PerksGrantedToPlayer(player))
+                    {
+                        GenericPerk perk = PerksManager.instance.GetPerkFromID(info.perkID);
+                        if (perk != null) perks.Add(perk.name + " " + info.level);
+                    }
+                }
                 Console.WriteLine("Player " + player.playerID + " at " + player.transform.position + ", health "
-                    + (player.damageable != null ? player.damageable.health.ToString() : "-") + ", money " + player.money);
+                    + (player.damageable != null ? player.damageable.health.ToString() : "-") + ", money " + player.money
+                    + ", level " + player.currentLevel + (perks.Count > 0 ? ", perks " + string.Join(", ", perks) : ""));
             }
             var others = new System.Collections.Generic.SortedDictionary<string, System.Collections.Generic.List<int>>();
             foreach (Damageable damageable in UnityEngine.Object.FindObjectsOfType<Damageable>())
