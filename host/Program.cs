@@ -47,8 +47,18 @@ namespace Host
             Console.WriteLine("Up: " + string.Join(", ", up));
             foreach (PlayerActionManager player in UnityEngine.Object.FindObjectsOfType<PlayerActionManager>())
             {
+                var perks = new System.Collections.Generic.List<string>();
+                if (PerksManager.instanceAvailable)
+                {
+                    foreach (PerksManager.PerkLevelInfo info in PerksManager.instance.PerksGrantedToPlayer(player))
+                    {
+                        GenericPerk perk = PerksManager.instance.GetPerkFromID(info.perkID);
+                        if (perk != null) perks.Add(perk.name + " " + info.level);
+                    }
+                }
                 Console.WriteLine("Player " + player.playerID + " at " + player.transform.position + ", health "
-                    + (player.damageable != null ? player.damageable.health.ToString() : "-") + ", money " + player.money);
+                    + (player.damageable != null ? player.damageable.health.ToString() : "-") + ", money " + player.money
+                    + ", level " + player.currentLevel + (perks.Count > 0 ? ", perks " + string.Join(", ", perks) : ""));
             }
             var others = new System.Collections.Generic.SortedDictionary<string, System.Collections.Generic.List<int>>();
             foreach (Damageable damageable in UnityEngine.Object.FindObjectsOfType<Damageable>())
