@@ -53,6 +53,12 @@ namespace Game.Tests
             return output.ToString();
         }
 
+        /// <summary>An input file of Resources, as the host's --inputs reads it.</summary>
+        public static global::Host.Inputs Inputs(string resource)
+        {
+            return global::Host.Inputs.FromFile(Path.Combine(AppContext.BaseDirectory, "Resources", resource));
+        }
+
         public static void Frames(int count) { global::Host.Start.Run(count); }
 
         /// <summary>Runs frames until the condition holds; fails the test when it never does.</summary>

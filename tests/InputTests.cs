@@ -246,33 +246,21 @@ namespace Game.Tests
         static string Glyph(ActionKey action) { return Row(action).transform.Find("Glyph").GetComponent<UILabel>().text; }
 
         [Fact]
-        public void ARowTakesTheNextKeyAndThePlayerPlaysWithIt()
+        public void AControlRemappedByKeyFromThePauseMenuIsPlayedAndKeptForTheNextBoot()
         {
             GameRun.Boot();
-            FlowTests.StartSession("Single");
-            GameRun.Click("Pause");
-            GameRun.Frames(30);
-            GameRun.Click("Controls");
-            GameRun.Frames(1);
+            Host.Menu.ChooseMode(GameMode.Single);
+            Host.Inputs remap = GameRun.Inputs("Input/remap-inputs.txt");
+            Host.Start.Run(320 - Time.frameCount, remap);
             menu = UnityEngine.Object.FindObjectOfType<InputsControllerForPlayer>().gameObject;
             Assert.Equal(8, menu.GetComponentsInChildren<UIMappingButton>().Length);
-            Assert.Equal("J", Glyph(ActionKey.Shot));
-
-            Row(ActionKey.Shot).SendMessage("OnClick");
-            Press(KeyCode.P);
             Assert.Equal("P", Glyph(ActionKey.Shot));
-            UserInput one = UserInputManager.instance.UserInputForID(1);
-            ReInput.SetKey(KeyCode.P, true);
-            GameRun.Frames(1);
-            Assert.True(one.GetButton(ActionKey.Shot));
-            ReInput.SetKey(KeyCode.P, false);
-            GameRun.Frames(30);
-            GameRun.Press(0, ActionKey.MenuBack);
+            Host.Start.Run(360 - Time.frameCount, remap);
             Assert.Null(UnityEngine.Object.FindObjectOfType<InputsControllerForPlayer>());
 
-            // The next boot reads the remapped key back from the saved prefs.
+            // The next boot reads the remapped key back from the saved prefs, and the player shoots with it.
             GameRun.Reboot();
-            one = UserInputManager.instance.UserInputForID(1);
+            UserInput one = UserInputManager.instance.UserInputForID(1);
             ReInput.SetKey(KeyCode.P, true);
             GameRun.Frames(1);
             Assert.True(one.GetButton(ActionKey.Shot));

@@ -19,7 +19,7 @@ namespace Game.Tests
         {
             GameRun.Boot(seed: 9);
             Host.Menu.ChooseMode(GameMode.Single);
-            Host.Start.Run(240 - Time.frameCount, Host.Inputs.FromFile(System.IO.Path.Combine(System.AppContext.BaseDirectory, "Resources", "Missions", "map-inputs.txt")));
+            Host.Start.Run(240 - Time.frameCount, GameRun.Inputs("Missions/map-inputs.txt"));
             MissionEntrance entrance = Entrance(Object.FindObjectOfType<PlayerMissionSelector>().selectedMission);
             Assert.True(entrance.GetComponent<Collider2D>().bounds.Contains(FlowTests.Players()[0].transform.position));
             return entrance;
