@@ -41,7 +41,7 @@ namespace Game.Tests
             Assert.Equal(areas - 1, GameSessionManager.instance.currentCityArea);
             Assert.Equal(new Vector3(creator.width * 4, creator.height * 4, 0), decorator.levelBounds.size);
 
-            // The final boss holds the centre area's first building; each area gets the mission manager's two missions,
+            // The final boss holds the centre area's first building; each area gets the mission manager's four missions,
             // one reward and one store, and one cannon more per area towards the centre, as far as its buildings last.
             Node boss = creator.interactiveBuildings[0][0];
             Assert.Equal((TopDownCell.CellType.Mission, Mission.MissionType.FinalBoss), (boss.type, boss.missionType));
@@ -49,10 +49,12 @@ namespace Game.Tests
             for (int a = 0; a < areas; a++)
             {
                 var points = creator.interactiveBuildings[a];
-                Assert.Equal(2, points.Count(n => n.type == TopDownCell.CellType.Mission && n.missionType != Mission.MissionType.FinalBoss));
-                Assert.Equal(1, points.Count(n => n.type == TopDownCell.CellType.RewardBuilding));
-                Assert.Equal(1, points.Count(n => n.type == TopDownCell.CellType.Store));
-                Assert.Equal(Mathf.Min(areas - 1 - a, points.Count - (a == 0 ? 5 : 4)), points.Count(n => n.type == TopDownCell.CellType.OrbitalCannon));
+                int left = points.Count - (a == 0 ? 1 : 0);
+                System.Func<int, int> take = wanted => { int taken = Mathf.Min(wanted, left); left -= taken; return taken; };
+                Assert.Equal(take(4), points.Count(n => n.type == TopDownCell.CellType.Mission && n.missionType != Mission.MissionType.FinalBoss));
+                Assert.Equal(take(1), points.Count(n => n.type == TopDownCell.CellType.RewardBuilding));
+                Assert.Equal(take(1), points.Count(n => n.type == TopDownCell.CellType.Store));
+                Assert.Equal(take(areas - 1 - a), points.Count(n => n.type == TopDownCell.CellType.OrbitalCannon));
             }
             // A road tile is chosen by its road neighbours: a straight run gets the linear piece.
             Node linear = creator.map.First(n => n.type == TopDownCell.CellType.Road && n.x > 0 && n.x < creator.width - 1
@@ -77,7 +79,7 @@ namespace Game.Tests
                 Mission mission = cell.GetComponentInChildren<MissionEntrance>().mission;
                 Assert.Equal((cell.transform.position, creator.map[cell.x + cell.y * creator.width].areaID), (mission.transform.position, mission.areaId));
             }
-            Assert.Equal(2, MissionManager.instance.GetCurrentMissions().Count);
+            Assert.Equal(4, MissionManager.instance.GetCurrentMissions().Count);
 
             // The camera may show the city and no more: driven to its corner, it stops at the city's edge.
             Camera camera = Camera.main;

@@ -13,11 +13,11 @@ namespace Game.Tests
         /// <summary>The entrance that the city's tile for the mission holds.</summary>
         static MissionEntrance Entrance(Mission mission) { return MissionEntrance.EntranceForMission(mission); }
 
-        /// <summary>A single session on the city's map (seed 9): each mission tile holds its mission's entrance. The vehicle
+        /// <summary>A single session on the city's map (seed 33): each mission tile holds its mission's entrance. The vehicle
         /// is driven by the map's input file onto the entrance of its area's selected mission, the first of the area's two.</summary>
         internal static MissionEntrance StartOnTheMap()
         {
-            GameRun.Boot(seed: 9);
+            GameRun.Boot(seed: 33);
             Host.Menu.ChooseMode(GameMode.Single);
             Host.Start.Run(240 - Time.frameCount, GameRun.Inputs("Missions/map-inputs.txt"));
             MissionEntrance entrance = Entrance(Object.FindObjectOfType<PlayerMissionSelector>().selectedMission);
@@ -25,10 +25,51 @@ namespace Game.Tests
             return entrance;
         }
 
+        /// <summary>Boots a single session on the map with the seed, selects the area's mission of that type (Switch), drives
+        /// the vehicle along the map's guide to its entrance, uses it and accepts: the mission's scene is loaded.</summary>
+        internal static Mission EnterFromTheMap(Type type, int seed)
+        {
+            GameRun.Boot(seed: seed);
+            FlowTests.StartSession("Single");
+            GameRun.Frames(5);
+            PlayerMissionSelector selector = Object.FindObjectOfType<PlayerMissionSelector>();
+            for (int i = 0; i < 4 && selector.selectedMission.missionType != type; i++) GameRun.Press(0, ActionKey.Switch);
+            Mission mission = selector.selectedMission;
+            Assert.Equal(type, mission.missionType);
+            DriveTo(Entrance(mission));
+            GameRun.Press(0, ActionKey.Use);
+            GameRun.Press(0, ActionKey.MenuSubmit);
+            PassLoader(mission.sceneName);
+            return mission;
+        }
+
+        /// <summary>Steers the vehicle with the stick along the path that the map's guide draws, until it stands on the
+        /// entrance.</summary>
+        internal static void DriveTo(MissionEntrance entrance)
+        {
+            GameRun.Frames(30);
+            System.Collections.Generic.List<Vector3> path = Object.FindObjectOfType<MissionPathIndicator>().path;
+            Transform vehicle = FlowTests.Players()[0].transform;
+            Bounds area = entrance.GetComponent<Collider2D>().bounds;
+            int next = 1;
+            for (int frame = 0; frame < 3000 && !area.Contains(vehicle.position); frame++)
+            {
+                Vector2 to = (next < path.Count ? path[next] : area.center) - vehicle.position;
+                if (next < path.Count && to.magnitude < 1f) { next++; continue; }
+                ReInput.SetAxis(0, 0, Mathf.Abs(to.x) > 0.3f ? Mathf.Sign(to.x) : 0f);
+                ReInput.SetAxis(0, 1, Mathf.Abs(to.y) > 0.3f ? Mathf.Sign(to.y) : 0f);
+                GameRun.Frames(1);
+            }
+            ReInput.SetAxis(0, 0, 0f);
+            ReInput.SetAxis(0, 1, 0f);
+            GameRun.Frames(2);
+            Assert.True(area.Contains(vehicle.position), "the vehicle reached the entrance");
+        }
+
         [Fact]
         public void FromTheStartThePlayerDrivesOntoAnEntranceAndItsMissionIsDescribed()
         {
-            string output = GameRun.RunHost("280", "--mode", "Single", "--seed", "9", "--inputs", "Missions/map-inputs.txt");
+            string output = GameRun.RunHost("280", "--mode", "Single", "--seed", "33", "--inputs", "Missions/map-inputs.txt");
             Assert.Contains("Screen MissionDescription(Clone): MISSION_DEFENDSUPPLIES | MISSION_DEFENDSUPPLIES_DESC", output);
             Assert.True(PauseInGame.isPaused);
         }
@@ -101,7 +142,8 @@ namespace Game.Tests
             entrance = Entrance(mission);
             Assert.Equal(place, entrance.transform.position);
             Mission other = Object.FindObjectOfType<PlayerMissionSelector>().selectedMission;
-            Assert.Equal((Type.Hospital, Mission.State.Pending), (other.missionType, other.state));
+            Assert.NotSame(mission, other);
+            Assert.Equal(Mission.State.Pending, other.state);
 
             vehicle.transform.position = place;
             GameRun.Frames(2);
@@ -127,17 +169,17 @@ namespace Game.Tests
             Mission first = manager.GetMissionForCityArea(0, here, 4);
             Mission second = manager.GetMissionForCityArea(0, new Vector3(5, 1, 0), 4);
             Assert.NotEqual(first.missionType, second.missionType);
-            Assert.All(new[] { first, second }, m => Assert.Contains(m.missionType, new[] { Type.DefendSupplies, Type.Hospital }));
+            Assert.All(new[] { first, second }, m => Assert.Contains(m.missionType, new[] { Type.DefendSupplies, Type.Hospital, Type.Bank, Type.Slaughterhouse }));
             Assert.Equal(new[] { first, second }, manager.GetMissionsAtArea(0));
 
             Mission gate = manager.GetMissionForCityArea(1, here, 4, Type.BlackGateBuilding);
             Assert.Equal(Type.BlackGateBuilding, gate.missionType);
             Assert.Equal(here, gate.transform.position);
             Assert.Same(manager.transform, gate.transform.parent);
-            Assert.Null(manager.GetMissionForCityArea(1, Vector3.one * 9, 4, Type.Bank));
+            Assert.Null(manager.GetMissionForCityArea(1, Vector3.one * 9, 4, Type.Sewers));
             Assert.Null(manager.GetMissionForCityArea(1, Vector3.one * 9, 4, MissionTypeUtils.CommonMissions, false));
             Assert.Null(manager.GetMissionForCityArea(-2, here, 4));
-            Assert.Equal(new[] { Type.DefendSupplies, Type.Hospital, Type.FinalBoss }, manager.GetMissionPrefabsToPlace().Select(m => m.missionType));
+            Assert.Equal(new[] { Type.DefendSupplies, Type.Hospital, Type.FinalBoss, Type.Bank, Type.Slaughterhouse }, manager.GetMissionPrefabsToPlace().Select(m => m.missionType));
         }
 
         [Fact]
@@ -191,14 +233,15 @@ namespace Game.Tests
             MissionEntrance nearEntrance = StartOnTheMap();
             PlayerMissionSelector selector = Object.FindObjectOfType<PlayerMissionSelector>();
             Mission near = nearEntrance.mission;
-            Mission far = selector.currentMissions.Single(m => m != near);
-            TargetMissionUI[] rows = Object.FindObjectsOfType<TargetMissionUI>().OrderBy(r => r.mission == far).ToArray();
-            Assert.Equal(new[] { near, far }, rows.Select(r => r.mission));
-            Assert.Equal("Mission_DefendSupplies", rows[0].missionSprite.spriteName);
+            TargetMissionUI[] rows = Object.FindObjectsOfType<TargetMissionUI>();
+            Assert.Equal(selector.currentMissions.OrderBy(m => m.GetInstanceID()), rows.Select(r => r.mission).OrderBy(m => m.GetInstanceID()));
+            TargetMissionUI nearRow = rows.Single(r => r.mission == near);
+            Assert.Equal("Mission_DefendSupplies", nearRow.missionSprite.spriteName);
 
             GameRun.Press(0, ActionKey.Switch);
-            Assert.Same(far, selector.selectedMission);
-            Assert.True(rows[1].animator.GetBool(TargetDistanceUI.hashed_B_Selected) && !rows[0].animator.GetBool(TargetDistanceUI.hashed_B_Selected));
+            Mission far = selector.selectedMission;
+            Assert.NotSame(near, far);
+            Assert.True(rows.Single(r => r.mission == far).animator.GetBool(TargetDistanceUI.hashed_B_Selected) && !nearRow.animator.GetBool(TargetDistanceUI.hashed_B_Selected));
             GameRun.Frames(60);
             Vector3 player = FlowTests.Players()[0].transform.position;
             MissionPathIndicator indicator = Object.FindObjectOfType<MissionPathIndicator>();
@@ -211,7 +254,7 @@ namespace Game.Tests
             Assert.All(indicator.path.Skip(1).Take(indicator.path.Count - 2), p =>
                 Assert.Equal(TopDownCell.CellType.Road, city.NodeTypeAt(Mathf.RoundToInt(p.x / 4), Mathf.RoundToInt(p.y / 4))));
             Assert.Equal(indicator.path.Count, Object.FindObjectOfType<MissionGuideUI>().lineRenderer.positionCount);
-            Assert.Equal("MISSION_HOSPITAL_SHORT [" + far.zipCode + "]", GameObject.Find("Selected").GetComponent<UILabel>().text);
+            Assert.Equal("MISSION_" + far.missionType.ToString().ToUpper() + "_SHORT [" + far.zipCode + "]", GameObject.Find("Selected").GetComponent<UILabel>().text);
             Assert.Equal(((int)(Vector3.Distance(player, far.transform.position) * 10)) + "m", GameObject.Find("Distance").GetComponent<UILabel>().text);
             GameRun.Until(() => (indicator.transform.position - indicator.path[2]).magnitude < 0.01f);
 
