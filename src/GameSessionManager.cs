@@ -1062,6 +1062,9 @@ public class GameSessionManager : MonoBehaviour
         {
             playersToPerksIDPreserved.Add(playerID, perkIDs);
         }
+
+        // The player has chosen, so the perks are no longer pending for them: they are offered once.
+        playersToPerksIDToSelect.Remove(playerID);
     }
 
     // Get perk IDs to preselect new perk levels for a player

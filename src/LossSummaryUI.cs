@@ -11,6 +11,8 @@ public class LossSummaryUI : MonoBehaviour {
 	public UIGrid		grid;
 	[Tooltip("A message about the way the players died appears in this label")]
 	public UILabel		deadMessageLabel;
+	[Tooltip("Scene loaded when the players leave this screen: the main menu")]
+	public string		mainMenuSceneName	= "Boot";
 
 	void Start () {
 		if (grid != null && playerUIPrefab != null) {
@@ -26,6 +28,15 @@ public class LossSummaryUI : MonoBehaviour {
 		}
 
 		ShowDeadMessage ();
+	}
+
+	/// <summary>
+	/// Leaving the screen ends the session while its players are still here (so their perks are kept for the next
+	/// session), then loads the main menu, where the next session starts.
+	/// </summary>
+	public void LeaveToMainMenu(){
+		GameSessionManager.instance.EndCurrentSession ();
+		UISceneLoader.current.LoadSpecificScene (mainMenuSceneName, UISceneLoader.Flags.None);
 	}
 
 	public void ShowDeadMessage(){

@@ -16,7 +16,8 @@ namespace Game.Tests
             GameRun.Click(modeButton);
             GameRun.Until(() => UISceneLoader.current.state == UISceneLoader.State.WAITING_INPUT);
             ReInput.SetButton(0, (int)ActionKey.MenuSubmit, true);
-            GameRun.Until(() => Players().Length > 0);
+            // The map starts once the players joined and its instructions (the last session's perks, none here) closed.
+            GameRun.Until(() => Players().Length > 0 && LevelManager.instance.state == LevelManager.State.STARTED);
             ReInput.SetButton(0, (int)ActionKey.MenuSubmit, false);
         }
 
