@@ -382,7 +382,6 @@ namespace Game.Tests
 
             // The next session's level shows the screen; the chosen perk is granted when a player joins again.
             NextSession();
-            UIStack.instance.PushUI(Resources.Load<GameObject>("Shop/PreviousPerks"));
             GameRun.Frames(2);
             var card = Assert.Single(Object.FindObjectsOfType<PerkUI>());
             Assert.Same(toughness, card.perk);

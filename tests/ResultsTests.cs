@@ -100,7 +100,7 @@ namespace Game.Tests
             if (players.Length > 1)
                 players[1].damageable.ForceDeath();
             Assert.Equal(LevelManager.CompletionType.DEAD, LevelManager.instance.result);
-            UIStack.instance.PushUI(Resources.Load<GameObject>("Results/GameOver")); // as a loss action would (none in the game pushes a UI)
+            UIStack.instance.PushUI(Resources.Load<GameObject>("Results/GameOver")); // as Rules/Dead does when no life is left
             GameRun.Frames(2);
             return players;
         }
