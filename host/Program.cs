@@ -45,6 +45,7 @@ namespace Host
                 if (UnityEngine.Object.FindObjectOfType(type) != null) up.Add(type.Name);
             }
             Console.WriteLine("Up: " + string.Join(", ", up));
+            if (Time.timeScale != 1f) Console.WriteLine("Time scale " + Time.timeScale);
             foreach (PlayerActionManager player in UnityEngine.Object.FindObjectsOfType<PlayerActionManager>())
             {
                 var perks = new System.Collections.Generic.List<string>();
@@ -56,9 +57,11 @@ namespace Host
                         if (perk != null) perks.Add(perk.name + " " + info.level);
                     }
                 }
+                PlayerKillingSpree spree = player.GetComponentInChildren<PlayerKillingSpree>();
                 Console.WriteLine("Player " + player.playerID + " at " + player.transform.position + ", health "
                     + (player.damageable != null ? player.damageable.health.ToString() : "-") + ", money " + player.money
-                    + ", level " + player.currentLevel + (perks.Count > 0 ? ", perks " + string.Join(", ", perks) : ""));
+                    + ", level " + player.currentLevel + (perks.Count > 0 ? ", perks " + string.Join(", ", perks) : "")
+                    + (spree != null && spree.player != null && spree.isSpreeEnabled ? ", on a killing spree" : ""));
             }
             var others = new System.Collections.Generic.SortedDictionary<string, System.Collections.Generic.List<int>>();
             foreach (Damageable damageable in UnityEngine.Object.FindObjectsOfType<Damageable>())

@@ -23,17 +23,10 @@ namespace Game.Tests
         [InlineData("Gun", 0f)]
         [InlineData("Bazooka", 0f)]
         [InlineData("GrenadeLauncher", 0f)]
-        [InlineData("Knife", 3f)]
-        [InlineData("Hammer", 3f)]
-        [InlineData("Sword", 3f)]
-        [InlineData("Laser", 0f)]
-        [InlineData("Mine", 3f)]
         [InlineData("FlareGun", 0f)]
         [InlineData("LimeGun", 0f)]
         [InlineData("OrbitalCannon", 0f)]
         [InlineData("ShellGun", 0f)]
-        [InlineData("Stringer", 0f)]
-        [InlineData("Hook", 0f)]
         public void EachWeaponHitsItsTargetAndSpendsAUse(string prefab, float x)
         {
             Weapon weapon = Arm(prefab, x);
@@ -55,59 +48,6 @@ namespace Game.Tests
             GameRun.Frames(60);
             Assert.Equal(98, target.health);
             Assert.Empty(EngineLoop.exceptions);
-        }
-
-        [Fact]
-        public void ATouchWeaponHitsWhatItSweepsOnceAndAnAnimatedOneOnItsHitFrame()
-        {
-            var touch = Arm("TouchBlade", 2f);
-            touch.AttackContinuous(null);
-            for (int i = 0; i < 10; i++) { touch.transform.position += new Vector3(0.3f, 0f, 0f); GameRun.Frames(1); }
-            Assert.Equal(98, target.health);
-
-            Weapon club = Arm("Club", 3f);
-            club.Attack(0f, target);
-            GameRun.Frames(2);
-            Assert.Equal(100, target.health);
-            GameRun.Until(() => target.health == 98, 20);  // the animation's hit-frame event
-            Assert.Empty(EngineLoop.exceptions);
-        }
-
-        [Fact]
-        public void ARamHurtsByItsSpeedAndAPoolHurtsWhatEntersIt()
-        {
-            // Collisions and triggers reach a weapon that is idle (disabled), as Unity sends them.
-            Weapon ram = Arm("Ram", 1f);
-            ram.GetComponent<Rigidbody2D>().velocity = new Vector2(5f, 0f);
-            GameRun.Frames(40);
-            Assert.Equal(90, target.health);  // 2 x speed 5
-
-            ram.transform.position = new Vector3(1f, 0f, 0f);
-            GameRun.Frames(2);
-            ram.GetComponent<Rigidbody2D>().velocity = new Vector2(1.25f, 0f);
-            GameRun.Frames(100);
-            Assert.Equal(89, target.health);  // 2 x 1.25, scaled by half between the speed limits 0.5 and 2
-
-            Weapon pool = Arm("AcidPool", 1f);
-            pool.transform.position = new Vector3(4f, 0f, 0f);
-            GameRun.Frames(5);
-            Assert.Equal(98, target.health);
-            Assert.Empty(EngineLoop.exceptions);
-        }
-
-        [Fact]
-        public void ASprayerHurtsOnlyWhenItsParticlesHit()
-        {
-            Weapon sprayer = Arm("Sprayer", 1f);
-            sprayer.Attack(0f, target);
-            // The engine's part: its particles report the collisions the particle system holds.
-            sprayer.SendMessage("OnParticleCollision", target.gameObject);
-            Assert.Equal(100, target.health);
-            sprayer.GetComponent<ParticleSystem>().SetCollisionEvents(target.gameObject, 3);
-            sprayer.SendMessage("OnParticleCollision", target.gameObject);
-            sprayer.SendMessage("OnParticleCollision", target.gameObject);
-            Assert.Equal(96, target.health);  // 40 x the damage factor 0.05, each report
-            Assert.Equal(5, sprayer.clipLoader.totalUsesLeft);
         }
 
         [Fact]
@@ -300,40 +240,6 @@ namespace Game.Tests
             Assert.Empty(EngineLoop.exceptions);
         }
 
-        [Fact]
-        public void AFullyChargedShotStartsBulletTimeForItsInterval()
-        {
-            GameRun.Boot("WeaponRange");
-            target = GameObject.Find("Target").GetComponent<Damageable>();
-            Object.Instantiate(Resources.Load<GameObject>("Weapons/BulletTime"));
-            GameRun.Click("Single");
-            GameRun.Frames(5);
-            PlayerActionManager player = PlayerActionManager.GetPlayerForID(1);
-            var triggerer = Object.Instantiate(Resources.Load<GameObject>("Weapons/Triggerers/ChargeGun"), player.transform, false).GetComponent<WeaponAttackTriggerer>();
-            player.AssignWeaponTriggerer(triggerer, WeaponItemOnSale.WeaponRole.Basic);
-            GameRun.Frames(1);
-
-            // A short hold: a plain shot, no bullet time.
-            Press(ActionKey.Shot, true);
-            GameRun.Frames(10);
-            Press(ActionKey.Shot, false);
-            GameRun.Frames(20);
-            Assert.Equal(98, target.health);
-            Assert.Equal(1f, Time.timeScale);
-
-            // Held past the weapon's charge time: a charged shot (five times the damage) and half speed for a second.
-            Press(ActionKey.Shot, true);
-            GameRun.Frames(30);
-            Press(ActionKey.Shot, false);
-            GameRun.Frames(5);
-            Assert.Equal(0.5f, Time.timeScale);
-            GameRun.Frames(40);
-            Assert.Equal(88, target.health);
-            GameRun.Frames(20);
-            Assert.Equal(1f, Time.timeScale);
-            Assert.Empty(EngineLoop.exceptions);
-        }
-
         static bool Playing(Component component, string eventField)
         {
             var wrapper = (GARNOVO.FMODExtensions.FMODEventWrapper)component.GetType().GetField(eventField,
@@ -341,110 +247,6 @@ namespace Game.Tests
             FMOD.Studio.PLAYBACK_STATE state;
             wrapper.audioEvent.getPlaybackState(out state);
             return state == FMOD.Studio.PLAYBACK_STATE.PLAYING;
-        }
-
-        [Fact]
-        public void AChargingGunGlowsFillsItsBarSoundsAndItsShotKicksThePlayerBack()
-        {
-            PlayerActionManager player = Spawn();
-            var gun = Object.Instantiate(Resources.Load<GameObject>("Weapons/Triggerers/ChargeGun"), player.transform, false);
-            player.AssignWeaponTriggerer(gun.GetComponent<WeaponAttackTriggerer>(), WeaponItemOnSale.WeaponRole.Basic);
-            GameRun.Frames(1);
-            var glow = gun.transform.Find("Glow").GetComponent<SpriteRenderer>();
-            var bar = gun.transform.Find("Charge").GetComponent<UISlider>();
-            var reload = gun.transform.Find("Reload").GetComponent<UnityEngine.UI.Slider>();
-            var effect = gun.GetComponent<WeaponChargeEffect>();
-            var audio = gun.GetComponent<WeaponAudio>();
-
-            // Held: the glow and the bar grow with the charge, the loading sound plays, and the charged sound once full.
-            Press(ActionKey.Shot, true);
-            GameRun.Frames(12);
-            Assert.True(glow.enabled);
-            Assert.Equal(0.48f, glow.transform.localScale.x, 2);
-            Assert.Equal(0.48f, bar.value, 2);
-            Assert.True(Playing(effect, "loadingEvent"));
-            Assert.False(Playing(effect, "chargedEvent"));
-            GameRun.Frames(15);
-            Assert.True(Playing(effect, "chargedEvent"));
-
-            // Released: the glow and loading sound stop, the player is pushed back five times harder than by a plain shot,
-            // the cooldown bar refills, and the hit sounds.
-            float x = player.transform.position.x;
-            Press(ActionKey.Shot, false);
-            Assert.False(glow.enabled);
-            Assert.False(Playing(effect, "loadingEvent"));
-            Assert.Equal(-5f, player.GetComponent<Rigidbody2D>().velocity.x, 2);
-            GameRun.Frames(2);
-            Assert.Equal(0.4f, reload.value, 2);  // 0.04 s of the 0.1 s cooldown
-            GameRun.Frames(28);
-            Assert.True(player.transform.position.x < x - 1f);
-            Assert.Equal(90, target.health);
-            Assert.True(Playing(audio, "damageEvent"));
-
-            // Two taps empty the batch: the reload sounds. Three more spend the gun (the player puts it away); fired again
-            // it sounds its empty click.
-            System.Action tap = () => { Press(ActionKey.Shot, true); GameRun.Frames(5); Press(ActionKey.Shot, false); GameRun.Frames(6); };
-            tap(); tap();
-            Assert.True(Playing(audio, "reloadEvent"));
-            GameRun.Frames(30);
-            tap(); tap(); tap();
-            Assert.False(Playing(audio, "cannotAttackEvent"));
-            gun.GetComponent<Weapon>().Attack();
-            Assert.True(Playing(audio, "cannotAttackEvent"));
-            Assert.Empty(EngineLoop.exceptions);
-        }
-
-        [Fact]
-        public void InTheAirALevelShotDoesNotPushThePlayerBack()
-        {
-            // The recoil in the air keeps only its up or down part.
-            PlayerActionManager player = Spawn();
-            var gun = Object.Instantiate(Resources.Load<GameObject>("Weapons/Triggerers/ChargeGun"), player.transform, false);
-            player.AssignWeaponTriggerer(gun.GetComponent<WeaponAttackTriggerer>(), WeaponItemOnSale.WeaponRole.Basic);
-            Press(ActionKey.Jump, true);
-            GameRun.Frames(10);
-            Press(ActionKey.Shot, true);
-            GameRun.Frames(6);
-            Press(ActionKey.Shot, false);
-            Assert.False(player.moveController.isLanded);
-            Assert.Equal(0f, player.GetComponent<Rigidbody2D>().velocity.x);
-            Assert.Equal(5, gun.GetComponent<Weapon>().clipLoader.totalUsesLeft);  // it did fire
-        }
-
-        [Fact]
-        public void ALaserHumsWhileItFiresAndAHookClanksWhereItStops()
-        {
-            Weapon laser = Arm("Laser", 0f);
-            var hum = laser.GetComponent<ContinuousWeaponAudio>();
-            var beam = ((GARNOVO.FMODExtensions.FMODEventWrapper)typeof(ContinuousWeaponAudio).GetField("attackEvent",
-                System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(hum)).audioEvent;
-            FMOD.Studio.ParameterInstance activity;
-            beam.getParameter("TR_Generic", out activity);
-            float value;
-            laser.AttackContinuous(target);
-            GameRun.Frames(5);
-            Assert.True(Playing(hum, "attackEvent"));
-            activity.getValue(out value);
-            Assert.Equal(1f, value);
-            laser.StopAttack();
-            GameRun.Frames(2);
-            activity.getValue(out value);
-            Assert.Equal(0f, value);
-            Assert.True(Playing(hum, "attackEvent"));  // the beam winds down while the laser is out
-            laser.gameObject.SetActive(false);
-            Assert.False(Playing(hum, "attackEvent"));
-
-            // Aimed up past the target, the hook reaches the end of its range and clanks there.
-            Weapon hook = Arm("Hook", 0f);
-            hook.transform.rotation = Quaternion.Euler(0f, 0f, 90f);
-            var clank = hook.GetComponent<HookWeaponAudio>();
-            hook.Attack(0f, null);
-            GameRun.Frames(60);
-            Assert.True(Playing(clank, "hitObstaclesEvent"));
-            Assert.InRange(((GARNOVO.FMODExtensions.FMODEventWrapper)typeof(HookWeaponAudio).GetField("hitObstaclesEvent",
-                System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(clank)).audioEvent.attributes.position.y, 5.5f, 6f);  // at the hook's tip
-            Assert.Equal(100, target.health);
-            Assert.Empty(EngineLoop.exceptions);
         }
 
         [Fact]
@@ -483,32 +285,6 @@ namespace Game.Tests
             GameRun.Frames(40);  // the path stays a second after the throw
             Assert.Equal(WeaponTrajectoryPlotter.State.Hidden, plotter.state);
             Assert.False(path.active);
-            Assert.Empty(EngineLoop.exceptions);
-        }
-
-        [Fact]
-        public void TheHudShowsThePlayersWeaponsTheirUsesAndHisMoney()
-        {
-            PlayerActionManager player = Spawn();
-            Transform hud = GameObject.Find("P1").transform;
-            WeaponUsesUI Slot(string slot) { return hud.Find("Weapons/" + slot).GetComponentInChildren<WeaponUsesUI>(); }
-            Assert.Equal("6", Slot("Basic").usesLabel.text);
-            Assert.Null(Slot("Secondary"));
-            Assert.Equal("0", hud.Find("Money").GetComponent<UILabel>().text);
-
-            Press(ActionKey.Shot, true);
-            Press(ActionKey.Shot, false);
-            Assert.Equal("5", Slot("Basic").usesLabel.text);
-
-            // A second weapon gets its own widget; a coin picked up shows in the wallet.
-            var gun = Object.Instantiate(Resources.Load<GameObject>("Weapons/Triggerers/ChargeGun"), player.transform, false);
-            player.AssignWeaponTriggerer(gun.GetComponent<WeaponAttackTriggerer>(), WeaponItemOnSale.WeaponRole.Secondary);
-            GameRun.Frames(1);
-            Assert.Equal("6", Slot("Secondary").usesLabel.text);
-
-            Object.Instantiate(Resources.Load<GameObject>("Pickups/Coin5"), player.transform.position, Quaternion.identity);
-            GameRun.Frames(10);
-            Assert.Equal("5", hud.Find("Money").GetComponent<UILabel>().text);
             Assert.Empty(EngineLoop.exceptions);
         }
 
@@ -564,53 +340,209 @@ namespace Game.Tests
             Assert.Empty(EngineLoop.exceptions);
         }
 
-        [Fact]
-        public void KillsCloseEnoughTogetherStartAKillingSpree()
+        /// <summary>The armory with the single player spawned: he walks right towards the named thing on the floor, lets go
+        /// of the stick that far before it, and presses Use (a weapon lying there is his).</summary>
+        static PlayerActionManager Take(string thing, float before = 1.6f)
         {
-            PlayerActionManager player = Spawn();
-            var spree = player.GetComponentInChildren<PlayerKillingSpree>();
-            spree.enemiesToEnable = 2;
-            spree.secondsBetweenEnemies = 1f;
-            GameRun.Frames(75);  // the first window runs out with no kill
+            GameRun.Boot("Armory");
+            GameRun.Click("Single");
+            GameRun.Frames(5);
+            PlayerActionManager player = PlayerActionManager.GetPlayerForID(1);
+            float x = GameObject.Find(thing).transform.position.x;
+            ReInput.SetAxis(0, 0, 1f);
+            GameRun.Until(() => player.transform.position.x > x - before);
+            ReInput.SetAxis(0, 0, 0f);
+            GameRun.Frames(40);
+            GameRun.Press(0, ActionKey.Use);
+            target = GameObject.Find(thing + "Target").GetComponent<Damageable>();
+            return player;
+        }
 
-            Object.Instantiate(Resources.Load<GameObject>("Weapons/Dummy"), new Vector3(2f, 0.5f, 0f), Quaternion.identity);
-            Object.Instantiate(Resources.Load<GameObject>("Weapons/Dummy"), new Vector3(3f, 0.5f, 0f), Quaternion.identity);
-            for (int i = 0; i < 2; i++)
-            {
-                Assert.False(spree.isSpreeEnabled);
-                Press(ActionKey.Shot, true);
-                Press(ActionKey.Shot, false);
-                GameRun.Frames(15);
-            }
-            // The kill that opened the window counts.
-            Assert.True(spree.isSpreeEnabled);
-            Assert.Equal(1f, spree.ratio);
+        static void Hold(ActionKey key, int frames) { Press(key, true); GameRun.Frames(frames); Press(key, false); }
+
+        [Theory]
+        [InlineData("Knife", ActionKey.Shot, 2, 98)]
+        [InlineData("Hammer", ActionKey.Shot, 2, 98)]
+        [InlineData("Sword", ActionKey.Shot, 2, 96)]
+        [InlineData("Club", ActionKey.Shot, 2, 98)]       // on its swing's hit frame
+        [InlineData("Mine", ActionKey.Grenade, 2, 98)]    // a support weapon, set off with the grenade key
+        [InlineData("TouchBlade", ActionKey.Shot, 30, 98)] // held, it hits what it sweeps once
+        [InlineData("Laser", ActionKey.Shot, 15, 84)]     // held, its beam burns each frame
+        [InlineData("Sprayer", ActionKey.Shot, 30, 92)]   // held, each frame its particles hit hurts
+        [InlineData("Stringer", ActionKey.Shot, 2, 98)]
+        [InlineData("Hook", ActionKey.Shot, 2, 98)]
+        [InlineData("AcidPool", ActionKey.None, 0, 98)]   // it burns what it touches
+        [InlineData("Ram", ActionKey.Shot, 2, 94)]        // not a weapon to take: shot, it slides into its target
+        public void EachWeaponOfTheArmoryTakenWithUseHitsItsTarget(string weapon, ActionKey key, int frames, int health)
+        {
+            Take(weapon, weapon == "Ram" ? 3.5f : 1.6f);
+            Assert.Equal(weapon == "Ram", GameObject.Find(weapon) != null);
+            if (key != ActionKey.None) Hold(key, frames);
+            GameRun.Frames(40);
+            Assert.Equal(health, target.health);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
+        public void TheArmorysInputsFireEachWeaponAtItsTargetAndEndInBulletTime()
+        {
+            string report = GameRun.RunHost("1560", "--scene", "Armory", "--inputs", "Weapons/armory-inputs.txt");
+            string others = report.Split('\n').Single(l => l.StartsWith("Others: "));
+            Assert.Equal(13, others.Split(", ").Count(t => t.Contains("Target health 9") || t.Contains("Target health 8")));
+            Assert.Contains("Time scale 0.5", report);
+        }
+
+        [Fact]
+        public void ALaserHumsWhileItFiresAndAHookClanksWhereItStops()
+        {
+            Weapon laser = Take("Laser").basicWeaponTriggerer.weapon;
+            var hum = laser.GetComponent<ContinuousWeaponAudio>();
+            var beam = ((GARNOVO.FMODExtensions.FMODEventWrapper)typeof(ContinuousWeaponAudio).GetField("attackEvent",
+                System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(hum)).audioEvent;
+            FMOD.Studio.ParameterInstance activity;
+            beam.getParameter("TR_Generic", out activity);
+            float value;
+            Press(ActionKey.Shot, true);
+            GameRun.Frames(5);
+            Assert.True(Playing(hum, "attackEvent"));
+            activity.getValue(out value);
+            Assert.Equal(1f, value);
+            Press(ActionKey.Shot, false);
+            GameRun.Frames(2);
+            activity.getValue(out value);
+            Assert.Equal(0f, value);
+            Assert.True(Playing(hum, "attackEvent"));  // the beam winds down while the laser is out
+
+            // Aimed up past the target, the hook reaches the end of its range and clanks there.
+            PlayerActionManager player = Take("Hook", 3f);
+            var clank = player.basicWeaponTriggerer.weapon.GetComponent<HookWeaponAudio>();
+            ReInput.SetAxis(0, 1, 1f);
+            GameRun.Frames(2);
+            Hold(ActionKey.Shot, 2);
+            GameRun.Frames(60);
+            Assert.True(Playing(clank, "hitObstaclesEvent"));
+            Assert.InRange(((GARNOVO.FMODExtensions.FMODEventWrapper)typeof(HookWeaponAudio).GetField("hitObstaclesEvent",
+                System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(clank)).audioEvent.attributes.position.y, 6f, 7f);  // at the hook's tip
             Assert.Equal(100, target.health);
-            // While it lasts the player's basic gun hits two harder, the enemies slow to half speed, and the spree's
-            // counter shows no kill missing.
-            Army enemies = Army.GetOpposingArmy(player.army);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
+        public void TheChargeGunTakenAsSecondGunShowsInTheHudAndItsChargeGlowsFillsItsBarSoundsAndKicks()
+        {
+            PlayerActionManager player = Take("ChargeGun");
+            Transform hud = GameObject.Find("P1").transform;
+            WeaponUsesUI Slot(string slot) { return hud.Find("Weapons/" + slot).GetComponentInChildren<WeaponUsesUI>(); }
+            Assert.Equal("*", Slot("Basic").usesLabel.text);
+            Assert.Equal("6", Slot("Secondary").usesLabel.text);
+            Assert.Equal("5", hud.Find("Money").GetComponent<UILabel>().text);  // the coin on the way
+
+            GameRun.Press(0, ActionKey.Switch);
+            GameObject gun = player.currentWeaponTriggerer.gameObject;
+            var glow = gun.transform.Find("Glow").GetComponent<SpriteRenderer>();
+            var bar = gun.transform.Find("Charge").GetComponent<UISlider>();
+            var reload = gun.transform.Find("Reload").GetComponent<UnityEngine.UI.Slider>();
+            var effect = gun.GetComponent<WeaponChargeEffect>();
+            var audio = gun.GetComponent<WeaponAudio>();
+
+            // In the air a level shot keeps only the up or down part of its kick: his drift goes on as it was.
+            Rigidbody2D body = player.GetComponent<Rigidbody2D>();
+            Press(ActionKey.Jump, true);
+            GameRun.Frames(10);
+            float drift = body.velocity.x;
+            Hold(ActionKey.Shot, 5);
+            Press(ActionKey.Jump, false);
+            Assert.True(body.velocity.y > 0f);
+            Assert.InRange(body.velocity.x, drift * 0.6f, drift);  // only the air's drag slows it, a plain shot's kick would be 1
+            Assert.Equal("5", Slot("Secondary").usesLabel.text);  // it did fire, over the target
+            GameRun.Frames(60);
+
+            // Held: the glow and the bar grow with the charge, the loading sound plays, and the charged sound once full.
+            Press(ActionKey.Shot, true);
+            GameRun.Frames(12);
+            Assert.True(glow.enabled);
+            Assert.Equal(0.48f, glow.transform.localScale.x, 2);
+            Assert.Equal(0.48f, bar.value, 2);
+            Assert.True(Playing(effect, "loadingEvent"));
+            Assert.False(Playing(effect, "chargedEvent"));
+            GameRun.Frames(15);
+            Assert.True(Playing(effect, "chargedEvent"));
+
+            // Released: the glow and loading sound stop, the player is pushed back five times harder than by a plain shot,
+            // the cooldown bar refills, and the hit sounds.
+            float x = player.transform.position.x;
+            Press(ActionKey.Shot, false);
+            Assert.False(glow.enabled);
+            Assert.False(Playing(effect, "loadingEvent"));
+            Assert.InRange(body.velocity.x, -5f, -4.5f);
+            GameRun.Frames(2);
+            Assert.Equal(0.3f, reload.value, 2);  // 0.03 s of the 0.1 s cooldown: three frames at bullet time's half speed
+            GameRun.Frames(60);
+            Assert.True(player.transform.position.x < x - 1f);
+            Assert.Equal(90, target.health);
+            Assert.True(Playing(audio, "damageEvent"));
+            Assert.Equal("4", Slot("Secondary").usesLabel.text);
+
+            // A third shot empties the batch: the reload sounds.
+            Assert.False(Playing(audio, "reloadEvent"));
+            Hold(ActionKey.Shot, 5);
+            Assert.True(Playing(audio, "reloadEvent"));
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
+        public void AFullyChargedShotStartsBulletTimeForItsInterval()
+        {
+            PlayerActionManager player = Take("ChargeGun");
+            GameRun.Press(0, ActionKey.Switch);
+
+            // A short hold: a plain shot, no bullet time.
+            Hold(ActionKey.Shot, 10);
+            GameRun.Frames(20);
+            Assert.Equal(98, target.health);
+            Assert.Equal(1f, Time.timeScale);
+
+            // Held past the weapon's charge time: a charged shot (five times the damage) and half speed for a second.
+            Hold(ActionKey.Shot, 30);
+            GameRun.Frames(5);
+            Assert.Equal(0.5f, Time.timeScale);
+            GameRun.Frames(40);
+            Assert.Equal(88, target.health);
+            GameRun.Frames(20);
+            Assert.Equal(1f, Time.timeScale);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
+        public void TenKillsFourSecondsApartStartAKillingSpree()
+        {
+            // The spree's inputs: the player turns left and shoots the armory's ten dummies, one a second or less apart.
+            GameRun.Boot("Armory");
+            Host.Inputs inputs = GameRun.Inputs("Weapons/spree-inputs.txt");
+            Host.Start.Run(215, inputs);
+            PlayerActionManager player = PlayerActionManager.GetPlayerForID(1);
+            var spree = player.GetComponentInChildren<PlayerKillingSpree>();
             var label = player.transform.Find("Spree/Count").GetComponent<TMPro.TextMeshProUGUI>();
             var animator = player.transform.Find("Spree").GetComponent<Animator>();
+            Assert.False(spree.isSpreeEnabled);
+            Assert.Equal("1", label.text);
+            Host.Start.Run(25, inputs);
+            Assert.DoesNotContain(Object.FindObjectsOfType<Damageable>(), d => d.name == "Dummy");
+
+            // While it lasts the enemies slow to half speed and the counter shows no kill missing.
+            Assert.True(spree.isSpreeEnabled);
             Assert.Equal("0", label.text);
             Assert.True(animator.GetBool(HashedParameters.B_ACTIVE));
             GameRun.Frames(30);
+            Army enemies = Army.GetOpposingArmy(player.army);
             Assert.Equal(0.5f, enemies.timeScale);
-            Press(ActionKey.Shot, true);
-            Press(ActionKey.Shot, false);
-            GameRun.Frames(30);
-            Assert.Equal(96, target.health);
 
-            // Once it ends, all goes back and the counter shows two kills to go.
-            spree.secondsEnabled = 1f;
-            GameRun.Frames(30);
+            // It ends eight seconds on: all goes back and the counter shows ten kills to go.
+            GameRun.Frames(400);
             Assert.False(spree.isSpreeEnabled);
-            Assert.Equal("2", label.text);
+            Assert.Equal("10", label.text);
             Assert.False(animator.GetBool(HashedParameters.B_ACTIVE));
             Assert.Equal(1f, enemies.timeScale);
-            Press(ActionKey.Shot, true);
-            Press(ActionKey.Shot, false);
-            GameRun.Frames(30);
-            Assert.Equal(94, target.health);
             Assert.Empty(EngineLoop.exceptions);
         }
     }

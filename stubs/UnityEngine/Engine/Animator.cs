@@ -140,7 +140,11 @@ namespace UnityEngine
             if (current < 0) return;
             foreach (AnimationEvent e in states[current].events)
             {
-                if (e.time >= from && e.time < to) gameObject.SendMessage(e.functionName);
+                // Animation events reach disabled scripts too, as in Unity.
+                if (e.time >= from && e.time < to && !Messages.Send(gameObject, e.functionName, null, true))
+                {
+                    Debug.LogError("AnimationEvent '" + e.functionName + "' has no receiver!");
+                }
             }
         }
 

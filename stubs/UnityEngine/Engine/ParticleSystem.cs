@@ -1,4 +1,6 @@
-// Stand-in for the Unity engine (UnityEngine.ParticleSystem): keeps its settings and play state; simulates no particles, so its collision events are those the host or a test sets.
+// Stand-in for the Unity engine (UnityEngine.ParticleSystem): keeps its settings and play state; its particles are points
+// that fly from the system along its right (a 2D weapon's aim) at the start speed for their lifetime and, with the
+// collision module on, die on the first solid collider they cross, which is sent OnParticleCollision that frame.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -64,13 +66,38 @@ namespace UnityEngine
             }
         }
 
+        public struct CollisionModule
+        {
+            internal ParticleSystem system;
+
+            public bool enabled
+            {
+                get { return system.collisionEnabled; }
+                set { system.collisionEnabled = value; }
+            }
+        }
+
+        private struct Particle
+        {
+            public Vector2 position;
+            public Vector2 velocity;
+            public float age;
+        }
+
         private float duration = 5f;
         private bool prewarm;
+        [SerializeField]
         private bool emissionEnabled = true;
         private MinMaxCurve rateOverTime = new MinMaxCurve(10f);
 
         public MainModule main => new MainModule { system = this };
         public EmissionModule emission => new EmissionModule { system = this };
+        public CollisionModule collision => new CollisionModule { system = this };
+
+        [SerializeField]
+        private bool collisionEnabled;
+        private readonly List<Particle> particles = new List<Particle>();
+        private float emissionDebt;
 
         public Color startColor { get; set; } = new Color(1f, 1f, 1f, 1f);
         public float startSize { get; set; } = 1f;
@@ -93,17 +120,16 @@ namespace UnityEngine
 
         public void Emit(int count)
         {
+            for (int i = 0; i < count; i++)
+            {
+                particles.Add(new Particle { position = transform.position, velocity = (Vector2)transform.right * startSpeed });
+            }
         }
 
         private readonly Dictionary<GameObject, int> collisionCounts = new Dictionary<GameObject, int>();
+        private readonly RaycastHit2D[] hit = new RaycastHit2D[1];
 
-        /// <summary>Not Unity's: the engine's part, telling how many of this system's particles hit go.</summary>
-        public void SetCollisionEvents(GameObject go, int count)
-        {
-            collisionCounts[go] = count;
-        }
-
-        /// <summary>The events set for go with SetCollisionEvents, else none.</summary>
+        /// <summary>The collisions of this system's particles with go in this frame.</summary>
         public int GetCollisionEvents(GameObject go, List<ParticleCollisionEvent> collisionEvents)
         {
             collisionEvents.Clear();
@@ -114,6 +140,48 @@ namespace UnityEngine
                 collisionEvents.Add(new ParticleCollisionEvent());
             }
             return count;
+        }
+
+        /// <summary>Emits over time while playing, moves the particles and reports what they hit.</summary>
+        private void Update()
+        {
+            float dt = Time.deltaTime;
+            if (isPlaying && emissionEnabled)
+            {
+                emissionDebt += rateOverTime.constantMax * dt;
+                int count = (int)emissionDebt;
+                emissionDebt -= count;
+                Emit(count);
+            }
+            collisionCounts.Clear();
+            var solid = new ContactFilter2D { useTriggers = false };
+            for (int i = particles.Count - 1; i >= 0; i--)
+            {
+                Particle p = particles[i];
+                Vector2 next = p.position + p.velocity * dt;
+                p.age += dt;
+                if (collisionEnabled && Physics2D.Linecast(p.position, next, solid, hit) > 0)
+                {
+                    GameObject go = hit[0].collider.gameObject;
+                    int count;
+                    collisionCounts.TryGetValue(go, out count);
+                    collisionCounts[go] = count + 1;
+                    particles.RemoveAt(i);
+                }
+                else if (p.age >= startLifetime)
+                {
+                    particles.RemoveAt(i);
+                }
+                else
+                {
+                    p.position = next;
+                    particles[i] = p;
+                }
+            }
+            foreach (GameObject go in new List<GameObject>(collisionCounts.Keys))
+            {
+                gameObject.SendMessage("OnParticleCollision", go, SendMessageOptions.DontRequireReceiver);
+            }
         }
 
         /// <summary>Plays on awake, as a new system does in Unity.</summary>
