@@ -24,6 +24,11 @@ public class ActionTriggererOnDirectInput : ActionTriggererOnInput
 
     protected override void Update()
     {
+        // Subscribes as the base does, until an input is found.
+        if (!this.initialized)
+        {
+            this.Subscribe();
+        }
         // Stops at the first matching key, so at most one action fires per frame.
         for (int i = 0; i < this.userInputs.Length; i++)
         {
@@ -95,6 +100,7 @@ public class ActionTriggererOnDirectInput : ActionTriggererOnInput
                 this.userInput
             };
         }
+        this.initialized = this.userInputs.Length > 0 && this.userInputs[0] != null;
         // num stays zero, so lastKeys is always empty here.
         this.lastKeys = new ActionKey[num];
         for (int i = 0; i < num; i++)

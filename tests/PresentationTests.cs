@@ -41,8 +41,10 @@ namespace Game.Tests
             GameRun.Until(() => ended != null, 50); // the clip's end event
             Assert.Same(dust, ended);
 
+            // Use clicked: the cue plays the chime at a random pitch.
             AudioSource audio = root.GetComponent<AudioSource>();
-            root.GetComponent<AudioSourcePlayer>().PlayClip(new AudioClip());
+            Assert.Equal(1f, audio.pitch);
+            GameRun.Press(0, ActionKey.Use);
             Assert.InRange(audio.pitch, 0.85f, 1.15f);
             Assert.NotEqual(1f, audio.pitch);
             Assert.Empty(EngineLoop.exceptions);
@@ -57,11 +59,12 @@ namespace Game.Tests
             var shadow = root.Find("Title/Shadow").GetComponent<TMPro.TextMeshProUGUI>();
             var caption = root.Find("Caption").GetComponent<TMPro.TextMeshProUGUI>();
             Assert.Equal("WAVE 1", caption.text); // mimicked in the first LateUpdate
-            title.SetText("WAVE 2");
+            UnityEngine.UI.Text copy = root.Find("Score/Copy").GetComponent<UnityEngine.UI.Text>();
+            Assert.Equal("", copy.text);
+            GameRun.Press(0, ActionKey.Use); // the cue: the title's next text and the score's copy
             title.fontSize = 50f;
             Assert.Equal("WAVE 2", shadow.text);
             Assert.Equal(50f, shadow.fontSize);
-            GameRun.Frames(1);
             Assert.Equal("WAVE 1", caption.text); // followed again only once re-enabled
             MimicText mimic = caption.GetComponent<MimicText>();
             mimic.enabled = false;
@@ -71,8 +74,6 @@ namespace Game.Tests
             Assert.Equal(50f, caption.fontSize);
 
             Transform score = root.Find("Score");
-            score.GetComponent<TextCopy>().CopyText();
-            UnityEngine.UI.Text copy = score.Find("Copy").GetComponent<UnityEngine.UI.Text>();
             Assert.Equal(("120", 20, Color.red), (copy.text, copy.fontSize, copy.color));
 
             var letter = new System.Collections.Generic.List<UnityEngine.UI.UIVertex>();

@@ -12,17 +12,19 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
     public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
 
-    /// <summary>A call wired in a prefab: the method of that name on the target (a component, or the first component of a GameObject that has it), given the object argument when the event passes none.</summary>
+    /// <summary>A call wired in a prefab: the method of that name on the target (a component, or the first component of a GameObject that has it), given the object or else the string argument when the event passes none.</summary>
     [Serializable]
     public class PersistentCall
     {
         public Object target;
         public string methodName;
         public Object objectArgument;
+        public string stringArgument;
 
         internal void Invoke(object[] args)
         {
             if (args.Length == 0 && objectArgument != null) args = new object[] { objectArgument };
+            else if (args.Length == 0 && !string.IsNullOrEmpty(stringArgument)) args = new object[] { stringArgument };
             var targets = target is GameObject go ? (object[])go.GetComponents<Component>() : new object[] { target };
             if (target is GameObject g && methodName == "SetActive") { g.SetActive(args.Length > 0 && args[0] is bool b && b); return; }
             foreach (object t in targets)
