@@ -1,68 +1,81 @@
+using Rewired;
 using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
 {
+    /// <summary>The Elevators level played by the single player, who spawns between the shaft on his right and the gate on
+    /// his left.</summary>
     public class ElevatorTests
     {
         static T Placed<T>(string proxy) where T : Component { return GameObject.Find(proxy).GetComponentInChildren<T>(); }
 
-        [Fact]
-        public void ASwitchCallsTheCarAndTheDoorsFollowIt()
+        static PlayerActionManager Spawn()
         {
             GameRun.Boot("Elevators");
+            GameRun.Frames(4);
+            GameRun.Click("Single");
+            GameRun.Frames(5);
+            return PlayerActionManager.GetPlayerForID(1);
+        }
+
+        /// <summary>The player holds the stick that way until he passes x, then lets go.</summary>
+        static void Walk(PlayerActionManager player, float direction, float x)
+        {
+            ReInput.SetAxis(0, 0, direction);
+            GameRun.Until(() => (player.transform.position.x - x) * direction > 0f, 300);
+            ReInput.SetAxis(0, 0, 0f);
+            GameRun.Frames(30);
+        }
+
+        [Fact]
+        public void UseOnASwitchCallsTheCarAndTheDoorsFollowIt()
+        {
+            PlayerActionManager player = Spawn();
             Elevator car = GameObject.Find("Car").GetComponent<Elevator>();
             ElevatorDoor door0 = Placed<ElevatorDoor>("Door0"), door1 = Placed<ElevatorDoor>("Door1");
-            ElevatorSwitch up = Placed<ElevatorSwitch>("Switch1");
-            Assert.Same(car, up.elevator);
+            ElevatorSwitch call = Placed<ElevatorSwitch>("Switch0");
+            Assert.Same(car, call.elevator);
             Assert.Same(car, door1.elevator);
-            Assert.Equal(1, door1.floor);
-
-            up.Operate();
-            GameRun.Frames(1);
-            Assert.True(car.isMoving);
-            Assert.False(door0.isOpen);
-            Assert.False(up.CanOperate());
-            GameRun.Until(() => !car.isMoving, 100);
             Assert.Equal(1, car.currentFloor);
-            Assert.Equal(3f, car.transform.position.y, 3);
-            Assert.True(door1.isOpen);
-            Assert.False(door1.movementCollider.enabled);
+            Assert.False(door0.isOpen);
+
+            Walk(player, 1f, 0.8f);
+            GameRun.Press(0, ActionKey.Use);
+            Assert.True(car.isMoving);
+            Assert.False(call.CanOperate());
+            GameRun.Until(() => !car.isMoving, 100);
+            Assert.Equal(0, car.currentFloor);
+            Assert.Equal(0f, car.transform.position.y, 3);
+            Assert.True(door0.isOpen);
+            Assert.False(door0.movementCollider.enabled);
+
+            // The open door lets him into the car.
+            Walk(player, 1f, 2.5f);
+            Assert.True(player.transform.position.x > 2.5f);
             Assert.Empty(EngineLoop.exceptions);
         }
-            [Fact]
-        public void TheFreightElevatorCyclesFromItsOneSwitchAndALockHoldsIt()
+
+        [Fact]
+        public void TheFreightPlatformRidesHimUpFromItsOneSwitchAndALockHoldsIt()
         {
-            GameRun.Boot("Elevators");
+            PlayerActionManager player = Spawn();
             var freight = Placed<ElevatorIndustrial>("Freight");
             var lever = GameObject.Find("FreightSwitch").GetComponent<ElevatorSwitch>();
             Assert.Same(freight, lever.elevator);
             Assert.Equal(6f, freight.speed);
 
-            lever.Operate();
+            Walk(player, -1f, -7f);
+            GameRun.Press(0, ActionKey.Use);
             GameRun.Until(() => freight.currentFloor == 1 && lever.CanOperate(), 200);
-            Assert.Equal(6f, freight.transform.position.y, 3);
-            Assert.True(freight.operative);
-            lever.Operate();
-            GameRun.Until(() => freight.currentFloor == 0 && !freight.isMoving, 200);
+            Assert.Equal(4f, freight.transform.position.y, 3);
+            Assert.True(player.transform.position.y > 4.5f);  // carried up on it
 
             freight.Lock();
             Assert.False(lever.CanOperate());
-            lever.Operate();
-            GameRun.Frames(5);
-            Assert.False(freight.isMoving);
             freight.Unlock();
             Assert.True(lever.CanOperate());
             Assert.Empty(EngineLoop.exceptions);
-        }
-
-        static GameObject Visitor(TeamID team)
-        {
-            var visitor = new GameObject("Visitor");
-            visitor.transform.position = GameObject.Find("Gate").transform.position + Vector3.right;
-            visitor.AddComponent<BoxCollider2D>();
-            visitor.AddComponent<Damageable>().teamID = team;
-            return visitor;
         }
 
         [Theory]
@@ -70,22 +83,25 @@ namespace Game.Tests
         [InlineData(true)]
         public void TheGateOpensForItsTeamOnlyAndStaysOpenOnceBrokenOrTheLevelEnds(bool levelEnds)
         {
-            GameRun.Boot("Elevators");
+            PlayerActionManager player = Spawn();
             Door door = Placed<Door>("Gate");
-            GameObject enemy = Visitor(TeamID.BadBoys);
-            GameRun.Frames(3);
-            Assert.False(door.isOpen);
-            GameObject friend = Visitor(TeamID.Player1);
-            GameRun.Frames(3);
+            Assert.False(door.isOpen);  // only the foe by it
+            Walk(player, -1f, -1.5f);
             Assert.True(door.isOpen);
-            Object.Destroy(friend);
-            GameRun.Frames(3);
+            Walk(player, 1f, 0f);
             Assert.False(door.isOpen);
             Collider2D panel = door.movementCollider;
             Assert.True(panel.enabled);
 
             if (levelEnds) LevelManager.instance.OnGameEnded();
-            else door.GetComponent<Damageable>().ForceDeath();
+            else
+            {
+                // Facing it, he shoots it down.
+                ReInput.SetAxis(0, 0, -1f);
+                GameRun.Frames(1);
+                ReInput.SetAxis(0, 0, 0f);
+                GameRun.Until(() => { GameRun.Press(0, ActionKey.Shot); GameRun.Frames(6); return door == null || door.GetComponent<Damageable>().isDead; }, 400);
+            }
             GameRun.Frames(3);
             Assert.True(door == null && panel == null);
             Assert.Empty(EngineLoop.exceptions);

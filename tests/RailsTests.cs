@@ -17,12 +17,15 @@ namespace Game.Tests
         [Fact]
         public void ALayoutSlidesInItsCartRidesTheRailWithSparksAndTheNextStageSwapsTheLayout()
         {
+            // The stage's inputs: the single player spawns on the floor under the rails and walks right.
             GameRun.Boot("RailsStage");
+            Host.Inputs inputs = GameRun.Inputs("Rails/inputs.txt");
+            Host.Start.Run(29, inputs);
+            Assert.True(PlayerActionManager.GetPlayerForID(1).transform.position.x > 1f);
             RailingsFollower cart = Carts().Single();
             Transform layout = cart.transform.parent.parent;
             Assert.Same(layout.Find("Rail").GetComponent<Railings>(), cart.railings);
             Assert.Equal(3f, cart.speed);
-            GameRun.Frames(30);
             Assert.InRange(layout.position.y, 1f, 5f);
             Assert.Equal(-3f, cart.transform.position.x, 3);    // still at its start while sliding
 
