@@ -56,9 +56,22 @@ namespace Host
                         if (perk != null) perks.Add(perk.name + " " + info.level);
                     }
                 }
+                // The weapons he has equipped, with the uses left of those that run out.
+                var weapons = new System.Collections.Generic.List<string>();
+                CharacterInventory inventory = CharacterInventory.InventoryForPlayerID(player.playerID);
+                foreach (ItemOnSale item in inventory.itemsPurchased)
+                {
+                    if (!(item is WeaponItemOnSale weaponItem) || !inventory.IsItemEquipped(item)) continue;
+                    WeaponAttackTriggerer triggerer = weaponItem.role == WeaponItemOnSale.WeaponRole.Basic ? player.basicWeaponTriggerer
+                        : weaponItem.role == WeaponItemOnSale.WeaponRole.Secondary ? player.specialWeaponTriggerer
+                        : weaponItem.role == WeaponItemOnSale.WeaponRole.Support ? player.supportWeaponTriggerer : null;
+                    WeaponClipLoader clip = triggerer != null && triggerer.weapon != null ? triggerer.weapon.clipLoader : null;
+                    weapons.Add(item.descriptiveName + (clip != null && clip.numberOfUses > 0 ? " " + clip.totalUsesLeft + "/" + clip.numberOfUses : ""));
+                }
                 Console.WriteLine("Player " + player.playerID + " at " + player.transform.position + ", health "
                     + (player.damageable != null ? player.damageable.health.ToString() : "-") + ", money " + player.money
-                    + ", level " + player.currentLevel + (perks.Count > 0 ? ", perks " + string.Join(", ", perks) : ""));
+                    + ", level " + player.currentLevel + (perks.Count > 0 ? ", perks " + string.Join(", ", perks) : "")
+                    + (weapons.Count > 0 ? ", weapons " + string.Join(", ", weapons) : ""));
             }
             var others = new System.Collections.Generic.SortedDictionary<string, System.Collections.Generic.List<int>>();
             foreach (Damageable damageable in UnityEngine.Object.FindObjectsOfType<Damageable>())

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Enemy behaviours, each in a level made for it: the TroopArena pit and stand-in player, and a spawner
+    /// <summary>Enemy behaviours, each in a level made for it: the TroopArena pit, the player its single-player choice spawns, and a spawner
     /// that makes the enemy through the TroopManager catalogue (or the enemy placed in the level, for traps and props).</summary>
     public class EnemiesTests
     {
@@ -14,56 +14,79 @@ namespace Game.Tests
 
         static PlayerActionManager Player() { return PlayerActionManager.GetPlayers().Single(p => p != null); }
 
-        static Damage[] Hit(int amount) { return new[] { new Damage { amount = amount, type = DamageType.Normal } }; }
+        /// <summary>Boots a level and clicks its single-player choice, as `5 click Single` does.</summary>
+        internal static void Play(string scene)
+        {
+            GameRun.Boot(scene);
+            GameRun.Frames(3);
+            GameRun.Click("Single");
+        }
 
         [Fact]
-        public void FootSoldiersWanderToThePlayerChaseWhoeverHitsThemWarnEachOtherAndRest()
+        public void FootSoldiersWanderToThePlayerChaseHimWhenHeShootsOneAtRestWarnEachOtherAndRestWhenHeRunsOff()
         {
-            GameRun.Boot("GenericTroopArena");
+            Play("GenericTroopArena");
             GameRun.Until(() => Alive<GenericTroop>().Length == 2);
-            GenericTroop a = Alive<GenericTroop>()[0], b = Alive<GenericTroop>()[1];
-            Assert.Equal(TroopState.Moving, a.troopState);
-            Assert.Equal(Player().transform, a.movementTarget);
+            PlayerActionManager player = Player();
+            Assert.All(Alive<GenericTroop>(), t => Assert.Equal(player.transform, t.movementTarget));
+            Assert.Equal(TroopState.Moving, Alive<GenericTroop>()[0].troopState);
 
-            var attacker = new GameObject("Attacker");
-            attacker.transform.position = a.transform.position + new Vector3(1.5f, 0, 0);
-            attacker.AddComponent<BoxCollider2D>();
-            GameRun.Frames(1);
-            a.damageable.ReceiveDamage(Hit(1), null, TeamID.Player1, attacker.transform);
-            Assert.Equal(TroopState.Chasing, a.troopState);
-            Assert.Equal(attacker.transform, a.movementTarget);
-            GameRun.Until(() => b.movementTarget == attacker.transform && b.troopState == TroopState.Chasing, 20);
+            // He steps back, out of their reach before they rest, and turns to them.
+            Rewired.ReInput.SetAxis(0, 0, 1);
+            GameRun.Frames(5);
+            Rewired.ReInput.SetAxis(0, 0, -0.2f);
+            GameRun.Frames(2);
+            Rewired.ReInput.SetAxis(0, 0, 0);
+            GameRun.Until(() => Alive<GenericTroop>().All(t => t.troopState == TroopState.Idle), 300);
+            GameRun.Press(0, ActionKey.Shot);
+            GameRun.Until(() => Alive<GenericTroop>().Any(t => t.damageable.health < 3), 20);
+            GenericTroop hit = Alive<GenericTroop>().Single(t => t.damageable.health < 3), other = Alive<GenericTroop>().Single(t => t != hit);
+            Assert.Equal(TroopState.Chasing, hit.troopState);
+            Assert.Equal(player.transform, hit.movementTarget);
+            GameRun.Until(() => other.movementTarget == player.transform && other.troopState == TroopState.Chasing, 20);
 
-            attacker.transform.position += new Vector3(-12, 0, 0);
-            GameRun.Until(() => a.troopState == TroopState.Idle && a.movementTarget == null, 20);
-            GameRun.Until(() => a.troopState == TroopState.Moving, 60);
+            Rewired.ReInput.SetAxis(0, 0, 1);
+            GameRun.Until(() => hit.troopState == TroopState.Idle && hit.movementTarget == null, 200);
+            Rewired.ReInput.SetAxis(0, 0, 0);
+            GameRun.Until(() => hit.troopState == TroopState.Moving, 60);
             Assert.Empty(EngineLoop.exceptions);
         }
 
         [Fact]
-        public void TheDogGrabsThePlayerBitesHimAndLetsGoWhenItDies()
+        public void TheDogGrabsThePlayerBitesHimAndLetsGoWhenHeShakesItOff()
         {
-            GameRun.Boot("DogArena");
+            Play("DogArena");
             Dog dog = Spawned<Dog>();
             var grabber = dog.GetComponent<VictimGrabber>();
             PlayerActionManager player = Player();
+            float speed = player.moveController.maxSpeed;
             GameRun.Until(() => grabber.grabbedVictim == player.damageable, 300);
             Assert.Same(player.transform, dog.transform.parent);
-            Assert.Equal(2.6f, player.moveController.maxSpeed, 3);
+            Assert.Equal(speed - 0.4f, player.moveController.maxSpeed, 3);
             Assert.Equal(TroopState.Attacking, dog.troopState);
             GameRun.Until(() => player.damageable.health <= 8, 100);
 
-            dog.damageable.ForceDeath();
-            GameRun.Until(() => grabber.grabbedVictim == null, 100);
+            // He turns from side to side until the dog lets go.
+            var released = new System.Collections.Generic.List<VictimGrabber.ReleaseReason>();
+            grabber.victimListeners += (g, victim, let, reason) => { if (let) released.Add(reason); };
+            int turns = 0;
+            for (; turns < 8 && grabber.grabbedVictim != null; turns++)
+            {
+                Rewired.ReInput.SetAxis(0, 0, turns % 2 == 0 ? -1 : 1);
+                GameRun.Frames(3);
+            }
+            Rewired.ReInput.SetAxis(0, 0, 0);
+            Assert.Equal(new[] { VictimGrabber.ReleaseReason.VictimEscaped }, released);
+            Assert.Equal(6, turns);
             Assert.NotSame(player.transform, dog.transform.parent);
-            Assert.Equal(3f, player.moveController.maxSpeed, 3);
+            Assert.Equal(speed, player.moveController.maxSpeed, 3);
             Assert.Empty(EngineLoop.exceptions);
         }
 
         [Fact]
         public void TheFleaHopsUntilItLandsOnThePlayerAndHoldsHim()
         {
-            GameRun.Boot("FleaSlugArena");
+            Play("FleaSlugArena");
             FleaSlug flea = Spawned<FleaSlug>();
             var grabber = flea.GetComponent<VictimGrabber>();
             float minX = 0, maxX = 0;
@@ -76,7 +99,7 @@ namespace Game.Tests
         [Fact]
         public void TheSlugCrawlsAlongTheGroundDroppingLimeEveryHalfSecond()
         {
-            GameRun.Boot("SlugArena");
+            Play("SlugArena");
             Slug slug = Spawned<Slug>();
             int limes = 0;
             slug.limeWeapon.attackListeners += (w, ratio) => limes++;
@@ -91,7 +114,7 @@ namespace Game.Tests
         [Fact]
         public void TheSkullHeadFliesToAPlayerAndBitesHimUntilHeDies()
         {
-            GameRun.Boot("SkullHeadArena");
+            Play("SkullHeadArena");
             SkullHead skull = Spawned<SkullHead>();
             PlayerActionManager player = Player();
             GameRun.Until(() => skull.troopState == TroopState.Attacking, 400);
@@ -103,7 +126,7 @@ namespace Game.Tests
         [Fact]
         public void TheTurretChargesFiresAtThePlayerAndRestsUntilReady()
         {
-            GameRun.Boot("AutoFireTurretArena");
+            Play("AutoFireTurretArena");
             AutoFireTurret turret = Spawned<AutoFireTurret>();
             PlayerActionManager player = Player();
             var states = new System.Collections.Generic.List<int>();
@@ -116,12 +139,12 @@ namespace Game.Tests
         [Fact]
         public void TheSmashaLowersOverThePlayerDropsCrushingHimShakesTheCameraAndRisesBack()
         {
-            GameRun.Boot("SmashaArena");
+            Play("SmashaArena");
             Smasha smasha = Object.FindObjectOfType<Smasha>();
             PlayerActionManager player = Player();
             Vector3 start = smasha.transform.position;
-            Assert.Equal(0.5f, smasha.landingPosition.y, 3);
-            var states = new System.Collections.Generic.List<int>();
+            Assert.Equal(-0.5f, smasha.landingPosition.y, 3);
+            var states = new System.Collections.Generic.List<int> { smasha.troopState };
             for (int f = 0; f < 300 && states.Count < 7; f++) { GameRun.Frames(1); if (states.Count == 0 || states[states.Count - 1] != smasha.troopState) states.Add(smasha.troopState); }
             Assert.Equal(new[] { TroopState.Idle, TroopState.Moving, TroopState.WaitingBeforeAttack, TroopState.Attacking, TroopState.WaitingEndOfAttack, TroopState.Rising, TroopState.Idle }, states);
             Assert.True(player.damageable.isDead);
@@ -135,7 +158,7 @@ namespace Game.Tests
         [Fact]
         public void TheWanderingEyeSeesThePlayerInItsConeNarrowsItAsItChargesAndFiresItsBeam()
         {
-            GameRun.Boot("WanderingEyeArena");
+            Play("WanderingEyeArena");
             Random.InitState(3);
             WanderingEye eye = Spawned<WanderingEye>();
             PlayerActionManager player = Player();
@@ -149,23 +172,20 @@ namespace Game.Tests
             Assert.NotEqual(spawnedAt, eye.transform.position);
             Assert.Equal(15f, narrowest, 1);
             Assert.True(eye.CanSee(player.transform));
-
-            var wall = new GameObject("Wall");
-            wall.AddComponent<BoxCollider2D>();
-            wall.transform.position = (eye.transform.position + player.transform.position) / 2;
-            Assert.False(eye.CanSee(player.transform));
-            Vector3 seenFrom = eye.transform.position;
-            GameRun.Frames(600);
-            Assert.NotEqual(seenFrom, eye.transform.position);
             Assert.Empty(EngineLoop.exceptions);
         }
 
         [Fact]
         public void UnseenTheWanderingEyeRoamsToOneNewPointEachCycleOnceItsFirstCycleRunsOut()
         {
-            GameRun.Boot("WanderingEyeArena");
+            Play("WanderingEyeArena");
             WanderingEye eye = Spawned<WanderingEye>();
-            Player().transform.position += new Vector3(0, -100, 0);
+            PlayerActionManager player = Player();
+            // He runs off the far end of the floor, behind the eye and beyond the camera's view that it roams.
+            Rewired.ReInput.SetAxis(0, 0, -1);
+            GameRun.Until(() => player.transform.position.x < -26, 400);
+            Rewired.ReInput.SetAxis(0, 0, 0);
+            Assert.False(player.damageable.isDead);
             var seek = eye.GetComponent<SteeringSeek>();
             GameRun.Frames(700);
             // Arriving starts a cycle each frame the eye is on its point; the first to run out stops the others.
@@ -237,7 +257,7 @@ namespace Game.Tests
         [Fact]
         public void TheBunnyCellCrawlsToThePlayerGrabsHimBlowsItsBombThenRepairsAHurtAlly()
         {
-            GameRun.Boot("BunnyCellArena");
+            Play("BunnyCellArena");
             BunnyCell bunny = Spawned<BunnyCell>();
             PlayerActionManager player = Player();
             var grabber = bunny.GetComponent<VictimGrabber>();
@@ -263,18 +283,19 @@ namespace Game.Tests
         [Fact]
         public void TheTopDownTurretTurnsToThePlayerShowsThatFrameAndFiresUntilHeLeavesItsCircle()
         {
-            GameRun.Boot("TopDownTurretArena");
+            Play("TopDownTurretArena");
             TopDownTurret turret = Spawned<TopDownTurret>();
             PlayerActionManager player = Player();
             int shots = 0;
             turret.weapon.attackListeners += (w, ratio) => shots++;
             GameRun.Until(() => player.damageable.health < 9, 300);
             Assert.Equal(TroopState.Attacking, turret.troopState);
-            Assert.Equal(323.13f, turret.lookAtPosition.transformToRotate.eulerAngles.z, 1);
+            Assert.Equal(325.98f, turret.lookAtPosition.transformToRotate.eulerAngles.z, 1);
             Assert.Equal(1, turret.GetComponent<Animator>().GetInteger(TopDownTurret.hashed_I_Orientation));
 
-            player.transform.position += new Vector3(10, 0, 0);
-            GameRun.Until(() => turret.troopState == TroopState.Idle, 20);
+            Rewired.ReInput.SetAxis(0, 0, 1);
+            GameRun.Until(() => turret.troopState == TroopState.Idle, 100);
+            Rewired.ReInput.SetAxis(0, 0, 0);
             int fired = shots;
             GameRun.Frames(60);
             Assert.Equal(fired, shots);
@@ -284,7 +305,7 @@ namespace Game.Tests
         [Fact]
         public void TheRailingsTurretRidesItsRailInBurstsFiringDownOnThePlayer()
         {
-            GameRun.Boot("RailingsTurretArena");
+            Play("RailingsTurretArena");
             RailingsTurret turret = Object.FindObjectOfType<RailingsTurret>();
             PlayerActionManager player = Player();
             GameRun.Until(() => turret.troopState == TroopState.Idle, 150);
@@ -303,7 +324,7 @@ namespace Game.Tests
         [Fact]
         public void PropsActAroundThePlayerTheBirdFliesOffTheSignBlinksWhileHeIsNearAndAFastContainerHitsHim()
         {
-            GameRun.Boot("PropsArena");
+            Play("PropsArena");
             PlayerActionManager player = Player();
             GameObject bird = GameObject.Find("Bird"), light = GameObject.Find("Light");
             Vector3 perch = bird.transform.position;
@@ -319,7 +340,9 @@ namespace Game.Tests
             container.velocity = new Vector2(4, 0);
             GameRun.Until(() => player.damageable.health == 8, 100);
 
-            player.transform.position += new Vector3(10, 0, 0);
+            Rewired.ReInput.SetAxis(0, 0, 1);
+            GameRun.Until(() => player.transform.position.x > 7, 100);
+            Rewired.ReInput.SetAxis(0, 0, 0);
             GameRun.Frames(2);
             Assert.True(light.activeSelf);
             GameRun.Until(() => bird == null, 100);

@@ -4,9 +4,9 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Troops, damage and pickups in the TroopArena test level: a floor, the loot manager, a stand-in player
-    /// (a PlayerActionManager with its Damageable and move controller, both left disabled) and a spawner kept
-    /// topped up by a TroopRespawner.</summary>
+    /// <summary>Troops, damage and pickups in the TroopArena test level: a floor, the loot manager, the single-player
+    /// choice, a shotgun, a health item and an ammo item lying in the pit, and a spawner kept topped up by a
+    /// TroopRespawner.</summary>
     public class TroopsTests
     {
         static Troop FirstTroop() { return Army.GetArmy(TeamID.BadBoys).troopsAliveList.FirstOrDefault(); }
@@ -16,47 +16,41 @@ namespace Game.Tests
         static Damage[] Hit(int amount, DamageType type = DamageType.Normal) { return new[] { new Damage { amount = amount, type = type } }; }
 
         [Fact]
-        public void ASpawnedTroopHitsThePlayerDiesToHisBlowDropsLootThatHePicksAndIsReplaced()
+        public void ThePlayerTakesAWeaponByUseKillsTroopsWhoseLootFliesToHimAndPicksHealthAndAmmoByTouch()
         {
             GameRun.Boot("TroopArena");
-            Random.InitState(1);
+            Host.Inputs inputs = GameRun.Inputs("TroopArena/inputs.txt");
+            PickableItem weapon = GameObject.Find("WeaponItem").GetComponent<PickableItem>(), health = GameObject.Find("HealthItem").GetComponent<PickableItem>(),
+                ammo = GameObject.Find("AmmoItem").GetComponent<PickableItem>();
+            var picked = new System.Collections.Generic.List<PickableItem>();
+            PickableItem.pickedListeners += (players, item) => picked.Add(item);
+            Host.Start.Run(30, inputs);
             PlayerActionManager player = Player();
-            GameRun.Until(() => FirstTroop() != null);
-            Troop troop = FirstTroop();
-            Assert.Equal(TroopType.Z_Irradiated, troop.type);
+            Assert.Same(weapon, picked.Single());
+            Assert.True(weapon == null);
+            WeaponClipLoader shotgun = player.specialWeaponTriggerer.weapon.clipLoader;
+            Assert.Equal(TroopType.Z_Irradiated, FirstTroop().type);
 
-            GameRun.Until(() => player.damageable.health < 10, 400);
+            // The first troop hits him and falls to his two shots; another takes its place and its coins fly to him.
+            Host.Start.Run(130, inputs);
+            Assert.True(player.damageable.health < 10);
             int created = TroopManager.instance.troopsCreated;
-
-            Assert.Equal(3, troop.damageable.ReceiveDamage(Hit(5), null, TeamID.Player1, player.transform));
-            GameRun.Until(() => player.money == 6, 300);
-
-            GameRun.Until(() => FirstTroop() != null);
-            Assert.Same(troop, FirstTroop());
+            Host.Start.Run(40, inputs);
+            Assert.Equal(1, TroopManager.instance.troopsDefeated);
             Assert.Equal(created + 1, TroopManager.instance.troopsCreated);
-            Assert.Equal(3, troop.damageable.health);
-            Assert.Empty(EngineLoop.exceptions);
-        }
+            Host.Start.Run(155, inputs);
+            Assert.Equal(6, player.money);
+            Assert.Equal(player.money, picked.OfType<MoneyItem>().Sum(coin => coin.amount));
+            Assert.Equal(2, TroopManager.instance.troopsDefeated);
+            Assert.Equal(2, shotgun.totalUsesLeft);
 
-        [Fact]
-        public void PickupsFlyToThePlayerAndAreGivenOnce()
-        {
-            GameRun.Boot("TroopArena");
-            PlayerActionManager player = Player();
-            player.damageable.ReceiveDamage(Hit(5), null, TeamID.BadBoys, null);
-            int picked = 0;
-            PickableItem.pickedListeners += (players, item) => picked++;
-            var health = Object.Instantiate(Resources.Load<GameObject>("Pickups/HealthItem"));
-            health.transform.position = player.transform.position + new Vector3(0.5f, 0.5f, 0);
-            var coin = Object.Instantiate(Resources.Load<GameObject>("Pickups/Coin5"));
-            coin.transform.position = player.transform.position + new Vector3(-0.5f, 0.5f, 0);
-
-            GameRun.Frames(60);
+            int before = player.damageable.health;
+            Host.Start.Run(65, inputs);
             PickableItem.pickedListeners = null;
-            Assert.Equal(7, player.damageable.health);
-            Assert.Equal(5, player.money);
-            Assert.Equal(2, picked);
-            Assert.True(health == null && coin == null);
+            Assert.Equal(before + 2, player.damageable.health);
+            Assert.Equal(3, shotgun.totalUsesLeft);
+            Assert.Equal(1, picked.Count(item => ReferenceEquals(item, health)));
+            Assert.Equal(1, picked.Count(item => ReferenceEquals(item, ammo)));
             Assert.Empty(EngineLoop.exceptions);
         }
 
@@ -143,22 +137,18 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheSawCutsWhateverTouchesItWithoutEverMoving()
+        public void TheSawCutsThePlayerWhoWalksIntoItWithoutEverMoving()
         {
-            GameRun.Boot("TroopArena");
-            var spawner = Object.FindObjectOfType<TroopSpawner>();
-            GameRun.Frames(2);
-            Troop saw = spawner.CreateTroop(TroopType.R_CircularSaw);
-            var victim = new GameObject("Victim");
-            victim.transform.position = spawner.transform.position + new Vector3(0.5f, 0, 0);
-            victim.AddComponent<BoxCollider2D>();
-            var body = victim.AddComponent<Damageable>();
-            body.teamID = TeamID.Player1;
-            body.initialHealth = 4;
-            body.destroyOnDeath = false;
-
-            GameRun.Until(() => body.isDead, 200);
-            Assert.Equal(spawner.transform.position, saw.transform.position);
+            EnemiesTests.Play("TroopFilterArena");
+            GameRun.Until(() => FirstTroop() != null);
+            Troop saw = FirstTroop();
+            Vector3 at = saw.transform.position;
+            PlayerActionManager player = Player();
+            Rewired.ReInput.SetAxis(0, 0, -1);
+            GameRun.Until(() => player.damageable.isDead, 400);
+            Rewired.ReInput.SetAxis(0, 0, 0);
+            Assert.True(player.transform.position.x < at.x + 1);
+            Assert.Equal(at, saw.transform.position);
             Assert.Empty(EngineLoop.exceptions);
         }
 

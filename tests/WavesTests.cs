@@ -5,23 +5,31 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>Waves in the WavesArena level (a generator of two waves of blocks, the WavesManager and the waves HUD) and
-    /// the IncrementalWavesArena level (a spawner and the IncrementalWavesManager).</summary>
+    /// the IncrementalWavesArena level (a spawner and the IncrementalWavesManager), the player spawned by the levels'
+    /// single-player choice.</summary>
     public class WavesTests
     {
         static UILabel Label(string name) { return GameObject.Find(name).GetComponent<UILabel>(); }
 
-        static void KillAll() { foreach (Troop troop in Army.GetArmy(TeamID.BadBoys).troopsAliveList.ToArray()) troop.damageable.ForceDeath(); }
+        /// <summary>The player, turned to the spawner, shoots until no troop is left.</summary>
+        static void ShootAll()
+        {
+            for (int shot = 0; shot < 40 && Alive() > 0; shot++)
+            {
+                GameRun.Press(0, ActionKey.Shot);
+                GameRun.Frames(4);
+            }
+            Assert.Equal(0, Alive());
+        }
 
         static int Alive() { return Army.GetArmy(TeamID.BadBoys).troopsAliveList.Count; }
 
         [Fact]
         public void TheWavesManagerSendsTheGeneratorsWavesOnTimeAndEnds()
         {
-            GameRun.Boot("WavesArena");
+            EnemiesTests.Play("WavesArena");
             WavesManager manager = WavesManager.instance;
             EnemyGenerator generator = Object.FindObjectOfType<EnemyGenerator>();
-            int sent = 0;
-            manager.wavesListeners += m => sent++;
             GameRun.Until(() => manager.currentWave == 1);
             Assert.Equal("1/2", Label("Count").text);
             GameRun.Until(() => manager.enemiesSent == 2, 150);
@@ -29,7 +37,7 @@ namespace Game.Tests
             Assert.Equal("2", Label("Seconds").text);
 
             GameRun.Until(() => manager.hasEnded, 250);
-            Assert.Equal(2, sent);
+            Assert.Equal(2, manager.currentWave);
             Assert.Equal("KILL_ALL_BEERS", Label("Title").text);
             GameRun.Until(() => generator.hasEnded, 200);
             Assert.Equal(5, manager.enemiesSent);
@@ -41,21 +49,24 @@ namespace Game.Tests
         [Fact]
         public void IncrementalWavesGrowWaitForTheLastWavesTroopsAndEndOnceTheyAreKilled()
         {
-            GameRun.Boot("IncrementalWavesArena");
+            EnemiesTests.Play("IncrementalWavesArena");
             var manager = (IncrementalWavesManager)WavesManager.instance;
             int ended = 0;
             manager.wavesListeners += m => { if (m.hasEnded) ended++; };
+            Rewired.ReInput.SetAxis(0, 0, -0.2f);
+            GameRun.Frames(2);
+            Rewired.ReInput.SetAxis(0, 0, 0);
             GameRun.Until(() => manager.enemiesSent == 1, 200);
             Assert.Equal("1/3", Label("Count").text);
-            KillAll();
+            ShootAll();
             GameRun.Until(() => manager.enemiesSent == 3 && !manager.isSendingTroops, 200);
-            KillAll();
+            ShootAll();
             GameRun.Frames(2);
             Assert.True(manager.hasReachedLastWave);
             Assert.False(manager.hasEnded);
             GameRun.Until(() => manager.enemiesSent == 6, 300);
             Assert.Equal(0, ended);
-            KillAll();
+            ShootAll();
             GameRun.Until(() => ended == 1, 50);
             Assert.True(manager.hasEnded);
             Assert.Equal(1, ended);
