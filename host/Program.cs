@@ -83,6 +83,17 @@ namespace Host
             var lines = new System.Collections.Generic.List<string>();
             foreach (var pair in others) lines.Add(pair.Key + (pair.Value.Count == 1 ? " health " + pair.Value[0] : " x" + pair.Value.Count));
             if (lines.Count > 0) Console.WriteLine("Others: " + string.Join(", ", lines));
+            // The districts of the level's hives: infested (with the time left), lost, or free (never infested, or saved).
+            var districts = new System.Collections.Generic.List<string>();
+            foreach (Damageable damageable in UnityEngine.Object.FindObjectsOfType<Damageable>())
+            {
+                EnemyHive hive = damageable.GetComponent<EnemyHive>();
+                if (hive == null) continue;
+                InfestedDistrict district = InfestationManager.instanceAvailable ? InfestationManager.instance.InfestedDistrictForZipCode(hive.zipCode,
+                    GameSessionManager.instance.AreaIDForPosition(hive.transform.position), false) : null;
+                districts.Add(hive.zipCode + (district == null ? " free" : district.isLost ? " lost" : " infested, " + district.secondsLeft.ToString("0") + " s left"));
+            }
+            if (districts.Count > 0) Console.WriteLine("Districts: " + string.Join(", ", districts));
             if (LevelManager.instanceAvailable)
             {
                 LevelManager level = LevelManager.instance;

@@ -214,9 +214,9 @@ public class InfestationManager : MonoBehaviour
     protected void OnDistrictControlled(InfestedDistrict district , bool savedFromEnemies)
     {
         district.endListeners -= OnDistrictControlled;
-        // currentDistricts is the same list stored in districtsPerArea, so this also removes the
+        // currentDistricts is the same list stored in districtsPerArea, so this also removes a saved
         // district from its area's record.
-        if (currentDistricts.Contains(district))
+        if (savedFromEnemies && currentDistricts.Contains(district))
         {
             currentDistricts.Remove(district);
         }

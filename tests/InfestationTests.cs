@@ -4,8 +4,9 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>City infestation in the InfestationArena level: the missions manager, the stand-in player and a hive
-    /// whose district counts down in the InfestationManager (loaded from its Resources prefab by the hive).</summary>
+    /// <summary>City infestation in the InfestationArena level, played as the city is, in the vehicle that the level's
+    /// loader spawns: the missions manager and a hive whose district counts down in the InfestationManager (loaded from
+    /// its Resources prefab by the hive).</summary>
     public class InfestationTests
     {
         static List<bool> Ends()
@@ -16,23 +17,25 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void DestroyingTheDistrictsHiveWinsIt()
+        public void TheVehiclesShotsDestroyTheDistrictsHiveAndWinIt()
         {
             GameRun.Boot("InfestationArena");
             EnemyHive hive = Object.FindObjectOfType<EnemyHive>();
             InfestedDistrict district = InfestationManager.instance.InfestedDistrictForZipCode(hive.zipCode, -1, false);
             var ends = Ends();
-            GameRun.Until(() => hive.troopsAlive > 0, 100);
-            float seconds = district.secondsLeft;
-            GameRun.Frames(50);
-            Assert.Equal(seconds - 1, district.secondsLeft, 2);
+            Host.Inputs inputs = GameRun.Inputs("Infestation/inputs.txt");
+            Host.Start.Run(50, inputs);
             Assert.True(district.isBeingInfested && district.threatLevel > 0);
+            Assert.True(hive.damageable.health < hive.damageable.initialHealth);
 
-            hive.damageable.ReceiveDamage(new[] { new Damage { amount = 20 } }, null, TeamID.Player1, null);
-            GameRun.Frames(50);
+            Host.Start.Run(250, inputs);
+            Assert.True(hive.isFinished);
             Assert.Equal(new[] { true }, ends);
             Assert.False(district.isLost);
-            Assert.Equal(seconds - 1, district.secondsLeft, 2);
+            float seconds = district.secondsLeft;
+            GameRun.Frames(50);
+            Assert.Equal(seconds, district.secondsLeft);
+            Assert.False(PlayerActionManager.GetPlayerForID(1).damageable.isDead);
             Assert.Empty(EngineLoop.exceptions);
         }
 
@@ -46,6 +49,7 @@ namespace Game.Tests
             GameRun.Until(() => district.isLost, 1600);
             int alive = Army.GetArmy(TeamID.BadBoys).troopsAliveList.Count;
             Assert.Equal(new[] { false }, ends);
+            Assert.Same(district, InfestationManager.instance.LostDistrictForZipCode(hive.zipCode));
             Assert.True(hive.isFinished);
             Assert.Equal(hive.troopsAlive + 1, alive);
             Assert.Empty(EngineLoop.exceptions);
