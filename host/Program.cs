@@ -45,6 +45,7 @@ namespace Host
                 if (UnityEngine.Object.FindObjectOfType(type) != null) up.Add(type.Name);
             }
             Console.WriteLine("Up: " + string.Join(", ", up));
+            if (Time.timeScale != 1f) Console.WriteLine("Time scale " + Time.timeScale);
             foreach (PlayerActionManager player in UnityEngine.Object.FindObjectsOfType<PlayerActionManager>())
             {
                 var perks = new System.Collections.Generic.List<string>();
@@ -56,9 +57,24 @@ namespace Host
                         if (perk != null) perks.Add(perk.name + " " + info.level);
                     }
                 }
+                // The weapons he has equipped, with the uses left of those that run out.
+                var weapons = new System.Collections.Generic.List<string>();
+                CharacterInventory inventory = CharacterInventory.InventoryForPlayerID(player.playerID);
+                foreach (ItemOnSale item in inventory.itemsPurchased)
+                {
+                    if (!(item is WeaponItemOnSale weaponItem) || !inventory.IsItemEquipped(item)) continue;
+                    WeaponAttackTriggerer triggerer = weaponItem.role == WeaponItemOnSale.WeaponRole.Basic ? player.basicWeaponTriggerer
+                        : weaponItem.role == WeaponItemOnSale.WeaponRole.Secondary ? player.specialWeaponTriggerer
+                        : weaponItem.role == WeaponItemOnSale.WeaponRole.Support ? player.supportWeaponTriggerer : null;
+                    WeaponClipLoader clip = triggerer != null && triggerer.weapon != null ? triggerer.weapon.clipLoader : null;
+                    weapons.Add(item.descriptiveName + (clip != null && clip.numberOfUses > 0 ? " " + clip.totalUsesLeft + "/" + clip.numberOfUses : ""));
+                }
+                PlayerKillingSpree spree = player.GetComponentInChildren<PlayerKillingSpree>();
                 Console.WriteLine("Player " + player.playerID + " at " + player.transform.position + ", health "
                     + (player.damageable != null ? player.damageable.health.ToString() : "-") + ", money " + player.money
-                    + ", level " + player.currentLevel + (perks.Count > 0 ? ", perks " + string.Join(", ", perks) : ""));
+                    + ", level " + player.currentLevel + (perks.Count > 0 ? ", perks " + string.Join(", ", perks) : "")
+                    + (weapons.Count > 0 ? ", weapons " + string.Join(", ", weapons) : "")
+                    + (spree != null && spree.player != null && spree.isSpreeEnabled ? ", on a killing spree" : ""));
             }
             var others = new System.Collections.Generic.SortedDictionary<string, System.Collections.Generic.List<int>>();
             foreach (Damageable damageable in UnityEngine.Object.FindObjectsOfType<Damageable>())
@@ -70,6 +86,17 @@ namespace Host
             var lines = new System.Collections.Generic.List<string>();
             foreach (var pair in others) lines.Add(pair.Key + (pair.Value.Count == 1 ? " health " + pair.Value[0] : " x" + pair.Value.Count));
             if (lines.Count > 0) Console.WriteLine("Others: " + string.Join(", ", lines));
+            // The districts of the level's hives: infested (with the time left), lost, or free (never infested, or saved).
+            var districts = new System.Collections.Generic.List<string>();
+            foreach (Damageable damageable in UnityEngine.Object.FindObjectsOfType<Damageable>())
+            {
+                EnemyHive hive = damageable.GetComponent<EnemyHive>();
+                if (hive == null) continue;
+                InfestedDistrict district = InfestationManager.instanceAvailable ? InfestationManager.instance.InfestedDistrictForZipCode(hive.zipCode,
+                    GameSessionManager.instance.AreaIDForPosition(hive.transform.position), false) : null;
+                districts.Add(hive.zipCode + (district == null ? " free" : district.isLost ? " lost" : " infested, " + district.secondsLeft.ToString("0") + " s left"));
+            }
+            if (districts.Count > 0) Console.WriteLine("Districts: " + string.Join(", ", districts));
             if (LevelManager.instanceAvailable)
             {
                 LevelManager level = LevelManager.instance;
