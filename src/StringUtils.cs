@@ -22,11 +22,11 @@ public static class StringUtils
     }
 
     /// <summary>
-    /// Whole minutes and seconds: 75.6 gives "01:15".
+    /// Whole minutes and seconds: 75.6 gives "01:15"; a countdown run past zero gives "00:00".
     /// </summary>
     public static string TimeToMMSS(float seconds)
     {
-        int total = (int)System.Math.Floor(seconds);
+        int total = (int)System.Math.Floor(System.Math.Max(0f, seconds));
         return IntToTwoDigitString(total / 60) + ":" + IntToTwoDigitString(total % 60);
     }
 

@@ -43,6 +43,32 @@ namespace Game.Tests
             return mission;
         }
 
+        /// <summary>Boots the game with the map's seed and picks the single mode, as `--mode Single --seed 33` does.</summary>
+        internal static void StartSingle()
+        {
+            GameRun.Boot(seed: 33);
+            Host.Menu.ChooseMode(GameMode.Single);
+        }
+
+        /// <summary>Plays an input file of Resources up to the frame, as the host's --inputs does.</summary>
+        internal static void Play(string inputs, int frame) { Host.Start.Run(frame - Time.frameCount, GameRun.Inputs(inputs)); }
+
+        /// <summary>A mission won, its exit reached: the results screen shows the player's score, its rank and the reward it
+        /// earns; the input file plays on through the rewards to the map, where the reward is the player's.</summary>
+        internal static void PaidAndBackOnTheMap(string inputs, int frame, int score, int money)
+        {
+            Assert.Equal((LevelManager.State.EXITED, LevelManager.CompletionType.SUCCESS), (LevelManager.instance.state, LevelManager.instance.result));
+            Assert.Equal(score, LevelManager.instance.levelRules.ScoreByPlayer(FlowTests.Players()[0]));
+            Transform result = Object.FindObjectOfType<UIResultRewardSummary>().transform;
+            Assert.Equal("SCORE_NAME_PERFECT", result.Find("Score").GetComponent<UILabel>().text);
+            Assert.Equal(money.ToString(), result.Find("Money").GetComponent<UILabel>().text);
+            Play(inputs, frame);
+            Assert.Equal("Level_Tank", SceneManager.GetActiveScene().name);
+            Assert.Equal(money, FlowTests.Players()[0].money);
+            Assert.Equal(Mission.State.Success, MissionManager.instance.lastMission.state);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
         /// <summary>Steers the vehicle with the stick along the path that the map's guide draws, until it stands on the
         /// entrance.</summary>
         internal static void DriveTo(MissionEntrance entrance)

@@ -41,5 +41,27 @@ namespace Game.Tests
             Assert.Equal(0f, next.transform.parent.parent.position.y, 3);
             Assert.Empty(EngineLoop.exceptions);
         }
+
+        [Theory]
+        [InlineData(true, false, 2)]    // jumps back to the start: one end a lap
+        [InlineData(false, false, 3)]   // goes back and forth: an end at each side
+        [InlineData(false, true, 2)]    // a closed loop: one end each time it passes the last point
+        public void AFollowerReportsEachEndOfItsRailsOnce(bool jumpToStartOnEnd, bool closeLoop, int ends)
+        {
+            GameRun.Boot("RailsStage");
+            var rails = new GameObject("Rails").AddComponent<Railings>();
+            rails.closeLoop = closeLoop;
+            rails.trailPoints = new System.Collections.Generic.List<Vector3> { new Vector3(0, 0, 0), new Vector3(4, 0, 0), new Vector3(4, 4, 0) };
+            var follower = new GameObject("Follower").AddComponent<RailingsFollower>();
+            follower.railings = rails;
+            follower.speed = 8;
+            follower.acceleration = 1000;
+            follower.jumpToStartOnEnd = jumpToStartOnEnd;
+            int ended = 0, stops = 0;
+            follower.endReachedListeners += f => ended++;
+            follower.stopReachedListeners += f => stops++;
+            GameRun.Until(() => stops == 8);
+            Assert.Equal(ends, ended);
+        }
     }
 }

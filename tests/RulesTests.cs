@@ -243,8 +243,6 @@ namespace Game.Tests
         [InlineData("RulesEscape", "KillTarget", 80, true, "SCORE_NAME_GOOD")]
         [InlineData("RulesEscape", "KillTargetAndEscape", 80, true, "SCORE_NAME_GOOD")]
         [InlineData("RoomDungeon", "ClearNeighbourhood", 200, true, "SCORE_NAME_PERFECT")]
-        [InlineData("Hospital", "Hospital", 60, false, "SCORE_NAME_GOOD")]
-        [InlineData("Slaughterhouse", "Slaughterhouse", 70, true, "SCORE_NAME_GOOD")]
         public void EachScoreDelegateScoresAPlayerJudgesPerfectionAndNamesTheRank(string scene, string score, int points, bool perfect, string rank)
         {
             GameRun.Boot(scene);

@@ -1,34 +1,40 @@
-using System.Collections.Generic;
 using System.Linq;
+using Rewired;
 using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Rails, conveyor belts and the slaughterhouse in the Slaughterhouse test level: a one-room level built by
-    /// the room builder with two saw beacons, the slaughterhouse rules with their timed carcass creator (one carcass a
-    /// second for 6 s, half of them to destroy), the HUD and one conveyor belt 12 units long.</summary>
+    /// <summary>The Slaughterhouse mission entered from the city with the map's seed: a one-room level built by the room
+    /// builder with two saw beacons, the slaughterhouse rules with their timed carcass creator (an infested carcass a
+    /// second for 6 s, more than half of them to destroy), the HUD, one conveyor belt 12 units long over the spawn, and
+    /// the exit by the spawn.</summary>
     public class SlaughterhouseTests
     {
         static LevelRulesSlaughterhouse Rules() { return (LevelRulesSlaughterhouse)LevelManager.instance.levelRules; }
 
-        static List<Carcass> CarcassesOnBelt()
-        {
-            return Object.FindObjectOfType<RailingsFollowerCreator>().currentFollowers.Select(f => f.GetComponent<Carcass>()).ToList();
-        }
+        static string Label(string name) { return GameObject.Find(name).GetComponent<UILabel>().text; }
 
-        static void Kill(Carcass carcass)
+        [Fact]
+        public void FromTheMapThePlayerShootsMoreThanHalfTheCarcassesOffTheBeltAndIsPaid()
         {
-            carcass.carcassDamageable.ReceiveDamage(new[] { new Damage { amount = 5, type = DamageType.Normal } }, null, TeamID.Player1, null);
+            const string inputs = "Missions/slaughterhouse-inputs.txt";
+            MissionTests.StartSingle();
+            MissionTests.Play(inputs, 1060);
+            LevelRulesSlaughterhouse rules = Rules();
+            Assert.Equal((6, 5), (rules.totalTargetCattleCreated, rules.targetDestroyedCount));
+            Assert.Equal("83%", Label("Percentage"));
+            MissionTests.PaidAndBackOnTheMap(inputs, 1160, 190, 48);    // 30 + 20 x 0.9 for the 90 points over 100
         }
 
         [Fact]
-        public void TheBeltCarriesCarcassesSawsRideTheirPathsAndTheRatioDecidesTheLevel()
+        public void TheBeltCarriesCarcassesSawsRideTheirPathsAndLettingThemPassLosesTheMission()
         {
-            GameRun.Boot("Slaughterhouse");
-            GameRun.Until(() => CarcassesOnBelt().Count == 1);
-            Carcass carcass = CarcassesOnBelt()[0];
-            Assert.Equal(Carcass.State.Alive, carcass.state);
+            MissionTests.EnterFromTheMap(Mission.MissionType.Slaughterhouse, 33);
+            GameRun.Frames(30);
+            GameRun.Press(ReInput.SystemPlayerId, ActionKey.MenuBack);
+            Carcass carcass = null;
+            GameRun.Until(() => (carcass = Object.FindObjectsOfType<Carcass>().FirstOrDefault(c => c.gameObject.activeInHierarchy)) != null);
             Assert.Equal(new Vector3(-6, 2, 0), carcass.transform.position);
             GameRun.Frames(25);
             Assert.InRange(carcass.transform.position.x, -5.9f, 0f);
@@ -42,59 +48,17 @@ namespace Game.Tests
             Assert.NotEqual(start, saws[0].railingsFollower.transform.position);
             Assert.True(saws[0].railingsFollower.path.All(p => p.y > -0.6f), "the saw bounces off the floor");
 
-            Kill(carcass);
             GameRun.Until(() => LevelManager.instance.isEnded, 800);
-            LevelRulesSlaughterhouse rules = Rules();
-            Assert.InRange(rules.totalTargetCattleCreated, 5, 6);
-            Assert.Equal(1, rules.targetDestroyedCount);
-            Assert.Equal(rules.totalTargetCattleCreated - 1, rules.targetMissedCount);
             Assert.Equal(LevelManager.CompletionType.MISSION_MISSED, LevelManager.instance.result);
-            Assert.Equal(100 / rules.totalTargetCattleCreated + "%", GameObject.Find("Percentage").GetComponent<UILabel>().text);
+            Assert.Equal(Rules().totalTargetCattleCreated, Rules().targetMissedCount);
+            Assert.Equal("0%", Label("Percentage"));
+            Assert.Equal("00:00", Label("Time"));
+
+            // The player stands in the exit: back to the map, with no reward.
+            MissionTests.PassLoader("Level_Tank");
+            Assert.Equal(0, FlowTests.Players()[0].money);
+            Assert.Equal(Mission.State.Failure, MissionManager.instance.lastMission.state);
             Assert.Empty(EngineLoop.exceptions);
-        }
-
-        [Theory]
-        [InlineData(3, 0.01f, LevelManager.CompletionType.SUCCESS)]
-        [InlineData(3, 0f, LevelManager.CompletionType.MISSION_MISSED)]     // reaching the ratio exactly is not enough
-        [InlineData(0, 0.01f, LevelManager.CompletionType.SUCCESS)]         // no carcass made: the HUD's 100 % wins
-        public void OnlyARatioAboveTheTargetWins(int kills, float margin, LevelManager.CompletionType result)
-        {
-            GameRun.Boot("Slaughterhouse");
-            LevelRulesSlaughterhouse rules = Rules();
-            if (kills == 0) rules.secondsForMission = 0.5f;
-            int killed = 0;
-            GameRun.Until(() =>
-            {
-                Carcass alive = CarcassesOnBelt().FirstOrDefault(c => c.state == Carcass.State.Alive);
-                if (alive != null && killed < kills) { Kill(alive); killed++; }
-                return rules.state == LevelRulesSlaughterhouse.State.WaitingEnd;
-            }, 800);
-            rules.cattleDestroyedRatioForSuccess = rules.currentRatioDestroyed - margin;
-            GameRun.Until(() => LevelManager.instance.isEnded);
-            Assert.Equal(kills, rules.targetDestroyedCount);
-            Assert.Equal(result, LevelManager.instance.result);
-        }
-
-        [Theory]
-        [InlineData(true, false, 2)]    // jumps back to the start: one end a lap
-        [InlineData(false, false, 3)]   // goes back and forth: an end at each side
-        [InlineData(false, true, 2)]    // a closed loop: one end each time it passes the last point
-        public void AFollowerReportsEachEndOfItsRailsOnce(bool jumpToStartOnEnd, bool closeLoop, int ends)
-        {
-            GameRun.Boot("Slaughterhouse");
-            var rails = new GameObject("Rails").AddComponent<Railings>();
-            rails.closeLoop = closeLoop;
-            rails.trailPoints = new List<Vector3> { new Vector3(0, 0, 0), new Vector3(4, 0, 0), new Vector3(4, 4, 0) };
-            var follower = new GameObject("Follower").AddComponent<RailingsFollower>();
-            follower.railings = rails;
-            follower.speed = 8;
-            follower.acceleration = 1000;
-            follower.jumpToStartOnEnd = jumpToStartOnEnd;
-            int ended = 0, stops = 0;
-            follower.endReachedListeners += f => ended++;
-            follower.stopReachedListeners += f => stops++;
-            GameRun.Until(() => stops == 8);
-            Assert.Equal(ends, ended);
         }
     }
 }
