@@ -280,5 +280,65 @@ namespace Game.Tests
             Assert.False(GameObject.Find("Focus").GetComponent<FocusCamera>().enabled);
             Assert.Empty(EngineLoop.exceptions);
         }
+
+        /// <summary>Plays a mission's shipped input file from the start (seed 33) until the mission's level is won.</summary>
+        static Host.Inputs PlayFileToTheWin(string file, string scene)
+        {
+            GameRun.Boot(seed: 33);
+            Host.Menu.ChooseMode(GameMode.Single);
+            Host.Inputs inputs = GameRun.Inputs("Missions/" + file);
+            while (Time.frameCount < 1500 && !(SceneManager.GetActiveScene().name == scene && LevelManager.instance.isEnded)) Host.Start.Run(1, inputs);
+            Assert.Equal((LevelManager.State.ENDED, LevelManager.CompletionType.SUCCESS), (LevelManager.instance.state, LevelManager.instance.result));
+            return inputs;
+        }
+
+        /// <summary>The players leave by the exit, the score's reward is paid and the game is back on the map.</summary>
+        static void LeftAndPaid(Host.Inputs inputs, Type type, int frames)
+        {
+            PlayerActionManager player = Assert.Single(FlowTests.Players());
+            int money = player.money;
+            Assert.InRange(LevelManager.instance.levelRules.ScoreByPlayer(player), 100, 200);
+            Host.Start.Run(frames - Time.frameCount, inputs);
+            Assert.Equal("Level_Tank", SceneManager.GetActiveScene().name);
+            Mission mission = MissionManager.instance.lastMission;
+            Assert.Equal((type, Mission.State.Success), (mission.missionType, mission.state));
+            Assert.InRange(Assert.IsType<TankActionManager>(Assert.Single(FlowTests.Players())).money - money, 30, 60);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
+        public void TheDefendSuppliesMissionIsWonByShootingItsWavesAndPaysItsScore()
+        {
+            Host.Inputs inputs = PlayFileToTheWin("defendsupplies-inputs.txt", "Mission_DefendSupplies");
+            Assert.Equal(5, WavesManager.instance.enemiesSent);
+            Assert.Equal(5, Assert.Single(((LevelRulesDefend)LevelManager.instance.levelRules).damageableTargets).health);
+            LeftAndPaid(inputs, Type.DefendSupplies, 1200);
+        }
+
+        [Fact]
+        public void TheDefendSuppliesMissionIsFailedWhenTheEnemiesReachTheSuppliesAndTheMapComesBack()
+        {
+            RulesTests.StartDefendLevel();
+            // The player runs past the supplies into the exit and waits there: the enemies reach the supplies.
+            ReInput.SetAxis(0, 0, 1);
+            GameRun.Frames(60);
+            ReInput.SetAxis(0, 0, 0);
+            LevelManager level = LevelManager.instance;
+            GameRun.Until(() => level.playersExited, 600);
+            Assert.Equal(LevelManager.CompletionType.MISSION_MISSED, level.result);
+            Assert.Empty(((LevelRulesDefend)level.levelRules).damageableTargets.Where(t => t != null));
+            Assert.Equal(Mission.State.Failure, MissionManager.instance.lastMission.state);
+            PassLoader("Level_Tank");
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
+        public void TheBankMissionIsWonByArmingItsBombAndLeavingAndPaysItsScore()
+        {
+            Host.Inputs inputs = PlayFileToTheWin("bank-inputs.txt", "Mission_Bank");
+            Assert.True(((BuildingLevelRules)LevelManager.instance.levelRules).bombsArmed);
+            Assert.Equal("1", GameObject.Find("Armed").GetComponent<UILabel>().text);
+            LeftAndPaid(inputs, Type.Bank, 1500);
+        }
     }
 }

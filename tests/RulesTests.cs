@@ -56,12 +56,12 @@ namespace Game.Tests
             Assert.Empty(EngineLoop.exceptions);
         }
     
-        /// <summary>Boots the defend level, picks the single mode and lets the level start (no instructions screen).</summary>
-        static PlayerActionManager StartDefendLevel()
+        /// <summary>Enters the DefendSupplies mission from the map and closes its instructions: the level starts.</summary>
+        internal static PlayerActionManager StartDefendLevel()
         {
-            GameRun.Boot("RulesDefend");
-            GameRun.Click("Single");
-            GameRun.Frames(5);
+            MissionTests.EnterFromTheMap(Mission.MissionType.DefendSupplies, 33);
+            GameRun.Frames(30);
+            GameRun.Press(ReInput.SystemPlayerId, ActionKey.MenuBack);
             Assert.Equal(LevelManager.State.STARTED, LevelManager.instance.state);
             return Assert.Single(FlowTests.Players());
         }
@@ -103,9 +103,9 @@ namespace Game.Tests
             GameRun.Until(() => LevelManager.instance.isEnded, 10);
             Assert.Equal(LevelManager.CompletionType.SUCCESS, LevelManager.instance.result);
             LevelRules rules = LevelManager.instance.levelRules;
-            Assert.Equal(130, rules.ScoreByPlayer(player));
+            Assert.Equal(113, rules.ScoreByPlayer(player));
             Assert.True(rules.IsPerfectScore());
-            Assert.Equal("SCORE_NAME_PERFECT", rules.LocalizedNameForScore(130));
+            Assert.Equal("SCORE_NAME_PERFECT", rules.LocalizedNameForScore(113));
             Assert.Empty(EngineLoop.exceptions);
         }
 
@@ -181,12 +181,13 @@ namespace Game.Tests
         [Fact]
         public void DifficultyWaitsForTheLevelThenRisesOverEachStageAsStagesShortenToTheirMinimum()
         {
-            GameRun.Boot("RulesDefend");
+            MissionTests.EnterFromTheMap(Mission.MissionType.DefendSupplies, 33);
             LevelDifficultyController difficulty = LevelDifficultyController.instance;
             Assert.False(difficulty.enabled);
             var stages = new System.Collections.Generic.List<float>();
             LevelDifficultyController.stageListeners += (d, stage) => stages.Add(d.totalTime);
-            GameRun.Click("Single");
+            GameRun.Frames(30);
+            GameRun.Press(ReInput.SystemPlayerId, ActionKey.MenuBack);
             GameRun.Until(() => difficulty.totalTime >= 0.5f, 100);
             Assert.Equal(0.25f, LevelDifficultyController.difficultyLevel, 2);
             GameRun.Until(() => stages.Count == 3, 300);
@@ -199,23 +200,17 @@ namespace Game.Tests
             Assert.Empty(EngineLoop.exceptions);
         }
 
-        /// <summary>The demolition score on the Demolition level (its building laid out at random): full health and time
+        /// <summary>The demolition score on the Bank mission's level (its building laid out at random): full health and time
         /// points at the start, a vault's points for the player who brought it down; perfect at the exit only with no vault
         /// standing and the armed bomb rushed (within 25 s + 5 s a bomb).</summary>
         [Fact]
         public void TheDemolitionScoreCountsTheVaultsThePlayerDestroysAndIsPerfectOnlyWhenTheBombIsRushed()
         {
-            BombDevice[] bombs = new BombDevice[0];
-            for (int attempt = 0; attempt < 5 && bombs.Length == 0; attempt++)
-            {
-                GameRun.Boot("Demolition");
-                GameRun.Until(() => LevelManager.instance.started, 300);
-                bombs = ((BuildingLevelRules)LevelManager.instance.levelRules).gameplayDecorator.devicesParent.GetComponentsInChildren<BombDevice>();
-            }
+            PlayerActionManager player = DemolitionTests.Boot();
             var rules = (BuildingLevelRules)LevelManager.instance.levelRules;
+            BombDevice[] bombs = rules.gameplayDecorator.devicesParent.GetComponentsInChildren<BombDevice>();
             var scoring = (LevelRulesScoreDelegate)Resources.Load<ScriptableObject>("Rules/Scores/Demolition");
             scoring.OnLevelStarted(rules);
-            PlayerActionManager player = PlayerActionManager.GetPlayers().Single(p => p != null);
             Assert.Equal(120, scoring.ScoreByPlayer(rules, player));
             Assert.Equal("SCORE_NAME_PERFECT", scoring.LocalizedNameForScore(120));
             Assert.False(scoring.IsPerfectScore(rules));
@@ -239,7 +234,6 @@ namespace Game.Tests
         /// <summary>Each score delegate asked at the start of its level, with the stand-in player where the level has none:
         /// nothing yet done, so the score is the full health points (plus full target/time points where they count).</summary>
         [Theory]
-        [InlineData("RulesDefend", "Defend", 120, true, "SCORE_NAME_PERFECT")]
         [InlineData("RulesEscape", "KillTarget", 80, true, "SCORE_NAME_GOOD")]
         [InlineData("RulesEscape", "KillTargetAndEscape", 80, true, "SCORE_NAME_GOOD")]
         [InlineData("RoomDungeon", "ClearNeighbourhood", 200, true, "SCORE_NAME_PERFECT")]
@@ -248,7 +242,6 @@ namespace Game.Tests
         public void EachScoreDelegateScoresAPlayerJudgesPerfectionAndNamesTheRank(string scene, string score, int points, bool perfect, string rank)
         {
             GameRun.Boot(scene);
-            if (scene == "RulesDefend") GameRun.Click("Single");
             GameRun.Until(() => LevelManager.instance.started, 300);
             if (PlayerActionManager.GetPlayers().Length == 0) Object.Instantiate(Resources.Load<GameObject>("TroopArena/Player"));
             LevelRules rules = LevelManager.instance.levelRules;

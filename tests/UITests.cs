@@ -98,10 +98,9 @@ namespace Game.Tests
         [Fact]
         public void TheHudsHelpWidgetTellsOfEachWave()
         {
-            GameRun.Boot("RulesDefend");
-            GameRun.Click("Single");
+            RulesTests.StartDefendLevel();
             GameObject panel = GameObject.Find("HUD(Clone)").transform.Find("Help/Panel").gameObject;
-            GameRun.Until(() => panel.activeSelf, 300);
+            GameRun.Until(() => panel.activeSelf, 600);
             Assert.Equal("Wave 1/2 incoming", panel.GetComponentInChildren<UILabel>().text);
             GameRun.Until(() => !panel.activeSelf, 300);
             Assert.Empty(EngineLoop.exceptions);
@@ -173,9 +172,7 @@ namespace Game.Tests
         [Fact]
         public void APlayersHudPanelFollowsItsHealthToTheKnockOut()
         {
-            GameRun.Boot("RulesDefend");
-            GameRun.Click("Single");
-            GameRun.Frames(5);
+            RulesTests.StartDefendLevel();
             Transform hud = GameObject.Find("HUD(Clone)").transform;
             PlayerUI panel = hud.Find("P1").GetComponent<PlayerUI>();
             Assert.False(hud.Find("P2").gameObject.activeSelf); // no second player joined
