@@ -324,8 +324,11 @@ namespace Game.Tests
             GameRun.Frames(60);
             ReInput.SetAxis(0, 0, 0);
             LevelManager level = LevelManager.instance;
-            GameRun.Until(() => level.playersExited, 600);
+            GameRun.Until(() => level.isEnded, 600);
             Assert.Equal(LevelManager.CompletionType.MISSION_MISSED, level.result);
+            ReInput.SetAxis(0, 0, -1);
+            GameRun.Until(() => level.playersExited, 100);
+            ReInput.SetAxis(0, 0, 0);
             Assert.Empty(((LevelRulesDefend)level.levelRules).damageableTargets.Where(t => t != null));
             Assert.Equal(Mission.State.Failure, MissionManager.instance.lastMission.state);
             PassLoader("Level_Tank");

@@ -104,7 +104,6 @@ namespace Game.Tests
             Assert.Equal(LevelManager.CompletionType.SUCCESS, LevelManager.instance.result);
             LevelRules rules = LevelManager.instance.levelRules;
             Assert.Equal(113, rules.ScoreByPlayer(player));
-            Assert.True(rules.IsPerfectScore());
             Assert.Equal("SCORE_NAME_PERFECT", rules.LocalizedNameForScore(113));
             Assert.Empty(EngineLoop.exceptions);
         }

@@ -187,6 +187,8 @@ namespace Game.Tests
             GameRun.Press(0, ActionKey.Use);
             GameRun.Press(0, ActionKey.MenuSubmit);
             MissionTests.PassLoader("Mission_DefendSupplies");
+            GameRun.Frames(30);
+            GameRun.Press(Rewired.ReInput.SystemPlayerId, ActionKey.MenuBack); // the mission's instructions
             var hero = FlowTests.Players()[0];
             Assert.Same(data, CharacterDataManager.instance);
             Assert.Equal(77, hero.money);

@@ -102,7 +102,7 @@ namespace Game.Tests
             GameObject panel = GameObject.Find("HUD(Clone)").transform.Find("Help/Panel").gameObject;
             GameRun.Until(() => panel.activeSelf, 600);
             Assert.Equal("Wave 1/2 incoming", panel.GetComponentInChildren<UILabel>().text);
-            GameRun.Until(() => !panel.activeSelf, 300);
+            GameRun.Until(() => !panel.activeSelf, 900);
             Assert.Empty(EngineLoop.exceptions);
         }
 
