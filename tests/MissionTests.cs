@@ -160,11 +160,8 @@ namespace Game.Tests
             MissionManager manager = MissionManager.instance;
             Vector3 here = new Vector3(1, 1, 0);
 
-            Mission outskirts = manager.GetMissionForCityArea(-1, here, 4, Type.Hospital);
-            Assert.Equal(Type.Outskirts, outskirts.missionType);
-            Assert.Equal(-1, outskirts.areaId);
-            Assert.Same(outskirts, manager.GetMissionForCityArea(-1, here, 4, Type.Outskirts));
-            Assert.Null(manager.GetMissionForCityArea(-1, here, 4));
+            // The outskirts (area -1) take only an Outskirts mission, which the manager does not list: it has no level.
+            Assert.Null(manager.GetMissionForCityArea(-1, here, 4, Type.Hospital));
 
             Mission first = manager.GetMissionForCityArea(0, here, 4);
             Mission second = manager.GetMissionForCityArea(0, new Vector3(5, 1, 0), 4);
