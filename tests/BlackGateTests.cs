@@ -1,44 +1,80 @@
 using System.Linq;
+using Rewired;
 using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The BlackGate test level: three rooms stacked bottom to top (Bottom, Floor, Top) with shafts between
-    /// them, the freight elevator with its lever and player detector, and waves that grow room by room (1, then 2), their
-    /// troops walking into the rooms' spikes.</summary>
+    /// <summary>The BlackGateBuilding mission (J39's black-gate run, J43's freight elevator, J10–J12's kill-and-escape rules,
+    /// score and reward): each gate in the start area's wall holds its entrance. Its building is three rooms stacked from
+    /// the bottom to the roof with shafts between them; the freight elevator, run by its lever, locks at each stop until
+    /// the room's waves are dead; the roof's boss comes as the car arrives, and its death starts the escape's countdown
+    /// (11 s a room of the main path) to the roof's exit.</summary>
     public class BlackGateTests
     {
-        [Fact]
-        public void TheCarLocksAtEachStopUntilTheRoomsLastWaveDiesAndThenTheLeverTakesThePlayerUp()
+        /// <summary>Closes the instructions, rides up a floor (the car locked there until its wave is dead) and on to the
+        /// roof, and shoots its boss: the level is won and the countdown runs.</summary>
+        static LevelRulesKillAndEscape KillTheBoss()
         {
-            GameRun.Boot("BlackGate");
-            GameRun.Click("Single");
-            GameRun.Until(() => LevelManager.instance.started && FlowTests.Players().Length == 1, 300);
-            Room[] rooms = GameObject.Find("Run").GetComponent<RoomRandomBuilder>().createdRooms;
+            GameRun.Frames(30);
+            GameRun.Press(ReInput.SystemPlayerId, ActionKey.MenuBack);
+            Assert.True(LevelManager.instance.started);
+            var rules = (LevelRulesKillAndEscape)LevelManager.instance.levelRules;
+            Room[] rooms = ((RoomRandomBuilder)rules.levelBuilder).createdRooms;
             Assert.Equal(new[] { "Top", "Floor", "Bottom" }, rooms.Select(r => r.name.Replace("(Clone)", "")));
             ElevatorIndustrial car = Object.FindObjectOfType<ElevatorIndustrial>();
-            Assert.Equal(new[] { -13f, -5f, 0f }, car.stops.Select(s => s.position.y));   // bottom's and floor's shafts, the top
-            IncrementalWavesManager waves = Object.FindObjectOfType<IncrementalWavesManager>();
-            Transform player = FlowTests.Players()[0].transform;
-            Assert.Equal(-12.2f, player.position.y, 3);   // on the car's deck at the bottom
+            Troop boss = null;
+            rules.bossCreatedListeners += t => boss = t;
 
             GameRun.Press(0, ActionKey.Use);
             GameRun.Until(() => car.currentFloor == 1 && !car.isMoving, 300);
             Assert.True(rooms[1].activated);
             Assert.False(car.operative);
-            GameRun.Frames(30);
-            GameRun.Press(0, ActionKey.Use);   // refused while the room's wave is on
-            Assert.Equal((1, false), (car.currentFloor, car.isMoving));
-
-            GameRun.Until(() => car.operative, 300);
-            Assert.Equal(1, waves.currentWave);
+            GameRun.Until(() => car.operative, 600);
             GameRun.Press(0, ActionKey.Use);
             GameRun.Until(() => car.currentFloor == 2 && !car.isMoving, 300);
-            Assert.False(car.operative);
-            GameRun.Until(() => car.operative, 600);
-            Assert.Equal(3, waves.currentWave);
-            Assert.Equal(0.8f, player.position.y, 3);
+            Assert.NotNull(boss);
+            for (int shots = 0; shots < 10 && !rules.bossKilled; shots++) GameRun.Press(0, ActionKey.Shot);
+            Assert.True(boss.damageable.isDead);
+            Assert.Equal((LevelManager.State.ENDED, LevelManager.CompletionType.SUCCESS), (LevelManager.instance.state, LevelManager.instance.result));
+            Assert.InRange(rules.secondsLeft, 32f, 33f);
+            CountDownUI countDown = UIStack.instance.currentUI.GetComponentInChildren<CountDownUI>();   // the escape's time, over the HUD
+            Assert.StartsWith("00:3", countDown.transform.Find("Time").GetComponent<UILabel>().text);
+            return rules;
+        }
+
+        [Fact]
+        public void TheGatesBuildingIsLostWhenTheEscapeRunsOutAndWonByReachingTheRoofsExitInTime()
+        {
+            Mission mission = MissionTests.EnterFromTheMap(Mission.MissionType.BlackGateBuilding, 33);
+            KillTheBoss();
+            Animator countDown = Object.FindObjectOfType<CountDownUI>().GetComponent<Animator>();
+            GameRun.Until(() => countDown.GetBool(HashedParameters.B_LOW), 1700);
+            GameRun.Until(() => LevelManager.instance.result == LevelManager.CompletionType.MISSION_LOST, 1700);
+            MissionTests.PassLoader("Level_Tank");
+            Assert.Equal(Mission.State.Pending, mission.state);
+
+            // Back at the gate: in again, and out by the roof's exit in time.
+            GameRun.Press(0, ActionKey.Use);
+            GameRun.Press(0, ActionKey.MenuSubmit);
+            MissionTests.PassLoader(mission.sceneName);
+            LevelRulesKillAndEscape rules = KillTheBoss();
+            PlayerActionManager player = FlowTests.Players()[0];
+            ReInput.SetAxis(0, 0, 1f);
+            GameRun.Until(() => LevelManager.instance.playersExited, 200);
+            ReInput.SetAxis(0, 0, 0f);
+            UIResultRewardSummary result = null;
+            GameRun.Until(() => (result = Object.FindObjectOfType<UIResultRewardSummary>()) != null && result.isLoaded);
+            Assert.Equal(250, rules.ScoreByPlayer(player));   // all the boss's damage, no health lost, a quick escape
+            GameRun.Press(0, ActionKey.MenuSubmit);
+            Assert.Equal(175, player.money);
+            Assert.Equal("Ended(Clone)", UIStack.instance.currentUI.name);
+            GameRun.Frames(30);
+            GameRun.Press(ReInput.SystemPlayerId, ActionKey.MenuSubmit);
+            MissionTests.PassLoader("Level_Tank");
+            Assert.Equal(Mission.State.Success, mission.state);
+            Assert.Equal(1, MissionManager.instance.GetDifficultyLevelForMissionType(Mission.MissionType.BlackGateBuilding));
+            Assert.Equal(175, FlowTests.Players()[0].money);
             Assert.Empty(EngineLoop.exceptions);
         }
     }

@@ -79,7 +79,11 @@ namespace Game.Tests
                 Mission mission = cell.GetComponentInChildren<MissionEntrance>().mission;
                 Assert.Equal((cell.transform.position, creator.map[cell.x + cell.y * creator.width].areaID), (mission.transform.position, mission.areaId));
             }
-            Assert.Equal(4, MissionManager.instance.GetCurrentMissions().Count);
+            // Each gate of the area's wall holds the entrance of its building's mission.
+            Node[] gates = creator.map.Where(n => n.type == TopDownCell.CellType.BlackGateRoad && n.areaID == areas - 1).ToArray();
+            Assert.Equal(gates.Select(n => decorator.PositionForCell(n.x, n.y)),
+                MissionManager.instance.GetCurrentMissions().Where(m => m.missionType == Mission.MissionType.BlackGateBuilding).Select(m => m.transform.position));
+            Assert.Equal(4 + gates.Length, MissionManager.instance.GetCurrentMissions().Count);
 
             // The camera may show the city and no more: driven to its corner, it stops at the city's edge.
             Camera camera = Camera.main;

@@ -110,33 +110,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void KillingTheLastRoomsBossWinsAndTheEscapeCountdownThenLoses()
-        {
-            GameRun.Boot("RulesEscape");
-            GameRun.Until(() => LevelManager.instance.started, 100);
-            var rules = (LevelRulesKillAndEscape)LevelManager.instance.levelRules;
-            Room final = ((RoomRandomBuilder)rules.levelBuilder).lastRoom;
-            var player = Object.Instantiate(Resources.Load<GameObject>("TroopArena/Player"));
-            player.transform.position = final.transform.position;
-            Troop boss = null;
-            rules.bossCreatedListeners += t => boss = t;
-            GameRun.Until(() => boss != null, 100);
-            Assert.False(LevelManager.instance.isEnded);
-            boss.damageable.ForceDeath();
-            GameRun.Frames(2);
-            Assert.True(rules.bossKilled);
-            Assert.True(LevelManager.instance.isEnded);
-            Assert.Equal(LevelManager.CompletionType.SUCCESS, LevelManager.instance.result);
-            Assert.InRange(rules.secondsLeft, 1f, rules.levelBuilder.RoomsInMainPath());
-            CountDownUI countDown = UIStack.instance.currentUI.GetComponentInChildren<CountDownUI>(); // the escape's time, over the HUD
-            Assert.StartsWith("00:0", countDown.transform.Find("Time").GetComponent<UILabel>().text);
-            Assert.True(countDown.GetComponent<Animator>().GetBool(HashedParameters.B_LOW));
-            GameRun.Until(() => LevelManager.instance.result != LevelManager.CompletionType.SUCCESS, 400);
-            Assert.Equal(LevelManager.CompletionType.MISSION_LOST, LevelManager.instance.result);
-            Assert.Empty(EngineLoop.exceptions);
-        }
-
-        [Fact]
         public void KillingTheBossFlaggedTroopOfTheWaveWinsTheKillTargetLevel()
         {
             GameRun.Boot("RulesBoss");
@@ -240,8 +213,7 @@ namespace Game.Tests
         /// nothing yet done, so the score is the full health points (plus full target/time points where they count).</summary>
         [Theory]
         [InlineData("RulesDefend", "Defend", 120, true, "SCORE_NAME_PERFECT")]
-        [InlineData("RulesEscape", "KillTarget", 80, true, "SCORE_NAME_GOOD")]
-        [InlineData("RulesEscape", "KillTargetAndEscape", 80, true, "SCORE_NAME_GOOD")]
+        [InlineData("RulesBoss", "KillTarget", 80, true, "SCORE_NAME_GOOD")]
         [InlineData("RoomDungeon", "ClearNeighbourhood", 200, true, "SCORE_NAME_PERFECT")]
         [InlineData("Hospital", "Hospital", 60, false, "SCORE_NAME_GOOD")]
         [InlineData("Slaughterhouse", "Slaughterhouse", 70, true, "SCORE_NAME_GOOD")]
