@@ -83,8 +83,7 @@ namespace Game.Tests
             PlayerActionManager player = StartDefendLevel();
             exit = GameObject.Find("Exit").GetComponent<PlayerDetector>();
             player.damageable.ForceDeath();
-            GameRun.Frames(2);
-            Assert.Equal(LevelManager.CompletionType.DEAD, LevelManager.instance.result);
+            Assert.Equal(LevelManager.CompletionType.DEAD, LevelManager.instance.result); // read before the map loads (a life is spent)
             Assert.False(exit.enabled);
             Assert.Empty(EngineLoop.exceptions);
         }

@@ -1,3 +1,8 @@
+using System.IO;
+using System.Linq;
+using Rewired;
+using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Game.Tests
@@ -5,14 +10,82 @@ namespace Game.Tests
     /// <summary>Lives, game over and the end of a session (issue 38: J02, J06, J13, J16).</summary>
     public class SessionEndTests
     {
-        /// <summary>The final boss's mission from its lobby: the player stands still and dies with a life left, so a life is
-        /// spent and the map loads; the vehicle's HUD shows the one life left.</summary>
+        /// <summary>The host's runs: the final boss's mission from its lobby, where the player stands still and dies with a
+        /// life left, so a life is spent and the map loads (the vehicle's HUD shows the one life left); and a session on
+        /// Normal (two lives) whose player dies three times in the nearest mission: the game-over screen shows the
+        /// session's statistics.</summary>
         [Fact]
-        public void APlayerWhoDiesWithALifeLeftIsBackOnTheMapWithOneLifeLess()
+        public void APlayerWhoDiesWithALifeLeftIsBackOnTheMapWithOneLifeLessAndAtNoneTheGameIsOver()
         {
             string output = GameRun.RunHost("1000", "--scene", "FinalBossLobby", "--inputs", "Missions/dead-inputs.txt");
             Assert.Contains("HUD HUD(Clone): P1 | 1 | 20/20", output);
             Assert.EndsWith("scene Level_Tank", output.TrimEnd());
+
+            output = GameRun.RunHost("1600", "--seed", "33", "--inputs", "Missions/gameover-inputs.txt");
+            Assert.Contains("Screen GameOver(Clone): PLAYER_KILLED_BY | 30 (3 DEATHS) | +$0 / -$0 | LOSS_SINGLE_", output);
+        }
+
+        /// <summary>A session on Normal wins the gate's building, whose reward's level up gives the player a skill perk
+        /// (the card picked for him when its time is up), then dies three times in the nearest mission. Leaving the
+        /// game-over screen ends the session: the save is written and the main menu loads; the next session's map offers
+        /// that perk, and the next boot reads the save.</summary>
+        [Fact]
+        public void LeavingTheGameOverEndsTheSessionWhoseSaveTheNextBootReadsAndWhosePerkTheNextSessionOffers()
+        {
+            GameRun.Boot(seed: 33);
+            GameRun.Click("Normal");
+            Host.Menu.ChooseMode(GameMode.Single);
+            Host.Start.Run(2045 - Time.frameCount, GameRun.Inputs("Missions/blackgatebuilding-inputs.txt"));
+            PlayerActionManager player = FlowTests.Players()[0];
+            GameRun.Until(() => UIStack.instance.currentUI.name == "MissionComplete(Clone)", 1600);
+            GenericPerk perk = PerksManager.instance.GetPerkFromID(Assert.Single(PerksManager.instance.PerksGrantedToPlayer(player)).perkID);
+            Assert.Equal(GenericPerk.PerkCategory.Skill, perk.category);
+            GameRun.Press(0, ActionKey.MenuSubmit);
+            GameRun.Frames(30);
+            GameRun.Press(ReInput.SystemPlayerId, ActionKey.MenuSubmit);
+            MissionTests.PassLoader("Level_Tank");
+
+            PlayerMissionSelector selector = Object.FindObjectOfType<PlayerMissionSelector>();
+            while (selector.selectedMission.missionType != Mission.MissionType.DefendSupplies) GameRun.Press(0, ActionKey.Switch);
+            MissionTests.DriveTo(MissionEntrance.EntranceForMission(selector.selectedMission));
+            for (int lives = 2; lives >= 0; lives--)
+            {
+                GameRun.Press(0, ActionKey.Use);
+                GameRun.Press(0, ActionKey.MenuSubmit);
+                MissionTests.PassLoader("Mission_DefendSupplies");
+                GameRun.Frames(30);
+                GameRun.Press(ReInput.SystemPlayerId, ActionKey.MenuBack);
+                GameRun.Until(() => FlowTests.Players()[0].damageable.isDead, 600);
+                if (lives == 0) break;
+                MissionTests.PassLoader("Level_Tank");
+                Assert.Equal(lives - 1, CharacterDataManager.instance.LivesLeft());
+            }
+            Assert.Equal("GameOver(Clone)", UIStack.instance.currentUI.name);
+
+            GameRun.Frames(30);
+            GameRun.Press(ReInput.SystemPlayerId, ActionKey.MenuSubmit);
+            Assert.Equal("Boot", SceneManager.GetActiveScene().name);
+            Assert.Equal(GameSessionManager.SessionState.Ended, GameSessionManager.instance.state);
+            float saved = GameSessionManager.instance.totalSessionTime;
+            Assert.Contains("\"mTotalSessionTime\":" + saved.ToString(System.Globalization.CultureInfo.InvariantCulture),
+                File.ReadAllText(Path.Combine(Application.persistentDataPath, "SavesDir", "SaveData_0")));
+
+            GameRun.Click("Single");
+            GameRun.Until(() => UISceneLoader.current.state == UISceneLoader.State.WAITING_INPUT);
+            GameRun.Press(0, ActionKey.MenuSubmit);
+            GameRun.Frames(2);
+            Assert.Equal("PreviousPerks(Clone)", UIStack.instance.currentUI.name);
+            Assert.Same(perk, Assert.Single(Object.FindObjectsOfType<PerkUI>()).perk);
+            UIMenuController panel = Object.FindObjectOfType<UIMenuController>();
+            GameRun.Until(() => !panel.stopInteraction, 200);
+            GameRun.Frames(30);
+            GameRun.Press(0, ActionKey.MenuSubmit);
+            GameRun.Until(() => LevelManager.instance.started, 100); // the screen closed once chosen
+            Assert.Equal(0, GameSessionManager.instance.PlayersWithPerksPending()); // and is not offered again
+            Assert.Empty(EngineLoop.exceptions);
+
+            GameRun.Reboot();
+            Assert.Equal(saved, GameSessionManager.instance.sessionData.totalSessionTime);
         }
     }
 }

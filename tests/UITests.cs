@@ -14,7 +14,7 @@ namespace Game.Tests
             GameObject hud = UIStack.instance.currentUI;
             Assert.Equal("HUD", hud.name.Replace("(Clone)", ""));
 
-            GameRun.Frames(1);
+            GameRun.Until(() => LevelManager.instance.started, 100); // once the map's instructions (the last session's perks) closed
             GameRun.Click("Pause");
             GameRun.Frames(30);
             Assert.True(PauseInGame.isPaused);
@@ -102,7 +102,8 @@ namespace Game.Tests
             GameObject panel = GameObject.Find("HUD(Clone)").transform.Find("Help/Panel").gameObject;
             GameRun.Until(() => panel.activeSelf, 600);
             Assert.Equal("Wave 1/2 incoming", panel.GetComponentInChildren<UILabel>().text);
-            GameRun.Until(() => !panel.activeSelf, 900);
+            // The second wave's, before its enemies kill the player, who stands still (a life is spent and the map loads).
+            GameRun.Until(() => panel.GetComponentInChildren<UILabel>().text == "Wave 2/2 incoming", 300);
             Assert.Empty(EngineLoop.exceptions);
         }
 
