@@ -25,6 +25,22 @@ namespace Game.Tests
             Assert.Contains("Screen GameOver(Clone): PLAYER_KILLED_BY | 30 (3 DEATHS) | +$0 / -$0 | LOSS_SINGLE_", output);
         }
 
+        /// <summary>The main menu's language buttons step through English and Spanish; a session on Easy (the difficulty
+        /// when none is chosen) starts its player with the profile's extra life once the character joins.</summary>
+        [Fact]
+        public void TheMainMenusLanguageButtonsStepAndAnEasySessionGivesTheExtraLife()
+        {
+            GameRun.Boot();
+            GameRun.Click("LanguageNext");
+            Assert.Equal("Spanish", Localization.language);
+            GameRun.Click("LanguagePrevious");
+            Assert.Equal("English", Localization.language);
+
+            MissionTests.EnterFromTheMap(Mission.MissionType.DefendSupplies, 33);
+            Assert.Equal(3, CharacterDataManager.instance.LivesLeft());
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
         /// <summary>A session on Normal wins the gate's building, whose reward's level up gives the player a skill perk
         /// (the card picked for him when its time is up), then dies three times in the nearest mission. Leaving the
         /// game-over screen ends the session: the save is written and the main menu loads; the next session's map offers
