@@ -307,8 +307,7 @@ namespace Game.Tests
         /// <summary>Plays a mission's shipped input file from the start (seed 33) until the mission's level is won.</summary>
         static Host.Inputs PlayFileToTheWin(string file, string scene)
         {
-            GameRun.Boot(seed: 33);
-            Host.Menu.ChooseMode(GameMode.Single);
+            StartSingle();
             Host.Inputs inputs = GameRun.Inputs("Missions/" + file);
             while (Time.frameCount < 1500 && !(SceneManager.GetActiveScene().name == scene && LevelManager.instance.isEnded)) Host.Start.Run(1, inputs);
             Assert.Equal((LevelManager.State.ENDED, LevelManager.CompletionType.SUCCESS), (LevelManager.instance.state, LevelManager.instance.result));
