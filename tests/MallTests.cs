@@ -7,14 +7,15 @@ namespace Game.Tests
 {
     /// <summary>The Mall test level: a street built by the mall randomizer at x -20 (an entrance, three cells of 10 units
     /// drawn from a lot (a room) with a house, a spawner slot and a supply beacon, and a store whose counter gets the target, an exit), its basement cells the
-    /// safe area of the atomic bomb launched at each 2 s stage (1 s to explode, 0.5 s of hazard), and the stand-in
-    /// player in the street at x 3.</summary>
+    /// safe area of the atomic bomb launched at each 2 s stage (1 s to explode, 0.5 s of hazard), and the single player
+    /// (click Single) spawned in the entrance at x -18.</summary>
     public class MallTests
     {
         [Fact]
         public void TheStreetIsBuiltWithHousesAndShelterAndTheBombKillsThePlayerOutsideIt()
         {
             GameRun.Boot("Mall");
+            GameRun.Click("Single");
             var street = Object.FindObjectOfType<MallLevelRandomizer>();
             GameRun.Until(() => street.progress == 1f, 30);
             Assert.Equal(new[] { -10f, 0f, 10f }, street.basementCells.Select(c => c.transform.position.x));
@@ -49,15 +50,27 @@ namespace Game.Tests
             Assert.True(zone.active);
             Assert.Equal(new Vector3(15, 2, 0), zone.points3[2]);
 
+            // The player, out in the entrance, runs into the street as the bomb falls and lives; back out, the next bomb kills him.
             PlayerActionManager player = PlayerActionManager.GetPlayers().Single();
+            Assert.Equal(new Vector3(-18, -1.2f, 0), player.transform.position);
+            Walk(1, () => shelter.arePlayersDetected);
             GameRun.Until(() => bomb.state == AtomicBomb.BombState.Recovering, 150);
             Assert.False(player.damageable.isDead);
             GameRun.Frames(1);
             Assert.False(zone.active);
 
-            player.transform.position = new Vector3(17, 0, 0);  // the exit, outside the shelter
+            Walk(-1, () => !shelter.arePlayersDetected);
             GameRun.Until(() => player.damageable.isDead, 150);
+            Assert.Equal(LevelManager.CompletionType.DEAD, LevelManager.instance.result);
             Assert.Empty(EngineLoop.exceptions);
+        }
+
+        /// <summary>The player walks (move axis) one way until the condition holds.</summary>
+        static void Walk(float direction, System.Func<bool> until)
+        {
+            Rewired.ReInput.SetAxis(0, 0, direction);
+            GameRun.Until(until, 150);
+            Rewired.ReInput.SetAxis(0, 0, 0);
         }
     }
 }

@@ -88,7 +88,7 @@ namespace Game.Tests
             Assert.Empty(EngineLoop.exceptions);
         }
 
-            /// <summary>Plays the defend level in the given mode until every player is dead (the first killed by the last), then pushes the game-over screen.</summary>
+            /// <summary>Plays the defend level in the given mode until every player is dead (the first killed by the last): the level's rules push the game-over screen.</summary>
         static PlayerActionManager[] LoseDefend(string mode)
         {
             GameRun.Boot("ResultsDefend");
@@ -100,7 +100,6 @@ namespace Game.Tests
             if (players.Length > 1)
                 players[1].damageable.ForceDeath();
             Assert.Equal(LevelManager.CompletionType.DEAD, LevelManager.instance.result);
-            UIStack.instance.PushUI(Resources.Load<GameObject>("Results/GameOver")); // as Rules/Dead does when no life is left
             GameRun.Frames(2);
             return players;
         }

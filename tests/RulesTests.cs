@@ -128,22 +128,23 @@ namespace Game.Tests
             Assert.Empty(EngineLoop.exceptions);
         }
 
-        /// <summary>The kill-target level's player joins after its start (the mode is picked in the level); the stand-in
-        /// player of the dungeon (clear the neighbourhood) is there before the rooms are built and the level starts.</summary>
+        /// <summary>The kill-target level's player joins after its start (the mode is picked in the level); the dungeon's
+        /// (clear the neighbourhood) is there before the rooms are built and the level starts. Each is killed by the troops
+        /// he does not shoot: the kill-target wave's where he stands, a hall's once he walks in.</summary>
         [Theory]
         [InlineData("RulesBoss")]
         [InlineData("RoomDungeon")]
         public void TheLevelIsLostWhenEveryPlayerIsDeadWhetherThereAtTheStartOrJoiningAfter(string scene)
         {
             GameRun.Boot(scene);
-            if (scene == "RulesBoss") GameRun.Frames(2);
+            GameRun.Frames(3);
             Assert.Equal(scene == "RulesBoss", LevelManager.instance.started);
-            if (scene == "RulesBoss") GameRun.Click("Single");
-            else Object.Instantiate(Resources.Load<GameObject>("TroopArena/Player"));
+            GameRun.Click("Single");
             GameRun.Until(() => LevelManager.instance.started, 100);
             PlayerActionManager player = Assert.Single(FlowTests.Players());
-            player.damageable.ForceDeath();
-            GameRun.Frames(2);
+            if (scene == "RoomDungeon") RoomTests.WalkInto(player, GameObject.Find("Dungeon").GetComponent<RoomRandomBuilder>().mainPathRooms[2]);
+            GameRun.Until(() => player.damageable.isDead, 600);
+            GameRun.Frames(1);
             Assert.Equal(LevelManager.State.ENDED, LevelManager.instance.state);
             Assert.Equal(LevelManager.CompletionType.DEAD, LevelManager.instance.result);
             Assert.Empty(EngineLoop.exceptions);
@@ -202,16 +203,17 @@ namespace Game.Tests
             Assert.Empty(EngineLoop.exceptions);
         }
 
-        /// <summary>Each score delegate asked at the start of its level, with the stand-in player where the level has none:
-        /// nothing yet done, so the score is the full health points (plus full target/time points where they count).</summary>
+        /// <summary>Each score delegate asked at the start of its level, with the single player (click Single): nothing yet
+        /// done, so the score is the full health points (plus full target/time points where they count).</summary>
         [Theory]
         [InlineData("RulesBoss", "KillTarget", 80, true, "SCORE_NAME_GOOD")]
         [InlineData("RoomDungeon", "ClearNeighbourhood", 200, true, "SCORE_NAME_PERFECT")]
         public void EachScoreDelegateScoresAPlayerJudgesPerfectionAndNamesTheRank(string scene, string score, int points, bool perfect, string rank)
         {
             GameRun.Boot(scene);
+            GameRun.Frames(3);
+            GameRun.Click("Single");
             GameRun.Until(() => LevelManager.instance.started, 300);
-            if (PlayerActionManager.GetPlayers().Length == 0) Object.Instantiate(Resources.Load<GameObject>("TroopArena/Player"));
             LevelRules rules = LevelManager.instance.levelRules;
             var scoring = (LevelRulesScoreDelegate)Resources.Load<ScriptableObject>("Rules/Scores/" + score);
             scoring.OnLevelStarted(rules);
