@@ -95,36 +95,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheCentresFirstBuildingHoldsTheFinalBossMissionWhoseLevelBringsTheBossAndWinsOnHisDeath()
-        {
-            PlayerActionManager vehicle = StartCity();
-            Node node = Decorator().structureCreator.interactiveBuildings[0][0];
-            MissionEntrance entrance = CellAt(node.x, node.y).GetComponentInChildren<MissionEntrance>();
-            Mission mission = entrance.mission;
-            Assert.Equal((Mission.MissionType.FinalBoss, 0, "Mission_FinalBoss"), (mission.missionType, mission.areaId, mission.sceneName));
-            Assert.DoesNotContain(MissionManager.instance.GetMissionsAtArea(0), m => m != mission && m.missionType == Mission.MissionType.FinalBoss);
-
-            vehicle.transform.position = entrance.transform.position;
-            GameRun.Frames(2);
-            GameRun.Press(0, ActionKey.Use);
-            GameRun.Press(0, ActionKey.MenuSubmit);
-            MissionTests.PassLoader("Mission_FinalBoss");
-            FinalBoss boss = null;
-            GameRun.Until(() => (boss = Object.FindObjectsOfType<FinalBoss>().FirstOrDefault(b => b.gameObject.activeInHierarchy)) != null, 100);
-            Assert.Contains(boss.transform.position, Object.FindObjectOfType<Room>().auxiliarPlaceholders.Select(p => p.position));
-
-            // His first stage falls, he rises (his animation's event) to the second, whose fall is his death.
-            boss.damageable.ReceiveDamage(new[] { new Damage { amount = 30 } }, null, TeamID.Player1, null);
-            GameRun.Frames(1);
-            GameRun.Until(() => boss.damageable.enabled, 150);
-            Assert.False(LevelManager.instance.isEnded);
-            boss.damageable.ReceiveDamage(new[] { new Damage { amount = 30 } }, null, TeamID.Player1, null);
-            GameRun.Until(() => LevelManager.instance.isEnded, 100);
-            Assert.Equal(LevelManager.CompletionType.SUCCESS, LevelManager.instance.result);
-            Assert.Empty(EngineLoop.exceptions);
-        }
-
-        [Fact]
         public void ReturningInTheSameSessionRebuildsTheSameCityWithItsDamagedBuildings()
         {
             StartCity();

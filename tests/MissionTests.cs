@@ -365,5 +365,37 @@ namespace Game.Tests
             Assert.Equal("1", GameObject.Find("Armed").GetComponent<UILabel>().text);
             LeftAndPaid(inputs, Type.Bank, 1500);
         }
+
+        /// <summary>The final boss's mission, on the centre's first building, is offered only in the centre (area 0): the
+        /// input file drives the vehicle from the outer area along the city's road path through the gates, each of which
+        /// changes the area and the missions that the selector offers, then along the guide's path once Switch selected
+        /// it; in his room the player's shots kill the boss, which wins; the room is the exit, so the reward is paid.</summary>
+        [Fact]
+        public void TheFinalBossMissionIsOfferedInTheCentreReachedThroughTheGatesAndWonByShootingTheBoss()
+        {
+            const string inputs = "Missions/finalboss-map-inputs.txt";
+            StartSingle();
+            Play(inputs, 40);
+            PlayerMissionSelector selector = Object.FindObjectOfType<PlayerMissionSelector>();
+            Mission boss = Assert.Single(MissionManager.instance.GetMissionsAtArea(0), m => m.missionType == Type.FinalBoss);
+            System.Action<int, bool> area = (id, offered) =>
+            {
+                Assert.Equal(id, GameSessionManager.instance.currentCityArea);
+                Assert.Equal(offered, selector.currentMissions.Contains(boss));
+            };
+            area(2, false);
+            Play(inputs, 1700);
+            area(1, false);
+            Play(inputs, 2660);
+            area(0, true);
+            Play(inputs, 2700);
+            Assert.Same(boss, selector.selectedMission);
+            Assert.Equal(Entrance(boss).transform.position, Object.FindObjectOfType<MissionPathIndicator>().path.Last());
+
+            Play(inputs, 3770);
+            Assert.Equal("Mission_FinalBoss", SceneManager.GetActiveScene().name);
+            Assert.Equal(1, GameSessionManager.instance.bossesKilled);
+            PaidAndBackOnTheMap(inputs, 3840, 200, 50);
+        }
     }
 }
