@@ -10,15 +10,14 @@ namespace Game.Tests
     /// <summary>Lives, game over and the end of a session (issue 38: J02, J06, J13, J16).</summary>
     public class SessionEndTests
     {
-        /// <summary>The host's runs: the final boss's mission entered from the map, where the player stands still and dies
-        /// with a life left, so a life is spent and the map loads (the vehicle's HUD shows the two of Easy's three left);
-        /// and a session on Normal (two lives) whose player dies three times in the nearest mission: the game-over screen
-        /// shows the session's statistics.</summary>
+        /// <summary>The host's runs of a session on Normal (two lives) whose player stands still in the nearest mission:
+        /// dead with a life left, a life is spent and the map loads (the vehicle's HUD shows the one left); dead three
+        /// times, the game-over screen shows the session's statistics.</summary>
         [Fact]
         public void APlayerWhoDiesWithALifeLeftIsBackOnTheMapWithOneLifeLessAndAtNoneTheGameIsOver()
         {
-            string output = GameRun.RunHost("3430", "--mode", "Single", "--seed", "33", "--inputs", "Missions/dead-inputs.txt");
-            Assert.Contains("HUD HUD(Clone): P1 | 2 | 20/20", output);
+            string output = GameRun.RunHost("680", "--seed", "33", "--inputs", "Missions/gameover-inputs.txt");
+            Assert.Contains("HUD HUD(Clone): P1 | 1 | 20/20", output);
             Assert.EndsWith("scene Level_Tank", output.TrimEnd());
 
             output = GameRun.RunHost("1600", "--seed", "33", "--inputs", "Missions/gameover-inputs.txt");
