@@ -106,7 +106,10 @@ namespace Host
             if (UIStack.instance != null)
             {
                 Transform stack = UIStack.instance.transform;
-                hud = stack.childCount > 0 ? stack.GetChild(0).gameObject : null;
+                // The stack's first screen, or the first of its initial screens where the stack's object holds other parts too.
+                GameObject[] initial = UIStack.instance.initialUIPrefabs;
+                Transform first = initial.Length > 0 ? stack.Find(initial[0].name + "(Clone)") : null;
+                hud = first != null ? first.gameObject : stack.childCount > 0 ? stack.GetChild(0).gameObject : null;
                 if (hud != null) Console.WriteLine("HUD " + Screen(hud));
                 GameObject top = UIStack.instance.currentUI;
                 if (top != null && top != hud) Console.WriteLine("Screen " + Screen(top));

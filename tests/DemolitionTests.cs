@@ -109,23 +109,16 @@ namespace Game.Tests
             Assert.Empty(EngineLoop.exceptions);
         }
 
-        [Theory]
-        [InlineData(true)]
-        [InlineData(false)]
-        public void ABombThatRunsOutOfTimeOrIsShotLosesTheLevel(bool timerRunsOut)
+        [Fact]
+        public void ABombThatIsShotLosesTheLevel()
         {
-            PlayerActionManager player = Boot();
+            Boot();
             BombDevice bomb = Bombs()[0];
-            if (timerRunsOut)
-            {
-                Arm(player, Detonators()[0], bomb);
-                GameRun.Until(() => bomb.state == BombDevice.BombState.Exploded, 4000);
-                Assert.Equal(0f, bomb.timeLeft);
-            }
-            else bomb.GetComponent<Damageable>().ForceDeath();
+            LevelManager level = LevelManager.instance;
+            bomb.GetComponent<Damageable>().ForceDeath();
             GameRun.Frames(2);
             Assert.Equal(BombDevice.BombState.Exploded, bomb.state);
-            Assert.Equal(LevelManager.CompletionType.MISSION_LOST, LevelManager.instance.result);
+            Assert.Equal(LevelManager.CompletionType.MISSION_LOST, level.result);
         }
     }
 }

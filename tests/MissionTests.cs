@@ -366,6 +366,22 @@ namespace Game.Tests
             LeftAndPaid(inputs, Type.Bank, 1500);
         }
 
+        [Fact]
+        public void TheBankMissionIsLostWhenItsBombGoesOffWithThePlayerInsideAndTheMapComesBack()
+        {
+            PlayFileToTheWin("bank-inputs.txt", "Mission_Bank");
+            BombDevice bomb = Object.FindObjectOfType<BombDevice>();
+            // The player steps into the rooms, away from the exit, and waits there.
+            ReInput.SetAxis(0, 0, 1f);
+            GameRun.Frames(20);
+            ReInput.SetAxis(0, 0, 0f);
+            GameRun.Until(() => bomb.state == BombDevice.BombState.Exploded, 2000);
+            Assert.Equal(LevelManager.CompletionType.MISSION_LOST, LevelManager.instance.result);
+            PassLoader("Level_Tank");
+            Assert.Equal((Type.Bank, Mission.State.Pending), (MissionManager.instance.lastMission.missionType, MissionManager.instance.lastMission.state));
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
         /// <summary>The final boss's mission, on the centre's first building, is offered only in the centre (area 0): the
         /// input file drives the vehicle from the outer area along the city's road path through the gates, each of which
         /// changes the area and the missions that the selector offers, then along the guide's path once Switch selected
