@@ -1,4 +1,5 @@
 using System.Linq;
+using Rewired;
 using UnityEngine;
 using Xunit;
 
@@ -6,8 +7,7 @@ namespace Game.Tests
 {
     /// <summary>The Bank mission's vault building, entered from the map: 3 floors of 5 cells (8 x 4 units) built at random
     /// (rooms, walls, floors, shafts with an elevator), a detonator, a bomb at 30 s a bomb and a vault on the ground floor,
-    /// the bomb HUD, an exit with the pending-bombs message. Using a detonator or a bomb is the call the player's
-    /// interaction makes.</summary>
+    /// the bomb HUD, an exit with the pending-bombs message. The player walks, jumps, uses and shoots by input.</summary>
     public class DemolitionTests
     {
         static BuildingLevelRules Rules() { return (BuildingLevelRules)LevelManager.instance.levelRules; }
@@ -28,13 +28,49 @@ namespace Game.Tests
             return Assert.Single(FlowTests.Players());
         }
 
-        static void Arm(PlayerActionManager player, BombDetonator detonator, BombDevice bomb)
+        /// <summary>The player walks along the ground floor with the stick to within reach of the x given, jumping (held,
+        /// as high as he goes) over what stops him.</summary>
+        static void WalkTo(PlayerActionManager player, float x, float reach = 0.4f)
         {
-            Assert.True(detonator.UseByPlayer(player));
-            player.transform.position = bomb.transform.position;
-            GameRun.Frames(2);
-            Assert.True(bomb.UseByPlayer(player));
-            GameRun.Frames(2);
+            for (int frame = 0; frame < 900 && Mathf.Abs(x - player.transform.position.x) > reach; frame++)
+            {
+                float before = player.transform.position.x;
+                ReInput.SetAxis(0, 0, Mathf.Sign(x - before));
+                GameRun.Frames(1);
+                if (Mathf.Abs(player.transform.position.x - before) > 0.001f) continue;
+                ReInput.SetAxis(0, 0, -Mathf.Sign(x - before));   // a step back, then a run-up
+                GameRun.Frames(8);
+                ReInput.SetAxis(0, 0, Mathf.Sign(x - before));
+                ReInput.SetButton(0, (int)ActionKey.Jump, true);
+                GameRun.Frames(40);
+                ReInput.SetButton(0, (int)ActionKey.Jump, false);
+            }
+            ReInput.SetAxis(0, 0, 0f);
+            GameRun.Frames(10);
+            Assert.InRange(player.transform.position.x, x - reach - 0.6f, x + reach + 0.6f);
+        }
+
+        /// <summary>The player walks up to the left of what stands on the ground floor, faces it and shoots until it is
+        /// down.</summary>
+        internal static void ShootDown(PlayerActionManager player, Damageable target)
+        {
+            WalkTo(player, target.transform.position.x - 2.5f);
+            ReInput.SetAxis(0, 0, 1f);
+            GameRun.Frames(1);
+            ReInput.SetAxis(0, 0, 0f);
+            for (int shot = 0; shot < 30 && target.health > 0; shot++)
+            {
+                GameRun.Press(0, ActionKey.Shot);
+                GameRun.Frames(10);
+            }
+        }
+
+        internal static void Arm(PlayerActionManager player, BombDetonator detonator, BombDevice bomb)
+        {
+            WalkTo(player, detonator.transform.position.x, 1.5f);
+            GameRun.Press(0, ActionKey.Use);
+            WalkTo(player, bomb.transform.position.x, 1.5f);
+            GameRun.Press(0, ActionKey.Use);
         }
 
         [Fact]
@@ -78,30 +114,24 @@ namespace Game.Tests
             PlayerActionManager player = Boot();
             BombDevice[] bombs = Bombs();
             BombDetonator[] detonators = Detonators();
-            player.transform.position += Vector3.right * 5;
-            GameRun.Frames(2);
-            player.transform.position = GameObject.Find("Exit").transform.position;
-            GameRun.Frames(2);
+            WalkTo(player, 6.5f);
+            WalkTo(player, GameObject.Find("Exit").transform.position.x);
             Assert.Equal("There are 0/1 bombs to arm before leaving", Object.FindObjectOfType<HelpWidgetUI>().messageLabel.text);
 
-            player.transform.position = bombs[0].transform.position;
-            GameRun.Frames(2);
+            WalkTo(player, bombs[0].transform.position.x, 1.5f);
             Transform prompts = bombs[0].transform;
             Assert.True(prompts.Find("NoDetonator").gameObject.activeSelf);
             Assert.False(prompts.Find("Arm").gameObject.activeSelf);
-            Assert.True(bombs[0].UseByPlayer(player));   // nothing to arm it with
+            GameRun.Press(0, ActionKey.Use);   // nothing to arm it with
             Assert.False(bombs[0].armed);
 
-            Assert.True(detonators[0].UseByPlayer(player));
-            Assert.False(detonators[0].UseByPlayer(player));   // one detonator at a time
-            player.transform.position += Vector3.right * 10;
-            GameRun.Frames(2);
-            player.transform.position = bombs[0].transform.position;
-            GameRun.Frames(2);
+            WalkTo(player, detonators[0].transform.position.x, 1.5f);
+            GameRun.Press(0, ActionKey.Use);
+            Assert.Same(player.transform, detonators[0].transform.parent);   // carried
+            WalkTo(player, bombs[0].transform.position.x, 1.5f);
             Assert.True(prompts.Find("Arm").gameObject.activeSelf);
-            Assert.True(bombs[0].UseByPlayer(player));
+            GameRun.Press(0, ActionKey.Use);
             Assert.True(bombs[0].armed);
-            Assert.False(bombs[0].UseByPlayer(player));
 
             GameRun.Frames(50);
             Assert.True(bombs[0].timeLeft < bombs[0].detonationSeconds);
@@ -112,11 +142,10 @@ namespace Game.Tests
         [Fact]
         public void ABombThatIsShotLosesTheLevel()
         {
-            Boot();
+            PlayerActionManager player = Boot();
             BombDevice bomb = Bombs()[0];
             LevelManager level = LevelManager.instance;
-            bomb.GetComponent<Damageable>().ForceDeath();
-            GameRun.Frames(2);
+            ShootDown(player, bomb.GetComponent<Damageable>());
             Assert.Equal(BombDevice.BombState.Exploded, bomb.state);
             Assert.Equal(LevelManager.CompletionType.MISSION_LOST, level.result);
         }

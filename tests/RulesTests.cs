@@ -188,15 +188,12 @@ namespace Game.Tests
             Assert.False(scoring.IsPerfectScore(rules));
             Assert.Equal(rules.vaults.Length == 0, scoring.IsPerfectScoreAtExit(rules)); // a vault standing spoils it
             scoring.OnLevelStarted(rules);
-            foreach (Damageable vault in rules.vaults) vault.ForceDeath(player.transform);
+            foreach (Damageable vault in rules.vaults) DemolitionTests.ShootDown(player, vault);
             Assert.Equal(120 + 40 * rules.vaults.Length, scoring.ScoreByPlayer(rules, player));
             Assert.True(scoring.IsPerfectScoreAtExit(rules));
 
-            Assert.True(rules.gameplayDecorator.detonatorsParent.GetComponentInChildren<BombDetonator>().UseByPlayer(player));
-            player.transform.position = bombs[0].transform.position;
-            GameRun.Frames(2);
-            Assert.True(bombs[0].UseByPlayer(player));
-            GameRun.Frames(2);
+            DemolitionTests.Arm(player, rules.gameplayDecorator.detonatorsParent.GetComponentInChildren<BombDetonator>(), bombs[0]);
+            Assert.True(bombs[0].armed);
             Assert.True(scoring.IsPerfectScoreAtExit(rules));
             GameRun.Frames(Mathf.CeilToInt((25 + 5 * bombs.Length) / Time.fixedDeltaTime) + 10);
             Assert.False(scoring.IsPerfectScoreAtExit(rules));
