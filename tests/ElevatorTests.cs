@@ -57,7 +57,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheFreightPlatformRidesHimUpFromItsOneSwitchAndALockHoldsIt()
+        public void TheFreightPlatformRidesHimUpFromItsOneSwitch()
         {
             PlayerActionManager player = Spawn();
             var freight = Placed<ElevatorIndustrial>("Freight");
@@ -69,12 +69,7 @@ namespace Game.Tests
             GameRun.Press(0, ActionKey.Use);
             GameRun.Until(() => freight.currentFloor == 1 && lever.CanOperate(), 200);
             Assert.Equal(4f, freight.transform.position.y, 3);
-            Assert.True(player.transform.position.y > 4.5f);  // carried up on it
-
-            freight.Lock();
-            Assert.False(lever.CanOperate());
-            freight.Unlock();
-            Assert.True(lever.CanOperate());
+            Assert.True(player.transform.position.y > 4.5f);  // carried up on it (its lock in play: BlackGateTests)
             Assert.Empty(EngineLoop.exceptions);
         }
 

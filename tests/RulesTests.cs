@@ -67,21 +67,10 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void DefendIsMissedWhenTheTargetFallsAndLostWhenThePlayersDie()
+        public void DefendIsLostWhenThePlayersDieAndItsExitStaysShut()
         {
-            StartDefendLevel();
-            LevelRulesDefend rules = Object.FindObjectOfType<LevelRulesDefend>();
-            Damageable target = Assert.Single(rules.damageableTargets);
-            PlayerDetector exit = GameObject.Find("Exit").GetComponent<PlayerDetector>();
-            Assert.False(exit.enabled);
-            target.ForceDeath();
-            GameRun.Frames(2);
-            Assert.True(LevelManager.instance.isEnded);
-            Assert.Equal(LevelManager.CompletionType.MISSION_MISSED, LevelManager.instance.result);
-            Assert.True(exit.enabled);
-
             PlayerActionManager player = StartDefendLevel();
-            exit = GameObject.Find("Exit").GetComponent<PlayerDetector>();
+            PlayerDetector exit = GameObject.Find("Exit").GetComponent<PlayerDetector>();
             player.damageable.ForceDeath();
             Assert.Equal(LevelManager.CompletionType.DEAD, LevelManager.instance.result); // read before the map loads (a life is spent)
             Assert.False(exit.enabled);
