@@ -106,10 +106,16 @@ namespace Host
             if (UIStack.instance != null)
             {
                 Transform stack = UIStack.instance.transform;
-                // The stack's first screen, or the first of its initial screens where the stack's object holds other parts too.
+                // The first of the stack's initial screens, else its first child that shows something: the stack's object
+                // may hold parts of the level too.
                 GameObject[] initial = UIStack.instance.initialUIPrefabs;
                 Transform first = initial.Length > 0 ? stack.Find(initial[0].name + "(Clone)") : null;
-                hud = first != null ? first.gameObject : stack.childCount > 0 ? stack.GetChild(0).gameObject : null;
+                for (int i = 0; first == null && i < stack.childCount; i++)
+                {
+                    Transform child = stack.GetChild(i);
+                    if (child.GetComponentInChildren<UIWidget>(true) != null || child.GetComponentInChildren<Canvas>(true) != null) first = child;
+                }
+                hud = first != null ? first.gameObject : null;
                 if (hud != null) Console.WriteLine("HUD " + Screen(hud));
                 GameObject top = UIStack.instance.currentUI;
                 if (top != null && top != hud) Console.WriteLine("Screen " + Screen(top));

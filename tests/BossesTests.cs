@@ -362,6 +362,22 @@ namespace Game.Tests
             Assert.Empty(EngineLoop.exceptions);
         }
 
+        /// <summary>Each boss arena played from the host with its input file: the player's shots kill the boss, whose death
+        /// sequence takes him and the player off.</summary>
+        [Theory]
+        [InlineData("BossArena", "BloodyBob", "arena-inputs.txt")]
+        [InlineData("FilthyFuhrerArena", "FilthyFuhrer", "arena-inputs.txt")]
+        [InlineData("ViciousVoltArena", "ViciousVolt", "arena-inputs.txt")]
+        [InlineData("TommyTamerArena", "TommyTamer", "tommy-arena-inputs.txt")]
+        public void EachBossFallsToThePlayersShotsFromTheStart(string arena, string boss, string inputs)
+        {
+            string output = GameRun.RunHost("600", "--scene", arena, "--seed", "12345", "--inputs", "Bosses/" + inputs);
+            Assert.Equal(1, GameSessionManager.instance.bossesKilled);
+            Assert.DoesNotContain(boss + "(Clone)", output);
+            Assert.DoesNotContain("Player 1 at", output);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
         /// <summary>The arena's input file (the player walks short of his reach and shoots): each of his attacks ends on his
         /// animation's event, so he goes on attacking, rises to his second stage and falls to the shots.</summary>
         [Fact]
