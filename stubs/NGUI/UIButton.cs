@@ -15,11 +15,6 @@ public class UIButtonColor : MonoBehaviour
 
     protected State mState = State.Normal;
 
-    public State state
-    {
-        get { return mState; }
-    }
-
     public virtual void SetState(State state, bool instant)
     {
         mState = state;

@@ -35,20 +35,9 @@ namespace Rewired
         }
 
         #region Host and test API
-        /// <summary>Holds (or releases) an action for a player, as if a bound element were pressed.</summary>
-        public static void SetButton(int playerId, string actionName, bool pressed)
-        {
-            SetAxis(playerId, mapping.GetAction(actionName).id, pressed ? 1f : 0f);
-        }
-
         public static void SetButton(int playerId, int actionId, bool pressed)
         {
             SetAxis(playerId, actionId, pressed ? 1f : 0f);
-        }
-
-        public static void SetAxis(int playerId, string actionName, float value)
-        {
-            SetAxis(playerId, mapping.GetAction(actionName).id, value);
         }
 
         public static void SetAxis(int playerId, int actionId, float value)

@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine.Component, Behaviour): the link to the GameObject and the
 // component calls forwarded to it.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -15,29 +14,17 @@ namespace UnityEngine
 
         public Transform transform { get { return mGameObject?.transform; } }
 
-        public string tag { get { return mGameObject.tag; } set { mGameObject.tag = value; } }
-
         public bool CompareTag(string t) { return mGameObject.CompareTag(t); }
 
         public T GetComponent<T>() { return mGameObject.GetComponent<T>(); }
 
-        public Component GetComponent(Type type) { return mGameObject.GetComponent(type); }
-
         public Component GetComponent(string type) { return mGameObject.GetComponent(type); }
 
-        public bool TryGetComponent<T>(out T component) { return mGameObject.TryGetComponent(out component); }
-
         public T[] GetComponents<T>() { return mGameObject.GetComponents<T>(); }
-
-        public void GetComponents<T>(List<T> results) { mGameObject.GetComponents(results); }
-
-        public Component[] GetComponents(Type type) { return mGameObject.GetComponents(type); }
 
         public T GetComponentInChildren<T>() { return mGameObject.GetComponentInChildren<T>(); }
 
         public T GetComponentInChildren<T>(bool includeInactive) { return mGameObject.GetComponentInChildren<T>(includeInactive); }
-
-        public Component GetComponentInChildren(Type type) { return mGameObject.GetComponentInChildren(type); }
 
         public T[] GetComponentsInChildren<T>() { return mGameObject.GetComponentsInChildren<T>(); }
 
@@ -45,34 +32,15 @@ namespace UnityEngine
 
         public void GetComponentsInChildren<T>(List<T> results) { mGameObject.GetComponentsInChildren(results); }
 
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { mGameObject.GetComponentsInChildren(includeInactive, results); }
-
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return mGameObject.GetComponentsInChildren(type, includeInactive); }
-
         public T GetComponentInParent<T>() { return mGameObject.GetComponentInParent<T>(); }
 
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) { return mGameObject.GetComponentsInParent<T>(includeInactive); }
-
         public void SendMessage(string methodName) { mGameObject.SendMessage(methodName); }
-
-        public void SendMessage(string methodName, object value) { mGameObject.SendMessage(methodName, value); }
 
         public void SendMessage(string methodName, object value, SendMessageOptions options) { mGameObject.SendMessage(methodName, value, options); }
 
         public void SendMessage(string methodName, SendMessageOptions options) { mGameObject.SendMessage(methodName, options); }
 
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            mGameObject.SendMessageUpwards(methodName, value, options);
-        }
-
-        public void BroadcastMessage(string methodName) { mGameObject.BroadcastMessage(methodName); }
-
-        public void BroadcastMessage(string methodName, object parameter) { mGameObject.BroadcastMessage(methodName, parameter); }
-
         public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { mGameObject.BroadcastMessage(methodName, parameter, options); }
-
-        public void BroadcastMessage(string methodName, SendMessageOptions options) { mGameObject.BroadcastMessage(methodName, options); }
 
         internal override void DestroyNow()
         {

@@ -44,26 +44,10 @@ namespace UnityEngine
         public virtual void Reset() { }
     }
 
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> mPredicate;
-        public WaitUntil(Func<bool> predicate) { mPredicate = predicate; }
-        public override bool keepWaiting { get { return !mPredicate(); } }
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> mPredicate;
-        public WaitWhile(Func<bool> predicate) { mPredicate = predicate; }
-        public override bool keepWaiting { get { return mPredicate(); } }
-    }
-
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
-        public float progress { get { return isDone ? 1f : 0f; } }
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
         public event Action<AsyncOperation> completed;
         internal void Complete() { isDone = true; completed?.Invoke(this); }
     }

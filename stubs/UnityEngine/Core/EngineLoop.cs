@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine: the frame loop that the host and the tests drive (not a Unity name).
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
@@ -19,7 +18,6 @@ namespace UnityEngine
         public static float frameTime = 0.02f;
 
         static readonly List<(Object target, float time)> sDestroyQueue = new List<(Object, float)>();
-        static readonly HashSet<MonoBehaviour> sInvokers = new HashSet<MonoBehaviour>();
         static readonly Dictionary<string, Action> sScenes = new Dictionary<string, Action>();
         internal static readonly List<string> sSceneOrder = new List<string>();
         static float sFixedAccumulator;
@@ -37,14 +35,6 @@ namespace UnityEngine
         internal static bool TryGetScene(string name, out Action build) { return sScenes.TryGetValue(name, out build); }
 
         internal static void ScheduleDestroy(Object obj, float delay) { sDestroyQueue.Add((obj, Time.time + delay)); }
-
-        internal static void RegisterInvoker(MonoBehaviour mb) { sInvokers.Add(mb); }
-
-        /// <summary>Runs the given number of frames.</summary>
-        public static void Run(int frames)
-        {
-            for (int i = 0; i < frames; i++) Step();
-        }
 
         /// <summary>Runs frames until the condition holds or the limit is reached; true when it held.</summary>
         public static bool RunUntil(Func<bool> condition, int maxFrames)
@@ -75,11 +65,6 @@ namespace UnityEngine
                 Time.inFixedTimeStep = false;
             }
             Lifecycle.Run(Lifecycle.Running(), "Update");
-            foreach (MonoBehaviour mb in sInvokers.ToArray())
-            {
-                if (!mb || mb.mInvokes.Count == 0) { sInvokers.Remove(mb); continue; }
-                mb.RunInvokes();
-            }
             ResumeCoroutines(Coroutine.Phase.Update);
             Lifecycle.Run(Lifecycle.Running(), "LateUpdate");
             ResumeCoroutines(Coroutine.Phase.EndOfFrame);
@@ -121,7 +106,6 @@ namespace UnityEngine
             foreach (ScriptableObject so in ScriptableObject.sAll) so.mDestroyed = true;
             ScriptableObject.sAll.Clear();
             sDestroyQueue.Clear();
-            sInvokers.Clear();
             sScenes.Clear();
             sSceneOrder.Clear();
             exceptions.Clear();
@@ -141,7 +125,6 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; private set; }
         public static float timeSinceLevelLoad { get { return time - levelLoadTime; } }
         public static float fixedTime { get; internal set; }
-        public static float fixedUnscaledTime { get { return fixedTime; } }
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static int frameCount { get; private set; }
@@ -151,8 +134,6 @@ namespace UnityEngine
         static float sDeltaTime;
 
         public static float deltaTime { get { return inFixedTimeStep ? fixedDeltaTime : sDeltaTime; } }
-        public static float smoothDeltaTime { get { return deltaTime; } }
-        public static float fixedUnscaledDeltaTime { get { return fixedDeltaTime; } }
 
         public static float timeScale
         {

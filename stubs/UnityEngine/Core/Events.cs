@@ -9,8 +9,6 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
-    public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
 
     /// <summary>A call wired in a prefab: the method of that name on the target (a component, or the first component of a GameObject that has it), given the object or else the string argument when the event passes none.</summary>
     [Serializable]
@@ -43,12 +41,6 @@ namespace UnityEngine.Events
     {
         public List<PersistentCall> persistentCalls = new List<PersistentCall>();
 
-        public int GetPersistentEventCount() { return persistentCalls.Count; }
-
-        public string GetPersistentMethodName(int index) { return persistentCalls[index].methodName; }
-
-        public Object GetPersistentTarget(int index) { return persistentCalls[index].target; }
-
         protected void InvokePersistent(params object[] args)
         {
             foreach (PersistentCall call in persistentCalls.ToArray()) if (call.target) call.Invoke(args);
@@ -61,7 +53,6 @@ namespace UnityEngine.Events
         readonly List<UnityAction> mListeners = new List<UnityAction>();
         public void AddListener(UnityAction call) { mListeners.Add(call); }
         public void RemoveListener(UnityAction call) { mListeners.Remove(call); }
-        public void RemoveAllListeners() { mListeners.Clear(); }
         public void Invoke()
         {
             InvokePersistent();
@@ -75,25 +66,10 @@ namespace UnityEngine.Events
         readonly List<UnityAction<T0>> mListeners = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) { mListeners.Add(call); }
         public void RemoveListener(UnityAction<T0> call) { mListeners.Remove(call); }
-        public void RemoveAllListeners() { mListeners.Clear(); }
         public void Invoke(T0 arg0)
         {
             InvokePersistent(arg0);
             foreach (UnityAction<T0> a in mListeners.ToArray()) a(arg0);
-        }
-    }
-
-    [Serializable]
-    public abstract class UnityEvent<T0, T1> : UnityEventBase
-    {
-        readonly List<UnityAction<T0, T1>> mListeners = new List<UnityAction<T0, T1>>();
-        public void AddListener(UnityAction<T0, T1> call) { mListeners.Add(call); }
-        public void RemoveListener(UnityAction<T0, T1> call) { mListeners.Remove(call); }
-        public void RemoveAllListeners() { mListeners.Clear(); }
-        public void Invoke(T0 arg0, T1 arg1)
-        {
-            InvokePersistent(arg0, arg1);
-            foreach (UnityAction<T0, T1> a in mListeners.ToArray()) a(arg0, arg1);
         }
     }
 }

@@ -33,8 +33,6 @@ namespace UnityEngine
             }
         }
 
-        internal static bool Has(object target, string name) { return Method(target.GetType(), name) != null; }
-
         /// <summary>Calls a lifecycle method; an exception is logged and the game goes on, as in Unity.</summary>
         internal static void Call(object target, string name)
         {
@@ -106,7 +104,7 @@ namespace UnityEngine
         {
             if (c.mDestroyed) return;
             if (c.mEnableSent) Disable(c);
-            if (c is MonoBehaviour mb) { mb.StopAllCoroutines(); mb.CancelInvoke(); }
+            if (c is MonoBehaviour mb) mb.StopAllCoroutines();
             if (c.mAwoken) Call(c, "OnDestroy");
         }
 

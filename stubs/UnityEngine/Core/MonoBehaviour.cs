@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine.MonoBehaviour, ScriptableObject): coroutines, Invoke and print.
+// Stand-in for the Unity engine (UnityEngine.MonoBehaviour, ScriptableObject): coroutines.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -9,9 +9,6 @@ namespace UnityEngine
     public partial class MonoBehaviour : Behaviour
     {
         internal readonly List<Coroutine> mCoroutines = new List<Coroutine>();
-        internal readonly List<InvokeCall> mInvokes = new List<InvokeCall>();
-
-        public bool useGUILayout { get; set; }
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
@@ -35,11 +32,6 @@ namespace UnityEngine
 
         public void StopCoroutine(Coroutine routine) { routine?.Stop(); }
 
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine c in mCoroutines.ToArray()) if (c.root == routine) c.Stop();
-        }
-
         public void StopCoroutine(string methodName)
         {
             foreach (Coroutine c in mCoroutines.ToArray()) if (c.methodName == methodName) c.Stop();
@@ -48,43 +40,6 @@ namespace UnityEngine
         public void StopAllCoroutines()
         {
             foreach (Coroutine c in mCoroutines.ToArray()) c.Stop();
-        }
-
-        public void Invoke(string methodName, float time) { InvokeRepeating(methodName, time, -1f); }
-
-        public void InvokeRepeating(string methodName, float time, float repeatRate)
-        {
-            mInvokes.Add(new InvokeCall { methodName = methodName, time = Time.time + time, repeatRate = repeatRate });
-            EngineLoop.RegisterInvoker(this);
-        }
-
-        public void CancelInvoke() { mInvokes.Clear(); }
-
-        public void CancelInvoke(string methodName) { mInvokes.RemoveAll(i => i.methodName == methodName); }
-
-        public bool IsInvoking() { return mInvokes.Count > 0; }
-
-        public bool IsInvoking(string methodName) { return mInvokes.Exists(i => i.methodName == methodName); }
-
-        public static void print(object message) { Debug.Log(message); }
-
-        internal void RunInvokes()
-        {
-            foreach (InvokeCall call in mInvokes.ToArray())
-            {
-                if (!isActiveAndEnabled || call.time > Time.time || !mInvokes.Contains(call)) continue;
-                if (call.repeatRate < 0f) mInvokes.Remove(call);
-                else call.time += Mathf.Max(call.repeatRate, 1e-5f);
-                MethodInfo m = Messages.Find(GetType(), call.methodName, null);
-                if (m != null) Messages.Invoke(this, m, null);
-            }
-        }
-
-        internal class InvokeCall
-        {
-            public string methodName;
-            public float time;
-            public float repeatRate;
         }
     }
 
@@ -104,17 +59,5 @@ namespace UnityEngine
             Lifecycle.Call(so, "OnEnable");
             return so;
         }
-
-        public static ScriptableObject CreateInstance(string className)
-        {
-            foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
-            {
-                Type t = a.GetType(className);
-                if (t != null) return CreateInstance(t);
-            }
-            return null;
-        }
-
-        public void SetDirty() { }
     }
 }

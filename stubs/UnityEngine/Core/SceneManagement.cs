@@ -17,10 +17,6 @@ namespace UnityEngine.SceneManagement
 
         public string name { get { return mName; } }
         public int buildIndex { get { return mBuildIndex; } }
-        public int handle { get { return mHandle; } }
-        public bool isLoaded { get { int h = mHandle; return h != 0 && SceneManager.sLoaded.Any(s => s.mHandle == h); } }
-        public bool IsValid() { return mHandle != 0; }
-        public int rootCount { get { return GetRootGameObjects().Length; } }
 
         public GameObject[] GetRootGameObjects()
         {
@@ -28,8 +24,6 @@ namespace UnityEngine.SceneManagement
             return GameObject.Roots().Where(g => g.scene.mHandle == h).ToArray();
         }
 
-        public static bool operator ==(Scene a, Scene b) { return a.mHandle == b.mHandle; }
-        public static bool operator !=(Scene a, Scene b) { return a.mHandle != b.mHandle; }
         public override bool Equals(object o) { return o is Scene s && s.mHandle == mHandle; }
         public override int GetHashCode() { return mHandle; }
     }
@@ -44,7 +38,6 @@ namespace UnityEngine.SceneManagement
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
         public static event UnityAction<Scene> sceneUnloaded;
-        public static event UnityAction<Scene, Scene> activeSceneChanged;
 
         static SceneManager() { Reset(); }
 
@@ -56,53 +49,17 @@ namespace UnityEngine.SceneManagement
             sLoaded.Add(sActive);
         }
 
-        public static int sceneCount { get { return sLoaded.Count; } }
-
-        public static int sceneCountInBuildSettings { get { return EngineLoop.sSceneOrder.Count; } }
-
         public static Scene GetActiveScene() { return sActive; }
-
-        public static bool SetActiveScene(Scene scene)
-        {
-            if (!scene.isLoaded) return false;
-            Scene old = sActive;
-            sActive = scene;
-            activeSceneChanged?.Invoke(old, scene);
-            return true;
-        }
-
-        public static Scene GetSceneAt(int index) { return sLoaded[index]; }
 
         public static Scene GetSceneByName(string name) { return sLoaded.FirstOrDefault(s => s.mName == name); }
 
-        public static Scene GetSceneByBuildIndex(int buildIndex) { return sLoaded.FirstOrDefault(s => s.mBuildIndex == buildIndex); }
-
         public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
-
-        public static void LoadScene(int sceneBuildIndex) { LoadScene(NameOf(sceneBuildIndex), LoadSceneMode.Single); }
-
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) { LoadScene(NameOf(sceneBuildIndex), mode); }
 
         public static void LoadScene(string sceneName, LoadSceneMode mode) { Queue(sceneName, mode); }
 
         public static AsyncOperation LoadSceneAsync(string sceneName) { return Queue(sceneName, LoadSceneMode.Single); }
 
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) { return Queue(sceneName, mode); }
-
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { return Queue(NameOf(sceneBuildIndex), LoadSceneMode.Single); }
-
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) { return Queue(NameOf(sceneBuildIndex), mode); }
-
-        public static AsyncOperation UnloadSceneAsync(string sceneName)
-        {
-            var op = new AsyncOperation();
-            Scene s = GetSceneByName(sceneName);
-            if (s.IsValid()) Unload(s);
-            op.Complete();
-            return op;
-        }
-
-        public static void MoveGameObjectToScene(GameObject go, Scene scene) { go.transform.root.gameObject.scene = scene; }
 
         static string NameOf(int index) { return index >= 0 && index < EngineLoop.sSceneOrder.Count ? EngineLoop.sSceneOrder[index] : "#" + index; }
 
@@ -139,10 +96,8 @@ namespace UnityEngine.SceneManagement
                     foreach (Scene old in sLoaded.ToArray()) Unload(old);
                 }
                 sLoaded.Add(scene);
-                Scene previous = sActive;
                 if (pending.mode == LoadSceneMode.Single) sActive = scene;
                 Time.levelLoadTime = Time.time;
-                if (pending.mode == LoadSceneMode.Single) activeSceneChanged?.Invoke(previous, scene);
                 Scene keep = sActive;
                 sActive = scene;
                 build();

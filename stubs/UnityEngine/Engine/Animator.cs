@@ -66,10 +66,6 @@ namespace UnityEngine
         public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
         {
         }
-
-        public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
-        {
-        }
     }
 
     /// <summary>

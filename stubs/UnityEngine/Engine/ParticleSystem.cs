@@ -66,17 +66,6 @@ namespace UnityEngine
             }
         }
 
-        public struct CollisionModule
-        {
-            internal ParticleSystem system;
-
-            public bool enabled
-            {
-                get { return system.collisionEnabled; }
-                set { system.collisionEnabled = value; }
-            }
-        }
-
         private struct Particle
         {
             public Vector2 position;
@@ -92,7 +81,6 @@ namespace UnityEngine
 
         public MainModule main => new MainModule { system = this };
         public EmissionModule emission => new EmissionModule { system = this };
-        public CollisionModule collision => new CollisionModule { system = this };
 
         [SerializeField]
         private bool collisionEnabled;

@@ -24,8 +24,6 @@ namespace UnityEngine
         private static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
         private static readonly Dictionary<string, Shader> shaders = new Dictionary<string, Shader>();
 
-        public bool isSupported => true;
-
         /// <summary>The same name always gives the same id within a run.</summary>
         public static int PropertyToID(string name)
         {

@@ -20,12 +20,6 @@ namespace UnityEngine
             this.height = height;
         }
 
-        public Vector2 position
-        {
-            get { return new Vector2(x, y); }
-            set { x = value.x; y = value.y; }
-        }
-
         public Vector2 size
         {
             get { return new Vector2(width, height); }
@@ -37,9 +31,6 @@ namespace UnityEngine
             get { return new Vector2(x + width / 2f, y + height / 2f); }
             set { x = value.x - width / 2f; y = value.y - height / 2f; }
         }
-
-        public Vector2 min => new Vector2(xMin, yMin);
-        public Vector2 max => new Vector2(xMax, yMax);
 
         public float xMin
         {
@@ -64,13 +55,6 @@ namespace UnityEngine
             get { return y + height; }
             set { height = value - y; }
         }
-
-        public bool Contains(Vector2 point) => point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-
-        public bool Overlaps(Rect other) => other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
-
-        public static bool operator ==(Rect a, Rect b) => a.Equals(b);
-        public static bool operator !=(Rect a, Rect b) => !a.Equals(b);
 
         public bool Equals(Rect other) => x == other.x && y == other.y && width == other.width && height == other.height;
         public override bool Equals(object other) => other is Rect r && Equals(r);

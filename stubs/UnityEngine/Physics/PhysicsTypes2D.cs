@@ -46,11 +46,6 @@ namespace UnityEngine
                 return body != null ? body.transform : collider.transform;
             }
         }
-
-        public static implicit operator bool(RaycastHit2D hit)
-        {
-            return hit.collider != null;
-        }
     }
 
     public struct ContactPoint2D

@@ -9,12 +9,7 @@ namespace UnityEngine.EventSystems
         }
     }
 
-    public class BaseEventData
-    {
-    }
-
     public interface ICancelHandler
     {
-        void OnCancel(BaseEventData eventData);
     }
 }
