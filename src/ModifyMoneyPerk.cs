@@ -16,11 +16,6 @@ public class ModifyMoneyPerk : GenericPerk
 
 
     /// <summary>
-    /// When acquired, the money is added depending on the acquisition level.
-    /// </summary>
-    /// <param name="player"></param>
-    /// <param name="level"></param>
-    /// <summary>
     /// The money is given once: a character restored at a level it was already given (kept in the character data)
     /// gets nothing again.
     /// </summary>
@@ -32,6 +27,11 @@ public class ModifyMoneyPerk : GenericPerk
         }
     }
 
+    /// <summary>
+    /// When acquired, the money is added depending on the acquisition level.
+    /// </summary>
+    /// <param name="player"></param>
+    /// <param name="level"></param>
     protected override void InternalApplyToPlayer(PlayerActionManager player, int level)
     {
         BasePlayerPrefs<SessionPlayerPrefs>.SetInt(string.Format("{0}_{1}", ID, player.playerID), level);
