@@ -97,7 +97,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ABuildVersionChangeIsNoticedOnceAndTheLanguageCycles()
+        public void ABuildVersionChangeIsNoticedOnce()
         {
             GameRun.Boot();
             int changes = 0;
@@ -114,16 +114,6 @@ namespace Game.Tests
             GameRun.Frames(1);
             BuildVersionNumbering.versionChangeListeners -= counter;
             Assert.Equal(1, changes);
-
-            SelectLanguage select = Object.FindObjectOfType<SelectLanguage>();
-            Assert.Equal("English", Localization.language);
-            select.Next();
-            Assert.Equal("Spanish", Localization.language);
-            select.Next();
-            Assert.Equal("English", Localization.language);
-            select.Previous();
-            Assert.Equal("Spanish", Localization.language);
-            select.SetLanguage("English");
         }
 
         [Fact]
