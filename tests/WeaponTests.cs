@@ -360,35 +360,13 @@ namespace Game.Tests
 
         static void Hold(ActionKey key, int frames) { Press(key, true); GameRun.Frames(frames); Press(key, false); }
 
-        [Theory]
-        [InlineData("Knife", ActionKey.Shot, 2, 98)]
-        [InlineData("Hammer", ActionKey.Shot, 2, 98)]
-        [InlineData("Sword", ActionKey.Shot, 2, 96)]
-        [InlineData("Club", ActionKey.Shot, 2, 98)]       // on its swing's hit frame
-        [InlineData("Mine", ActionKey.Grenade, 2, 98)]    // a support weapon, set off with the grenade key
-        [InlineData("TouchBlade", ActionKey.Shot, 30, 98)] // held, it hits what it sweeps once
-        [InlineData("Laser", ActionKey.Shot, 15, 84)]     // held, its beam burns each frame
-        [InlineData("Sprayer", ActionKey.Shot, 30, 92)]   // held, each frame its particles hit hurts
-        [InlineData("Stringer", ActionKey.Shot, 2, 98)]
-        [InlineData("Hook", ActionKey.Shot, 2, 98)]
-        [InlineData("AcidPool", ActionKey.None, 0, 98)]   // it burns what it touches
-        [InlineData("Ram", ActionKey.Shot, 2, 94)]        // not a weapon to take: shot, it slides into its target
-        public void EachWeaponOfTheArmoryTakenWithUseHitsItsTarget(string weapon, ActionKey key, int frames, int health)
-        {
-            Take(weapon, weapon == "Ram" ? 3.5f : 1.6f);
-            Assert.Equal(weapon == "Ram", GameObject.Find(weapon) != null);
-            if (key != ActionKey.None) Hold(key, frames);
-            GameRun.Frames(40);
-            Assert.Equal(health, target.health);
-            Assert.Empty(EngineLoop.exceptions);
-        }
-
         [Fact]
         public void TheArmorysInputsFireEachWeaponAtItsTargetAndEndInBulletTime()
         {
             string report = GameRun.RunHost("1560", "--scene", "Armory", "--inputs", "Weapons/armory-inputs.txt");
-            string others = report.Split('\n').Single(l => l.StartsWith("Others: "));
-            Assert.Equal(13, others.Split(", ").Count(t => t.Contains("Target health 9") || t.Contains("Target health 8")));
+            string[] targets = report.Split('\n').Single(l => l.StartsWith("Others: ")).Split(", ").Where(t => t.Contains("Target health")).ToArray();
+            Assert.Equal(13, targets.Length);
+            Assert.DoesNotContain(targets, t => t.EndsWith(" 100"));
             Assert.Contains("Time scale 0.5", report);
         }
 

@@ -330,13 +330,13 @@ namespace UnityEngine
             return true;
         }
 
-        /// <summary>Fills sFound with the shapes that overlap a circle (center a) or a box (a..b).</summary>
+        /// <summary>Fills sFound with the shapes that overlap or touch a circle (center a) or a box (a..b), as Unity's Overlap* counts them.</summary>
         private static void Overlap(bool circle, Vector2 a, Vector2 b, float radius, ContactFilter2D filter, Collider2D self)
         {
             sFound.Clear();
             foreach (Collider2D c in sColliders)
             {
-                if (c != self && Accepts(c, filter) && Depth(circle, a, b, radius, c, out _) > 0f)
+                if (c != self && Accepts(c, filter) && Depth(circle, a, b, radius, c, out _) >= 0f)
                 {
                     sFound.Add(c);
                 }
