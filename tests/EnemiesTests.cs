@@ -96,6 +96,23 @@ namespace Game.Tests
             Assert.Empty(EngineLoop.exceptions);
         }
 
+        [Theory]
+        [InlineData("DogArena")]
+        [InlineData("FleaSlugArena")]
+        public void CrouchedShotsBringDownTheDogAndTheFleaSlugBeforeTheyReachThePlayer(string scene)
+        {
+            // The arenas' shooting inputs: the player turns to the foe, crouches and fires every 10 frames.
+            GameRun.Boot(scene, 5);
+            Host.Inputs inputs = GameRun.Inputs("EnemyArena/shoot-inputs.txt");
+            Host.Start.Run(20, inputs);
+            Troop foe = Spawned<Troop>();
+            Host.Start.Run(180, inputs);
+            Assert.True(foe.damageable.isDead);
+            Assert.Empty(Alive<Troop>());
+            Assert.Equal(10, Player().damageable.health);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
         [Fact]
         public void TheSlugCrawlsAlongTheGroundDroppingLimeEveryHalfSecond()
         {

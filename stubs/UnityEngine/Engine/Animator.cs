@@ -2,6 +2,8 @@
 // clips, so a state of the prefab's animator data names its animation events, sent when the state reaches their time:
 //   { "type": "UnityEngine.Animator", "fields": { "states": [ { "name": "Hide", "conditions": [ { "parameter": "TR_Hide" } ],
 //     "length": 0.5, "events": [ { "functionName": "OnAnimationEnded", "time": 0.5 } ] } ] } }
+// A state may also hold children of the object at a pose (its clip's curves at one value), set as it is entered:
+//     "poses": [ { "path": "Muzzle", "localPosition": [0.4, -0.3, 0] } ]
 using System;
 using System.Collections.Generic;
 
@@ -55,6 +57,16 @@ namespace UnityEngine
         public AnimatorCondition[] conditions;
         public float length = 1f;
         public AnimationEvent[] events;
+        public AnimatorPose[] poses = new AnimatorPose[0];
+    }
+
+    /// <summary>A child's place in a state (not a Unity type): its path under the animator's object and the local
+    /// position the state's clip holds it at.</summary>
+    [Serializable]
+    public class AnimatorPose
+    {
+        public string path;
+        public Vector3 localPosition;
     }
 
     public abstract class StateMachineBehaviour : ScriptableObject
@@ -126,6 +138,13 @@ namespace UnityEngine
             state.fullPathHash = StringToHash(fullPath);
             current = Array.FindIndex(states, s => s.name == shortName);
             state.length = current < 0 ? 1f : states[current].length;
+            if (current >= 0)
+            {
+                foreach (AnimatorPose pose in states[current].poses)
+                {
+                    transform.Find(pose.path).localPosition = pose.localPosition;
+                }
+            }
             timeInState = (float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime) * state.length;
             state.normalizedTime = timeInState / state.length;
         }
