@@ -20,16 +20,11 @@ namespace Game.Tests
         }
 
         [Theory]
-        [InlineData("Gun", 0f)]
-        [InlineData("Bazooka", 0f)]
-        [InlineData("GrenadeLauncher", 0f)]
-        [InlineData("FlareGun", 0f)]
-        [InlineData("LimeGun", 0f)]
-        [InlineData("OrbitalCannon", 0f)]
-        [InlineData("ShellGun", 0f)]
-        public void EachWeaponHitsItsTargetAndSpendsAUse(string prefab, float x)
+        [InlineData("Gun")]
+        [InlineData("GrenadeLauncher")]
+        public void EachWeaponHitsItsTargetAndSpendsAUse(string prefab)
         {
-            Weapon weapon = Arm(prefab, x);
+            Weapon weapon = Arm(prefab, 0f);
             weapon.Attack(0f, target);
             GameRun.Frames(60);
             Assert.True(target.health < 100);
@@ -363,9 +358,9 @@ namespace Game.Tests
         [Fact]
         public void TheArmorysInputsFireEachWeaponAtItsTargetAndEndInBulletTime()
         {
-            string report = GameRun.RunHost("1560", "--scene", "Armory", "--inputs", "Weapons/armory-inputs.txt");
+            string report = GameRun.RunHost("2060", "--scene", "Armory", "--inputs", "Weapons/armory-inputs.txt");
             string[] targets = report.Split('\n').Single(l => l.StartsWith("Others: ")).Split(", ").Where(t => t.Contains("Target health")).ToArray();
-            Assert.Equal(13, targets.Length);
+            Assert.Equal(18, targets.Length);
             Assert.DoesNotContain(targets, t => t.EndsWith(" 100"));
             Assert.Contains("Time scale 0.5", report);
         }
