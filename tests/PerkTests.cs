@@ -65,6 +65,24 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheSmashaBoughtAtTheServoStoreBringsDownTheFoeWhileThePlayerHoldsFire()
+        {
+            // The servo store's inputs: the smasha bought with the purse and the store left; the player never shoots.
+            GameRun.Boot("ServoShop");
+            Host.Inputs inputs = GameRun.Inputs("Stores/ServoInputs.txt");
+            Host.Start.Run(120, inputs);
+            Damageable foe = Army.GetArmy(TeamID.BadBoys).troopsAliveList.Single().damageable;
+            var hit = new System.Collections.Generic.List<Damageable>();
+            Object.FindObjectsOfType<ServoSmasha>().Single().GetComponentInChildren<WeaponAttackTriggerer>().weapon.damageListeners += (w, d, amount) => hit.Add(d);
+            Host.Start.Run(80, inputs);
+            Assert.Equal("HUD(Clone)", UIStack.instance.currentUI.name);
+            Assert.True(foe.isDead);
+            Assert.Equal(new[] { foe }, hit);
+            Assert.Equal(10, FlowTests.Players().Single().damageable.health);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        [Fact]
         public void EachServoKindSpawnsOnceAndFightsOrFollowsForThePlayer()
         {
             var player = StoreTests.Spawn();
