@@ -76,15 +76,21 @@ namespace Host
                     + (weapons.Count > 0 ? ", weapons " + string.Join(", ", weapons) : "")
                     + (spree != null && spree.player != null && spree.isSpreeEnabled ? ", on a killing spree" : ""));
             }
-            var others = new System.Collections.Generic.SortedDictionary<string, System.Collections.Generic.List<int>>();
+            var others = new System.Collections.Generic.SortedDictionary<string, System.Collections.Generic.List<Damageable>>();
             foreach (Damageable damageable in UnityEngine.Object.FindObjectsOfType<Damageable>())
             {
                 if (damageable.GetComponentInParent<PlayerActionManager>() != null) continue;
-                if (!others.ContainsKey(damageable.name)) others[damageable.name] = new System.Collections.Generic.List<int>();
-                others[damageable.name].Add(damageable.health);
+                if (!others.ContainsKey(damageable.name)) others[damageable.name] = new System.Collections.Generic.List<Damageable>();
+                others[damageable.name].Add(damageable);
             }
             var lines = new System.Collections.Generic.List<string>();
-            foreach (var pair in others) lines.Add(pair.Key + (pair.Value.Count == 1 ? " health " + pair.Value[0] : " x" + pair.Value.Count));
+            foreach (var pair in others)
+            {
+                // A group's count, with the health of those of them that are hurt.
+                var hurt = pair.Value.FindAll(d => d.health < d.initialHealth).ConvertAll(d => d.health.ToString());
+                lines.Add(pair.Key + (pair.Value.Count == 1 ? " health " + pair.Value[0].health
+                    : " x" + pair.Value.Count + (hurt.Count > 0 ? " (hurt: health " + string.Join(", ", hurt) + ")" : "")));
+            }
             if (lines.Count > 0) Console.WriteLine("Others: " + string.Join(", ", lines));
             // The districts of the level's hives: infested (with the time left), lost, or free (never infested, or saved).
             var districts = new System.Collections.Generic.List<string>();
