@@ -14,10 +14,19 @@ public class BuildingCellGenericFloor : BuildingCell
 
 	[HideInInspector]
 	public int replacedTile = -1;
+	/// <summary>
+	/// The wall at the floor's outer end, kept only in the first and last cells of a floor: the building's ends (the
+	/// first cell is mirrored, so its wall closes the entrance cell's outer side).
+	/// </summary>
+	public GameObject endWall;
 
 	public override void SetConnections(BuildingDecorator decorator, Directions connections)
 	{
 		base.SetConnections(decorator, connections);
+		if(endWall != null)
+		{
+			endWall.SetActive(cell == 0 || cell == decorator.cellsPerFloor - 1);
+		}
 		
 		int tilesCount = floorTiles.Length;
 		// Floor 0 and cells with no vertical link keep their tiles; the tile and prefab arrays are

@@ -77,5 +77,14 @@ namespace Game.Tests
             Assert.Equal(175, FlowTests.Players()[0].money);
             Assert.Empty(EngineLoop.exceptions);
         }
+
+        [Fact]
+        public void APlayerWhoWalksLeftOnTheRoofStopsAtItsParapet()
+        {
+            MissionTests.StartSingle();
+            MissionTests.Play("Missions/blackgate-left-inputs.txt", 2040);
+            Vector3 position = Assert.Single(FlowTests.Players()).transform.position;
+            Assert.True(Vector3.Distance(new Vector3(-4.7f, 0.8f), position) < 0.01f, "at the roof's left parapet: " + position);
+        }
     }
 }

@@ -75,5 +75,17 @@ namespace Game.Tests
             Assert.Equal(Mission.State.Failure, MissionManager.instance.lastMission.state);
             Assert.Empty(EngineLoop.exceptions);
         }
+
+        [Fact]
+        public void ThePlayerStopsAtTheBuildingsEnds()
+        {
+            const string inputs = "Missions/hospital-ends-inputs.txt";
+            MissionTests.StartSingle();
+            MissionTests.Play(inputs, 1760);
+            Transform player = Assert.Single(FlowTests.Players()).transform;
+            Assert.True(Vector3.Distance(new Vector3(-7.7f, 0.8f), player.position) < 0.01f, "at the entrance cell's end wall: " + player.position);
+            MissionTests.Play(inputs, 2200);
+            Assert.True(Vector3.Distance(new Vector3(31.7f, 0.8f), player.position) < 0.01f, "at the last cell's end wall: " + player.position);
+        }
     }
 }
