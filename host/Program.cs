@@ -76,6 +76,7 @@ namespace Host
                     + (weapons.Count > 0 ? ", weapons " + string.Join(", ", weapons) : "")
                     + (spree != null && spree.player != null && spree.isSpreeEnabled ? ", on a killing spree" : ""));
             }
+            if (Camera.main != null) Console.WriteLine("Camera at " + Camera.main.transform.position);
             var others = new System.Collections.Generic.SortedDictionary<string, System.Collections.Generic.List<Damageable>>();
             foreach (Damageable damageable in UnityEngine.Object.FindObjectsOfType<Damageable>())
             {

@@ -147,5 +147,15 @@ namespace Game.Tests
             Assert.Equal(3f * camera.orthographicSize, perspective.fieldOfView, 3);
             Assert.Empty(EngineLoop.exceptions);
         }
+
+        [Fact]
+        public void TheCameraFollowsTheCharacterWhoWalksAway()
+        {
+            GameRun.Boot("DamageArena");
+            Host.Start.Run(199, GameRun.Inputs("Damage/camera-inputs.txt"));
+            float x = PlayerActionManager.GetPlayerForID(1).transform.position.x;
+            Assert.True(x < -9f, "walked to x " + x);
+            Assert.InRange(Camera.main.transform.position.x, x - 1f, x + 1f);
+        }
     }
 }
