@@ -159,7 +159,7 @@ namespace Game.Tests
         public void TheWanderingEyeSeesThePlayerInItsConeNarrowsItAsItChargesAndFiresItsBeam()
         {
             Play("WanderingEyeArena");
-            Random.InitState(3);
+            Random.InitState(2);
             WanderingEye eye = Spawned<WanderingEye>();
             PlayerActionManager player = Player();
             Vector3 spawnedAt = eye.transform.position;

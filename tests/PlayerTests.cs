@@ -310,7 +310,7 @@ namespace Game.Tests
             ReInput.SetAxis(0, 0, 0);
             GameRun.Frames(180);
             Assert.Equal(3, move.bursts);
-            ReInput.SetAxis(0, 1, 1);
+            ReInput.SetAxis(0, 1, -1);   // down, over the park below the spawn: the buildings above it are solid
             ReInput.SetButton(0, (int)ActionKey.Flip, true);
             GameRun.Frames(30);
             Assert.True(move.skidding);
@@ -321,7 +321,7 @@ namespace Game.Tests
             float before = rigidbody.velocity.y;
             ReInput.SetButton(0, (int)ActionKey.Flip, false);
             GameRun.Frames(2);
-            Assert.True(rigidbody.velocity.y > before + 3f);
+            Assert.True(rigidbody.velocity.y < before - 3f);
             Assert.False(move.skidding);
             Assert.Equal(TopDownMoveTurboSkidding.State.Empty, turbo.state);
             Assert.Empty(EngineLoop.exceptions);
