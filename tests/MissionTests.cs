@@ -59,14 +59,20 @@ namespace Game.Tests
         {
             Assert.Equal((LevelManager.State.EXITED, LevelManager.CompletionType.SUCCESS), (LevelManager.instance.state, LevelManager.instance.result));
             Assert.Equal(score, LevelManager.instance.levelRules.ScoreByPlayer(FlowTests.Players()[0]));
-            Transform result = Object.FindObjectOfType<UIResultRewardSummary>().transform;
-            Assert.Equal("SCORE_NAME_PERFECT", result.Find("Score").GetComponent<UILabel>().text);
-            Assert.Equal(money.ToString(), result.Find("Money").GetComponent<UILabel>().text);
+            ResultsShow(money);
             Play(inputs, frame);
             Assert.Equal("Level_Tank", SceneManager.GetActiveScene().name);
             Assert.Equal(money, FlowTests.Players()[0].money);
             Assert.Equal(Mission.State.Success, MissionManager.instance.lastMission.state);
             Assert.Empty(EngineLoop.exceptions);
+        }
+
+        /// <summary>The results screen shows the perfect score's rank and the money of its reward.</summary>
+        static void ResultsShow(int money)
+        {
+            Transform result = Object.FindObjectOfType<UIResultRewardSummary>().transform;
+            Assert.Equal("SCORE_NAME_PERFECT", result.Find("Score").GetComponent<UILabel>().text);
+            Assert.Equal(money.ToString(), result.Find("Money").GetComponent<UILabel>().text);
         }
 
         /// <summary>Steers the vehicle with the stick along the path that the map's guide draws, until it stands on the
@@ -314,17 +320,20 @@ namespace Game.Tests
             return inputs;
         }
 
-        /// <summary>The players leave by the exit, the score's reward is paid and the game is back on the map.</summary>
-        static void LeftAndPaid(Host.Inputs inputs, Type type, int frames)
+        /// <summary>The players leave by the exit, the results screen shows the score's rank and reward (at the frame), the
+        /// reward is paid and the game is back on the map.</summary>
+        static void LeftAndPaid(Host.Inputs inputs, Type type, int results, int reward, int frames)
         {
             PlayerActionManager player = Assert.Single(FlowTests.Players());
             int money = player.money;
             Assert.InRange(LevelManager.instance.levelRules.ScoreByPlayer(player), 100, 200);
+            Host.Start.Run(results - Time.frameCount, inputs);
+            ResultsShow(reward);
             Host.Start.Run(frames - Time.frameCount, inputs);
             Assert.Equal("Level_Tank", SceneManager.GetActiveScene().name);
             Mission mission = MissionManager.instance.lastMission;
             Assert.Equal((type, Mission.State.Success), (mission.missionType, mission.state));
-            Assert.InRange(Assert.IsType<TankActionManager>(Assert.Single(FlowTests.Players())).money - money, 30, 60);
+            Assert.Equal(reward, Assert.IsType<TankActionManager>(Assert.Single(FlowTests.Players())).money - money);
             Assert.Empty(EngineLoop.exceptions);
         }
 
@@ -334,7 +343,7 @@ namespace Game.Tests
             Host.Inputs inputs = PlayFileToTheWin("defendsupplies-inputs.txt", "Mission_DefendSupplies");
             Assert.Equal(5, WavesManager.instance.enemiesSent);
             Assert.Equal(5, Assert.Single(((LevelRulesDefend)LevelManager.instance.levelRules).damageableTargets).health);
-            LeftAndPaid(inputs, Type.DefendSupplies, 1200);
+            LeftAndPaid(inputs, Type.DefendSupplies, 990, 50, 1200);
         }
 
         [Fact]
@@ -363,7 +372,7 @@ namespace Game.Tests
             Host.Inputs inputs = PlayFileToTheWin("bank-inputs.txt", "Mission_Bank");
             Assert.True(((BuildingLevelRules)LevelManager.instance.levelRules).bombsArmed);
             Assert.Equal("1", GameObject.Find("Armed").GetComponent<UILabel>().text);
-            LeftAndPaid(inputs, Type.Bank, 1500);
+            LeftAndPaid(inputs, Type.Bank, 1290, 34, 1500);
         }
 
         [Fact]

@@ -12,7 +12,7 @@ namespace Game.Tests
     {
         /// <summary>The host's runs of a session on Normal (two lives) whose player stands still in the nearest mission:
         /// dead with a life left, a life is spent and the map loads (the vehicle's HUD shows the one left); dead three
-        /// times, the game-over screen shows the session's statistics.</summary>
+        /// times, the last after shooting an enemy dead, the game-over screen shows the session's statistics.</summary>
         [Fact]
         public void APlayerWhoDiesWithALifeLeftIsBackOnTheMapWithOneLifeLessAndAtNoneTheGameIsOver()
         {
@@ -21,7 +21,8 @@ namespace Game.Tests
             Assert.EndsWith("scene Level_Tank", output.TrimEnd());
 
             output = GameRun.RunHost("1600", "--seed", "33", "--inputs", "Missions/gameover-inputs.txt");
-            Assert.Contains("Screen GameOver(Clone): PLAYER_KILLED_BY | 30 (3 DEATHS) | +$0 / -$0 | LOSS_SINGLE_", output);
+            // His name, killer, health lost and deaths, money, then weapons picked, damage done, kills and average damage.
+            Assert.Contains("Screen GameOver(Clone): P1 | PLAYER_KILLED_BY | 30 (3 DEATHS) | +$4 / -$0 | 0 | 3 | 1 | 1 | LOSS_SINGLE_", output);
         }
 
         /// <summary>The main menu's language buttons step through English and Spanish; a session on Easy (the difficulty
