@@ -55,6 +55,11 @@ namespace Host
                     continue;
                 }
                 int player = int.Parse(parts[1], CultureInfo.InvariantCulture);
+                if (ReInput.players == null || ReInput.players.GetPlayer(player) == null)
+                {
+                    Debug.LogWarning("Inputs: no player " + player + " for " + parts[2]);
+                    continue;
+                }
                 float value = parts.Length > 3 ? float.Parse(parts[3], CultureInfo.InvariantCulture) : 1f;
                 int action = int.TryParse(parts[2], out int id) ? id : (int)System.Enum.Parse(typeof(ActionKey), parts[2]);
                 ReInput.SetButton(player, action, value > 0.5f);

@@ -102,28 +102,31 @@ namespace Host
                 LevelManager level = LevelManager.instance;
                 Console.WriteLine("Level: " + level.state + (level.isEnded ? ", result " + level.result : ""));
             }
-            GameObject hud = null;
-            if (UIStack.instance != null)
+            // Each stack's HUD and the screen on its top: the in-game UI's stack and a level's own (the hospital's patients).
+            foreach (UIStack uiStack in UnityEngine.Object.FindObjectsOfType<UIStack>())
             {
-                Transform stack = UIStack.instance.transform;
+                Transform stack = uiStack.transform;
                 // The first of the stack's initial screens, else its first child that shows something: the stack's object
                 // may hold parts of the level too.
-                GameObject[] initial = UIStack.instance.initialUIPrefabs;
+                GameObject[] initial = uiStack.initialUIPrefabs;
                 Transform first = initial.Length > 0 ? stack.Find(initial[0].name + "(Clone)") : null;
                 for (int i = 0; first == null && i < stack.childCount; i++)
                 {
                     Transform child = stack.GetChild(i);
                     if (child.GetComponentInChildren<UIWidget>(true) != null || child.GetComponentInChildren<Canvas>(true) != null) first = child;
                 }
-                hud = first != null ? first.gameObject : null;
+                GameObject hud = first != null ? first.gameObject : null;
                 if (hud != null) Console.WriteLine("HUD " + Screen(hud));
-                GameObject top = UIStack.instance.currentUI;
+                GameObject top = uiStack.currentUI;
                 if (top != null && top != hud) Console.WriteLine("Screen " + Screen(top));
             }
-            // Screens shown outside the stack, such as a mission's description on the map.
-            foreach (Canvas screen in UnityEngine.Object.FindObjectsOfType<Canvas>())
+            // Screens shown outside the stacks, such as a mission's description on the map or its intro.
+            foreach (GameObject root in UnityEngine.Object.FindObjectsOfType<GameObject>())
             {
-                if (screen.transform.parent == null) Console.WriteLine("Screen " + Screen(screen.gameObject));
+                if (root.transform.parent != null || root.GetComponent<UIStack>() != null
+                    || (root.GetComponent<UIWidget>() == null && root.GetComponent<Canvas>() == null)) continue;
+                string screen = Screen(root);
+                if (!screen.EndsWith(": ")) Console.WriteLine("Screen " + screen);
             }
         }
 

@@ -49,6 +49,17 @@ namespace Game.Tests
             MissionTests.PaidAndBackOnTheMap(inputs, 2470, 130, 36);    // 30 + 20 x 0.3 for the 30 points over 100
         }
 
+        /// <summary>The host's end report, the level started: the patients HUD on the level's own stack, the in-game UI's HUD
+        /// and the hospital's intro outside the stacks, one line each.</summary>
+        [Fact]
+        public void TheEndReportShowsThePatientsHudOfTheLevelsStackAndTheIntroOutsideIt()
+        {
+            string output = GameRun.RunHost("1700", "--mode", "Single", "--seed", "33", "--inputs", "Missions/hospital-inputs.txt");
+            Assert.Contains("HUD HUD(Clone): 0/2", output);
+            Assert.Contains("HUD HUD(Clone): P1 | 10/10", output);
+            Assert.Contains("Screen Intro: MISSION_HOSPITAL | 1/2", output);
+        }
+
         [Fact]
         public void ShotPatientsFleeAndDieAndBothDeadLoseTheMission()
         {

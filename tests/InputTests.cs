@@ -34,6 +34,16 @@ namespace Game.Tests
             GameRun.Frames(frames);
         }
 
+        /// <summary>A host input line for a player in a level that has none (Arena) is logged and skipped, as a click on a
+        /// missing object is, and the run goes on to its end.</summary>
+        [Fact]
+        public void AnInputLineForAPlayerWhereThereIsNoneIsLoggedAndTheRunGoesOn()
+        {
+            string output = GameRun.RunHost("40", "--scene", "Arena", "--inputs", "Arena/presentation-inputs.txt");
+            Assert.Contains("Inputs: no player 0 for Use", output);
+            Assert.Contains("Ran 40 frames", output);
+        }
+
         [Fact]
         public void EachPlayerReadsItsOwnKeysAsDirectionsAndKeyStates()
         {
