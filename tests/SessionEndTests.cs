@@ -41,63 +41,37 @@ namespace Game.Tests
             Assert.Empty(EngineLoop.exceptions);
         }
 
-        /// <summary>A session on Normal wins the gate's building, whose reward's level up gives the player a skill perk
-        /// (the card picked for him when its time is up), then dies three times in the nearest mission. Leaving the
-        /// game-over screen ends the session: the save is written and the main menu loads; the next session's map offers
-        /// that perk, and the next boot reads the save.</summary>
+        /// <summary>The host's inputs for the last session's perks: a session on Normal wins the gate's building, whose
+        /// reward's level up gives the player a skill perk (the card picked for him when its time is up), then dies three
+        /// times in DefendSupplies. Leaving the game-over screen ends the session: the save is written and the main menu
+        /// loads; the next session's map offers that perk, submit picks it and the player joins the next mission with it;
+        /// the next boot reads the save.</summary>
         [Fact]
         public void LeavingTheGameOverEndsTheSessionWhoseSaveTheNextBootReadsAndWhosePerkTheNextSessionOffers()
         {
+            const string inputs = "Missions/previous-perks-inputs.txt";
             GameRun.Boot(seed: 33);
-            GameRun.Click("Normal");
-            Host.Menu.ChooseMode(GameMode.Single);
-            Host.Start.Run(2045 - Time.frameCount, GameRun.Inputs("Missions/blackgatebuilding-inputs.txt"));
-            PlayerActionManager player = FlowTests.Players()[0];
-            GameRun.Until(() => UIStack.instance.currentUI.name == "MissionComplete(Clone)", 1600);
-            GenericPerk perk = PerksManager.instance.GetPerkFromID(Assert.Single(PerksManager.instance.PerksGrantedToPlayer(player)).perkID);
+            MissionTests.Play(inputs, 3550);
+            Assert.Equal("MissionComplete(Clone)", UIStack.instance.currentUI.name);
+            GenericPerk perk = PerksManager.instance.GetPerkFromID(Assert.Single(PerksManager.instance.PerksGrantedToPlayer(FlowTests.Players()[0])).perkID);
             Assert.Equal(GenericPerk.PerkCategory.Skill, perk.category);
-            GameRun.Press(0, ActionKey.MenuSubmit);
-            GameRun.Frames(30);
-            GameRun.Press(ReInput.SystemPlayerId, ActionKey.MenuSubmit);
-            MissionTests.PassLoader("Level_Tank");
 
-            PlayerMissionSelector selector = Object.FindObjectOfType<PlayerMissionSelector>();
-            while (selector.selectedMission.missionType != Mission.MissionType.DefendSupplies) GameRun.Press(0, ActionKey.Switch);
-            MissionTests.DriveTo(MissionEntrance.EntranceForMission(selector.selectedMission));
-            for (int lives = 2; lives >= 0; lives--)
-            {
-                GameRun.Press(0, ActionKey.Use);
-                GameRun.Press(0, ActionKey.MenuSubmit);
-                MissionTests.PassLoader("Mission_DefendSupplies");
-                GameRun.Frames(30);
-                GameRun.Press(ReInput.SystemPlayerId, ActionKey.MenuBack);
-                GameRun.Until(() => FlowTests.Players()[0].damageable.isDead, 600);
-                if (lives == 0) break;
-                MissionTests.PassLoader("Level_Tank");
-                Assert.Equal(lives - 1, CharacterDataManager.instance.LivesLeft());
-            }
+            MissionTests.Play(inputs, 6300);
             Assert.Equal("GameOver(Clone)", UIStack.instance.currentUI.name);
-
-            GameRun.Frames(30);
-            GameRun.Press(ReInput.SystemPlayerId, ActionKey.MenuSubmit);
+            MissionTests.Play(inputs, 6315);
             Assert.Equal("Boot", SceneManager.GetActiveScene().name);
             Assert.Equal(GameSessionManager.SessionState.Ended, GameSessionManager.instance.state);
             float saved = GameSessionManager.instance.totalSessionTime;
             Assert.Contains("\"mTotalSessionTime\":" + saved.ToString(System.Globalization.CultureInfo.InvariantCulture),
                 File.ReadAllText(Path.Combine(Application.persistentDataPath, "SavesDir", "SaveData_0")));
 
-            GameRun.Click("Single");
-            GameRun.Until(() => UISceneLoader.current.state == UISceneLoader.State.WAITING_INPUT);
-            GameRun.Press(0, ActionKey.MenuSubmit);
-            GameRun.Frames(2);
+            MissionTests.Play(inputs, 6420);
             Assert.Equal("PreviousPerks(Clone)", UIStack.instance.currentUI.name);
             Assert.Same(perk, Assert.Single(Object.FindObjectsOfType<PerkUI>()).perk);
-            UIMenuController panel = Object.FindObjectOfType<UIMenuController>();
-            GameRun.Until(() => !panel.stopInteraction, 200);
-            GameRun.Frames(30);
-            GameRun.Press(0, ActionKey.MenuSubmit);
-            GameRun.Until(() => LevelManager.instance.started, 100); // the screen closed once chosen
-            Assert.Equal(0, GameSessionManager.instance.PlayersWithPerksPending()); // and is not offered again
+            MissionTests.Play(inputs, 7030);
+            Assert.Equal(0, GameSessionManager.instance.PlayersWithPerksPending()); // not offered again
+            Assert.Equal("Mission_DefendSupplies", SceneManager.GetActiveScene().name);
+            Assert.Equal(1, PerksManager.instance.PerkLevelForPlayer(perk, 1));
             Assert.Empty(EngineLoop.exceptions);
 
             GameRun.Reboot();
