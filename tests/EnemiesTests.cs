@@ -176,7 +176,7 @@ namespace Game.Tests
         public void TheWanderingEyeSeesThePlayerInItsConeNarrowsItAsItChargesAndFiresItsBeam()
         {
             Play("WanderingEyeArena");
-            Random.InitState(2);
+            Random.InitState(3);
             WanderingEye eye = Spawned<WanderingEye>();
             PlayerActionManager player = Player();
             Vector3 spawnedAt = eye.transform.position;
