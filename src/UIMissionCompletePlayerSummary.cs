@@ -266,8 +266,9 @@ public class UIMissionCompletePlayerSummary : MonoBehaviour, MissionRewardSummar
 	}
 
 	protected void OnKeyPressed(ActionKey actionKey, KeyState keyState) {
-		// Only a completed click of submit advances; holds and other keys are ignored.
-		if (actionKey != ActionKey.MenuSubmit)
+		// Only a completed click of submit advances; holds and other keys are ignored, and so is a
+		// press while a screen pushed over this one (a level up's cards) has it hidden.
+		if (actionKey != ActionKey.MenuSubmit || !isActiveAndEnabled)
 			return;
 
 		if (keyState == KeyState.Click) {

@@ -66,8 +66,13 @@ namespace Game.Tests
             UIResultRewardSummary result = null;
             GameRun.Until(() => (result = Object.FindObjectOfType<UIResultRewardSummary>()) != null && result.isLoaded);
             Assert.Equal(250, rules.ScoreByPlayer(player));   // all the boss's damage, no health lost, a quick escape
-            GameRun.Press(0, ActionKey.MenuSubmit);
+            // The reward paid levels him up: the cards, over the results, take the submit once they take input.
+            GameRun.Until(() => Object.FindObjectOfType<UIMenuController>() is UIMenuController cards && !cards.stopInteraction, 300);
             Assert.Equal(175, player.money);
+            GameRun.Frames(20);
+            GameRun.Press(0, ActionKey.MenuSubmit);
+            GameRun.Until(() => UIStack.instance.currentUI.name == "MissionComplete(Clone)");
+            GameRun.Press(0, ActionKey.MenuSubmit);
             Assert.Equal("Ended(Clone)", UIStack.instance.currentUI.name);
             GameRun.Frames(30);
             GameRun.Press(ReInput.SystemPlayerId, ActionKey.MenuSubmit);
@@ -75,6 +80,28 @@ namespace Game.Tests
             Assert.Equal(Mission.State.Success, mission.state);
             Assert.Equal(1, MissionManager.instance.GetDifficultyLevelForMissionType(Mission.MissionType.BlackGateBuilding));
             Assert.Equal(175, FlowTests.Players()[0].money);
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
+        /// <summary>The host's black-gate run: the reward's level up deals its cards over the results; a submit while they
+        /// are dealt picks nothing and leaves the results behind them alone, one after picks a card; the results and the
+        /// end screen left, the game runs on the map and the vehicle drives.</summary>
+        [Fact]
+        public void ALevelUpCardPickedBySubmitOverTheResultsLeavesTheVehicleDrivingOnTheMap()
+        {
+            const string inputs = "Missions/blackgatebuilding-inputs.txt";
+            MissionTests.StartSingle();
+            MissionTests.Play(inputs, 2060);
+            Assert.Equal("PerkSelection(Clone)", UIStack.instance.currentUI.name);
+            MissionTests.Play(inputs, 2170);
+            Assert.Equal("MissionComplete(Clone)", UIStack.instance.currentUI.name);
+            MissionTests.Play(inputs, 2259);
+            Assert.False(PauseInGame.isPaused);
+            PlayerActionManager vehicle = Assert.IsType<TankActionManager>(Assert.Single(FlowTests.Players()));
+            Assert.Equal(1, PerksManager.instance.PerkLevelForPlayer(Resources.Load<GenericPerk>("Perks/Vampire"), vehicle.playerID));
+            float y = vehicle.transform.position.y;
+            MissionTests.Play(inputs, 2320);
+            Assert.True(vehicle.transform.position.y < y - 3f, "the vehicle drove down from " + y + ": " + vehicle.transform.position);
             Assert.Empty(EngineLoop.exceptions);
         }
 

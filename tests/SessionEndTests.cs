@@ -42,7 +42,7 @@ namespace Game.Tests
         }
 
         /// <summary>The host's inputs for the last session's perks: a session on Normal wins the gate's building, whose
-        /// reward's level up gives the player a skill perk (the card picked for him when its time is up), then dies three
+        /// reward's level up gives the player a skill perk (the card picked by submit), then dies three
         /// times in DefendSupplies. Leaving the game-over screen ends the session: the save is written and the main menu
         /// loads; the next session's map offers that perk, submit picks it and the player joins the next mission with it;
         /// the next boot reads the save.</summary>
@@ -51,24 +51,24 @@ namespace Game.Tests
         {
             const string inputs = "Missions/previous-perks-inputs.txt";
             GameRun.Boot(seed: 33);
-            MissionTests.Play(inputs, 3550);
+            MissionTests.Play(inputs, 2175);
             Assert.Equal("MissionComplete(Clone)", UIStack.instance.currentUI.name);
             GenericPerk perk = PerksManager.instance.GetPerkFromID(Assert.Single(PerksManager.instance.PerksGrantedToPlayer(FlowTests.Players()[0])).perkID);
             Assert.Equal(GenericPerk.PerkCategory.Skill, perk.category);
 
-            MissionTests.Play(inputs, 6300);
+            MissionTests.Play(inputs, 4922);
             Assert.Equal("GameOver(Clone)", UIStack.instance.currentUI.name);
-            MissionTests.Play(inputs, 6315);
+            MissionTests.Play(inputs, 4937);
             Assert.Equal("Boot", SceneManager.GetActiveScene().name);
             Assert.Equal(GameSessionManager.SessionState.Ended, GameSessionManager.instance.state);
             float saved = GameSessionManager.instance.totalSessionTime;
             Assert.Contains("\"mTotalSessionTime\":" + saved.ToString(System.Globalization.CultureInfo.InvariantCulture),
                 File.ReadAllText(Path.Combine(Application.persistentDataPath, "SavesDir", "SaveData_0")));
 
-            MissionTests.Play(inputs, 6420);
+            MissionTests.Play(inputs, 5042);
             Assert.Equal("PreviousPerks(Clone)", UIStack.instance.currentUI.name);
             Assert.Same(perk, Assert.Single(Object.FindObjectsOfType<PerkUI>()).perk);
-            MissionTests.Play(inputs, 7030);
+            MissionTests.Play(inputs, 5652);
             Assert.Equal(0, GameSessionManager.instance.PlayersWithPerksPending()); // not offered again
             Assert.Equal("Mission_DefendSupplies", SceneManager.GetActiveScene().name);
             Assert.Equal(1, PerksManager.instance.PerkLevelForPlayer(perk, 1));
