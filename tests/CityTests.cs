@@ -155,7 +155,7 @@ namespace Game.Tests
         [Fact]
         public void AShelledBuildingLosesHealthAndKeepsItsDamageAfterAMission()
         {
-            string report = GameRun.RunHost("1200", "--mode", "Single", "--seed", "33", "--inputs", "Missions/building-damage-inputs.txt");
+            string report = GameRun.RunHost("1250", "--mode", "Single", "--seed", "33", "--inputs", "Missions/building-damage-inputs.txt");
             Assert.Contains("DefendSupplies(Clone)_2, 3=SUCCESS", report);
             Assert.Contains("Others: Building(Clone) x689 (hurt: health 6)", report);
             Assert.EndsWith("scene Level_Tank", report.Trim());
