@@ -29,12 +29,22 @@ namespace Game.Tests
         }
 
         /// <summary>The player walks along the ground floor with the stick to within reach of the x given, jumping (held,
-        /// as high as he goes) over what stops him.</summary>
+        /// as high as he goes) over what stops him, and comes to rest there.</summary>
         static void WalkTo(PlayerActionManager player, float x, float reach = 0.4f)
         {
-            for (int frame = 0; frame < 900 && Mathf.Abs(x - player.transform.position.x) > reach; frame++)
+            float lastY = float.NaN;
+            for (int frame = 0; frame < 900; frame++)
             {
                 float before = player.transform.position.x;
+                if (Mathf.Abs(x - before) <= reach)
+                {   // within reach he stops, and comes down where a jump left him in the air
+                    ReInput.SetAxis(0, 0, 0f);
+                    if (Mathf.Abs(player.transform.position.y - lastY) < 0.0001f) break;
+                    lastY = player.transform.position.y;
+                    GameRun.Frames(1);
+                    continue;
+                }
+                lastY = float.NaN;
                 ReInput.SetAxis(0, 0, Mathf.Sign(x - before));
                 GameRun.Frames(1);
                 if (Mathf.Abs(player.transform.position.x - before) > 0.001f) continue;
@@ -42,7 +52,7 @@ namespace Game.Tests
                 GameRun.Frames(8);
                 ReInput.SetAxis(0, 0, Mathf.Sign(x - before));
                 ReInput.SetButton(0, (int)ActionKey.Jump, true);
-                GameRun.Frames(40);
+                for (int air = 0; air < 40 && Mathf.Abs(x - player.transform.position.x) > reach; air++) GameRun.Frames(1);
                 ReInput.SetButton(0, (int)ActionKey.Jump, false);
             }
             ReInput.SetAxis(0, 0, 0f);
@@ -67,7 +77,7 @@ namespace Game.Tests
 
         internal static void Arm(PlayerActionManager player, BombDetonator detonator, BombDevice bomb)
         {
-            WalkTo(player, detonator.transform.position.x, 1.5f);
+            WalkTo(player, detonator.transform.position.x);   // picked where the player's picker meets it
             GameRun.Press(0, ActionKey.Use);
             WalkTo(player, bomb.transform.position.x, 1.5f);
             GameRun.Press(0, ActionKey.Use);

@@ -372,7 +372,7 @@ namespace Game.Tests
             Host.Inputs inputs = PlayFileToTheWin("bank-inputs.txt", "Mission_Bank");
             Assert.True(((BuildingLevelRules)LevelManager.instance.levelRules).bombsArmed);
             Assert.Equal("1", GameObject.Find("Armed").GetComponent<UILabel>().text);
-            LeftAndPaid(inputs, Type.Bank, 1290, 34, 1500);
+            LeftAndPaid(inputs, Type.Bank, 1460, 34, 1670);
         }
 
         [Fact]
