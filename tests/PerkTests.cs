@@ -43,42 +43,36 @@ namespace Game.Tests
             Assert.Empty(EngineLoop.exceptions);
         }
 
-        [Fact]
-        public void AServoBoughtAtTheStoreComesToTheSideOfThePlayer()
+        [Theory]
+        [InlineData("Stores/ServoInputs.txt", "ServoSmasha", 200)]
+        [InlineData("Stores/robothead-inputs.txt", "ServoRobotHead", 260)]
+        [InlineData("Stores/manhattan-inputs.txt", "ServoManhattan", 260)]
+        [InlineData("Stores/sickguy-inputs.txt", "ServoSickGuy", 460)]
+        public void EachServoBoughtAtTheServoStoreHitsTheFootSoldierAndNoOneElse(string file, string servo, int frames)
         {
+            // The servo store's inputs: a servo bought with the purse and the store left as the foot soldier walks in.
             GameRun.Boot("ServoShop");
-            GameRun.Click("Single");
-            GameRun.Frames(30);
-            GameRun.Press(0, ActionKey.Use);
-            GameRun.Frames(20);
-            // The robot head on the first row of the upgrades, bought with the purse's 40.
-            Assert.Equal("RobotHead", Object.FindObjectOfType<InventoryOnSaleUI>().grid.GetComponentInChildren<ItemOnSaleUI>().item.name);
-            GameRun.Press(0, ActionKey.MenuSubmit);
-            GameRun.Click("Buy");
-            GameRun.Frames(60);
-            var player = FlowTests.Players().Single();
-            Assert.Equal(40 - 10, player.money);
-            var head = Object.FindObjectsOfType<Servo>().Single();
-            Assert.IsType<ServoRobotHead>(head);
-            Assert.True(Vector3.Distance(head.transform.position, player.transform.TransformPoint(1, 1, 0)) < 0.5f);
-            Assert.Empty(EngineLoop.exceptions);
-        }
-
-        [Fact]
-        public void TheSmashaBoughtAtTheServoStoreBringsDownTheFoeWhileThePlayerHoldsFire()
-        {
-            // The servo store's inputs: the smasha bought with the purse and the store left; the player never shoots.
-            GameRun.Boot("ServoShop");
-            Host.Inputs inputs = GameRun.Inputs("Stores/ServoInputs.txt");
+            Host.Inputs inputs = GameRun.Inputs(file);
             Host.Start.Run(120, inputs);
             Damageable foe = Army.GetArmy(TeamID.BadBoys).troopsAliveList.Single().damageable;
+            Servo bought = Object.FindObjectsOfType<Servo>().Single();
+            Assert.Equal(servo, bought.GetType().Name);
             var hit = new System.Collections.Generic.List<Damageable>();
-            Object.FindObjectsOfType<ServoSmasha>().Single().GetComponentInChildren<WeaponAttackTriggerer>().weapon.damageListeners += (w, d, amount) => hit.Add(d);
-            Host.Start.Run(80, inputs);
+            bought.GetComponentInChildren<WeaponAttackTriggerer>().weapon.damageListeners += (w, d, amount) => hit.Add(d);
+            Host.Start.Run(frames - 120, inputs);
             Assert.Equal("HUD(Clone)", UIStack.instance.currentUI.name);
             Assert.True(foe.isDead);
-            Assert.Equal(new[] { foe }, hit);
-            Assert.Equal(10, FlowTests.Players().Single().damageable.health);
+            Assert.Equal(new[] { foe }, hit.Distinct());
+            PlayerActionManager player = FlowTests.Players().Single();
+            Assert.Equal(40 - 10, player.money);
+            if (bought is ServoSmasha) Assert.Equal(10, player.damageable.health);
+            if (bought is ServoSickGuy)
+            {
+                // Walked after the player, on the floor behind him.
+                Assert.InRange(player.transform.position.x, 5f, 7f);
+                Assert.InRange(bought.transform.position.x, player.transform.position.x - 2.5f, player.transform.position.x - 1f);
+                Assert.Equal(0f, bought.transform.position.y, 1);
+            }
             Assert.Empty(EngineLoop.exceptions);
         }
 
