@@ -6,9 +6,9 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>The Slaughterhouse mission entered from the city with the map's seed: a one-room level built by the room
-    /// builder with two saw beacons, the slaughterhouse rules with their timed carcass creator (an infested carcass a
-    /// second for 6 s, more than half of them to destroy), the HUD, one conveyor belt 12 units long over the spawn, and
-    /// the exit by the spawn.</summary>
+    /// builder with two saw beacons, the slaughterhouse rules with their timed carcass creator (a carcass a second for
+    /// 6 s, infested or regular at even odds, more than half of the infested ones to destroy), the HUD, one conveyor belt
+    /// 12 units long over the spawn, and the exit by the spawn.</summary>
     public class SlaughterhouseTests
     {
         static LevelRulesSlaughterhouse Rules() { return (LevelRulesSlaughterhouse)LevelManager.instance.levelRules; }
@@ -16,15 +16,29 @@ namespace Game.Tests
         static string Label(string name) { return GameObject.Find(name).GetComponent<UILabel>().text; }
 
         [Fact]
-        public void FromTheMapThePlayerShootsMoreThanHalfTheCarcassesOffTheBeltAndIsPaid()
+        public void FromTheMapThePlayerShootsTheInfestedCarcassesOffTheBeltAndIsPaid()
         {
             const string inputs = "Missions/slaughterhouse-inputs.txt";
             MissionTests.StartSingle();
             MissionTests.Play(inputs, 1060);
             LevelRulesSlaughterhouse rules = Rules();
-            Assert.Equal((6, 5), (rules.totalTargetCattleCreated, rules.targetDestroyedCount));
-            Assert.Equal("83%", Label("Percentage"));
-            MissionTests.PaidAndBackOnTheMap(inputs, 1160, 190, 48);    // 30 + 20 x 0.9 for the 90 points over 100
+            Assert.Equal((2, 2), (rules.totalTargetCattleCreated, rules.targetDestroyedCount));
+            Assert.Equal("100%", Label("Percentage"));
+            MissionTests.PaidAndBackOnTheMap(inputs, 1160, 200, 50);
+        }
+
+        [Fact]
+        public void ShootingARegularCarcassLowersTheScoreAndTheRegularOnesLetPassAreNoMiss()
+        {
+            const string inputs = "Missions/slaughterhouse-regular-inputs.txt";
+            MissionTests.StartSingle();
+            MissionTests.Play(inputs, 600);
+            var passed = new System.Collections.Generic.List<Carcass.Type>();
+            Rules().carcassMissedListeners += c => passed.Add(c.carcassType);
+            MissionTests.Play(inputs, 1060);
+            Assert.Equal(new[] { Carcass.Type.Regular, Carcass.Type.Regular, Carcass.Type.Regular }, passed);
+            Assert.Equal((2, 2, 0), (Rules().totalTargetCattleCreated, Rules().targetDestroyedCount, Rules().targetMissedCount));
+            MissionTests.PaidAndBackOnTheMap(inputs, 1160, 190, 48);    // 10 points off for the regular one: 30 + 20 x 0.9
         }
 
         [Fact]
