@@ -76,6 +76,28 @@ namespace Game.Tests
             Assert.Empty(EngineLoop.exceptions);
         }
 
+        [Theory]
+        [InlineData("Stores/manhattan-alone-inputs.txt", 200, false)]
+        [InlineData("Stores/manhattan-left-inputs.txt", 300, true)]
+        public void TheManhattanShootsTheFootSoldierDownByItselfOnEitherSideOfThePlayer(string file, int frames, bool passed)
+        {
+            // The player never shoots: the Manhattan fires at what its gun's detector sees, facing the way it moves. In the
+            // second file the player has jumped over the foe, which is then on his left.
+            GameRun.Boot("ServoShop");
+            Host.Inputs inputs = GameRun.Inputs(file);
+            Host.Start.Run(120, inputs);
+            Damageable foe = Army.GetArmy(TeamID.BadBoys).troopsAliveList.Single().damageable;
+            Weapon gun = Object.FindObjectsOfType<ServoManhattan>().Single().GetComponentInChildren<WeaponAttackTriggerer>().weapon;
+            PlayerActionManager player = FlowTests.Players().Single();
+            var hitsLeftOfPlayer = new System.Collections.Generic.List<bool>();
+            gun.damageListeners += (w, d, amount) => { Assert.Same(foe, d); hitsLeftOfPlayer.Add(d.transform.position.x < player.transform.position.x); };
+            Host.Start.Run(frames - 120, inputs);
+            Assert.True(foe.isDead);
+            Assert.Equal(foe.initialHealth, hitsLeftOfPlayer.Count);
+            Assert.Equal(passed, hitsLeftOfPlayer.Last());
+            Assert.Empty(EngineLoop.exceptions);
+        }
+
         [Fact]
         public void EachServoKindSpawnsOnceAndFightsOrFollowsForThePlayer()
         {
