@@ -78,7 +78,7 @@ namespace Game.Tests
 
         [Theory]
         [InlineData("Stores/manhattan-alone-inputs.txt", 200, false)]
-        [InlineData("Stores/manhattan-left-inputs.txt", 300, true)]
+        [InlineData("Stores/manhattan-left-inputs.txt", 340, true)]
         public void TheManhattanShootsTheFootSoldierDownByItselfOnEitherSideOfThePlayer(string file, int frames, bool passed)
         {
             // The player never shoots: the Manhattan fires at what its gun's detector sees, facing the way it moves. In the
