@@ -92,6 +92,11 @@ public class AreaRangeDetector : MonoBehaviour
 		entities.Clear ();
     }
 
+	protected void OnDisable()
+	{
+		checkedThisFrame = false;
+	}
+
 	private void Update()
 	{
 		// With frameResolution N the check runs once every N rendered frames; a value of 1 or less
