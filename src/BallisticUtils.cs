@@ -48,8 +48,8 @@ public class BallisticUtils : MonoBehaviour
         float h = (target - origin).y;
         float v = velocity.magnitude;
         float xzV = new Vector2(velocity.x, velocity.z).magnitude;
-        float xzV2 = xzV / v;
-        float Bs = (xzV2 * xzV2) + 2 * (Physics.gravity.magnitude * h);
+        float xzV2 = velocity.y;
+        float Bs = (xzV2 * xzV2) - 2 * (Physics.gravity.magnitude * h);
         return (xzV2 + Mathf.Sqrt(Bs)) / Physics.gravity.magnitude;
     }
 
