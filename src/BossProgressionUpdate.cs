@@ -91,8 +91,8 @@ public class BossProgressionUpdate : MonoBehaviour {
 
                     // Once the accumulated fraction reaches about one, it is nudged above one so
                     // the next floor grants the whole unit despite float error.
-                    if (residual >= 0.999f) {
-                        residual = 1.001f;
+                    if (residual - Mathf.Floor(residual) >= 0.999f) {
+                        residual = Mathf.Floor(residual) + 1.001f;
                     }
 
                     int originalValue = damageBase.amount;
