@@ -185,12 +185,13 @@ public class BuildingGameplayDecorator : MonoBehaviour
     {
         for (int floor = 0; floor < numberOfFloors; floor++)
         {
-            // Random.Range with int arguments excludes its upper bound, so at most
-            // maxGeneratorsPerFloor - 1 spawns are allowed. The count only decides whether a floor
-            // is processed, and each spawner is then turned on with a one in two chance.
-            int numberOfSpawns = UnityEngine.Random.Range(minGeneratorsPerFloor, maxGeneratorsPerFloor);
+            // Random.Range with int arguments excludes its upper bound, so one is added to allow
+            // maxGeneratorsPerFloor spawns. Exactly that many spawners on the floor are turned on
+            // (or all of them when the floor has fewer), picked at random.
+            int numberOfSpawns = UnityEngine.Random.Range(minGeneratorsPerFloor, maxGeneratorsPerFloor + 1);
+            int spawnersLeft = CountFloorSpawners(floor);
 
-            if (numberOfSpawns <= 0)
+            if (numberOfSpawns < 0)
             {
                 continue;
             }
@@ -209,13 +210,32 @@ public class BuildingGameplayDecorator : MonoBehaviour
                 for (int i = 0; i < cell.troopSpawners.Length; i++)
                 {
                     TroopSpawner troopSpawner = cell.troopSpawners[i];
-                    troopSpawner.enabled = UnityEngine.Random.value < 0.5f;
+                    troopSpawner.enabled = UnityEngine.Random.Range(0, spawnersLeft) < numberOfSpawns;
+                    if (troopSpawner.enabled)
+                    {
+                        numberOfSpawns--;
+                    }
+                    spawnersLeft--;
                     troopSpawner.army = Army.GetArmy(TeamID.BadBoys);
                 }
             }
         }
     }
 
+
+    private int CountFloorSpawners(int floor)
+    {
+        int count = 0;
+        for (int cellIndex = 0; cellIndex < cellsPerFloor; cellIndex++)
+        {
+            BuildingCell cell = cells[floor * cellsPerFloor + cellIndex];
+            if (cell != null)
+            {
+                count += cell.troopSpawners.Length;
+            }
+        }
+        return count;
+    }
 
     protected Transform PositionEntities(int numberOfEntities, out int entitiesCreated, int minimumFloorsBetween, Transform parent, GameObject prefab, int maxFloors = -1)
     {
