@@ -69,12 +69,14 @@ public class BulletTimeInterval : MonoBehaviour {
 	public void StartBulletTime(){
 
 		// Remembers the scale in use so it can be put back later.
-		if(applyToInGameTime){
-			initialTimeScale = InGameTime.timeScale;
-        }else{
-			initialTimeScale = Time.timeScale;
+		if(!(isRunning && enabled)){
+			if(applyToInGameTime){
+				initialTimeScale = InGameTime.timeScale;
+	        }else{
+				initialTimeScale = Time.timeScale;
 
-        }
+	        }
+		}
 
 		currentTimeElapsed = 0;
 		
