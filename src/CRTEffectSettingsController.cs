@@ -373,7 +373,7 @@ public class CRTEffectSettingsController : MonoBehaviour, UISliderCountInterface
     {
         // The main camera is tried first. The NGUI camera is checked only when the main camera has
         // no effect.
-        CRTImageEffect crtEffect = Camera.main.GetComponent<CRTImageEffect>();
+        CRTImageEffect crtEffect = Camera.main != null ? Camera.main.GetComponent<CRTImageEffect>() : null;
 
         if (crtEffect == null && UICamera.currentCamera != null)
             crtEffect = UICamera.currentCamera.GetComponent<CRTImageEffect>();
@@ -868,31 +868,31 @@ public class CRTEffectSettingsController : MonoBehaviour, UISliderCountInterface
         if (widget == null || preset == null) return;
 
         if (widget == phosphorWeightSlider)
-            phosphorWeightSlider.value = preset.phosphorWeight;
+            phosphorWeightSlider.value = phosphorWeightRange.InverseLerp(preset.phosphorWeight);
         else if (widget == phosphorGainSlider)
-            phosphorGainSlider.value = preset.phosphorGain;
+            phosphorGainSlider.value = phosphorGainRange.InverseLerp(preset.phosphorGain);
         else if (widget == phosphorTextureScaleSlider)
-            phosphorTextureScaleSlider.value = preset.phosphorTextureScale;
+            phosphorTextureScaleSlider.value = phosphorTextureScaleRange.InverseLerp(preset.phosphorTextureScale);
         else if (widget == phosphorBloomGainSlider)
-            phosphorBloomGainSlider.value = preset.phosphorBloomGain;
+            phosphorBloomGainSlider.value = phosphorBloomGainRange.InverseLerp(preset.phosphorBloomGain);
         else if (widget == phosphorBloomOffsetSliderX)
-            phosphorBloomOffsetSliderX.value = preset.phosphorBloomOffset.x;
+            phosphorBloomOffsetSliderX.value = phosphorBloomOffsetRange.InverseLerp(preset.phosphorBloomOffset.x);
         else if (widget == phosphorBloomOffsetSliderY)
-            phosphorBloomOffsetSliderY.value = preset.phosphorBloomOffset.y;
+            phosphorBloomOffsetSliderY.value = phosphorBloomOffsetRange.InverseLerp(preset.phosphorBloomOffset.y);
         else if (widget == bleedingGainRSlider)
-            bleedingGainRSlider.value = preset.bleedGainRGB.x;
+            bleedingGainRSlider.value = bleedingGainChannelRange.InverseLerp(preset.bleedGainRGB.x);
         else if (widget == bleedingGainGSlider)
-            bleedingGainGSlider.value = preset.bleedGainRGB.y;
+            bleedingGainGSlider.value = bleedingGainChannelRange.InverseLerp(preset.bleedGainRGB.y);
         else if (widget == bleedingGainBSlider)
-            bleedingGainBSlider.value = preset.bleedGainRGB.z;
+            bleedingGainBSlider.value = bleedingGainChannelRange.InverseLerp(preset.bleedGainRGB.z);
         else if (widget == bleedingGainSlider)
-            bleedingGainSlider.value = preset.bleedGainGlobal;
+            bleedingGainSlider.value = bleedingGainRange.InverseLerp(preset.bleedGainGlobal);
         else if (widget == bleedingOffsetSlider)
-            bleedingOffsetSlider.value = preset.bleedOffset;
+            bleedingOffsetSlider.value = bleedingOffsetRange.InverseLerp(preset.bleedOffset);
         else if (widget == scanlinesScaleSlider)
-            scanlinesScaleSlider.value = preset.scanlinesTextureScale;
+            scanlinesScaleSlider.value = scanlinesScaleRange.InverseLerp(preset.scanlinesTextureScale);
         else if (widget == scanlinesWeightSlider)
-            scanlinesWeightSlider.value = preset.scanlinesWeight;
+            scanlinesWeightSlider.value = scanlinesWeightRange.InverseLerp(preset.scanlinesWeight);
     }
 
     // Restores the UI to match the values of the passed preset
@@ -902,42 +902,42 @@ public class CRTEffectSettingsController : MonoBehaviour, UISliderCountInterface
         if (preset == null) return;
 
         if (null != phosphorWeightSlider)
-            phosphorWeightSlider.value = preset.phosphorWeight;
+            phosphorWeightSlider.value = phosphorWeightRange.InverseLerp(preset.phosphorWeight);
 
         if (null != phosphorGainSlider)
-            phosphorGainSlider.value = preset.phosphorGain;
+            phosphorGainSlider.value = phosphorGainRange.InverseLerp(preset.phosphorGain);
 
         if (null != phosphorTextureScaleSlider)
-            phosphorTextureScaleSlider.value = preset.phosphorTextureScale;
+            phosphorTextureScaleSlider.value = phosphorTextureScaleRange.InverseLerp(preset.phosphorTextureScale);
 
         if (null != phosphorBloomGainSlider)
-            phosphorBloomGainSlider.value = preset.phosphorBloomGain;
+            phosphorBloomGainSlider.value = phosphorBloomGainRange.InverseLerp(preset.phosphorBloomGain);
 
         if (null != phosphorBloomOffsetSliderX)
-            phosphorBloomOffsetSliderX.value = preset.phosphorBloomOffset.x;
+            phosphorBloomOffsetSliderX.value = phosphorBloomOffsetRange.InverseLerp(preset.phosphorBloomOffset.x);
 
         if (null != phosphorBloomOffsetSliderY)
-            phosphorBloomOffsetSliderY.value = preset.phosphorBloomOffset.y;
+            phosphorBloomOffsetSliderY.value = phosphorBloomOffsetRange.InverseLerp(preset.phosphorBloomOffset.y);
 
         if (null != bleedingGainRSlider)
-            bleedingGainRSlider.value = preset.bleedGainRGB.x;
+            bleedingGainRSlider.value = bleedingGainChannelRange.InverseLerp(preset.bleedGainRGB.x);
 
         if (null != bleedingGainGSlider)
-            bleedingGainGSlider.value = preset.bleedGainRGB.y;
+            bleedingGainGSlider.value = bleedingGainChannelRange.InverseLerp(preset.bleedGainRGB.y);
 
         if (null != bleedingGainBSlider)
-            bleedingGainBSlider.value = preset.bleedGainRGB.z;
+            bleedingGainBSlider.value = bleedingGainChannelRange.InverseLerp(preset.bleedGainRGB.z);
 
         if (null != bleedingGainSlider)
-            bleedingGainSlider.value = preset.bleedGainGlobal;
+            bleedingGainSlider.value = bleedingGainRange.InverseLerp(preset.bleedGainGlobal);
 
         if (null != bleedingOffsetSlider)
-            bleedingOffsetSlider.value = preset.bleedOffset;
+            bleedingOffsetSlider.value = bleedingOffsetRange.InverseLerp(preset.bleedOffset);
 
         if (null != scanlinesScaleSlider)
-            scanlinesScaleSlider.value = preset.scanlinesTextureScale;
+            scanlinesScaleSlider.value = scanlinesScaleRange.InverseLerp(preset.scanlinesTextureScale);
 
         if (null != scanlinesWeightSlider)
-            scanlinesWeightSlider.value = preset.scanlinesWeight;
+            scanlinesWeightSlider.value = scanlinesWeightRange.InverseLerp(preset.scanlinesWeight);
     }
 }
