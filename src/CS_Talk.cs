@@ -126,7 +126,7 @@ public class CS_Talk : CS_Action
         if (messageObject != null)
         {
             Text textComponent = messageObject.GetComponentInChildren<Text>();
-            if (textComponent != null)
+            if (textComponent != null && colorForText != default(Color))
             {
                 textComponent.color = colorForText;
             }

@@ -21,6 +21,9 @@ namespace Game.Tests
             Object.FindObjectOfType<CutSceneManager>().endListeners += () => ended = true;
             GameRun.Until(() => Shown().Contains("Test voice over."), 30);
             GameRun.Until(() => Shown().Contains("Test line one."), 150);
+            // NPC_A's line gives no colour, so its text keeps the speech prefab's own: it can be read.
+            Text line = Object.FindObjectsOfType<ContextualMessage>().Select(m => m.GetComponentInChildren<Text>()).Single(t => t.text == "Test line one.");
+            Assert.NotEqual(0f, line.color.a);
             GameRun.Until(() => ended, 150);
 
             Assert.Equal(180f, GameObject.Find("NpcB").transform.eulerAngles.y, 3);

@@ -41,6 +41,8 @@ namespace UnityEngine
         public static Color operator *(Color a, Color b) => new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a);
         public static Color operator *(Color a, float d) => new Color(a.r * d, a.g * d, a.b * d, a.a * d);
         public static implicit operator Vector4(Color c) => new Vector4(c.r, c.g, c.b, c.a);
+        public static bool operator ==(Color lhs, Color rhs) => lhs.Equals(rhs);
+        public static bool operator !=(Color lhs, Color rhs) => !lhs.Equals(rhs);
 
         public bool Equals(Color other) => r == other.r && g == other.g && b == other.b && a == other.a;
         public override bool Equals(object other) => other is Color c && Equals(c);
