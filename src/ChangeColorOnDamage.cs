@@ -59,6 +59,10 @@ public class ChangeColorOnDamage : MonoBehaviour
 		// Resetting to -1 makes the next assignment differ from the stored state, so the colours
 		// are always reapplied on enable.
 		mState = -1;
+		if (damageable == null || propertyBlock == null)
+		{
+			return;
+		}
 		state = (damageable.enabled ? 0 : 1);
 	}
 
