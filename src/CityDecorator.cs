@@ -1173,11 +1173,11 @@ public class CityDecorator : MonoBehaviour
 		smallCollider.size = topmin - min + Vector3.right * 5 + Vector3.up * 5;
 
 		smallCollider = collidersObject.AddComponent<BoxCollider2D>();
-		smallCollider.offset = (topmin + max + Vector3.up * 2.5f) * f;
+		smallCollider.offset = (topmin + max + Vector3.up * 5) * f;
 		smallCollider.size = max + Vector3.up * 5 - topmin + Vector3.right * 5;
 
 		smallCollider = collidersObject.AddComponent<BoxCollider2D>();
-		smallCollider.offset = (rightmin + max + Vector3.right * 2.5f) * f;
+		smallCollider.offset = (rightmin + max + Vector3.right * 5) * f;
 		smallCollider.size = max + Vector3.right * 5 - rightmin + Vector3.up * 5;
 
 		smallCollider = collidersObject.AddComponent<BoxCollider2D>();
