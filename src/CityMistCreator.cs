@@ -48,8 +48,8 @@ public class CityMistCreator : MonoBehaviour
         if (!GameSessionManager.instanceAvailable)
             return;
 
-        currentTime = secondsToLerpColor;
         OnAreaChanged(GameSessionManager.instance.currentCityArea);
+        currentTime = secondsToLerpColor;
     }
 
     protected void OnLevelDecorated (CityDecorator decorator)
@@ -104,6 +104,7 @@ public class CityMistCreator : MonoBehaviour
         this.targetColor = targetColor;
         // Re-enabling runs Update, which disables the component again once the fade completes.
         enabled = true;
+        currentTime = 0;
     }
 
     protected void Update ()
