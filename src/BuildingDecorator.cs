@@ -273,9 +273,7 @@ public class BuildingDecorator : MonoBehaviour
 
     private IEnumerator InternalDecorate()
     {
-        // DateTime.Millisecond only holds the millisecond part of the current second (0 to 999),
-        // so this budget wraps every second and the yields it triggers come at irregular points.
-        nextUpdateTime = DateTime.Now.Millisecond + updateInterval;
+        nextUpdateTime = Time.realtimeSinceStartup + updateInterval;
 
         // Pass order matters: hoistways are placed after backgrounds, walls are never written into
         // the cells array, and grounds go into their own array, so the interior cells array ends
@@ -422,9 +420,9 @@ public class BuildingDecorator : MonoBehaviour
             }
 
             //Update if enough time has happened and we are allowed still
-            if (DateTime.Now.Millisecond > nextUpdateTime)
+            if (Time.realtimeSinceStartup > nextUpdateTime)
             {
-                nextUpdateTime = DateTime.Now.Millisecond + updateInterval;
+                nextUpdateTime = Time.realtimeSinceStartup + updateInterval;
                 yield return null;
             }
         }
@@ -885,9 +883,9 @@ public class BuildingDecorator : MonoBehaviour
             elevator.ConfigureElevator(elevatorBasementPosition, cellSize.y, stops.ToArray());
 
             //Update if enough time has happened and we are allowed still
-            if (DateTime.Now.Millisecond > nextUpdateTime)
+            if (Time.realtimeSinceStartup > nextUpdateTime)
             {
-                nextUpdateTime = DateTime.Now.Millisecond + updateInterval;
+                nextUpdateTime = Time.realtimeSinceStartup + updateInterval;
                 yield return null;
             }
         }

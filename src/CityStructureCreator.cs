@@ -178,6 +178,7 @@ public class CityStructureCreator : ILevelBuilder {
     /// About 33 ms of work per slice, roughly one frame at 30 fps.
     /// </summary>
     private float updateInterval = 1000.0f / 30f;
+    private static readonly System.Diagnostics.Stopwatch sliceClock = System.Diagnostics.Stopwatch.StartNew();
 
     /// <summary>
     /// Backing store for interactiveBuildings. Unlike the map data above, this field is per
@@ -215,7 +216,7 @@ public class CityStructureCreator : ILevelBuilder {
 		map = new NodeInfo[height*width];
 		
 		// set up timer interval
-        nextUpdateTime = System.DateTime.Now.Millisecond + updateInterval;
+        nextUpdateTime = sliceClock.ElapsedMilliseconds + updateInterval;
         // Wall roads are recorded here while walls are placed. CreateInteractiveBuildings replaces
         // these lists, so those cells keep type Road but are no longer listed.
         roadNodes = new List<NodeInfo>[numberOfAreas];
@@ -367,8 +368,8 @@ public class CityStructureCreator : ILevelBuilder {
                 for (int sY = -offsetY; sY < offsetY + 1; sY++) {
                     for (int sX = -offsetX; sX < offsetX + 1; sX++) {
                         //Check frame rate
-                        if (System.DateTime.Now.Millisecond > nextUpdateTime) {
-                            nextUpdateTime = System.DateTime.Now.Millisecond + updateInterval;
+                        if (sliceClock.ElapsedMilliseconds > nextUpdateTime) {
+                            nextUpdateTime = sliceClock.ElapsedMilliseconds + updateInterval;
                             yield return null;
                         }
                         int index = CoordinatesToIndex(x + sX, y + sY);
@@ -437,8 +438,8 @@ public class CityStructureCreator : ILevelBuilder {
         bool[] jaggedIndices = new bool[width * height];
         for (int i = 0; i < jaggingPoints; i++) {
             //Check frame rate
-            if (System.DateTime.Now.Millisecond > nextUpdateTime) {
-                nextUpdateTime = System.DateTime.Now.Millisecond + updateInterval;
+            if (sliceClock.ElapsedMilliseconds > nextUpdateTime) {
+                nextUpdateTime = sliceClock.ElapsedMilliseconds + updateInterval;
                 yield return null;
             }
 
@@ -462,8 +463,8 @@ public class CityStructureCreator : ILevelBuilder {
             }
             for (; x != limit; x += xIncrement) {
                 //Check frame rate
-                if (System.DateTime.Now.Millisecond > nextUpdateTime) {
-                    nextUpdateTime = System.DateTime.Now.Millisecond + updateInterval;
+                if (sliceClock.ElapsedMilliseconds > nextUpdateTime) {
+                    nextUpdateTime = sliceClock.ElapsedMilliseconds + updateInterval;
                     yield return null;
                 }
 
@@ -582,8 +583,8 @@ public class CityStructureCreator : ILevelBuilder {
                 //Then we advance across the x position
                 coordinates.x += xIncrement;
                 //Check frame rate
-                if (System.DateTime.Now.Millisecond > nextUpdateTime) {
-                    nextUpdateTime = System.DateTime.Now.Millisecond + updateInterval;
+                if (sliceClock.ElapsedMilliseconds > nextUpdateTime) {
+                    nextUpdateTime = sliceClock.ElapsedMilliseconds + updateInterval;
                     yield return null;
                 }
             }
@@ -599,8 +600,8 @@ public class CityStructureCreator : ILevelBuilder {
         }
         for (int i = 0; i < map.Length; i++) {
             //Check frame rate
-            if (System.DateTime.Now.Millisecond > nextUpdateTime) {
-                nextUpdateTime = System.DateTime.Now.Millisecond + updateInterval;
+            if (sliceClock.ElapsedMilliseconds > nextUpdateTime) {
+                nextUpdateTime = sliceClock.ElapsedMilliseconds + updateInterval;
                 yield return null;
             }
             NodeInfo current = map[i];
@@ -646,6 +647,12 @@ public class CityStructureCreator : ILevelBuilder {
             }
             //Create the correct number of gates per wall
             for (int gate = 0; gate < gatesPerWall; gate++) {
+                // With no tile left that can be a gate, the draw below would never end.
+                if (!currentWall.Exists(n => n.x > 0 && n.x < width - 1 && n.y > 0 && n.y < height - 1
+                    && ((NodeAt(n.x - 1, n.y).type == TopDownCell.CellType.Road && NodeAt(n.x + 1, n.y).type == TopDownCell.CellType.Road)
+                    || (NodeAt(n.x, n.y - 1).type == TopDownCell.CellType.Road && NodeAt(n.x, n.y + 1).type == TopDownCell.CellType.Road)))) {
+                    break;
+                }
                 int randomIndex = UnityEngine.Random.Range(0, currentWall.Count);
                 NodeInfo selectedNode = currentWall[randomIndex];
 
@@ -736,8 +743,8 @@ public class CityStructureCreator : ILevelBuilder {
                     i--;
                 }
                 //Check frame rate
-                if (System.DateTime.Now.Millisecond > nextUpdateTime) {
-                    nextUpdateTime = System.DateTime.Now.Millisecond + updateInterval;
+                if (sliceClock.ElapsedMilliseconds > nextUpdateTime) {
+                    nextUpdateTime = sliceClock.ElapsedMilliseconds + updateInterval;
                     yield return null;
                 }
             }
@@ -852,8 +859,8 @@ public class CityStructureCreator : ILevelBuilder {
                     }
                 }
                 //Check frame rate
-                if (System.DateTime.Now.Millisecond > nextUpdateTime) {
-                    nextUpdateTime = System.DateTime.Now.Millisecond + updateInterval;
+                if (sliceClock.ElapsedMilliseconds > nextUpdateTime) {
+                    nextUpdateTime = sliceClock.ElapsedMilliseconds + updateInterval;
                     yield return null;
                 }
             }
@@ -906,8 +913,8 @@ public class CityStructureCreator : ILevelBuilder {
                 result.Add(new Pair<NodeInfo, NodeInfo>(currentNode, closestNode));
             }
             //Check frame rate
-            if (System.DateTime.Now.Millisecond > nextUpdateTime) {
-                nextUpdateTime = System.DateTime.Now.Millisecond + updateInterval;
+            if (sliceClock.ElapsedMilliseconds > nextUpdateTime) {
+                nextUpdateTime = sliceClock.ElapsedMilliseconds + updateInterval;
                 yield return null;
             }
         }
@@ -971,8 +978,8 @@ public class CityStructureCreator : ILevelBuilder {
                 int x = currentNode.x, y = currentNode.y;
                 int loops = 0;
                 while (true) {
-                    if (System.DateTime.Now.Millisecond > nextUpdateTime) {
-                        nextUpdateTime = System.DateTime.Now.Millisecond + updateInterval;
+                    if (sliceClock.ElapsedMilliseconds > nextUpdateTime) {
+                        nextUpdateTime = sliceClock.ElapsedMilliseconds + updateInterval;
                         yield return null;
                     }
                     loops++;
@@ -1051,7 +1058,7 @@ public class CityStructureCreator : ILevelBuilder {
             Queue<NodeInfo> pendingNodes = new Queue<NodeInfo>();
             List<NodeInfo> nodesAtArea = nodesPerArea[i];
             int nNodesAtArea = nodesAtArea.Count;
-            for (int j = 0; j < totalOpenAreas; j++) {
+            for (int j = 0; j < totalOpenAreas && nNodesAtArea > 0; j++) {
                 NodeInfo startingNode = nodesAtArea[UnityEngine.Random.Range(0, nNodesAtArea)];
                 //If the starting node is not a valid building to transform we try with another one
                 int attempts = 0;
@@ -1069,8 +1076,8 @@ public class CityStructureCreator : ILevelBuilder {
                 // stops at roads, walls and missions, so a park fills the whole block those
                 // enclose.
                 while (pendingNodes.Count > 0) {
-                    if (System.DateTime.Now.Millisecond > nextUpdateTime) {
-                        nextUpdateTime = System.DateTime.Now.Millisecond + updateInterval;
+                    if (sliceClock.ElapsedMilliseconds > nextUpdateTime) {
+                        nextUpdateTime = sliceClock.ElapsedMilliseconds + updateInterval;
                         yield return null;
                     }
                     NodeInfo current = pendingNodes.Dequeue();

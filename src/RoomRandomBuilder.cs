@@ -227,11 +227,9 @@ public class RoomRandomBuilder : ILevelBuilder
                     break;
                 }
 
-                // Millisecond is only the 0..999 part of the current second, so this yields
-                // roughly whenever that value moves past the last mark, not at a fixed interval.
-                if (DateTime.Now.Millisecond > nextUpdateTime)
+                if (Time.realtimeSinceStartup > nextUpdateTime)
                 {
-                    nextUpdateTime = DateTime.Now.Millisecond + updateInterval;
+                    nextUpdateTime = Time.realtimeSinceStartup + updateInterval;
                     yield return null;
                 }
             }
@@ -262,9 +260,9 @@ public class RoomRandomBuilder : ILevelBuilder
                     break;
                 }
 
-                if (DateTime.Now.Millisecond > nextUpdateTime)
+                if (Time.realtimeSinceStartup > nextUpdateTime)
                 {
-                    nextUpdateTime = DateTime.Now.Millisecond + updateInterval;
+                    nextUpdateTime = Time.realtimeSinceStartup + updateInterval;
                     yield return null;
                 }
             }
@@ -357,9 +355,9 @@ public class RoomRandomBuilder : ILevelBuilder
                         break;
                     }
 
-                    if (DateTime.Now.Millisecond > nextUpdateTime)
+                    if (Time.realtimeSinceStartup > nextUpdateTime)
                     {
-                        nextUpdateTime = DateTime.Now.Millisecond + updateInterval;
+                        nextUpdateTime = Time.realtimeSinceStartup + updateInterval;
                         yield return null;
                     }
                 }
