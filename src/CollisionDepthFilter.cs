@@ -29,8 +29,10 @@ public class CollisionDepthFilter : MonoBehaviour
 				trf.localPosition = Vector3.zero;
 			} else {
 				// Non-polygon copies are grown by scaling the transform by the bounds size, plus a
-				// margin of 0.1.
-				trf.localScale = collider.bounds.size + new Vector3(0.1f, 0.1f, 0.1f);
+				// margin of 0.1, with the parent's scale divided out.
+				Vector3 parentScale = collider.transform.lossyScale;
+				Vector3 size = collider.bounds.size + new Vector3(0.1f, 0.1f, 0.1f);
+				trf.localScale = new Vector3(size.x / parentScale.x, size.y / parentScale.y, size.z / parentScale.z);
 			}
 
 			colliderCopy.isTrigger = true;
@@ -41,11 +43,12 @@ public class CollisionDepthFilter : MonoBehaviour
 	protected void CopyPolygonCollider(PolygonCollider2D original, PolygonCollider2D copy)
 	{
 		Vector2[] originalPath = new Vector2[original.points.Length];
+		Vector2 localCenter = (Vector2)original.transform.InverseTransformPoint(original.bounds.center) - original.offset;
 		for (int i = 0; i < original.points.Length; ++i) {
 			Vector2 point = original.points [i];
-			// Each point is pushed 0.1 outward from the bounds center. The points are local and
-			// the center is in world space, so this holds only near the origin.
-			originalPath [i] = point + (Vector2)((Vector3)point - original.bounds.center).normalized * 0.1f;
+			// Each point is pushed 0.1 outward from the bounds center. The center is first
+			// brought into the points' local space.
+			originalPath [i] = point + (point - localCenter).normalized * 0.1f;
 		}
 		copy.SetPath (0, originalPath);
 	}
