@@ -256,10 +256,9 @@ public class CutSceneManager  : MonoBehaviour
 
         for (int i = 0; i < conversationsInfo.Count; i++)
         {
-            info = conversationsInfo[i];
-            if (string.Equals(upperID, info.characterID))
+            if (string.Equals(upperID, conversationsInfo[i].characterID))
             {
-                return info;
+                return conversationsInfo[i];
             }
         }
 
