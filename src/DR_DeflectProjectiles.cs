@@ -30,7 +30,9 @@ public class DR_DeflectProjectiles : DamageReactor {
 		// One more hit is allowed so that the deflection does not use up the projectile.
 		projectile.ModifyCurrentHits(projectile.currentHitsBeforeDestruction + 1);
 		projectile.lastPosition = position;
-		projectile.attackingTeam = damageable.teamID;
+		if (changeTeam) {
+			projectile.attackingTeam = damageable.teamID;
+		}
 		
 		Transform shooter = projectile.shooter;
 		Damageable shooterDamageable = null;
