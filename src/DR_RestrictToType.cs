@@ -78,6 +78,6 @@ public class DR_RestrictToType : DamageReactor {
 		}
 		
 		// Hits of any other type are absorbed completely.
-		return Mathf.FloorToInt(damage.amount * damageFactor);
+		return amountPending;
 	}	
 }

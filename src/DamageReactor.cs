@@ -74,11 +74,7 @@ public class DamageReactor : MonoBehaviour, IDamageReactor {
 		// DamageType.Everything as defenseType matches every hit; any other type must match
 		// exactly, otherwise nothing is absorbed.
 		if (damage.type == defenseType || defenseType == DamageType.Everything) {
-			if (damageFactor != 1.0f) {
-				// Example: 7 pending with factor 0.5 absorbs FloorToInt(3.5) = 3.
-				return Mathf.FloorToInt(amountPending * damageFactor);
-			}
-			
+			// The pending amount already carries the factor, so it is absorbed whole.
 			return amountPending;
 		}
 		
