@@ -13,13 +13,16 @@ public class DamageableSoundsIdle : DamageableSounds {
     /// </summary>
     protected bool wasDead = true;
 
+    private bool idleInitialized;
+
     protected override void Start() {
         base.Start();
         idleEvent.Initialize(transform);
+        idleInitialized = true;
     }
 
     protected void OnEnable() {
-        if (damageable != null) {
+        if (damageable != null && idleInitialized) {
             wasDead = damageable.isDead;
             if (!wasDead) {
                 idleEvent.Start();
