@@ -169,8 +169,10 @@ public class EnemyHive : MonoBehaviour {
 			// Added before to avoid instant removing
 			troops.Add(troop);
 
-			rangeDetector.CheckTargets();
-			if(rangeDetector.targetsDetected > 0) troop.OnTargetDetected(rangeDetector);
+			if(rangeDetector != null) {
+				rangeDetector.CheckTargets();
+				if(rangeDetector.targetsDetected > 0) troop.OnTargetDetected(rangeDetector);
+			}
 
             TopDownTroop t = troop as TopDownTroop;
             if(t != null) t.hive = this;
@@ -254,7 +256,7 @@ public class EnemyHive : MonoBehaviour {
 	protected void AddPendingTroopLevel(int level) {
 		levelOfTroopsPending.Enqueue(level);
 
-		enabled = true;
+		if(mShouldSpawn) enabled = true;
 	}
 
 	public Vector3 RandomPositionInArea() {
