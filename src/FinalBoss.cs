@@ -570,10 +570,12 @@ public class FinalBoss : Troop, IRoomModifier
         }
         // A negative timeInState marks the exit call for this state; the charge is cleared unless
         // the exit leads into the laser attack, which needs the charge it built.
-        if (timeInState < 0
-            && fsm.state != State_Att_Laser)
+        if (timeInState < 0)
         {
-            laserWeapon.chargeTime = 0f;
+            if (fsm.state != State_Att_Laser)
+            {
+                laserWeapon.chargeTime = 0f;
+            }
             return;
         }
 
@@ -667,10 +669,12 @@ public class FinalBoss : Troop, IRoomModifier
 
         // On exit the charge is kept only when moving into State_Att_Slide; any other exit clears
         // it.
-        if (timeInState < 0
-            && fsm.state != State_Att_Slide)
+        if (timeInState < 0)
         {
-            slideWeapon.chargeTime = 0f;
+            if (fsm.state != State_Att_Slide)
+            {
+                slideWeapon.chargeTime = 0f;
+            }
             return;
         }
 
