@@ -33,7 +33,8 @@ public class FleaSlug : Troop
 	{
 		base.Start();
 
-		grabber.victimListeners += OnVictimGrabbedChanged;
+		if (grabber != null)
+			grabber.victimListeners += OnVictimGrabbedChanged;
 
 		// The offset is stored in local space so the wall ray starts at the collider centre even
 		// after the flea turns around.
@@ -49,7 +50,8 @@ public class FleaSlug : Troop
 	{
 		base.OnDestroy();
 
-		grabber.victimListeners -= OnVictimGrabbedChanged;
+		if (grabber != null)
+			grabber.victimListeners -= OnVictimGrabbedChanged;
 	}
 
 	public override void Initialize()
