@@ -222,6 +222,7 @@ public class FocusCamera : MonoBehaviour
 
     public void GoBackToStart()
     {
+        target = null;
         targetPosition = startingPosition;
         restoreCameraOnTargetReached = true;
         enabled = true;
