@@ -34,9 +34,9 @@ namespace GARNOVO.FMODExtensions {
         /// </summary>
         ~FMODEventWrapper() {
             if (audioEvent != null) {
-                // Only a sound started with keepAfterDestruction is stopped with fade-out here;
+                // Only a sound started without keepAfterDestruction is stopped with fade-out here;
                 // others are released as they are.
-                if (keepOnDestroy)
+                if (!keepOnDestroy)
                     audioEvent.stop(FMOD.Studio.STOP_MODE.ALLOWFADEOUT);
                 audioEvent.release();
                 audioEvent = null;
