@@ -236,9 +236,12 @@ public class HelpWeaponWidgetUI : MonoBehaviour
                 }
         }
 
-        // A role with no triggerer keeps the previously held weapon.
+        // A role with no triggerer shows no weapon.
         if (weaponTriggerer != null) {
             weapon = weaponTriggerer.weapon;
+        }
+        else {
+            weapon = null;
         }
     }
 
