@@ -743,16 +743,14 @@ public class HookWeapon : RangedWeapon
         if (numPoints < 2)
             numPoints       = 2;
 
-        if (numPoints != points.Length)
-        {
-            // The array only grows; positionCount limits what the renderer draws, while
-            // SetPositions receives the whole array.
-            if (numPoints > points.Length)
-                points      = new Vector3[numPoints];        //resize
+        // The array only grows; positionCount limits what the renderer draws, while
+        // SetPositions receives the whole array.
+        if (numPoints > points.Length)
+            points      = new Vector3[numPoints];        //resize
 
-            //apply the actual segment count
+        //apply the actual segment count
+        if (numPoints != lineRenderer.positionCount)
             lineRenderer.positionCount = numPoints;
-        }
 
         float traveled      = 0;
         float distPerSegment= distance/(numPoints-1);
