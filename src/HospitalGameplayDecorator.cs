@@ -113,7 +113,6 @@ public class HospitalGameplayDecorator : MonoBehaviour
 
         for (int v = 0; v < numberOfVictims; ++v)
         {
-            int cellsRejected = 0;
             bool victimPositioned = false;
 
             // Walks upward from initialFloor until a cell is replaced; if no floor below the top
@@ -124,9 +123,10 @@ public class HospitalGameplayDecorator : MonoBehaviour
                 // only indices 1 to cellsPerFloor - 2 are tried, starting at a random one and
                 // wrapping.
                 int initialCell = Random.Range(1, cellsPerFloor - 1);
+                int cellsRejected = 0;
 
-                // cellsRejected is not reset per floor, so after cellsPerFloor - 2 rejections in
-                // total no further floor is searched for this victim.
+                // cellsRejected is reset per floor, so each floor tries up to cellsPerFloor - 2
+                // cells before the next floor is searched.
                 while (cellsRejected < (cellsPerFloor - 2))
                 {
                     if (initialCell >= cellsPerFloor - 1) initialCell = 1;
@@ -138,6 +138,12 @@ public class HospitalGameplayDecorator : MonoBehaviour
                         GameObject victimPrefab = GetPrefabForConnections(victimCell.connections, victimCell.floor);
                         // GetPrefabForConnections returns null when no prefab fits the cell's
                         // connections and floor.
+                        if (victimPrefab == null)
+                        {
+                            cellsRejected += 1;
+                            initialCell += 1;
+                            continue;
+                        }
                         BuildingCell newCell = victimPrefab.Instantiate<BuildingCell>(true, victimCell.transform.parent);
                         newCell.transform.position = victimCell.transform.position;
                         newCell.ConfigureCell(victimCell.floor, victimCell.cell, 0.5f);
