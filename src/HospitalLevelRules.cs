@@ -100,9 +100,10 @@ public class HospitalLevelRules : LevelRules
     {
         base.LoadDifficultyLevel(level);
 
-        // Example: at level 2 with 0.05 per level the required ratio goes from 0.5 to 0.6; nothing
-        // here keeps it at or below 1.
+        // Example: at level 2 with 0.05 per level the required ratio goes from 0.5 to 0.6; it is
+        // kept at or below 1.
         victimsRescuedRatioForSuccess += additionalRescueRatioNeededPerLevel * level;
+        victimsRescuedRatioForSuccess = Mathf.Min(victimsRescuedRatioForSuccess, 1.0f);
         // The decorator is told the new count so that many patient rooms get placed.
         numberOfVictims += Mathf.RoundToInt(level * additionalVictimsPerLevel);
 
