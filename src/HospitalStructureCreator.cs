@@ -103,7 +103,7 @@ public class HospitalStructureCreator : BuildingStructureCreator
 
         // now we need to connect the floors vertically
         int cellIndex = SelectStartingElevatorNode(1, map[0], map[1], -1);
-        for (floor = 1; floor < numberOfFloors; ++floor)
+        for (floor = 1; floor < numberOfFloors && cellIndex >= 0; ++floor)
         {
             var currentNode = helper.NodeAt(floor, cellIndex);
 
@@ -128,6 +128,7 @@ public class HospitalStructureCreator : BuildingStructureCreator
                 // elevators from joining into a single shaft.
                 floorMap[cellIndex] = floorMap[cellIndex] & ~Directions.Up;
                 cellIndex = SelectStartingElevatorNode(floor, floorMap, map[floor], cellIndex);
+                if (cellIndex < 0) break;
                 floorMap[cellIndex] |= Directions.Up;
                 consecutiveFloorsRemaining = Random.Range(1, maximunFloorsForElevator + 1);
             }
