@@ -8,7 +8,7 @@ public class InputGlyphNGUI : InputGlyphUI {
 
 	/// <summary>
 	/// The first call with help shown only fetches the collection and returns; drawing happens on a
-	/// later call.
+	/// later call. With no collection to fetch, the sprite and label are hidden.
 	/// </summary>
 	public override void UpdateUI(int category = 0)
 	{
@@ -22,9 +22,11 @@ public class InputGlyphNGUI : InputGlyphUI {
 			}
 
 
-			glyph = inputGlyphManager.GetGlyphCollection(playerID);
-
-			return;
+			InputGlyphCollection newGlyph = inputGlyphManager.GetGlyphCollection(playerID);
+			if (newGlyph != null) {
+				glyph = newGlyph;
+				return;
+			}
 		}
 		
 		// With no collection or help hidden, both the sprite and the label are hidden.

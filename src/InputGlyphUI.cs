@@ -207,8 +207,12 @@ public class InputGlyphUI : MonoBehaviour
         // changes, so this pass stops here.
         if(manager != null && shouldShowHelp && manager.NeedsUpdate(playerID, glyph))
         {
-            glyph = manager.GetGlyphCollection(playerID);
-            return;
+            var newGlyph = manager.GetGlyphCollection(playerID);
+            if (newGlyph != mGlyph)
+            {
+                glyph = newGlyph;
+                return;
+            }
         }
 
         // With no collection, or with help hidden, every visual part is hidden.
