@@ -55,8 +55,8 @@ public class InputsControllerForPlayer : MonoBehaviour, MappingResultInterface {
 			// The clamp keeps this a valid Rewired player index. User inputs are numbered from 1,
 			// so Rewired player 0 pairs with user input 1.
 			mPlayerId = Mathf.Clamp(value, 0, ReInput.players.allPlayerCount - 1);
-			player = ReInput.players.GetPlayer(playerId);
 			userInput = UserInputManager.instance.UserInputForID(mPlayerId+1);
+			player = ReInput.players.GetPlayer(playerId);
 		}
 	}
 	public Player player {
@@ -166,7 +166,7 @@ public class InputsControllerForPlayer : MonoBehaviour, MappingResultInterface {
 			int numberOfOptions = 1 + controllers;
 			if (numberOfOptions != controllerTypeSelector.numberOfOptions) {
 				controllerTypeSelector.numberOfOptions	= numberOfOptions;
-				controllerTypeSelector.currentIndex		= currentValue;
+				controllerTypeSelector.currentIndex		= Mathf.Clamp(currentValue, 0, numberOfOptions - 1);
 			}
 			controllerTypeSelector.selectedListeners += OnControllerTypeChanged;
 
