@@ -112,7 +112,23 @@ public class Intermission {
 
 		state = State.Ended;
 
-		InGameTime.timeScale = savedInGameTimeScale;
+		if(Intermission.currentIntermission == this) {
+			InGameTime.timeScale = savedInGameTimeScale;
+		} else {
+			// Hand the saved value to the nearest started intermission above this one.
+			Intermission above = null;
+			foreach(Intermission intermission in pendingIntermissions) {
+				if(intermission == this) {
+					break;
+				}
+				if(intermission.state == State.Started) {
+					above = intermission;
+				}
+			}
+			if(above != null) {
+				above.savedInGameTimeScale = savedInGameTimeScale;
+			}
+		}
 
 		Intermission top = Intermission.currentIntermission;
 		// Pops every stopped intermission from the top, so ones stopped out of order are removed
@@ -181,7 +197,10 @@ public class Intermission {
 			top.Stop();
 		}
 
-		top.Resume();
+		top = Intermission.currentIntermission;
+		if(top != null) {
+			top.Resume();
+		}
 
 	}
 
