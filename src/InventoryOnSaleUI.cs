@@ -257,6 +257,11 @@ public class InventoryOnSaleUI : MonoBehaviour, NestedPrefabProxyInterface
 			}
 		}
 
+		if (itemsOnSale.Count > curItem)
+		{
+			itemsOnSale.RemoveRange(curItem, itemsOnSale.Count - curItem);
+		}
+
 		if (grid ==null) return;
 
 		// update cached values
@@ -547,7 +552,10 @@ public class InventoryOnSaleUI : MonoBehaviour, NestedPrefabProxyInterface
 			descriptionMenu.gameObject.SetActive(true);
 		}
 		
-		controller.RemoveInteractableComponentsFromObject(currentMenuObject);
+		if (controller != null)
+		{
+			controller.RemoveInteractableComponentsFromObject(currentMenuObject);
+		}
 	}
 
 	/// <summary>
