@@ -36,6 +36,7 @@ public class InvincibilityOverlay : MonoBehaviour
 	public Material invincibilityMaterial;
 	public Renderer[] renderers = new Renderer[0];
 	protected Material[] previousMaterials = new Material[0];
+	protected bool mMaterialsApplied;
 
 	void Start()
 	{
@@ -68,6 +69,7 @@ public class InvincibilityOverlay : MonoBehaviour
 	{
 		// Bounded by both arrays, because renderers may have changed length since the materials
 		// were saved.
+		mMaterialsApplied = false;
 		for (int i = 0; i < renderers.Length && i < previousMaterials.Length; i++)
 		{
 			Renderer renderer = renderers [i];
@@ -82,8 +84,9 @@ public class InvincibilityOverlay : MonoBehaviour
 
 	protected void ChangeMaterials ()
 	{
-		if (!invincibilityDamageReactor.enabled)
+		if (!invincibilityDamageReactor.enabled || mMaterialsApplied)
 			return;
+		mMaterialsApplied = true;
 
 		// Saving the current materials again while already invincible would record the
 		// invincibility material as the one to restore.
