@@ -134,11 +134,11 @@ public class ItemOnSaleUI : UIInteractableButton
 		}
 
 		// availability and locked state may differ
-		bool available = inventoryUI.IsItemAvailableAtStore(item);
+		bool available = inventoryUI == null || inventoryUI.IsItemAvailableAtStore(item);
 
 		if (descriptionLabel != null)
 		{
-			if (item.hiddenAtStart )
+			if (item == null || item.hiddenAtStart )
 			{
 				descriptionLabel.text = Localization.Get("ITEM_LOCKED");
 			}
@@ -171,7 +171,7 @@ public class ItemOnSaleUI : UIInteractableButton
 			{
 				costLabel.text = Localization.Get("PRICE_BOUGHT");
 			}
-			else if (item.hiddenAtStart)
+			else if (item == null || item.hiddenAtStart)
 			{
 				costLabel.text =  Localization.Get("PRICE_UNKNOWN");
 			}
@@ -241,7 +241,7 @@ public class ItemOnSaleUI : UIInteractableButton
 			inventory.IsItemInTheStore(item);
 		}
 
-		animator.SetBool(hashed_B_Locked, item.hiddenAtStart);
+		animator.SetBool(hashed_B_Locked, item != null && item.hiddenAtStart);
 	}
 
 	/// <summary>
