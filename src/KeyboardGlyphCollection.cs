@@ -190,6 +190,10 @@ public class KeyboardGlyphCollection : InputGlyphCollection
                 return keyGlyph.text;
             }
         }
+        else
+        {
+            return string.Empty;
+        }
 
         if (keyCode >= KeyCode.Alpha0 && keyCode <= KeyCode.Alpha9)
         {
@@ -258,6 +262,10 @@ public class KeyboardGlyphCollection : InputGlyphCollection
             {
                 return keysToGlyphsDictionary[keyCode].text;
             }
+        }
+        else
+        {
+            return string.Empty;
         }
 
         if (keyCode >= KeyCode.Alpha0 && keyCode <= KeyCode.Alpha9)
