@@ -100,8 +100,8 @@ public class LedgeClimber : MonoBehaviour
 		if (isGoingUp) 
 			return;
 
-		// climberDelegate is used here without a null check, so it must be set.
-		if (!climberDelegate.CanJump())
+		// Without a delegate, jumping is always allowed here.
+		if (climberDelegate != null && !climberDelegate.CanJump())
 			return;
 
 		Vector3 ledgePosition = new Vector3();
