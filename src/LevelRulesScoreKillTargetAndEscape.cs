@@ -35,6 +35,8 @@ public class LevelRulesScoreKillTargetAndEscape : LevelRulesScoreKillTarget
 	public override void OnLevelStarted(LevelRules levelRules)
 	{
 		base.OnLevelStarted(levelRules);
+		countDownTime = 0f;
+		startCountDownTime = 0f;
 		var rule = levelRules as LevelRulesKillAndEscape;
 		if (rule != null)
 		{
