@@ -47,8 +47,8 @@ public class LockDoorOnPlayerDetected : MonoBehaviour, GARNOVO.NestedPrefabProxy
             return;
         }
 
-        // Detection always sets unlockInsted. The setup below starts from its opposite when
-        // players are already inside.
+        // Detection always sets unlockInsted. The setup below starts from its opposite while
+        // no players are inside yet.
         door.canBeOpened = unlockInsted;
 
         if (oneTimeOnly)
@@ -73,7 +73,7 @@ public class LockDoorOnPlayerDetected : MonoBehaviour, GARNOVO.NestedPrefabProxy
         }
 
 
-        if (detector != null && detector.PlayersInside())
+        if (detector != null && !detector.PlayersInside())
         {
             door.canBeOpened = !unlockInsted;
         }
