@@ -137,7 +137,7 @@ public class MallLevelRandomizer : ILevelBuilder {
 		Directions connectionDirection = Directions.None;
 		// The entrance has its generators disabled when the target is in the first street cell, so
 		// nothing spawns right next to the target.
-		if( targetRoomIndex == 0 )
+		if( targetRoomIndex == 0 && lastRoomCell != null )
 			lastRoomCell.DisableGenerators();
 
 		Bounds blockBounds = new Bounds();
@@ -220,6 +220,9 @@ public class MallLevelRandomizer : ILevelBuilder {
 
 	protected Directions CompatibleDirections( RoomCell r1, RoomCell r2 )
 	{
+		if( r1 == null || r2 == null )
+			return Directions.None;
+
 		//Get new possible directions from r1
 		Directions possibleDirections1 =
 			( Directions.Left | Directions.Up | Directions.Right | Directions.Down )
