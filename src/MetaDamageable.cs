@@ -123,10 +123,13 @@ public class MetaDamageable : Damageable {
 	}
 
 	public void RemoveAllSubdamageables() {
-		// The item is taken out of the list before RemoveSubdamageable is called.
+		// Each item is taken out of the list by RemoveSubdamageable; null entries are dropped directly.
 		while (damageables.Count > 0) {
             Damageable item = damageables[0];
-            damageables.RemoveAt(0);
+            if (item == null) {
+                damageables.RemoveAt(0);
+                continue;
+            }
 			RemoveSubdamageable(item);
 		}
 	}
