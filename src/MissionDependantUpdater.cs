@@ -74,7 +74,7 @@ public class MissionDependantUpdater : TopDownUpdater
                 SetAlreadyDone();
                 break;
             case AreaMode.OneAreaAlways:
-                valid = currentArea != areaToCheck;
+                valid = currentArea == areaToCheck;
                 break;
             case AreaMode.OncePerArea:
                 valid = CheckAreaDone(currentArea);
