@@ -24,13 +24,12 @@ public class MissionReward_UnlockWeapon : MissionReward
 
             // The scan starts at a random index, then looks for the first item that is still
             // hidden.
-            int index = Random.Range(0, count);
+            int start = Random.Range(0, count);
 
             for(int i = 0; i < count; i++)
             {
-                // The offset builds on the previous index, so steps grow 1, 2, 3...; with some
-                // counts it skips slots and can revisit others.
-                index = (index + i) % count;
+                // The offset is added to the start index, so each slot is visited once.
+                int index = (start + i) % count;
                 ItemOnSale itemNext = lockedItems[index];
                 if (itemNext == null || !itemNext.hiddenAtStart)
                     continue;
