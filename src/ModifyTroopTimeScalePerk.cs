@@ -24,6 +24,10 @@ public class ModifyTroopTimeScalePerk : GenericPerk
     /// </summary>
     [SerializeField]
     protected float max = 1.25f;
+    /// <summary>
+    /// Total amount actually taken from the enemy time scale, after clamping.
+    /// </summary>
+    private float appliedReduction = 0f;
 
     public override string GetFormattedDescription(int level)
     {
@@ -36,9 +40,9 @@ public class ModifyTroopTimeScalePerk : GenericPerk
     {
         if (opposingArmy != null)
         {
-            // Gives back the total reduction of all levels when the perk goes away, which can
-            // differ from what was taken if the clamp cut it.
-            opposingArmy.timeScale += currentLevel * reduction;
+            // Gives back what was actually taken from the enemy time scale when the perk goes
+            // away, after any clamping.
+            opposingArmy.timeScale += appliedReduction;
         }
     }
 
@@ -49,9 +53,11 @@ public class ModifyTroopTimeScalePerk : GenericPerk
         opposingArmy = Army.GetOpposingArmy(player.army);
         if (opposingArmy != null)
         {
+            float before = opposingArmy.timeScale;
             opposingArmy.timeScale -= reduction_;
             // Keeps the enemy time scale within min and max whatever the level.
             opposingArmy.timeScale = Mathf.Clamp(opposingArmy.timeScale, min, max);
+            appliedReduction += before - opposingArmy.timeScale;
         }
     }
 }
