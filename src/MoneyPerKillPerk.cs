@@ -60,6 +60,10 @@ public class MoneyPerKillPerk : GenericPerk
 
     protected override void InternalApplyToPlayer(PlayerActionManager player_, int level)
     {
+        if(this.player != null)
+        {
+            this.player.weaponSwitchedListeners -= OnWeaponSwitched;
+        }
         this.player = player_;
 
         if(player == null)
