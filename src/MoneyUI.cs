@@ -126,7 +126,7 @@ public class MoneyUI : MonoBehaviour
             if (deltaXpLevels != previousXPNextLevel)
             {
                 value += Mathf.FloorToInt(deltaXpLevels / previousXPNextLevel);
-                previousXPNextLevel = deltaXpLevels;
+                previousXPNextLevel = deltaXpLevels == 0 ? 1 : deltaXpLevels;
             }
 
             xpSlider.value = value;
