@@ -63,11 +63,11 @@ namespace Narrative
             }
 
             needsToRegister = true;
-            // Each call overwrites the previous result, so only the WorldUI return value decides
-            // whether a retry happens.
-            needsToRegister = RegisterInProviderType(avatar, NarrativeProviderType.InGame);
-            needsToRegister = RegisterInProviderType(avatar, NarrativeProviderType.UI);
-            needsToRegister = RegisterInProviderType(avatar, NarrativeProviderType.WorldUI);
+            // Each call is combined with the previous results, so a failure in any provider
+            // causes a retry.
+            needsToRegister &= RegisterInProviderType(avatar, NarrativeProviderType.InGame);
+            needsToRegister &= RegisterInProviderType(avatar, NarrativeProviderType.UI);
+            needsToRegister &= RegisterInProviderType(avatar, NarrativeProviderType.WorldUI);
             needsToRegister = !needsToRegister;
         }
 
