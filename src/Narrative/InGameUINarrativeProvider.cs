@@ -53,6 +53,10 @@ namespace Narrative {
         protected Queue<NarrativeAction> pendingActions = new Queue<NarrativeAction>();
         protected System.Action callOnEnd = null;
         /// <summary>
+        /// End callbacks of the queued scripts, in the same order as pendingSequences.
+        /// </summary>
+        protected Queue<System.Action> pendingCallbacks = new Queue<System.Action>();
+        /// <summary>
         /// True when nothing is playing; it guards End so the end work runs only once.
         /// </summary>
         protected bool ended = true;
@@ -82,6 +86,12 @@ namespace Narrative {
 				UserInputManager.instance.LoadUIControls(false);
 			}
 
+			if(currentIntermission != null) {
+				currentIntermission.Stop();
+				currentIntermission = null;
+				FocusCamera.RestoreCamera();
+			}
+
 			pendingActions.Clear();
 			currentAction = null;
 		}
@@ -109,20 +119,20 @@ namespace Narrative {
 		public void Execute(TextAsset script, System.Action callOnEnd_ = null)
         {
 
-            ended = false;
-            // A queued script replaces the end callback of the one still playing, so only the
-            // latest callback is called.
-            callOnEnd = callOnEnd_;
+            // A queued script keeps its own end callback until its turn comes.
 
             // Queue all commands
             NarrativeActionsParser parser = new NarrativeActionsParser();
             Queue<NarrativeAction> narrativeActions = parser.Parse(script, this);
 
-            // A sequence still has actions pending, so the new script waits and its intermission
+            // A sequence is still playing, so the new script waits and its intermission
             // is created but not started.
-            if(pendingActions.Count > 0) {
+            if(currentAction != null || pendingActions.Count > 0 || pendingSequences.Count > 0) {
                 pendingSequences.Enqueue(new Pair<Queue<NarrativeAction>, Intermission>(narrativeActions, new Intermission()));
+                pendingCallbacks.Enqueue(callOnEnd_);
             } else {
+                ended = false;
+                callOnEnd = callOnEnd_;
                 // Set avatar config and start execution
                 this.pendingActions = narrativeActions;
                 // The TextAsset path does not pass loadUIControls to the intermission, unlike the
@@ -135,16 +145,16 @@ namespace Narrative {
         public void Execute(string sequence, System.Action callOnEnd_ = null)
         {
 
-            ended = false;
-            callOnEnd = callOnEnd_;
-
             // Queue all commands
             NarrativeActionsParser parser = new NarrativeActionsParser();
             Queue<NarrativeAction> narrativeActions = parser.Parse(sequence, this);
 
-            if(pendingActions.Count > 0) {
+            if(currentAction != null || pendingActions.Count > 0 || pendingSequences.Count > 0) {
                 pendingSequences.Enqueue(new Pair<Queue<NarrativeAction>, Intermission>(narrativeActions, new Intermission()));
+                pendingCallbacks.Enqueue(callOnEnd_);
             } else {
+                ended = false;
+                callOnEnd = callOnEnd_;
                 // Set avatar config and start execution
                 this.pendingActions = narrativeActions;
                 StartSequence(Intermission.StartIntermission(null, loadUIControls));
@@ -224,9 +234,10 @@ namespace Narrative {
 
             if(currentIntermission != null) {
                 currentIntermission.Stop();
+                currentIntermission = null;
             }
 
-			// The end callback runs after time is restored and controls are released, but before
+			// The end callback runs after time is restored, controls are released and
 			// the leftover actions are cancelled.
 			FocusCamera.RestoreCamera();
 
@@ -234,10 +245,6 @@ namespace Narrative {
 			if(UserInputManager.instanceAvailable) {
 				UserInputManager.instance.LoadUIControls(false);
 			}
-
-            if(callOnEnd != null) {
-                callOnEnd();
-            }
 
             if(currentAction != null) {// Cancel last action if still pending (not scheduled ones...)
                 currentAction.Cancel();
@@ -260,9 +267,14 @@ namespace Narrative {
 				}
             }
 
+            if(callOnEnd != null) {
+                callOnEnd();
+            }
+
             // Start next sequence if necessary
             if(pendingSequences.Count > 0) {
                 Pair<Queue<NarrativeAction>, Intermission> sequencePair = pendingSequences.Dequeue();
+                callOnEnd = pendingCallbacks.Dequeue();
                 this.pendingActions = sequencePair.First;
                 StartSequence(sequencePair.Second);
             }
