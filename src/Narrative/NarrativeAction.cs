@@ -294,6 +294,11 @@ namespace Narrative {
 
         public override void Update(float deltaTime) {
 
+            if(avatarTransform == null || targetTransform == null) {
+                hasEnded = true;
+                return;
+            }
+
             Vector3 avatarPosition = avatarTransform.position;
             Vector3 targetPosition = targetTransform.position;
 
@@ -339,7 +344,8 @@ namespace Narrative {
 
             Transform avatarTransform = avatar.GetTransform();
             if(avatarTransform == null) {
-                // With no transform the action never ends, and the sequence stays on it.
+                // With no transform there is nothing to turn, so the action ends.
+                hasEnded = true;
                 return;
             }
 
@@ -385,7 +391,9 @@ namespace Narrative {
 
 		protected override void InternalExecute() {
 
-            avatar.ChangeMood(mood);
+            if(avatar != null) {
+                avatar.ChangeMood(mood);
+            }
 
             hasEnded = true;
 
@@ -409,6 +417,11 @@ namespace Narrative {
 
 		protected override void InternalExecute()
         {
+
+            if(avatar == null) {
+                hasEnded = true;
+                return;
+            }
 
             avatar.TalkMuted(textToSay, additionalTime, OnTalkEnded);
 

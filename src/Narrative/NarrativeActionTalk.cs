@@ -23,6 +23,10 @@ namespace Narrative
 
         protected override void InternalExecute ()
         {
+			if (avatar == null) {
+				hasEnded = true;
+				return;
+			}
 			avatar.Talk (textToSay, additionalTime, OnTalkEnded);
         }
 
