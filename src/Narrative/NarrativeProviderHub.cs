@@ -98,7 +98,7 @@ namespace Narrative
             IInGameNarrativeProvider prov;
             // A stored provider that has been destroyed compares equal to null here, so a new one
             // gets created.
-            if (typesToProviders.TryGetValue(type, out prov) && prov != null)
+            if (typesToProviders.TryGetValue(type, out prov) && prov != null && !(prov is UnityEngine.Object && (UnityEngine.Object)prov == null))
             {
                 // A provider already exists, return it
                 return prov;
