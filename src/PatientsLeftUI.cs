@@ -103,6 +103,11 @@ public class PatientsLeftUI : MonoBehaviour
 //------------------------------------------------------------------------
     public void UpdateUI()
     {
+        if (rules == null)
+        {
+            return;
+        }
+
         if (ratioRescuedLabel != null)
         {
             // The ratio is shown as a whole percentage, e.g. 0.5 gives 50.
