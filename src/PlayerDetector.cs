@@ -74,6 +74,7 @@ public class PlayerDetector : MonoBehaviour
 	{
 		// Cleared so that the player found by this check becomes the last player detected.
 		lastPlayerDetected = null;
+		checkedThisFrame = false;
 		CheckTargets();
 
 		return arePlayersDetected;
