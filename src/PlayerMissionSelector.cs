@@ -126,7 +126,7 @@ public class PlayerMissionSelector : MonoBehaviour
 			return null;
 
 		if (selectedIndex >= count)
-			selectedIndex -= count;
+			selectedIndex %= count;
 
 		Mission mission;
 		int checkedMissions = 0;
