@@ -307,8 +307,8 @@ public class PlayerMoveController : MonoBehaviour {
 			UpdateColliderOffset(previousHeight);
 		} else if(collider is CircleCollider2D) {
 			CircleCollider2D circleCollider = collider as CircleCollider2D;
-			// A circle has no separate height, so the new height is applied as the radius.
-			circleCollider.radius = newHeight;
+			// A circle has no separate height, so half the new height is applied as the radius.
+			circleCollider.radius = newHeight * 0.5f;
 			UpdateColliderOffset(previousHeight);
 		} else if(collider is BoxCollider2D) {
 			BoxCollider2D boxCollider = collider as BoxCollider2D;
