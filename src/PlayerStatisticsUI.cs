@@ -78,12 +78,12 @@ public class PlayerStatisticsUI : MonoBehaviour
         FillLabel(damageReceivedLabel, string.Format("{0} ({1} {2})", stats.healthLost, stats.deaths, Localization.Get("DEATHS")), ColorForComparison(stats.deaths, stats2.deaths, true));
         FillLabel(moneyLabel, string.Format("+${0} / -${1}", stats.money, stats.moneySpent), ColorForComparison(stats.money, stats2.money));
         FillLabel(weaponsPickedLabel, stats.weaponsPicked, ColorForComparison(stats.weaponsPicked, stats2.weaponsPicked));
-        // Both damage totals must be non-zero before dividing, otherwise the integer division
-        // would throw. When either is zero, the attacks label keeps its previous text.
+        // Both damage totals must be non-zero before dividing, otherwise the division would not
+        // give a finite ratio. When either is zero, the attacks label keeps its previous text.
         if (stats.damageDone != 0 && stats2.damageDone != 0)
         {
             FillLabel(attacksDoneLabel, string.Format("{0} / {1}", stats.attacksDone, stats.damageDone),
-                      ColorForComparison(stats.attacksDone / stats.damageDone, stats2.attacksDone / stats2.damageDone));
+                      ColorForComparison((float)stats.attacksDone / stats.damageDone, (float)stats2.attacksDone / stats2.damageDone));
         }
         FillLabel(totalDamageLabel, stats.damageDone, ColorForComparison(stats.damageDone, stats2.damageDone));
 
