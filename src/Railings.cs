@@ -189,6 +189,12 @@ public class Railings : MonoBehaviour
             }
         }
 
+        int difference = vectorPoints.Count - points.Count;
+        if (difference > 0)
+        {
+            vectorPoints.RemoveRange(points.Count, difference);
+        }
+
         if (closeLoop)
         {
             vectorPoints.Add(points[0]);
