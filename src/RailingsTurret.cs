@@ -91,14 +91,18 @@ public class RailingsTurret : Troop
     }
 
     /// <summary>
-    /// Waits secondsIdle, then goes back to Attacking which resumes movement. The follower stays
-    /// enabled here and is only switched off on clean up.
+    /// Waits secondsIdle, then goes back to Attacking which resumes movement. The follower is
+    /// disabled here and enabled again when moving starts.
     /// </summary>
     protected void Idle()
     {
         // First time
         if (changedState)
         {
+            if (railingsFollower != null)
+            {
+                railingsFollower.enabled = false;
+            }
             targetStateTime = secondsIdle;
         }
 
