@@ -52,8 +52,18 @@ public class RandomWaveGenerator : MonoBehaviour
     public void GenerateWave(int numberOfTroops)
     {
         TroopManager troopManager = TroopManager.instance;
-        // i grows only when a troop is made, so a level with no troop types is redrawn, and if
-        // every drawn level is empty the loop never ends.
+        bool anyTroops = distributionsByLevels.Count == 0 && troopManager.GetTroopsTypeByLevel(level).Count > 0;
+        for (int i = 0; i < distributionsByLevels.Count && !anyTroops; i++) {
+            if (distributionsByLevels[i].First > 0f &&
+                troopManager.GetTroopsTypeByLevel(distributionsByLevels[i].Second).Count > 0) {
+                anyTroops = true;
+            }
+        }
+        if (!anyTroops) {
+            return;
+        }
+        // i grows only when a troop is made, so a level with no troop types is redrawn; at least
+        // one drawable level has troop types, so the loop ends.
         for (int i = 0; i < numberOfTroops;) {
             List<TroopType> troops = troopManager.GetTroopsTypeByLevel(GetRandomLevel());
             if (troops.Count > 0) {
