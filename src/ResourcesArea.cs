@@ -62,9 +62,9 @@ public class ResourcesArea : ResourceBeacon
 		}
 		if (useGravity)
 		{
-			// The ray starts at the beacon, not at the scattered point, so a hit moves the
-			// resource under the beacon.
-			RaycastHit2D raycastHit2D = Physics2D.Raycast(base.transform.position, Physics2D.gravity, 10f, groundLayerMask.value);
+			// The ray starts at the scattered point, so a hit moves the resource onto the
+			// ground below it.
+			RaycastHit2D raycastHit2D = Physics2D.Raycast(resourceCreated.transform.position, Physics2D.gravity, 10f, groundLayerMask.value);
 			if (raycastHit2D.collider != null)
 			{
 				resourceCreated.transform.position = raycastHit2D.point;
