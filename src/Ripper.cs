@@ -60,6 +60,7 @@ public class Ripper : GenericTroop
         // The weapon assigned to `weapon` becomes the slash weapon, so it is read after
         // base.Start.
         slashWeapon = weapon;
+        mUsingSlash = true;
         if(slashWeapon != null)
         {
             slashWeapon.weaponDelegate = this;
