@@ -51,7 +51,8 @@ public class RoomTroopSpawner : TroopSpawner
 
     public Troop CreateBoss(bool initialized = true)
     {
-        Troop createdTroop = CreateAnyTroop(initialized);
+        Troop createdTroop = nextTroopCode != -1 ? CreateTroopWithCode(nextTroopCode, initialized) : CreateAnyTroop(initialized);
+        nextTroopCode = -1;
         if (createdTroop == null) return null;
 
         var roomModifier = createdTroop.GetComponent<IRoomModifier>();
