@@ -127,15 +127,18 @@ public class SaveGameData : ScriptableObject, IStorageProviderDelegate
         // than updated.
         loadedData = CreateInstance<SaveGameData>();
 
-        JsonUtility.FromJsonOverwrite(stringData, loadedData);
+        if (!string.IsNullOrEmpty(stringData)) {
+            JsonUtility.FromJsonOverwrite(stringData, loadedData);
+        }
 
         // HideAndDontSave keeps the loaded object alive across scene loads and out of the
         // hierarchy.
         loadedData.hideFlags = HideFlags.HideAndDontSave;
 
         StatisticsManager statisticsManager = StatisticsManager.instance;
-        if (loadedData == null) {
-            loadedData = CreateInstance<SaveGameData>();
+        if (string.IsNullOrEmpty(stringData)) {
+            loadedData.ID = ID;
+            loadedData.subDirName = subDirName;
 
             statisticsManager.LoadGlobalStatistics(out loadedData.stats);
         } else {
