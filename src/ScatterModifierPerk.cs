@@ -40,9 +40,9 @@ public class ScatterModifierPerk : WeaponModifierPerk
 
 			projectileWeapon.scatter += addedScatter;
 			// Stored before clamping, so removal subtracts from the unclamped value and undoes the
-			// full amount even if scatter hit 0 or 1. Add throws if this triggerer already has an
-			// entry.
-			triggerersToExpectedScatter.Add(weaponTriggerer, projectileWeapon.scatter);
+			// full amount even if scatter hit 0 or 1. An existing entry for this triggerer is
+			// replaced.
+			triggerersToExpectedScatter[weaponTriggerer] = projectileWeapon.scatter;
 			
 			projectileWeapon.scatter = Mathf.Clamp01(projectileWeapon.scatter);
 		}
