@@ -131,7 +131,8 @@ public class SendWaveOnRoomActivated : MonoBehaviour {
         currentRoom++;
         if (wavesPending == 0)
         {
-            // With zero waves, OnWaveEnded decrements to -1, so the end event never fires here.
+            // With zero waves, the room ends at once: OnWaveEnded decrements to 0 and fires the end event.
+            wavesPending = 1;
             OnWaveEnded(wavesManager);
         }else
         {
