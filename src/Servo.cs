@@ -67,10 +67,10 @@ public abstract class Servo : MonoBehaviour {
             level = 1;
         }
 
-        if (newLevel > 1) {
+        if (newLevel > 1 || newLevel < level) {
             // The difference can be negative when the new level is lower, and subclasses then
             // subtract their per-level bonuses.
-            InternalUpgradeForPlayer(player, newLevel, newLevel - level);
+            InternalUpgradeForPlayer(player, newLevel, Mathf.Max(newLevel, 1) - level);
         }
 
         level = newLevel;
