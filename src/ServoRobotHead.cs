@@ -100,6 +100,7 @@ public class ServoRobotHead : Servo, WeaponTriggererDelegate {
         // directly.
         weaponTriggerer.triggererDelegate = this;
 
+        weaponTriggerer.weapon.weaponUnloadedListeners -= OnWeaponUnloaded;
         weaponTriggerer.weapon.weaponUnloadedListeners += OnWeaponUnloaded;
 
         // Needed to get it working within PlayerActionManager ecosystem
@@ -109,9 +110,6 @@ public class ServoRobotHead : Servo, WeaponTriggererDelegate {
     private void UnsubscribeFromWeaponTriggerer(WeaponAttackTriggerer weaponTriggerer) {
         if (weaponTriggerer == null) { return; }
 
-        if (player != null) {
-            player.RemoveAuxiliarTriggerer(weaponTriggerer);
-        }
 
         // The listener is removed only if the weapon still exists, and the player removal above is
         // attempted first.
