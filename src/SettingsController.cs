@@ -56,14 +56,14 @@ public class SettingsController : MonoBehaviour
 
     void OnEnable()
     {
-        // Saved settings are applied before the current resolution is looked up, so the selectors
-        // start from the loaded values.
-        LoadSettings();
+        // Saved settings are applied before the resolution is looked up, and the loaded mode is
+        // matched rather than Screen.currentResolution, which changes only at the end of the frame.
+        Resolution loaded = StaticLoadSettings();
         resolutions = Screen.resolutions;
         int r = 0;
         for (; r < resolutions.Length; r++)
         {
-            if (ResolutionsAreEqual(Screen.currentResolution, resolutions[r]))
+            if (ResolutionsAreEqual(loaded, resolutions[r]))
             {
                 resolutionIndex = r;
                 break;
@@ -174,9 +174,10 @@ public class SettingsController : MonoBehaviour
         CustomPlayerPrefs.Save();
     }
 
-    public static void StaticLoadSettings()
+    public static Resolution StaticLoadSettings()
     {
-        Screen.fullScreen = CustomPlayerPrefs.GetBool("FULLSSCREEN", true);
+        bool fullScreen = CustomPlayerPrefs.GetBool("FULLSSCREEN", true);
+        Screen.fullScreen = fullScreen;
         QualitySettings.vSyncCount = CustomPlayerPrefs.GetInt("VSYNC", 1);
         // Without a stored value, the default quality level is 8.
         QualitySettings.SetQualityLevel(CustomPlayerPrefs.GetInt("QUALITY", 8), true);
@@ -187,7 +188,9 @@ public class SettingsController : MonoBehaviour
         // A width and height of 0 mean nothing has been saved yet.
         if (preferedRes.width > 0 && preferedRes.height > 0)
         {
-            Screen.SetResolution(preferedRes.width, preferedRes.height, Screen.fullScreen, preferedRefreshRate);
+            preferedRes.refreshRate = preferedRefreshRate;
+            Screen.SetResolution(preferedRes.width, preferedRes.height, fullScreen, preferedRefreshRate);
+            return preferedRes;
         }
         else
         {
@@ -195,14 +198,14 @@ public class SettingsController : MonoBehaviour
             Resolution maxRes = Screen.resolutions[0];
             foreach (var res in Screen.resolutions)
             {
-                // A resolution replaces the current pick only when it is larger in both
-                // dimensions.
-                if (res.width > maxRes.width && res.height > maxRes.height)
+                // A resolution replaces the current pick when it has more pixels.
+                if (res.width * res.height > maxRes.width * maxRes.height)
                 {
                     maxRes = res;
                 }
             }
             Screen.SetResolution(maxRes.width, maxRes.height, true, maxRes.refreshRate);
+            return maxRes;
         }
     }
 
