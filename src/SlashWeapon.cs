@@ -65,6 +65,12 @@ public class SlashWeapon : RangedWeapon
 				break;
 			}
 
+			// Targets overlapping the muzzle are already hit by the forward cast.
+			if (hit.distance == 0f && direction != currentDamageDirection)
+			{
+				continue;
+			}
+
 			currentHitPosition = hit.point;
 
 			Damageable damageable = hitTransform.GetComponent<Damageable>();
