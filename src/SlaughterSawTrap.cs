@@ -90,6 +90,7 @@ public class SlaughterSawTrap : Troop
         if (railingsFollower != null)
         {
             railingsFollower.endReachedListeners -= OnEndReached;
+            Destroy(railingsFollower.gameObject);
         }
 
         base.OnDestroy();
