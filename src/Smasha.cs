@@ -368,7 +368,7 @@ public class Smasha:Troop
 	}
 
 	/// <summary>
-	/// Any detected target starts the same sequence as Idle does without a detector.
+	/// A target detected while idle starts the same sequence as Idle does without a detector.
 	/// </summary>
 	public override void OnTargetDetected(TargetsRangeDetector detector)
     {
@@ -377,6 +377,10 @@ public class Smasha:Troop
             return;
         }
         else if(detector.targetsDetected==0)
+        {
+            return;
+        }
+        else if(troopState!=TroopState.Idle)
         {
             return;
         }
