@@ -89,7 +89,7 @@ public class SteeringAgent : MonoBehaviour
     {
         transform.Translate(amount, Space.World);
 
-        if(faceMovementDirection)
+        if(faceMovementDirection && velocity != V3_ZERO)
         {
             FaceDirection(velocity.normalized);
         }
