@@ -97,7 +97,7 @@ public class StreamWeapon : Weapon
             // Only the first impassable hit is kept because the hits buffer holds one result; the
             // tip is pulled back to it, so the beam never passes through a wall.
             tipPosition = hits[0].point;
-            if (lineRenderer.material != null)
+            if (lineRenderer != null && lineRenderer.material != null)
 			{
                 float extraLength = (tipPosition - position).magnitude; //new tip - origin position
                 Vector2 scale = lineRenderer.material.mainTextureScale;
