@@ -52,14 +52,13 @@ public class TargetsAreaDetector : TargetsRangeDetector
 
     protected override void OnEnable()
     {
-        // Resizes the buffers when maxTargetsDetected changed while disabled; collidersHit only
-        // grows.
+        // Resizes the buffers when maxTargetsDetected changed while disabled.
         if (this.targets.Length != this.maxTargetsDetected)
         {
             this.targets = new Damageable[this.maxTargetsDetected];
         }
         this.frameOffset = UnityEngine.Random.Range(0, this.frameResolution);
-        if (this.collidersHit.Length < this.maxTargetsDetected)
+        if (this.collidersHit.Length != this.maxTargetsDetected)
         {
             this.collidersHit = new Collider2D[this.maxTargetsDetected];
         }
@@ -75,8 +74,11 @@ public class TargetsAreaDetector : TargetsRangeDetector
         {
             return;
         }
+        if (!this.checkedThisFrame || !base.enabled)
+        {
+            this.shouldDisable = !base.enabled;
+        }
         this.checkedThisFrame = true;
-        this.shouldDisable = !base.enabled;
         base.enabled = true;
         Transform transform = base.transform;
         // Corners are only re-rotated when the rotation changed since the last check.
