@@ -34,7 +34,7 @@ public class TargetsColliderDetector : TargetsRangeDetector
             this.targets = new Damageable[this.maxTargetsDetected];
         }
         this.frameOffset = UnityEngine.Random.Range(0, this.frameResolution);
-        if (this.collidersHit.Length < this.maxTargetsDetected)
+        if (this.collidersHit.Length != this.maxTargetsDetected)
         {
             this.collidersHit = new Collider2D[this.maxTargetsDetected];
         }
@@ -46,8 +46,11 @@ public class TargetsColliderDetector : TargetsRangeDetector
         {
             return;
         }
+        if (!this.checkedThisFrame || !base.enabled)
+        {
+            this.shouldDisable = !base.enabled;
+        }
         this.checkedThisFrame = true;
-        this.shouldDisable = !base.enabled;
         base.enabled = true;
         Transform transform = base.transform;
         // Needs collider assigned; the overlap uses its current shape and position.
