@@ -107,8 +107,11 @@ public class TargetsRangeDetector : MonoBehaviour
         {
             return;
         }
+        if (!this.checkedThisFrame || !base.enabled)
+        {
+            this.shouldDisable = !base.enabled;
+        }
         this.checkedThisFrame = true;
-        this.shouldDisable = !base.enabled;
         // Enabling here keeps LateUpdate running to clear the per-frame flag; LateUpdate restores
         // the prior state.
         base.enabled = true;
