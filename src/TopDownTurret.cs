@@ -65,7 +65,7 @@ public class TopDownTurret : Troop
 			}
 			// Angle is measured from the configured "facing right" z rotation, so 0 means looking
 			// right.
-			angle = lookAtRightZRotation - lookAtPosition.transformToRotate.eulerAngles.z;
+			angle = Mathf.Repeat(lookAtRightZRotation - lookAtPosition.transformToRotate.eulerAngles.z, 360.0f);
 			lastAngle = angle;
 		}
 
