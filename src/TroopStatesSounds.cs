@@ -15,6 +15,7 @@ public class TroopStatesSounds : UnityEngine.MonoBehaviour {
     protected int currentState = -1;
     protected GARNOVO.FMODExtensions.FMODEventWrapper currentEvent;
     protected bool updatePosition;
+    private bool started;
 
     private void Start() {
         for (int i = 0; i < statesToEvents.Length; ++i) {
@@ -39,9 +40,14 @@ public class TroopStatesSounds : UnityEngine.MonoBehaviour {
         // currentState starts at -1, so the first call always loads unless the troop state is
         // itself -1.
         LoadEvent(troop.troopState);
+        started = true;
     }
 
     private void OnEnable() {
+        if (!started) {
+            return;
+        }
+
         // Returns early when the state is unchanged, so the explicit Start below restarts the
         // event stopped by OnDisable.
         LoadEvent(troop.troopState);
