@@ -409,7 +409,7 @@ public class UIMappingAxis : UIMappingButton
         int buttonElementId = axisElementId + 1;
 
         ElementAssignment assignment = new ElementAssignment();
-        assignment.type = ElementAssignmentType.KeyboardKey;
+        assignment.type = ElementAssignmentType.FullAxis;
         // Each direction is set in turn so ConfigureElementAssignment picks the pole, action and
         // element for it; the single assignment is reused for every write.
         directionPolling = Directions.Up;
