@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Collections.Generic;
 using GARNOVO;
 
 /// <summary>
@@ -28,6 +29,24 @@ public class UIMissionComplete : MonoBehaviour, UIMissionCompletePlayerSummaryIn
 	/// </summary>
 	[SerializeField]
 	protected bool waitForAnimation = true;
+	/// <summary>
+	/// Players whose summary has ended its rewarding
+	/// </summary>
+	private readonly HashSet<PlayerActionManager> finishedPlayers = new HashSet<PlayerActionManager>();
+	/// <summary>
+	/// If the provider has already been told to grant the rewards
+	/// </summary>
+	private bool rewardsGranted;
+
+	private bool HasUnfinishedSummary(PlayerActionManager player) {
+		if (finishedPlayers.Contains(player))
+			return false;
+		foreach (UIMissionCompletePlayerSummary summary in playerSummaries) {
+			if (summary != null && summary.player == player)
+				return true;
+		}
+		return false;
+	}
 
 	/// <summary>
 	/// Builds one summary per player from the player list at start; a player joining later gets no
@@ -106,20 +125,22 @@ public class UIMissionComplete : MonoBehaviour, UIMissionCompletePlayerSummaryIn
 	/// <param name="playerSummary">The player's summary of this screen who has finished their rewards</param>
 	public void OnRewardingEnded(UIMissionCompletePlayerSummary playerSummary) {
 		// Only close when all players have finished, this one included
+		finishedPlayers.Add(playerSummary.player);
 		PlayerActionManager[] allPlayers = PlayerActionManager.GetPlayers();
-		// i is read after the loop: reaching the end means no other player still had rewards.
+		// i is read after the loop: reaching the end means no other player was still busy.
 		int i = 0;
 		for (; i < allPlayers.Length; i ++) {
 			PlayerActionManager otherPlayer = allPlayers[i];
 			// The calling player is skipped because it has already reached zero rewards left.
 			// Unlike RewardsLeftToBeAssigned, this requires a provider.
-			if (otherPlayer != playerSummary.player && rewardsProvider.RewardsLeft(otherPlayer) > 0)
+			if (otherPlayer != playerSummary.player && (rewardsProvider.RewardsLeft(otherPlayer) > 0 || HasUnfinishedSummary(otherPlayer)))
 				break;
 		}
 
 		// Rewards are granted as soon as the last player finishes; this screen shows no final
 		// step.
-		if (i == allPlayers.Length) {
+		if (i == allPlayers.Length && !rewardsGranted) {
+			rewardsGranted = true;
 			// All players done with their rewards
 			// Call provider to grant rewards
 			rewardsProvider.OnRewardsGranted();
