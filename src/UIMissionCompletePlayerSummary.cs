@@ -110,6 +110,7 @@ public class UIMissionCompletePlayerSummary : MonoBehaviour, MissionRewardSummar
 		menuController = GetComponent<UIControllerNavigable>();
 
 		if (userInput != null) {
+			userInput.keyListeners -= OnKeyPressed;
 			userInput.keyListeners += OnKeyPressed;
 		}
 	}

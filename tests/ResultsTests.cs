@@ -25,6 +25,11 @@ namespace Game.Tests
             GameRun.Until(() => LevelManager.instance.playersExited, 60);
             GameRun.Frames(60);
             Assert.Equal(20, player.money);
+            // One press moves on by one reward (the result's 3), not on to the skill card as well.
+            GameRun.Press(0, ActionKey.MenuSubmit);
+            GameRun.Frames(30);
+            Assert.Equal(20 + 3, player.money);
+            Assert.Null(Object.FindObjectOfType<UIPerkRewardSummary>());
             for (int i = 0; i < 12 && UIStack.instance.currentUI.name != "Ended(Clone)"; i++)
             {
                 GameRun.Press(0, ActionKey.MenuSubmit);
