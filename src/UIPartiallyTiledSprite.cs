@@ -130,20 +130,22 @@ public class UIPartiallyTiledSprite : UISprite {
         var y0 = startAtTop ? v.w - size.y : v.y;
         var x0 = v.x;
         int i = 0;
-        while (i < value && (startAtTop ? y0 > v.y : y0 < v.w)) {
+        while (i < value && (startAtTop ? y0 + size.y > v.y : y0 < v.w)) {
 
             x0 = v.x;
             var y1 = y0 + size.y;
             var v1 = u.w;
+            var yb = y0;
+            var vb = v0;
 
             if (startAtTop) {
 
-                if (y1 < v.y) {
+                if (y0 < v.y) {
 
                     // A partial row is cut at the drawing edge, and its texture v is scaled to the
                     // same fraction.
-                    v1 = Mathf.Lerp(u.y, u.w, (y0 - v.y) / size.y);
-                    y1 = v.y;
+                    vb = Mathf.Lerp(u.w, u.y, (y1 - v.y) / size.y);
+                    yb = v.y;
                 }
             }
             else {
@@ -168,7 +170,7 @@ public class UIPartiallyTiledSprite : UISprite {
                     x1 = v.z;
                 }
 
-                AddTile(verts, uvs, cols, x0, y0, x1, y1, u0, v0, u1, v1, c);
+                AddTile(verts, uvs, cols, x0, yb, x1, y1, u0, vb, u1, v1, c);
                 x0 += size.x;
                 ++i;
             }
@@ -207,16 +209,18 @@ public class UIPartiallyTiledSprite : UISprite {
                 x1 = v.z;
             }
 
-            while (i < value && (startAtTop ? y0 > v.y : y0 < v.w)) {
+            while (i < value && (startAtTop ? y0 + size.y > v.y : y0 < v.w)) {
 
                 var y1 = y0 + size.y;
                 var v1 = u.w;
+                var yb = y0;
+                var vb = v0;
 
                 if (startAtTop) {
-                    if (y1 < v.y) {
+                    if (y0 < v.y) {
 
-                        v1 = Mathf.Lerp(u.y, u.w, (y0 - v.y) / size.y);
-                        y1 = v.y;
+                        vb = Mathf.Lerp(u.w, u.y, (y1 - v.y) / size.y);
+                        yb = v.y;
                     }
                 }
                 else {
@@ -227,7 +231,7 @@ public class UIPartiallyTiledSprite : UISprite {
                     }
                 }
 
-                AddTile(verts, uvs, cols, x0, y0, x1, y1, u0, v0, u1, v1, c);
+                AddTile(verts, uvs, cols, x0, yb, x1, y1, u0, vb, u1, v1, c);
                 y0 += startAtTop ? -size.y : size.y;
                 ++i;
             }
