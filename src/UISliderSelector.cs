@@ -108,7 +108,7 @@ public class UISliderSelector : UIOptionsSelector {
 	}
 
 	private void OnCameraDragged(GameObject go, Vector2 delta) {
-		if (!enabled || sliderAreaWidget == null)
+		if (!isActiveAndEnabled || sliderAreaWidget == null)
 			return;
 
 		Vector3 value = UICamera.lastWorldPosition;
