@@ -87,13 +87,13 @@ public class UISliderWrapper : MonoBehaviour {
 
 	public void SetValue(float value) {
 		if (value > 1.0f) {
-			// For 2.3 this adds two cycles and leaves a 0.3 target, taken from the updated cycle
-			// count.
+			// For 2.3 this adds two cycles and leaves a 0.3 target, taken from the value's whole
+			// part.
 			cyclesLeft += Mathf.FloorToInt(value);
-			targetValue = value - cyclesLeft;
+			targetValue = value - Mathf.FloorToInt(value);
 		} else if (value < 0.0f) {
 			cyclesLeft += Mathf.FloorToInt(value);
-			targetValue = value - cyclesLeft;
+			targetValue = value - Mathf.FloorToInt(value);
 		} else {
 			this.targetValue = value;
 		}
