@@ -110,7 +110,7 @@ public class UserInput : MonoBehaviour
 		// the null check after it.
 		playerID = playerID;
 
-		if (this == null)
+		if (this == null || player == null)
 			return;
 
 		useVibration = CustomPlayerPrefs.GetBool("VIBRATION_ON_" + mPlayerID, true);
@@ -134,6 +134,10 @@ public class UserInput : MonoBehaviour
 
 	void Update () 
 	{	
+		// A player id with no Rewired player destroys this component only at the end of the frame.
+		if (player == null)
+			return;
+
 		// UI mode and the default user read axes 10 and 11; gameplay reads axes 0 and 1.
 		if (useUIControls || isDefaultUser)
 			directionalInput = new Vector3(player.GetAxis(10), player.GetAxis(11), 0f);
@@ -529,7 +533,7 @@ public class UserInput : MonoBehaviour
 	{
 		Controller controller = LastActiveController();
 		
-		if(controller == null)
+		if(controller == null || controller.type != ControllerType.Joystick)
 		{
 			return;
 		}
