@@ -293,7 +293,7 @@ public class UserInputManager : MonoBehaviour
         }
 
         //Then check the last time the user pressed a key
-        for (int i = 1; i < inputsArray.Length; i++)
+        for (int i = 0; i < inputsArray.Length; i++)
         {            
             if (lastInput.lastKeyInputTime < inputsArray[i].lastKeyInputTime)
             {
