@@ -135,7 +135,9 @@ public class VictimGrabber : UnityEngine.MonoBehaviour {
             transform.parent = null;
         }
 
-        lastReleaseReason = reason;
+        if (grabbedVictim != null) {
+            lastReleaseReason = reason;
+        }
 
         currentTurns = 0;
         grabbedVictim = null;
