@@ -38,7 +38,7 @@ public class AreaWeapon:Weapon
 
 		Damage[] parsedDamages	= null;
 		TransferDamages(damageable, ref parsedDamages, charged, forceCopyDamages);
-		WeaponWillDamage(damageable, parsedDamages);
+		WeaponWillDamage(damageable, ref parsedDamages);
 		var damageDealt = damageable.ReceiveDamage(parsedDamages, additionalDamages, teamID, attacker);
 		NotifyDamage(damageDealt, damageable);
 		// Restores the weapon's base damages after each target, so per-target changes do not build

@@ -700,7 +700,7 @@ public class HookWeapon : RangedWeapon
 
         Damage[] transferredDamages = null;
         this.TransferDamages(damageable, ref transferredDamages, charged, this.forceCopyDamages);
-        this.WeaponWillDamage(damageable, transferredDamages);
+        this.WeaponWillDamage(damageable, ref transferredDamages);
 
         int victimLifeChange        = damageable.ReceiveDamage(
             transferredDamages,

@@ -125,7 +125,7 @@ public class OverrunerWeapon : Weapon
         Damage[] transferedDamages = null;
         TransferDamages(null, ref transferedDamages, false, false);
 
-        WeaponWillDamage(damageable, transferedDamages);
+        WeaponWillDamage(damageable, ref transferedDamages);
 
         int damagesReceived = damageable.ReceiveDamage(transferedDamages, additionalDamages, teamID, impactPoint, attacker, dotProduct);
 

@@ -131,7 +131,7 @@ public class ParticlesWeapon : Weapon
 			return;
 		}
 
-		WeaponWillDamage(damageable, transferedDamage);
+		WeaponWillDamage(damageable, ref transferedDamage);
 
 		int damagesReceived = damageable.ReceiveDamage(transferedDamage, additionalDamages, teamID, attacker, 1f);
 

@@ -201,7 +201,7 @@ public class ProjectilesWeapon : RangedWeapon, ProjectileDelegate
 	public void OnProjectileWillDamage(Projectile projectile, Damageable damageable)
 	{
 		projectile.additionalDamages = additionalDamages;
-		WeaponWillDamage(damageable, projectile.damages);
+		WeaponWillDamage(damageable, ref projectile.damages);
 	}
 
 	public Transform WeaponTransform()

@@ -100,7 +100,7 @@ public class SlashWeapon : RangedWeapon
 
 		Damage[] damages = null;
 		TransferDamages(damageable, ref damages, charged, forceCopyDamages);
-		WeaponWillDamage(damageable, damages);
+		WeaponWillDamage(damageable, ref damages);
 		int amount = damageable.ReceiveDamage(damages, additionalDamages, teamID, currentHitPosition, currentDamageDirection, attacker, 1f);
 
 		NotifyDamage(amount, damageable);

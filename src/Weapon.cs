@@ -420,7 +420,7 @@ public class Weapon : MonoBehaviour {
 	public void AnimationEnded() {
 		waitingEndAnimation = false;
 		waitingState = clipLoader.attackAvailable ? WaitState.None : WaitState.WaitForReload;
-		if ( waitingState == WaitState.None && mAttackingContinuously ) Attack( 0f, null );
+		if ( waitingState == WaitState.None && mAttackingContinuously ) Attack( 0f, currentTarget );
 		if ( !clipLoader.batchLoaded ) {
 			// StopAttack clears the continuous flag; it is kept so firing resumes after the
 			// reload.
@@ -535,7 +535,7 @@ public class Weapon : MonoBehaviour {
 		TransferDamages( damageable, ref result, charged, forceCopyDamages );
 		if ( result == null ) return;
 
-		WeaponWillDamage( damageable, result );
+		WeaponWillDamage( damageable, ref result );
 		int realAmount = damageable.ReceiveDamage( result, additionalDamages, teamID, transform.position, attacker );
 		NotifyDamage( realAmount, damageable );
 		// Charge and critical factors applied to the shared damages are set back to 1 after each
@@ -578,7 +578,7 @@ public class Weapon : MonoBehaviour {
 		if ( updateBaseDamage ) invBaseRawDamage = 1.0f / totalRawDamage;
 	}
 
-	protected void WeaponWillDamage( Damageable damageable, Damage[] damagesToApply ) {
+	protected void WeaponWillDamage( Damageable damageable, ref Damage[] damagesToApply ) {
 		// Additional damages only last for one hit; listeners may add new ones after this clear.
 		if ( additionalDamages != null ) additionalDamages.Clear();
 		if ( willDamageListeners != null ) willDamageListeners( this, damageable, ref damagesToApply );
