@@ -41,7 +41,7 @@ public class WeaponDelayedClipLoader : WeaponClipLoader
         if(usesPerBatch <= 0) usesPerBatch = numberOfUses;
         if(currentNumberOfUses <= 0) currentNumberOfUses = totalUsesLeft < 0 ? usesPerBatch : Mathf.Min(totalUsesLeft, usesPerBatch);
 
-        if(!startUnloadaed && randomStartLoadTime)
+        if(startUnloadaed && randomStartLoadTime)
         {
             currentTimeBetweenAttacks = Random.Range(0f, timeBetweenAttacks);
             currentReloadTime =              Random.Range(0f, batchReloadTime);
