@@ -115,7 +115,7 @@ public class WeaponTrajectoryPlotter : MonoBehaviour
         {
             // The fallback line is only built when the prefab gives none, and it uses the
             // serialized texture, width and gradient.
-            line = new VectorLine("Path", new System.Collections.Generic.List<Vector3>(segments + 1), lineTexture, width, LineType.Continuous, Joins.Weld)
+            line = new VectorLine("Path", new System.Collections.Generic.List<Vector2>(segments + 1), lineTexture, width, LineType.Continuous, Joins.Weld)
             {
                 material = lineMaterial,
                 textureScale = 3

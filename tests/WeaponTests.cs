@@ -275,7 +275,7 @@ namespace Game.Tests
             {
                 GameRun.Frames(1);
                 Vector3 at = Camera.main.WorldToScreenPoint(grenade.transform.position);
-                Assert.True(path.points3.Min(p => Vector2.Distance(p, at)) < 15f);  // half the 28 pixels between the drawn points
+                Assert.True(path.points2.Min(p => Vector2.Distance(p, at)) < 15f);  // half the 28 pixels between the drawn points
             }
             GameRun.Frames(40);  // the path stays a second after the throw
             Assert.Equal(WeaponTrajectoryPlotter.State.Hidden, plotter.state);

@@ -24,7 +24,7 @@ namespace Vectrosity
     {
         private static readonly Dictionary<string, Texture2D[]> endCaps = new Dictionary<string, Texture2D[]>();
 
-        /// <summary>Only lines of 2D points have these; every line made here is 3D, so it stays null.</summary>
+        /// <summary>A line has one of the two: points2 for 2D points, points3 for 3D ones.</summary>
         public List<Vector2> points2;
         public List<Vector3> points3;
         public Material material;
@@ -39,6 +39,12 @@ namespace Vectrosity
         public VectorLine(string name, List<Vector3> points, Texture texture, float width, LineType lineType, Joins joins)
         {
             points3 = points;
+            lineWidth = width;
+        }
+
+        public VectorLine(string name, List<Vector2> points, Texture texture, float width, LineType lineType, Joins joins)
+        {
+            points2 = points;
             lineWidth = width;
         }
 
@@ -109,7 +115,7 @@ namespace Vectrosity
             return points3[points3.Count - 1];
         }
 
-        /// <summary>Fills the line with segments + 1 points of a Catmull-Rom spline through splinePoints.</summary>
+        /// <summary>Fills the line of 2D points with segments + 1 points of a Catmull-Rom spline through splinePoints.</summary>
         public void MakeSpline(Vector2[] splinePoints, int segments)
         {
             int n = splinePoints.Length;
@@ -118,13 +124,18 @@ namespace Vectrosity
                 Debug.LogError("VectorLine.MakeSpline needs at least 2 points and 1 segment");
                 return;
             }
-            points3.Clear();
+            if (points2 == null)
+            {
+                Debug.LogError("VectorLine.MakeSpline: a line of 3D points takes Vector3 spline points");
+                return;
+            }
+            points2.Clear();
             for (int i = 0; i <= segments; i++)
             {
                 float t = i * (n - 1) / (float)segments;
                 int k = Mathf.Min((int)t, n - 2);
                 float u = t - k;
-                points3.Add(CatmullRom(splinePoints[Mathf.Max(k - 1, 0)], splinePoints[k], splinePoints[k + 1], splinePoints[Mathf.Min(k + 2, n - 1)], u));
+                points2.Add(CatmullRom(splinePoints[Mathf.Max(k - 1, 0)], splinePoints[k], splinePoints[k + 1], splinePoints[Mathf.Min(k + 2, n - 1)], u));
             }
         }
 
