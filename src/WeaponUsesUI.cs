@@ -273,6 +273,10 @@ public class WeaponUsesUI : MonoBehaviour
 
 	protected void OnWeaponChanged(Weapon weapon)
 	{
+		// Return to the single-use sizes first so the scaled widths are not taken as the base.
+		if (sliderBackSize != Vector3.zero || sliderFrontSize != Vector3.zero) {
+			RestoreWidgetBaseSize();
+		}
 		UpdateWidgetBaseSize();
 
 		if (usesSlider != null && clipLoader != null) {
