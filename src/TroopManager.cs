@@ -183,22 +183,22 @@ public class TroopManager : MonoBehaviour
 		for (int i = 0; i < this.troopsPrefabs.Length; i++)
 		{
 			Troop troop = this.troopsPrefabs[i];
-			int num = (int)troop.faction;
+			int factionIndex = (int)troop.faction;
 			this.typesToSummaries[troop.type] = new TroopSummary(troop.gameObject);
 			this.troopTypesToPrefab.Add(troop.type, troop);
 			if (!this.troopsPool.ContainsKey(troop.type))
 			{
 				this.troopsPool.Add(troop.type, new Stack<Troop>(10));
 			}
-			this.maxTroopLevelByFaction[num] = Mathf.Max(this.maxTroopLevelByFaction[num], troop.level);
-			Dictionary<int, List<TroopType>> dictionary = this.troopsByLevel[num];
-			if (dictionary == null)
+			this.maxTroopLevelByFaction[factionIndex] = Mathf.Max(this.maxTroopLevelByFaction[factionIndex], troop.level);
+			Dictionary<int, List<TroopType>> levelsToTypes = this.troopsByLevel[factionIndex];
+			if (levelsToTypes == null)
 			{
-				dictionary = new Dictionary<int, List<TroopType>>(10);
+				levelsToTypes = new Dictionary<int, List<TroopType>>(10);
 			}
-			if (dictionary.ContainsKey(troop.level))
+			if (levelsToTypes.ContainsKey(troop.level))
 			{
-				dictionary[troop.level].Add(troop.type);
+				levelsToTypes[troop.level].Add(troop.type);
 				// useTopDownTroops was just set to false, so at this point only prefabs without
 				// the TopDown flag enter the current table.
 				if (this.useTopDownTroops == TroopAttributesUtils.Contains(troop.attributes, TroopAttributes.TopDown))
@@ -214,7 +214,7 @@ public class TroopManager : MonoBehaviour
 			{
 				List<TroopType> list = new List<TroopType>();
 				list.Add(troop.type);
-				dictionary[troop.level] = list;
+				levelsToTypes[troop.level] = list;
 				if (this.useTopDownTroops == TroopAttributesUtils.Contains(troop.attributes, TroopAttributes.TopDown))
 				{
 					list = new List<TroopType>();
@@ -222,23 +222,23 @@ public class TroopManager : MonoBehaviour
 					this.currentTroopsByLevel[troop.level] = list;
 				}
 			}
-			this.troopsByLevel[num] = dictionary;
+			this.troopsByLevel[factionIndex] = levelsToTypes;
 			// Higher levels are pre-instantiated in smaller numbers. All copies are constructed
 			// first and only then disposed, so each ConstructTroop creates a fresh instance
 			// instead of popping the one just pooled.
-			int num2 = this.PreInstanceAmount(troop.level);
-			List<Troop> list2 = new List<Troop>(num2);
-			for (int j = 0; j < num2; j++)
+			int preInstanceCount = this.PreInstanceAmount(troop.level);
+			List<Troop> preBuiltTroops = new List<Troop>(preInstanceCount);
+			for (int j = 0; j < preInstanceCount; j++)
 			{
 				Troop item;
 				this.ConstructTroop(troop.type, out item);
-				list2.Add(item);
+				preBuiltTroops.Add(item);
 			}
-			for (int k = 0; k < num2; k++)
+			for (int k = 0; k < preInstanceCount; k++)
 			{
 				// Disposing here neither calls ToLimbo nor destroys bosses, so pre-built bosses
 				// stay pooled.
-				this.DisposeTroop(list2[k], false, false);
+				this.DisposeTroop(preBuiltTroops[k], false, false);
 			}
 		}
 		// The pooled copies are not alive: they are not counted as created.
@@ -451,36 +451,36 @@ public class TroopManager : MonoBehaviour
 		{
 			return new List<TroopType>();
 		}
-		int num = this.currentFactionInt;
+		int factionIndex = this.currentFactionInt;
 		if (useRandomFaction)
 		{
 			// Index 3 is the slot the code uses for the Randoms faction table elsewhere in this
 			// class.
-			num = 3;
+			factionIndex = 3;
 		}
-		if (num >= this.troopsByLevel.Length)
+		if (factionIndex >= this.troopsByLevel.Length)
 		{
 			return new List<TroopType>();
 		}
-		int num2 = this.maxTroopLevelByFaction[num];
+		int maxLevel = this.maxTroopLevelByFaction[factionIndex];
 		int i = troopLevel;
-		int num3 = 0;
+		int levelsTried = 0;
 		// The search starts at troopLevel and walks upward. After the faction's max level it wraps
-		// around to 1, trying at most num2 levels. Example: with max 4 and a request for 3, it
+		// around to 1, trying at most maxLevel levels. Example: with max 4 and a request for 3, it
 		// tries 3, 4, 1 and 2. The first non-empty level in currentTroopsByLevel wins, and the
 		// live list is returned.
-		while (i <= num2 && num3 < num2)
+		while (i <= maxLevel && levelsTried < maxLevel)
 		{
 			if (this.currentTroopsByLevel.ContainsKey(i))
 			{
 				return this.currentTroopsByLevel[i];
 			}
-			if (i == num2)
+			if (i == maxLevel)
 			{
 				i = 0;
 			}
 			i++;
-			num3++;
+			levelsTried++;
 		}
 		return new List<TroopType>();
 	}
@@ -540,27 +540,27 @@ public class TroopManager : MonoBehaviour
 			enumerator = this.troopsByLevel[3].GetEnumerator();
 			while (enumerator.MoveNext())
 			{
-				int key2 = enumerator.Current.Key;
-				List<TroopType> list2;
-				if (this.currentTroopsByLevel.ContainsKey(key2))
+				int key = enumerator.Current.Key;
+				List<TroopType> list;
+				if (this.currentTroopsByLevel.ContainsKey(key))
 				{
-					list2 = this.currentTroopsByLevel[key2];
+					list = this.currentTroopsByLevel[key];
 				}
 				else
 				{
-					list2 = new List<TroopType>(10);
-					this.currentTroopsByLevel.Add(key2, list2);
+					list = new List<TroopType>(10);
+					this.currentTroopsByLevel.Add(key, list);
 				}
-				List<TroopType> value2 = enumerator.Current.Value;
-				for (int j = 0; j < value2.Count; j++)
+				List<TroopType> value = enumerator.Current.Value;
+				for (int j = 0; j < value.Count; j++)
 				{
-					TroopType troopType2 = value2[j];
-					if (this.troopTypesToPrefab.ContainsKey(troopType2))
+					TroopType troopType = value[j];
+					if (this.troopTypesToPrefab.ContainsKey(troopType))
 					{
-						Troop troop2 = this.troopTypesToPrefab[troopType2];
-						if (this.useTopDownTroops == TroopAttributesUtils.Contains(troop2.attributes, TroopAttributes.TopDown))
+						Troop troop = this.troopTypesToPrefab[troopType];
+						if (this.useTopDownTroops == TroopAttributesUtils.Contains(troop.attributes, TroopAttributes.TopDown))
 						{
-							list2.Add(troopType2);
+							list.Add(troopType);
 						}
 					}
 				}
@@ -679,9 +679,9 @@ public class TroopManager : MonoBehaviour
 	{
 		// This widens the list again only when the cap goes up from a positive value. Forbidden
 		// attributes are then removed from the list once more.
-		bool flag = levelMaxLevel > this.currentTroopMaxLevel && this.currentTroopMaxLevel > 0;
+		bool capRaised = levelMaxLevel > this.currentTroopMaxLevel && this.currentTroopMaxLevel > 0;
 		this.currentTroopMaxLevel = levelMaxLevel;
-		if (flag)
+		if (capRaised)
 		{
 			this.FilterTroopsAttributes(TroopAttributesUtils.GetComplimentary(this.currentAttributesAllowed));
 		}
@@ -709,8 +709,8 @@ public class TroopManager : MonoBehaviour
 	public TroopType[] CurrentTroopTypes(TroopType[] additionalTypes, TroopType[] forbiddenTypes_, bool useRandoms = true, TroopAttributes attributesAllowed = TroopAttributesUtils.None, TroopAttributes attributesForced = TroopAttributesUtils.None, int minLevel = -1, int maxLevel = -1)
 	{
 		// Neither array may be null, because both collection constructors throw on null.
-		List<TroopType> list = new List<TroopType>(additionalTypes);
-		HashSet<TroopType> hashSet = new HashSet<TroopType>(forbiddenTypes_);
+		List<TroopType> result = new List<TroopType>(additionalTypes);
+		HashSet<TroopType> forbidden = new HashSet<TroopType>(forbiddenTypes_);
 		// A non-positive maxLevel means use the manager's cap, and zero there means no cap. A
 		// positive request is clamped to the cap.
 		if (maxLevel <= 0)
@@ -739,7 +739,7 @@ public class TroopManager : MonoBehaviour
 						for (int i = 0; i < value.Count; i++)
 						{
 							TroopType troopType = value[i];
-							if (this.troopTypesToPrefab.ContainsKey(troopType) && !hashSet.Contains(troopType))
+							if (this.troopTypesToPrefab.ContainsKey(troopType) && !forbidden.Contains(troopType))
 							{
 								Troop troop = this.troopTypesToPrefab[troopType];
 								if (useRandoms || troop.faction != TroopFaction.Randoms)
@@ -750,7 +750,7 @@ public class TroopManager : MonoBehaviour
 									// forced attribute.
 									if (TroopAttributesUtils.Contains(attributesAllowed, troop.attributes))
 									{
-										list.Add(troopType);
+										result.Add(troopType);
 									}
 								}
 							}
@@ -764,25 +764,25 @@ public class TroopManager : MonoBehaviour
 			// The forced pass reads the faction's master table. It ignores minLevel and the
 			// current filtering, so types can show up in both passes and appear twice in the
 			// result.
-			Dictionary<int, List<TroopType>>.Enumerator enumerator2 = this.troopsByLevel[(int)this.currentFaction].GetEnumerator();
-			while (enumerator2.MoveNext())
+			Dictionary<int, List<TroopType>>.Enumerator enumerator = this.troopsByLevel[(int)this.currentFaction].GetEnumerator();
+			while (enumerator.MoveNext())
 			{
-				if (maxLevel <= 0 || maxLevel >= enumerator2.Current.Key)
+				if (maxLevel <= 0 || maxLevel >= enumerator.Current.Key)
 				{
-					List<TroopType> value2 = enumerator2.Current.Value;
-					for (int j = 0; j < value2.Count; j++)
+					List<TroopType> value = enumerator.Current.Value;
+					for (int j = 0; j < value.Count; j++)
 					{
-						TroopType troopType2 = value2[j];
-						if (this.troopTypesToPrefab.ContainsKey(troopType2) && !hashSet.Contains(troopType2))
+						TroopType troopType = value[j];
+						if (this.troopTypesToPrefab.ContainsKey(troopType) && !forbidden.Contains(troopType))
 						{
-							Troop troop2 = this.troopTypesToPrefab[troopType2];
-							if (this.useTopDownTroops == TroopAttributesUtils.Contains(troop2.attributes, TroopAttributes.TopDown))
+							Troop troop = this.troopTypesToPrefab[troopType];
+							if (this.useTopDownTroops == TroopAttributesUtils.Contains(troop.attributes, TroopAttributes.TopDown))
 							{
-								if (useRandoms || troop2.faction != TroopFaction.Randoms)
+								if (useRandoms || troop.faction != TroopFaction.Randoms)
 								{
-									if (TroopAttributesUtils.Contains(troop2.attributes, attributesForced))
+									if (TroopAttributesUtils.Contains(troop.attributes, attributesForced))
 									{
-										list.Add(troopType2);
+										result.Add(troopType);
 									}
 								}
 							}
@@ -791,7 +791,7 @@ public class TroopManager : MonoBehaviour
 				}
 			}
 		}
-		return list.ToArray();
+		return result.ToArray();
 	}
 
 	public void UnloadTroopsFromArray(Troop[] troops)
