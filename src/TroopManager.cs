@@ -357,8 +357,7 @@ public class TroopManager : MonoBehaviour
 		// The defeat is counted and boss listeners fire when this is called, not when the troop is
 		// later disposed.
 		this.troopsDefeated++;
-		bool flag = TroopAttributesUtils.Contains(troop.attributes, TroopAttributes.Boss);
-		if (flag)
+		if (TroopAttributesUtils.Contains(troop.attributes, TroopAttributes.Boss))
 		{
 			this.OnBossKilled(troop);
 		}
@@ -412,8 +411,7 @@ public class TroopManager : MonoBehaviour
 		// pooled, and bosses are destroyed unless destroyBosses is false.
 		if (!stack.Contains(troop))
 		{
-			bool flag = TroopAttributesUtils.Contains(troop.attributes, TroopAttributes.Trap);
-			if (flag)
+			if (TroopAttributesUtils.Contains(troop.attributes, TroopAttributes.Trap))
 			{
 				UnityEngine.Object.Destroy(troop.gameObject);
 			}
