@@ -31,14 +31,14 @@ public class TroopManager : MonoBehaviour
 
 	protected Dictionary<TroopType, TroopSummary> typesToSummaries = new Dictionary<TroopType, TroopSummary>(TroopTypeComparer.Default);
 
-	protected Dictionary<int, List<TroopType>>[] troopsByLevel = new Dictionary<int, List<TroopType>>[4];
+	protected Dictionary<int, List<TroopType>>[] troopsByLevel = new Dictionary<int, List<TroopType>>[(int)TroopFaction.Last];
 
 	public float timeToWaitBeforeDestroying = 0.02f;
 
 	protected Dictionary<TroopType, Stack<Troop>> troopsPool = new Dictionary<TroopType, Stack<Troop>>(TroopTypeComparer.Default);
 
 	[HideInInspector]
-	public int[] maxTroopLevelByFaction = new int[4];
+	public int[] maxTroopLevelByFaction = new int[(int)TroopFaction.Last];
 
 	protected Dictionary<int, List<TroopType>> currentTroopsByLevel = new Dictionary<int, List<TroopType>>(50);
 
@@ -175,9 +175,9 @@ public class TroopManager : MonoBehaviour
 		this.troopsDefeated = 0;
 		this.typesToSummaries.Clear();
 		this.troopTypesToPrefab.Clear();
-		this.troopsByLevel = new Dictionary<int, List<TroopType>>[4];
+		this.troopsByLevel = new Dictionary<int, List<TroopType>>[(int)TroopFaction.Last];
 		this.currentTroopsByLevel.Clear();
-		this.maxTroopLevelByFaction = new int[4];
+		this.maxTroopLevelByFaction = new int[(int)TroopFaction.Last];
 		this.currentTroopMaxLevel = 0;
 		this.useTopDownTroops = false;
 		for (int i = 0; i < this.troopsPrefabs.Length; i++)
@@ -452,9 +452,8 @@ public class TroopManager : MonoBehaviour
 		int factionIndex = this.currentFactionInt;
 		if (useRandomFaction)
 		{
-			// Index 3 is the slot the code uses for the Randoms faction table elsewhere in this
-			// class.
-			factionIndex = 3;
+			// The Randoms faction's table is read instead of the current faction's.
+			factionIndex = (int)TroopFaction.Randoms;
 		}
 		if (factionIndex >= this.troopsByLevel.Length)
 		{
@@ -535,7 +534,7 @@ public class TroopManager : MonoBehaviour
 		{
 			// Troops from the Randoms table are merged into the same level lists. If the current
 			// faction is Randoms, its types are added twice.
-			enumerator = this.troopsByLevel[3].GetEnumerator();
+			enumerator = this.troopsByLevel[(int)TroopFaction.Randoms].GetEnumerator();
 			while (enumerator.MoveNext())
 			{
 				int key = enumerator.Current.Key;
