@@ -48,46 +48,46 @@ public class HouseBuilder : MonoBehaviour
 		roomCell.transform.position = ((!(buildingPlaceholder != null)) ? base.transform.position : buildingPlaceholder.position);
 		roomCell.x = 0;
 		roomCell.y = 0;
-		RoomCell roomCell2 = roomCell;
+		RoomCell lastCell = roomCell;
 		createdRoomCells = new List<RoomCell>(maxNumberOfFloors);
 		createdRoomCells.Add(roomCell);
 		Directions directions = Directions.None;
-		RoomCell[] array = null;
-		int num = 0;
+		RoomCell[] cellPrefabs = null;
+		int prefabCount = 0;
 		// Floor count is inclusive of maxNumberOfFloors: min 2, max 3 gives 2 or 3.
-		int num2 = UnityEngine.Random.Range(minNumberOfFloors, maxNumberOfFloors + 1);
+		int floorsToAdd = UnityEngine.Random.Range(minNumberOfFloors, maxNumberOfFloors + 1);
 		int i = 0;
 		// Stops early when a cell has no prefab list for its open directions, so fewer floors may
 		// be built.
-		for (i = 0; i < num2; i++)
+		for (i = 0; i < floorsToAdd; i++)
 		{
-			directions = roomCell2.DirectionsOpened();
-			array = roomCell2.CellPrefabsForDirection(directions);
-			if (array == null)
+			directions = lastCell.DirectionsOpened();
+			cellPrefabs = lastCell.CellPrefabsForDirection(directions);
+			if (cellPrefabs == null)
 			{
 				break;
 			}
-			num = array.Length;
-			int num3 = UnityEngine.Random.Range(0, num);
-			int num4 = 0;
+			prefabCount = cellPrefabs.Length;
+			int startFrom = UnityEngine.Random.Range(0, prefabCount);
+			int prefabIndex = 0;
 			// Starts at a random index and wraps, so each prefab is tried once in random order.
-			for (int j = 0; j < num; j++)
+			for (int j = 0; j < prefabCount; j++)
 			{
-				num4 = (j + num3) % num;
-				RoomCell roomCell3 = array[num4];
-				int num5 = roomCell3.NumberOfEntrances();
+				prefabIndex = (j + startFrom) % prefabCount;
+				RoomCell cellPrefab = cellPrefabs[prefabIndex];
+				int entranceCount = cellPrefab.NumberOfEntrances();
 				// Single-entrance cells only cap the last floor; any other floor needs a cell that
 				// leads on.
-				if ((num5 == 1 && i < num2 - 1) || (num5 != 1 && i == num2 - 1))
+				if ((entranceCount == 1 && i < floorsToAdd - 1) || (entranceCount != 1 && i == floorsToAdd - 1))
 				{
 					continue;
 				}
-				Directions compatibleDirections = CompatibleDirections(roomCell2, roomCell3);
-				RoomCell roomCell4 = ConnectRoomCells(roomCell2, roomCell3, compatibleDirections);
-				if (roomCell4 != null)
+				Directions compatibleDirections = CompatibleDirections(lastCell, cellPrefab);
+				RoomCell connectedCell = ConnectRoomCells(lastCell, cellPrefab, compatibleDirections);
+				if (connectedCell != null)
 				{
-					createdRoomCells.Add(roomCell4);
-					roomCell2 = roomCell4;
+					createdRoomCells.Add(connectedCell);
+					lastCell = connectedCell;
 					break;
 				}
 			}
@@ -109,14 +109,14 @@ public class HouseBuilder : MonoBehaviour
 	protected Directions CompatibleDirections(RoomCell r1, RoomCell r2)
 	{
 		// Directions still free on r1, matched against the sides r2 can attach from.
-		Directions directions = (Directions.Left | Directions.Up | Directions.Right | Directions.Down) & DirectionUtilities.GetComplementary(r1.directionsConnected);
-		Directions directions2 = Directions.None;
+		Directions possibleDirections1 = (Directions.Left | Directions.Up | Directions.Right | Directions.Down) & DirectionUtilities.GetComplementary(r1.directionsConnected);
+		Directions possibleDirections2 = Directions.None;
 		for (int i = 0; i < r2.entrances.Length; i++)
 		{
-			RoomEntrance roomEntrance = r2.entrances[i];
-			directions2 |= DirectionUtilities.GetOpposite(roomEntrance.entrancePosition);
+			RoomEntrance entr = r2.entrances[i];
+			possibleDirections2 |= DirectionUtilities.GetOpposite(entr.entrancePosition);
 		}
-		return directions & directions2;
+		return possibleDirections1 & possibleDirections2;
 	}
 
 	/// <summary>
@@ -125,40 +125,40 @@ public class HouseBuilder : MonoBehaviour
 	/// </summary>
 	protected RoomCell ConnectRoomCells(RoomCell r1, RoomCell r2Prefab, Directions compatibleDirections)
 	{
-		int num = r1.entrances.Length;
-		int num2 = UnityEngine.Random.Range(0, num);
-		int num3 = 0;
-		RoomEntrance roomEntrance = null;
-		for (int i = 0; i < num; i++)
+		int entranceCount = r1.entrances.Length;
+		int startFrom = UnityEngine.Random.Range(0, entranceCount);
+		int indexInEntrances = 0;
+		RoomEntrance entranceR1 = null;
+		for (int i = 0; i < entranceCount; i++)
 		{
-			num3 = (i + num2) % num;
-			RoomEntrance roomEntrance2 = r1.entrances[num3];
-			if (DirectionUtilities.Contains(compatibleDirections, roomEntrance2.entrancePosition))
+			indexInEntrances = (i + startFrom) % entranceCount;
+			RoomEntrance tempEntr = r1.entrances[indexInEntrances];
+			if (DirectionUtilities.Contains(compatibleDirections, tempEntr.entrancePosition))
 			{
-				roomEntrance = roomEntrance2;
+				entranceR1 = tempEntr;
 				break;
 			}
 		}
-		if (roomEntrance == null)
+		if (entranceR1 == null)
 		{
 			return null;
 		}
 		RoomCell roomCell = CreateRoomCell(r2Prefab);
 		roomCell.transform.position = r1.transform.position;
-		num = roomCell.entrances.Length;
-		num2 = UnityEngine.Random.Range(0, num);
-		RoomEntrance roomEntrance3 = null;
-		for (int j = 0; j < num; j++)
+		entranceCount = roomCell.entrances.Length;
+		startFrom = UnityEngine.Random.Range(0, entranceCount);
+		RoomEntrance entranceR2 = null;
+		for (int j = 0; j < entranceCount; j++)
 		{
-			num3 = (j + num2) % num;
-			RoomEntrance roomEntrance4 = roomCell.entrances[num3];
-			if (DirectionUtilities.AreEqual(roomEntrance.entrancePosition, DirectionUtilities.GetOpposite(roomEntrance4.entrancePosition)))
+			indexInEntrances = (j + startFrom) % entranceCount;
+			RoomEntrance tempEntr = roomCell.entrances[indexInEntrances];
+			if (DirectionUtilities.AreEqual(entranceR1.entrancePosition, DirectionUtilities.GetOpposite(tempEntr.entrancePosition)))
 			{
-				roomEntrance3 = roomEntrance4;
+				entranceR2 = tempEntr;
 				break;
 			}
 		}
-		if (roomEntrance3 == null)
+		if (entranceR2 == null)
 		{
 			if (roomCell != null)
 			{
@@ -166,14 +166,14 @@ public class HouseBuilder : MonoBehaviour
 			}
 			return null;
 		}
-		r1.directionsConnected |= roomEntrance.entrancePosition;
-		roomCell.directionsConnected |= roomEntrance3.entrancePosition;
+		r1.directionsConnected |= entranceR1.entrancePosition;
+		roomCell.directionsConnected |= entranceR2.entrancePosition;
 		// Offsets are compared in local space and then applied to world position, which assumes
 		// both cells share rotation and scale.
-		Vector3 vector = r1.transform.InverseTransformPoint(roomEntrance.connectPosition);
-		Vector3 vector2 = roomCell.transform.InverseTransformPoint(roomEntrance3.connectPosition);
-		Vector3 vector3 = vector2 - vector;
-		roomCell.transform.position -= vector3;
+		Vector3 p1 = r1.transform.InverseTransformPoint(entranceR1.connectPosition);
+		Vector3 p2 = roomCell.transform.InverseTransformPoint(entranceR2.connectPosition);
+		Vector3 diff = p2 - p1;
+		roomCell.transform.position -= diff;
 		return roomCell;
 	}
 
