@@ -184,8 +184,7 @@ public class HouseBuilder : MonoBehaviour
 			return null;
 		}
 		GameObject gameObject = GameObjectUtils.Instantiate(prefab.gameObject, true, base.transform);
-		RoomCell component = gameObject.GetComponent<RoomCell>();
-		return component;
+		return gameObject.GetComponent<RoomCell>();
 	}
 
 	public void RemoveCreatedRoomCells()
