@@ -87,42 +87,42 @@ public class TargetsAreaDetector : TargetsRangeDetector
             this.UpdateCorners();
         }
         Vector3 position = transform.position;
-        int num = 0;
+        int hitCount = 0;
         TargetsAreaDetector.AreaType areaType = this.type;
         if (areaType != TargetsAreaDetector.AreaType.Circle)
         {
             if (areaType == TargetsAreaDetector.AreaType.Rect)
             {
-                num = Physics2D.OverlapArea(position + this.v3_BottomRightPosition, position + this.v3_TopLeftPosition, this.contactFilter, this.collidersHit);
+                hitCount = Physics2D.OverlapArea(position + this.v3_BottomRightPosition, position + this.v3_TopLeftPosition, this.contactFilter, this.collidersHit);
             }
         }
         else
         {
             // Circle mode uses topLeftPosition as the center offset and distance as the radius.
-            num = Physics2D.OverlapCircle(position + this.v3_TopLeftPosition, this.distance, this.contactFilter, this.collidersHit);
+            hitCount = Physics2D.OverlapCircle(position + this.v3_TopLeftPosition, this.distance, this.contactFilter, this.collidersHit);
         }
-        int num2 = this.targetsDetected;
+        int previousTargetsDetected = this.targetsDetected;
         this.targetsDetected = 0;
         // Results beyond the buffer size are dropped; at most maxTargetsDetected colliders are
         // examined.
-        for (int i = 0; i < this.collidersHit.Length && i < num; i++)
+        for (int i = 0; i < this.collidersHit.Length && i < hitCount; i++)
         {
-            Transform transform2 = this.collidersHit[i].transform;
-            if (!(transform2.root == this.initialRoot))
+            Transform hitTransform = this.collidersHit[i].transform;
+            if (!(hitTransform.root == this.initialRoot))
             {
-                Damageable component = this.collidersHit[i].GetComponent<Damageable>();
-                if (component != null && !component.isDead && component.enabled)
+                Damageable damageable = this.collidersHit[i].GetComponent<Damageable>();
+                if (damageable != null && !damageable.isDead && damageable.enabled)
                 {
-                    if (this.allowFriendlyFire || component.teamID != this.teamID)
+                    if (this.allowFriendlyFire || damageable.teamID != this.teamID)
                     {
-                        this.targets[this.targetsDetected++] = component;
+                        this.targets[this.targetsDetected++] = damageable;
                     }
                 }
             }
         }
         // Listeners are notified whenever targets exist now or existed before, so they also hear
         // when targets disappear.
-        if (num2 == 0 && this.targetsDetected == 0)
+        if (previousTargetsDetected == 0 && this.targetsDetected == 0)
         {
             return;
         }

@@ -54,29 +54,29 @@ public class TargetsColliderDetector : TargetsRangeDetector
         base.enabled = true;
         Transform transform = base.transform;
         // Needs collider assigned; the overlap uses its current shape and position.
-        int num = Physics2D.OverlapCollider(this.collider, this.contactFilter, this.collidersHit);
-        int num2 = this.targetsDetected;
+        int hitCount = Physics2D.OverlapCollider(this.collider, this.contactFilter, this.collidersHit);
+        int previousTargetsDetected = this.targetsDetected;
         this.targetsDetected = 0;
         // Only the first maxTargetsDetected overlaps are looked at.
-        for (int i = 0; i < this.collidersHit.Length && i < num; i++)
+        for (int i = 0; i < this.collidersHit.Length && i < hitCount; i++)
         {
-            Transform transform2 = this.collidersHit[i].transform;
+            Transform hitTransform = this.collidersHit[i].transform;
             // Colliders under this detector's starting root are never targets.
-            if (!(transform2.root == this.initialRoot))
+            if (!(hitTransform.root == this.initialRoot))
             {
-                Damageable component = this.collidersHit[i].GetComponent<Damageable>();
-                if (component != null && !component.isDead && component.enabled)
+                Damageable damageable = this.collidersHit[i].GetComponent<Damageable>();
+                if (damageable != null && !damageable.isDead && damageable.enabled)
                 {
-                    if (this.allowFriendlyFire || component.teamID != this.teamID)
+                    if (this.allowFriendlyFire || damageable.teamID != this.teamID)
                     {
-                        this.targets[this.targetsDetected++] = component;
+                        this.targets[this.targetsDetected++] = damageable;
                     }
                 }
             }
         }
         // Notifies on change into, out of, or within a non-empty set; stays quiet when empty both
         // times.
-        if (num2 == 0 && this.targetsDetected == 0)
+        if (previousTargetsDetected == 0 && this.targetsDetected == 0)
         {
             return;
         }

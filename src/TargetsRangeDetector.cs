@@ -116,25 +116,25 @@ public class TargetsRangeDetector : MonoBehaviour
         // the prior state.
         base.enabled = true;
         Transform transform = base.transform;
-        int num = Physics2D.RaycastNonAlloc(transform.position, transform.right, this.targetsHit, this.distance, this.targetsLayerMask.value, this.minDepth, this.maxDepth);
-        int num2 = this.targetsDetected;
+        int hitCount = Physics2D.RaycastNonAlloc(transform.position, transform.right, this.targetsHit, this.distance, this.targetsLayerMask.value, this.minDepth, this.maxDepth);
+        int previousTargetsDetected = this.targetsDetected;
         this.targetsDetected = 0;
-        for (int i = 0; i < this.targetsHit.Length && i < num; i++)
+        for (int i = 0; i < this.targetsHit.Length && i < hitCount; i++)
         {
-            Transform transform2 = this.targetsHit[i].transform;
-            if (!(transform2.root == this.initialRoot))
+            Transform hitTransform = this.targetsHit[i].transform;
+            if (!(hitTransform.root == this.initialRoot))
             {
-                Damageable component = transform2.GetComponent<Damageable>();
-                if (component != null && !component.isDead && component.enabled)
+                Damageable damageable = hitTransform.GetComponent<Damageable>();
+                if (damageable != null && !damageable.isDead && damageable.enabled)
                 {
-                    if (this.allowFriendlyFire || component.teamID != this.teamID)
+                    if (this.allowFriendlyFire || damageable.teamID != this.teamID)
                     {
-                        this.targets[this.targetsDetected++] = component;
+                        this.targets[this.targetsDetected++] = damageable;
                     }
                 }
             }
         }
-        if (num2 == 0 && this.targetsDetected == 0)
+        if (previousTargetsDetected == 0 && this.targetsDetected == 0)
         {
             return;
         }
