@@ -155,26 +155,26 @@ public class BuildingLevelRules : LevelRules
 		// Clearing first lets the scan below tick only the armed device with the least time left;
 		// if none is armed, none ticks.
 		nextDeviceToExplode = null;
-		float num = float.MaxValue;
-		int num2 = 0;
+		float shortestTimeLeft = float.MaxValue;
+		int armedCount = 0;
 		for (int i = 0; i < devices.Length; i++)
 		{
 			BombDevice bombDevice = devices[i];
 			if (bombDevice.armed)
 			{
-				num2++;
+				armedCount++;
 				// Strict less-than keeps the earliest device in the array when two share the same
 				// time left.
-				if (bombDevice.timeLeft < num)
+				if (bombDevice.timeLeft < shortestTimeLeft)
 				{
 					nextDeviceToExplode = bombDevice;
-					num = bombDevice.timeLeft;
+					shortestTimeLeft = bombDevice.timeLeft;
 				}
 			}
 		}
 		// Assigned after the scan so listeners and the victory check see the final count,
 		// recomputed from scratch rather than incremented.
-		devicesArmed = num2;
+		devicesArmed = armedCount;
 	}
 
 	protected void OnDeviceExploded(BombDevice device)
