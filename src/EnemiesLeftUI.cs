@@ -60,13 +60,13 @@ public class EnemiesLeftUI : MonoBehaviour
 		// remainingCount keeps the fractional progress between frames; whole steps are applied
 		// below, e.g. speed 2 at 0.3 s moves 0.6, shown after the next frame.
 		remainingCount = Mathf.MoveTowards(currentValue + remainingCount, currentTroops, Time.unscaledDeltaTime * updateSpeed) - (float)currentValue;
-		float num = Mathf.Abs(remainingCount);
-		if (num >= 1f)
+		float absRemaining = Mathf.Abs(remainingCount);
+		if (absRemaining >= 1f)
 		{
-			int num2 = (int)((float)Mathf.FloorToInt(num) * Mathf.Sign(remainingCount));
-			remainingCount -= num2;
-			UpdateUIToValue(currentValue + num2, currentValue);
-			currentValue += num2;
+			int step = (int)((float)Mathf.FloorToInt(absRemaining) * Mathf.Sign(remainingCount));
+			remainingCount -= step;
+			UpdateUIToValue(currentValue + step, currentValue);
+			currentValue += step;
 			if (currentValue == currentTroops)
 			{
 				base.enabled = false;
@@ -76,22 +76,22 @@ public class EnemiesLeftUI : MonoBehaviour
 
 	private void UpdateUI(int dying = 0)
 	{
-		int num = 0;
+		int troopsLeft = 0;
 		if (TroopManager.instanceAvailable)
 		{
 			// A troop being defeated is still counted alive, so it is taken off; the result never
 			// goes below zero.
-			num = TroopManager.instance.troopsAlive - dying;
-			if (num < 0)
+			troopsLeft = TroopManager.instance.troopsAlive - dying;
+			if (troopsLeft < 0)
 			{
-				num = 0;
+				troopsLeft = 0;
 			}
 		}
-		if (num != currentTroops)
+		if (troopsLeft != currentTroops)
 		{
 			// Re-enabling resumes the count animation in Update.
 			base.enabled = true;
-			currentTroops = num;
+			currentTroops = troopsLeft;
 		}
 	}
 
