@@ -59,11 +59,11 @@ public class EnemiesLeftUI : MonoBehaviour
 		}
 		// remainingCount keeps the fractional progress between frames; whole steps are applied
 		// below, e.g. speed 2 at 0.3 s moves 0.6, shown after the next frame.
-		remainingCount = Mathf.MoveTowards(currentValue + remainingCount, currentTroops, Time.unscaledDeltaTime * updateSpeed) - (float)currentValue;
+		remainingCount = Mathf.MoveTowards(currentValue + remainingCount, currentTroops, Time.unscaledDeltaTime * updateSpeed) - currentValue;
 		float absRemaining = Mathf.Abs(remainingCount);
 		if (absRemaining >= 1f)
 		{
-			int step = (int)((float)Mathf.FloorToInt(absRemaining) * Mathf.Sign(remainingCount));
+			int step = (int)(Mathf.FloorToInt(absRemaining) * Mathf.Sign(remainingCount));
 			remainingCount -= step;
 			UpdateUIToValue(currentValue + step, currentValue);
 			currentValue += step;
