@@ -105,9 +105,9 @@ public class DistrictsUI : MonoBehaviour
 			}
 			if (player != null)
 			{
-				float num = Vector3.Distance(player.transform.position, mission.transform.position);
+				float distance = Vector3.Distance(player.transform.position, mission.transform.position);
 				// Metres are scaled by distanceFactor and truncated, not rounded.
-				distanceLabel.text = ((int)(num * ZipCodeController.distanceFactor)).ToString() + distanceSuffix;
+				distanceLabel.text = ((int)(distance * ZipCodeController.distanceFactor)).ToString() + distanceSuffix;
 			}
 		}
 	}
@@ -213,15 +213,15 @@ public class DistrictsUI : MonoBehaviour
 			currentMissionsSet.Clear();
 		}
 		int i = 0;
-		int num = 0;
-		// num indexes distanceMissionUIs and lags i by each skipped mission, so it stays aligned
+		int uiIndex = 0;
+		// uiIndex indexes distanceMissionUIs and lags i by each skipped mission, so it stays aligned
 		// with the UI entries that exist.
-		for (; i < currentMissions.Count; i++, num++)
+		for (; i < currentMissions.Count; i++, uiIndex++)
 		{
 			Mission mission = currentMissions[i];
 			if (mission.state != 0)
 			{
-				num--;
+				uiIndex--;
 				continue;
 			}
 			if (flag)
@@ -230,11 +230,11 @@ public class DistrictsUI : MonoBehaviour
 				TargetMissionUI targetMissionUI = AddTargetMission(mission);
 				if (targetMissionUI == null)
 				{
-					num--;
+					uiIndex--;
 					continue;
 				}
 			}
-			TargetMissionUI targetMissionUI2 = distanceMissionUIs[num];
+			TargetMissionUI targetMissionUI2 = distanceMissionUIs[uiIndex];
 			if (targetMissionUI2 != null)
 			{
 				targetMissionUI2.SetSelected(targetMissionUI2.mission == missionSelector.selectedMission);
