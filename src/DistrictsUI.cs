@@ -193,11 +193,10 @@ public class DistrictsUI : MonoBehaviour
 
 	protected void OnMissionSelected(PlayerMissionSelector selector)
 	{
-		bool flag = false;
 		// The grid is rebuilt only when the set of missions changed; otherwise only the selection
 		// highlight is refreshed.
-		flag = !currentMissionsSet.SetEquals(selector.currentMissions);
-		if (flag)
+		bool missionsChanged = !currentMissionsSet.SetEquals(selector.currentMissions);
+		if (missionsChanged)
 		{
 			if (grid != null)
 			{
@@ -224,7 +223,7 @@ public class DistrictsUI : MonoBehaviour
 				uiIndex--;
 				continue;
 			}
-			if (flag)
+			if (missionsChanged)
 			{
 				currentMissionsSet.Add(mission);
 				TargetMissionUI targetMissionUI = AddTargetMission(mission);
