@@ -166,8 +166,8 @@ public class DistrictsUI : MonoBehaviour
 
 	protected TargetMissionUI AddTargetMission(Mission mission)
 	{
-		// Only missions in state 0 get an entry.
-		if (mission == null || mission.state != 0)
+		// Only Pending missions get an entry.
+		if (mission == null || mission.state != Mission.State.Pending)
 		{
 			return null;
 		}
@@ -218,7 +218,7 @@ public class DistrictsUI : MonoBehaviour
 		for (; i < currentMissions.Count; i++, uiIndex++)
 		{
 			Mission mission = currentMissions[i];
-			if (mission.state != 0)
+			if (mission.state != Mission.State.Pending)
 			{
 				uiIndex--;
 				continue;
