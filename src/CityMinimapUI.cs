@@ -166,13 +166,13 @@ public class CityMinimapUI : MonoBehaviour
 				Texture2D textureMap = cityDecorator.structureCreator.GetTextureMap();
 				// The height/width ratio keeps the map's aspect, e.g. a 512x256 texture gives 0.5,
 				// so a 200x200 widget at zoom 1 maps to scale (200, 100).
-				float num = (float)textureMap.height / (float)textureMap.width;
+				float heightToWidth = (float)textureMap.height / (float)textureMap.width;
 				levelTextureUI.mainTexture = textureMap;
 				if (levelMaterial != null)
 				{
 					levelMaterial.SetTexture("_MainTex", textureMap);
 				}
-				scale = new Vector2((float)levelTextureUI.width * zoomFactor, (float)levelTextureUI.height * zoomFactor * num);
+				scale = new Vector2((float)levelTextureUI.width * zoomFactor, (float)levelTextureUI.height * zoomFactor * heightToWidth);
 			}
 		}
 		if (isDelegated)
@@ -264,10 +264,10 @@ public class CityMinimapUI : MonoBehaviour
 	protected Vector3 UVPositionInMinimap(Vector3 worldPosition)
 	{
 		Vector3 result = Vector3.zero;
-		Vector3 vector = worldPosition - bottomLeftPosition;
-		Vector3 vector2 = topLeftPosition - bottomLeftPosition;
-		result.x = Mathf.Lerp(0f, 1f, vector.x / vector2.x);
-		result.y = Mathf.Lerp(0f, 1f, vector.y / vector2.y);
+		Vector3 offsetFromBottomLeft = worldPosition - bottomLeftPosition;
+		Vector3 boundsSize = topLeftPosition - bottomLeftPosition;
+		result.x = Mathf.Lerp(0f, 1f, offsetFromBottomLeft.x / boundsSize.x);
+		result.y = Mathf.Lerp(0f, 1f, offsetFromBottomLeft.y / boundsSize.y);
 		return result;
 	}
 
@@ -279,8 +279,8 @@ public class CityMinimapUI : MonoBehaviour
 		}
 		// Showing an already shown target, or hiding one not shown, does nothing, so each
 		// transform has at most one icon.
-		bool flag = targetsToShow.Contains(transformToShow);
-		if ((!hideInstead && flag) || (hideInstead && !flag))
+		bool isShown = targetsToShow.Contains(transformToShow);
+		if ((!hideInstead && isShown) || (hideInstead && !isShown))
 		{
 			return;
 		}
@@ -303,20 +303,20 @@ public class CityMinimapUI : MonoBehaviour
 			return;
 		}
 		targetsToShow.Add(transformToShow);
-		GameObject gameObject2 = GameObjectUtils.Instantiate((!(iconObject_ == null)) ? iconObject_ : defaultObjectShown, worldPositionStays: true, mapParent);
+		GameObject icon = GameObjectUtils.Instantiate((!(iconObject_ == null)) ? iconObject_ : defaultObjectShown, worldPositionStays: true, mapParent);
 		// Inverse zoom keeps icons the same on-screen size when the map is scaled by zoomFactor.
-		gameObject2.transform.localScale = Vector3.one * (1f / zoomFactor);
-		objectsToShow.Add(gameObject2);
+		icon.transform.localScale = Vector3.one * (1f / zoomFactor);
+		objectsToShow.Add(icon);
 		// The position is set relative to the holder's current scroll offset before reparenting,
 		// so the icon lands on the target's spot.
-		gameObject2.transform.localPosition = targetsParent.localPosition - PositionInMinimap(transformToShow.position);
-		gameObject2.transform.parent = targetsParent;
-		SpriteRenderer componentInChildren = gameObject2.GetComponentInChildren<SpriteRenderer>();
+		icon.transform.localPosition = targetsParent.localPosition - PositionInMinimap(transformToShow.position);
+		icon.transform.parent = targetsParent;
+		SpriteRenderer componentInChildren = icon.GetComponentInChildren<SpriteRenderer>();
 		if (componentInChildren != null)
 		{
-			spritesToShow.Add(gameObject2, componentInChildren);
+			spritesToShow.Add(icon, componentInChildren);
 		}
-		gameObject2.layer = base.gameObject.layer;
+		icon.layer = base.gameObject.layer;
 	}
 
 	/// <summary>
