@@ -166,13 +166,13 @@ public class CityMinimapUI : MonoBehaviour
 				Texture2D textureMap = cityDecorator.structureCreator.GetTextureMap();
 				// The height/width ratio keeps the map's aspect, e.g. a 512x256 texture gives 0.5,
 				// so a 200x200 widget at zoom 1 maps to scale (200, 100).
-				float heightToWidth = (float)textureMap.height / (float)textureMap.width;
+				float heightToWidth = (float)textureMap.height / textureMap.width;
 				levelTextureUI.mainTexture = textureMap;
 				if (levelMaterial != null)
 				{
 					levelMaterial.SetTexture("_MainTex", textureMap);
 				}
-				scale = new Vector2((float)levelTextureUI.width * zoomFactor, (float)levelTextureUI.height * zoomFactor * heightToWidth);
+				scale = new Vector2(levelTextureUI.width * zoomFactor, levelTextureUI.height * zoomFactor * heightToWidth);
 			}
 		}
 		if (isDelegated)
