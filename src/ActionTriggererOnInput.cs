@@ -98,18 +98,18 @@ public class ActionTriggererOnInput : ActionTriggerer
     public virtual void Subscribe()
     {
         this.lastKey = ActionKey.None;
-        int num = 0;
+        int inputCount = 0;
         if (this.useAnyInput)
         {
-            UserInput[] array = UserInputManager.instance.inputsArray;
+            UserInput[] inputs = UserInputManager.instance.inputsArray;
             // Remains uninitialized with no inputs, so Update tries again next frame.
-            this.initialized = (array.Length > 0);
-            for (int i = 0; i < array.Length; i++)
+            this.initialized = (inputs.Length > 0);
+            for (int i = 0; i < inputs.Length; i++)
             {
                 // An input met while retrying may already hold the listener from OnInputSubscribed.
-                array[i].keyListeners -= this.OnKeyPressed;
-                array[i].keyListeners += this.OnKeyPressed;
-                num++;
+                inputs[i].keyListeners -= this.OnKeyPressed;
+                inputs[i].keyListeners += this.OnKeyPressed;
+                inputCount++;
             }
             if (!this.isSubscribed)
             {
@@ -132,8 +132,8 @@ public class ActionTriggererOnInput : ActionTriggerer
             // Null LastInputUsed leaves this uninitialized and retried.
             this.initialized = (this.userInput != null);
         }
-        this.lastKeys = new ActionKey[num];
-        for (int j = 0; j < num; j++)
+        this.lastKeys = new ActionKey[inputCount];
+        for (int j = 0; j < inputCount; j++)
         {
             this.lastKeys[j] = ActionKey.None;
         }
@@ -156,10 +156,10 @@ public class ActionTriggererOnInput : ActionTriggerer
         // Guards on instanceAvailable because this can run from OnDisable during teardown.
         if (this.useAnyInput && UserInputManager.instanceAvailable)
         {
-            UserInput[] array = UserInputManager.instance.inputsArray;
-            for (int i = 0; i < array.Length; i++)
+            UserInput[] inputs = UserInputManager.instance.inputsArray;
+            for (int i = 0; i < inputs.Length; i++)
             {
-                array[i].keyListeners -= this.OnKeyPressed;
+                inputs[i].keyListeners -= this.OnKeyPressed;
             }
         }
         if (this.isSubscribed && UserInputManager.instanceAvailable)
