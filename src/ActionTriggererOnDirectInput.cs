@@ -81,7 +81,7 @@ public class ActionTriggererOnDirectInput : ActionTriggererOnInput
         // Enabling is what starts polling; Unsubscribe stops it by disabling.
         base.enabled = true;
         this.lastKey = ActionKey.None;
-        int num = 0;
+        int keyCount = 0;
         if (this.useAnyInput)
         {
             // Shares the manager's array, so inputs added there later are polled too.
@@ -101,9 +101,9 @@ public class ActionTriggererOnDirectInput : ActionTriggererOnInput
             };
         }
         this.initialized = this.userInputs.Length > 0 && this.userInputs[0] != null;
-        // num stays zero, so lastKeys is always empty here.
-        this.lastKeys = new ActionKey[num];
-        for (int i = 0; i < num; i++)
+        // keyCount stays zero, so lastKeys is always empty here.
+        this.lastKeys = new ActionKey[keyCount];
+        for (int i = 0; i < keyCount; i++)
         {
             this.lastKeys[i] = ActionKey.None;
         }
