@@ -47,15 +47,15 @@ public class PhysicalEntrance : MonoBehaviour
             return;
         }
         // Listeners run before the depth change, so they still see the old z.
-        bool flag = this.IsEntering(other);
+        bool isEntering = this.IsEntering(other);
         if (this.listeners != null)
         {
-            this.listeners(this, transform, flag);
+            this.listeners(this, transform, isEntering);
         }
         Vector3 position = transform.position;
         // New z is relative to the entrance's own z: entrance at 2 with outsideDepth -1 puts the
         // root at 1.
-        position.z = base.transform.position.z + ((!flag) ? this.outsideDepth : this.insideDepth);
+        position.z = base.transform.position.z + ((!isEntering) ? this.outsideDepth : this.insideDepth);
         transform.position = position;
     }
 
