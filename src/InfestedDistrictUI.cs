@@ -118,9 +118,9 @@ public class InfestedDistrictUI : MonoBehaviour
 		float secondsLeft = district.secondsLeft;
 		if (timeLabel != null)
 		{
-			int num = Mathf.FloorToInt(secondsLeft / 60f);
+			int minutesLeft = Mathf.FloorToInt(secondsLeft / 60f);
 			// Formats as minutes and seconds, e.g. 125.4 s shows 02:05.
-			timeLabel.text = $"{num:00}:{secondsLeft - (float)(num * 60):00}";
+			timeLabel.text = $"{minutesLeft:00}:{secondsLeft - minutesLeft * 60:00}";
 		}
 		if (animator != null)
 		{
