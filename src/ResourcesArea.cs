@@ -51,9 +51,9 @@ public class ResourcesArea : ResourceBeacon
 			Vector3 position = base.transform.position;
 			// Corners are rotated into world space but not scaled, so bounds are in world units
 			// around the beacon.
-			Vector3 vector = position + base.transform.TransformDirection(localBounds.bottomRight);
-			Vector3 vector2 = position + base.transform.TransformDirection(localBounds.topLeft);
-			position = new Vector3(UnityEngine.Random.Range(vector.x, vector2.x), UnityEngine.Random.Range(vector.y, vector2.y), UnityEngine.Random.Range(vector.z, vector2.z));
+			Vector3 worldBottomRight = position + base.transform.TransformDirection(localBounds.bottomRight);
+			Vector3 worldTopLeft = position + base.transform.TransformDirection(localBounds.topLeft);
+			position = new Vector3(UnityEngine.Random.Range(worldBottomRight.x, worldTopLeft.x), UnityEngine.Random.Range(worldBottomRight.y, worldTopLeft.y), UnityEngine.Random.Range(worldBottomRight.z, worldTopLeft.z));
 			resourceCreated.transform.position = position;
 		}
 		else
