@@ -98,10 +98,10 @@ namespace UnityEngine.UI
 
         protected void ApplyShake(List<UIVertex> verts, float amount, int start, int end, float xFactor, float yFactor)
         {
-            int num = verts.Count * 2;
-            if (verts.Capacity < num)
+            int neededCapacity = verts.Count * 2;
+            if (verts.Capacity < neededCapacity)
             {
-                verts.Capacity = num;
+                verts.Capacity = neededCapacity;
             }
             for (int i = start; i + 6 - 1 < end; i += 6)
             {
