@@ -124,12 +124,12 @@ public class TankActionManager : PlayerActionManager
         {
             // The orientation comes from userInput.directionalInput, not from rawMovement;
             // rawMovement only decides whether to update it.
-            Vector3 vector = new Vector2(userInput.directionalInput.x, userInput.directionalInput.y);
+            Vector3 direction = new Vector2(userInput.directionalInput.x, userInput.directionalInput.y);
             // 57.29578 turns radians into degrees, giving -180..180. 0.5 + angle/360 maps that to
             // 0..1, and the Lerp scales it to 0..8. For example, 90° gives 0.75 * 8 = 6, and both
             // 180° and -180° give 8 and 0, which are the same facing.
-            float num = Mathf.Atan2(vector.y, vector.x) * 57.29578f;
-            int value = Mathf.RoundToInt(Mathf.Lerp(0f, 8f, 0.5f + num / 360f));
+            float angle = Mathf.Atan2(direction.y, direction.x) * 57.29578f;
+            int value = Mathf.RoundToInt(Mathf.Lerp(0f, 8f, 0.5f + angle / 360f));
             turretAnimator.SetInteger(hashed_I_Orientation, value);
         }
 
