@@ -27,8 +27,8 @@ public class ModifyBossHealth : MonoBehaviour
     {
         if (instance == null)
         {
-            GameObject obj = new GameObject("BossHealthModifier");
-            instance = obj.AddComponent<ModifyBossHealth>();
+            GameObject holder = new GameObject("BossHealthModifier");
+            instance = holder.AddComponent<ModifyBossHealth>();
             instance.additionalFactor = additionalFactor;
             instance.healthFactor = healthFactor;
 
