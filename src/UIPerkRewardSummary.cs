@@ -144,14 +144,14 @@ public class UIPerkRewardSummary: UIMissionRewardSummary, PerkSelectionUIInterfa
 
 		if (perkSelectionUI == null)
 		{
-			GameObject obj = GameObjectUtils.Instantiate(skillSelectionPrefab, true, transform);
-			obj.transform.localScale = Vector3.one;
-			obj.transform.localPosition = Vector3.zero;
-			perkSelectionUI = obj.GetComponent<PerkSelectionUI>();
+			GameObject selectionObject = GameObjectUtils.Instantiate(skillSelectionPrefab, true, transform);
+			selectionObject.transform.localScale = Vector3.one;
+			selectionObject.transform.localPosition = Vector3.zero;
+			perkSelectionUI = selectionObject.GetComponent<PerkSelectionUI>();
 
             if (menuController != null)
             {
-                perkMenuController = obj.GetComponent<UIControllerNavigable>();
+                perkMenuController = selectionObject.GetComponent<UIControllerNavigable>();
                 if (perkMenuController != null)
                 {
                     // The perk menu inherits the current lock so it cannot be used before the
