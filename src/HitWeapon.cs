@@ -17,8 +17,8 @@ public class HitWeapon : Weapon {
 		// The current target is restored after the loop so targeting continues unchanged.
 		var savedTarget = currentTarget;
 		var targets = hitRangeDetector.GetCurrentTargets();
-		for (int _I = 0; _I < hitRangeDetector.targetsDetected; _I++) {
-			currentTarget = targets[_I];
+		for (int i = 0; i < hitRangeDetector.targetsDetected; i++) {
+			currentTarget = targets[i];
 			base.AttackInternal(chargedRatio);
 		}
 		currentTarget = savedTarget;
