@@ -348,11 +348,11 @@ public class InputsControllerForPlayer : MonoBehaviour, MappingResultInterface {
 
 		// Only shows a warning; the selector change itself is not undone here.
 		if (newControllerType == ControllerType.Joystick && ControllersAvailableForPlayer(player) == 0) {
-			GameObject wo = UIStack.instance.PromptUI (promptPrefab);
-			if (wo == null) {
+			GameObject promptObject = UIStack.instance.PromptUI (promptPrefab);
+			if (promptObject == null) {
 				return;
 			}
-			PromptUI prompt = wo.GetComponent<PromptUI> ();
+			PromptUI prompt = promptObject.GetComponent<PromptUI> ();
 			if (prompt != null) {
 				prompt.ShowMessage (Localization.Get ("CONTROLS_CONTROLLER_NOT_AVAILABLE"));
 				prompt.closeOnAnyAction = true;
