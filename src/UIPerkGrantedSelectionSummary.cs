@@ -202,11 +202,11 @@ public class UIPerkGrantedSelectionSummary : MonoBehaviour, PerkSelectionUIInter
             // match the interaction state of this menu
             if (menuController != null)
             {
-                UIControllerNavigable rr = perkMenuControllers[i];
-                rr = performUI.GetComponent<UIControllerNavigable>();
-                if (rr != null)
+                UIControllerNavigable perkMenuController = perkMenuControllers[i];
+                perkMenuController = performUI.GetComponent<UIControllerNavigable>();
+                if (perkMenuController != null)
                 {
-                    rr.stopInteraction = menuController.stopInteraction;
+                    perkMenuController.stopInteraction = menuController.stopInteraction;
                 }
             }
         }
@@ -254,11 +254,11 @@ public class UIPerkGrantedSelectionSummary : MonoBehaviour, PerkSelectionUIInter
             // match the interaction state of this menu
             if (menuController != null)
             {
-                UIControllerNavigable rr = perkMenuControllers[i];
-                rr = performUI.GetComponent<UIControllerNavigable>();
-                if (rr != null)
+                UIControllerNavigable perkMenuController = perkMenuControllers[i];
+                perkMenuController = performUI.GetComponent<UIControllerNavigable>();
+                if (perkMenuController != null)
                 {
-                    rr.stopInteraction = menuController.stopInteraction;
+                    perkMenuController.stopInteraction = menuController.stopInteraction;
                 }
             }
         }
