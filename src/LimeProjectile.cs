@@ -61,7 +61,7 @@ public class LimeProjectile : Projectile
 
 		// Swap the two sets after the base check has filled damagedThisFrame; the set that becomes
 		// the new this-frame set is the older one and is cleared.
-		if ((object) damagedLastFrame == _damagedFrameB)
+		if (damagedLastFrame == _damagedFrameB)
 		{
 			damagedLastFrame = _damagedFrameA;
 			damagedThisFrame = _damagedFrameB;
