@@ -381,7 +381,7 @@ public class WeaponUsesUI : MonoBehaviour
 			if (clipLoader.usesPerBatch > 0) {
 
 				if (totalUses > 0) {
-					return (float)currentBatchUses / (float)Mathf.Min(clipLoader.usesPerBatch, totalUses);
+					return (float)currentBatchUses / Mathf.Min(clipLoader.usesPerBatch, totalUses);
 				}
 
 				return (float)currentBatchUses / (float)clipLoader.usesPerBatch;
@@ -398,7 +398,7 @@ public class WeaponUsesUI : MonoBehaviour
 		if (clipLoader.usesPerBatch > 0) {
 
 			if (totalUses > 0) {
-				return (float)currentBatchUses / (float)Mathf.Min(clipLoader.usesPerBatch, totalUses);
+				return (float)currentBatchUses / Mathf.Min(clipLoader.usesPerBatch, totalUses);
 			}
 
 			return (float)currentBatchUses / (float)clipLoader.usesPerBatch;
