@@ -1,13 +1,12 @@
 using UnityEngine;
-
-using V = UnityEngine.Serialization.FormerlySerializedAsAttribute;
+using UnityEngine.Serialization;
 
 public class CreateBossAtLastArea : MonoBehaviour {
 
     [SerializeField]
     protected TroopType bossType;
 
-    [V("bossGenerator")]
+    [FormerlySerializedAs("bossGenerator")]
     [SerializeField]
     protected TroopSpawner bossSpawner;
 
