@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.Events;
 
-using V = UnityEngine.Serialization.FormerlySerializedAsAttribute;
-
 
 public class MissionDependantUpdater : TopDownUpdater
 {
