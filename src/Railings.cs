@@ -5,7 +5,7 @@ using Vectrosity;
 /// <summary>
 /// Class that handles the line with end caps to make railings
 /// Useful to create paths between platforms that allow to set start and end texture of the line
-/// <para>Needs the vectro scripting plugin</para>
+/// <para>Needs the Vectrosity plugin</para>
 /// </summary>
 public class Railings : MonoBehaviour
 {
