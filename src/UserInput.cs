@@ -138,11 +138,11 @@ public class UserInput : MonoBehaviour
 		if (player == null)
 			return;
 
-		// UI mode and the default user read axes 10 and 11; gameplay reads axes 0 and 1.
+		// UI mode and the default user read the UI axes; gameplay reads the in-game axes.
 		if (useUIControls || isDefaultUser)
-			directionalInput = new Vector3(player.GetAxis(10), player.GetAxis(11), 0f);
+			directionalInput = new Vector3(player.GetAxis(InputMappings.Horizontal_UI), player.GetAxis(InputMappings.Vertical_UI), 0f);
 		else 
-			directionalInput = new Vector3(player.GetAxis(0), player.GetAxis(1), 0f);
+			directionalInput = new Vector3(player.GetAxis(InputMappings.Horizontal), player.GetAxis(InputMappings.Vertical), 0f);
 
 		// Each axis is zeroed on its own below threshold, so a slight drift on one axis does not
 		// spoil a clean cardinal direction.
@@ -333,7 +333,7 @@ public class UserInput : MonoBehaviour
 		// another type is enabled as a fallback.
 		if (joystickMapToEnable == null && currentControllerMapType == ControllerType.Joystick)
 		{
-			maps = player.controllers.maps.GetAllMapsInCategory(0).GetEnumerator();
+			maps = player.controllers.maps.GetAllMapsInCategory(InputMappings.CategoryInGame).GetEnumerator();
 			
 			while (maps.MoveNext())
 			{
