@@ -163,7 +163,7 @@ public class UIMappingButton : MonoBehaviour
         controllerMap = null;
         if (player != null)
         {
-            foreach (ControllerMap map in player.controllers.maps.GetAllMapsInCategory(0))
+            foreach (ControllerMap map in player.controllers.maps.GetAllMapsInCategory(InputMappings.CategoryInGame))
             {
                 if (map.controllerType == controllerType && (controllerMap == null || (map.enabled && !controllerMap.enabled)))
                 {
