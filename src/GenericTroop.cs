@@ -90,24 +90,24 @@ public class GenericTroop : Troop
 
 		switch (troopState)
 		{
-			case 0:
+			case TroopState.Idle:
 				animator.SetBool(HashedParameters.B_MOVING, false);
 				break;
-			case 1:
-			case 2:
+			case TroopState.Moving:
+			case TroopState.Chasing:
 				animator.SetBool(HashedParameters.B_MOVING, true);
 				break;
-			case 3:
+			case TroopState.Attacking:
 				break;
-			case 5:
+			case TroopState.Dying:
 				animator.SetBool(HashedParameters.B_ALIVE, false);
 				break;
 			default:
 				break;
 		}
 
-		// Coming out of state 6 the alive flag is set back so the animator leaves the death pose.
-		if (previousState == 6)
+		// Coming out of Limbo the alive flag is set back so the animator leaves the death pose.
+		if (previousState == TroopState.Limbo)
 		{
 			animator.SetBool(HashedParameters.B_ALIVE, true);
 		}
@@ -119,16 +119,16 @@ public class GenericTroop : Troop
 
 		switch (troopState)
 		{
-			case 0:
+			case TroopState.Idle:
 				Idle();
 				break;
-			case 1:
+			case TroopState.Moving:
 				Moving();
 				break;
-			case 2:
+			case TroopState.Chasing:
 				Chasing();
 				break;
-			case 3:
+			case TroopState.Attacking:
 				Attacking();
 				break;
 			default:
@@ -140,7 +140,7 @@ public class GenericTroop : Troop
 	{
 		base.OnStateChanged();
 
-		if(troopState == 0)
+		if(troopState == TroopState.Idle)
 		{
 			// Durations vary by 10 percent; a rest time of 2 gives 1.8 to 2.2 seconds.
 			targetStateTime = Random.Range(restTime * 0.9f, restTime * 1.1f);
@@ -157,7 +157,7 @@ public class GenericTroop : Troop
 		// If rested enough, start moving
 		if (timeInState > targetStateTime)
 		{
-			troopState = 1;
+			troopState = TroopState.Moving;
 		}
 		else
 		if(changedState)
@@ -169,7 +169,7 @@ public class GenericTroop : Troop
 			else
 			if (movementTarget != null)
 			{
-				troopState = 1;
+				troopState = TroopState.Moving;
 			}
 			else
 			{
@@ -190,7 +190,7 @@ public class GenericTroop : Troop
 		else 
 		if (timeInState > targetStateTime)
 		{
-			troopState = 0;
+			troopState = TroopState.Idle;
 			movementTarget = null;
 		}
 		else
@@ -216,7 +216,7 @@ public class GenericTroop : Troop
 	{
 		if(timeInState > targetStateTime)
 		{
-			troopState = 0;
+			troopState = TroopState.Idle;
 			movementTarget = null;
 		}
 		else
@@ -226,7 +226,7 @@ public class GenericTroop : Troop
 				if (!TargetVisible(movementTarget))
 				{
 					movementTarget = null;
-					troopState = 0;
+					troopState = TroopState.Idle;
 				}
 			}
 			else
@@ -234,7 +234,7 @@ public class GenericTroop : Troop
 				// Attack again - probably detected and already lost it
 
 				System.Single timeInState = this.timeInState;
-				troopState = 1;
+				troopState = TroopState.Moving;
 				this.timeInState = timeInState;
 
 				agent.maxSpeed = initialSpeed;
@@ -270,12 +270,12 @@ public class GenericTroop : Troop
 			if (CheckAndAttackEnemiesClose(weapon))
 			{
 				this.timeInState = 0;
-				if (previousState == 3)
+				if (previousState == TroopState.Attacking)
 					previousState = previousState_;
 			}
 			else
 			{
-				troopState = 0;
+				troopState = TroopState.Idle;
 			}
 		}
 		else 
@@ -299,7 +299,7 @@ public class GenericTroop : Troop
 		if(Random.value < targetChangeProbability)
 		{
 			movementTarget = otherTarget;
-			troopState = 2;
+			troopState = TroopState.Chasing;
 		}
 	}
 
@@ -386,7 +386,7 @@ public class GenericTroop : Troop
 		if (TargetVisible(target))
 		{
 			movementTarget = target;
-			troopState = 2;
+			troopState = TroopState.Chasing;
 
 			if (notifyAllies)
 				StartCoroutine(NotifyNearbyTarget());
@@ -406,7 +406,7 @@ public class GenericTroop : Troop
 
 	public override void OnTargetDetected(TargetsRangeDetector detector)
 	{
-		if (troopState == 5)
+		if (troopState == TroopState.Dying)
 			return;
 
 		base.OnTargetDetected(detector);
@@ -444,7 +444,7 @@ public class GenericTroop : Troop
 	protected bool CheckAndAttackEnemiesClose(Weapon weapon)
 	{
 		// If detected enemies, attack, doesn't take into account the state before 
-		if (troopState == 3 && weapon.HasTargetsAvailable(true))
+		if (troopState == TroopState.Attacking && weapon.HasTargetsAvailable(true))
 		{
 			timeInState = 0f;
 			changedState = true;
