@@ -70,7 +70,7 @@ public class FleaSlug : Troop
 
 		// Only the in-air state counts as moving here, so the animation plays during the jump, not
 		// while resting.
-		animator.SetBool(HashedParameters.B_MOVING, troopState == 8);
+		animator.SetBool(HashedParameters.B_MOVING, troopState == TroopState.Jumping);
 	}
 
 	public override void UpdateCustom(float deltaTime, float timeScale)
@@ -79,20 +79,20 @@ public class FleaSlug : Troop
 
 		switch (troopState)
 		{
-			case 0:
+			case TroopState.Idle:
 				Idle();
 				break;
-			case 1:
-			case 2:
+			case TroopState.Moving:
+			case TroopState.Chasing:
 				Jump();
 				break;
-			case 3:
+			case TroopState.Attacking:
 				Attacking();
 				break;
-			case 8:
+			case TroopState.Jumping:
 				InTheAir();
 				break;
-			case 5:
+			case TroopState.Dying:
 				Dying();
 				break;
 			default:
@@ -109,7 +109,7 @@ public class FleaSlug : Troop
 		{
 			if (WallInFront())
 				TurnBack();
-			troopState = 1;
+			troopState = TroopState.Moving;
 		}
 	}
 
@@ -120,7 +120,7 @@ public class FleaSlug : Troop
 			// Room checking is skipped, so the hop lands wherever physics takes it, even against a
 			// ceiling.
 			ledgeClimber.ClimbTo(transform.TransformPoint(jumpOffset), false);
-			troopState = 8;
+			troopState = TroopState.Jumping;
 		}
 	}
 
@@ -129,7 +129,7 @@ public class FleaSlug : Troop
 		// With no climber the flea drops back to rest at once instead of staying in the air state
 		// forever.
 		if (ledgeClimber == null || ledgeClimber.IsGrounded())
-			troopState = 0;
+			troopState = TroopState.Idle;
 	}
 
 	protected void Attacking()
@@ -196,8 +196,8 @@ public class FleaSlug : Troop
 			return;
 		}
 
-		// No grabbing while resting or in state 100.
-		if (targetsDetected == 0 || troopState == 0 || troopState == 100)
+		// No grabbing while resting or releasing a victim.
+		if (targetsDetected == 0 || troopState == TroopState.Idle || troopState == TroopState.ReleasingVictim)
 		{
 			return;
 		}
@@ -212,7 +212,7 @@ public class FleaSlug : Troop
 			{
 				if (targets[i] == victimGrabbed)
 				{
-					troopState = 3;
+					troopState = TroopState.Attacking;
 					return;
 				}
 			}
@@ -221,13 +221,13 @@ public class FleaSlug : Troop
 		base.SetupAttack(targets, targetsDetected);
 
 		// Only the first detected target is grabbed, and only if the base class chose to attack.
-		if (troopState == 3)
+		if (troopState == TroopState.Attacking)
 			GrabToVictim(targets[0]);
 	}
 
 	protected void GrabToVictim(Damageable candidateVictim)
 	{
-		if (troopState == 7 || troopState == 0 || troopState == 100)
+		if (troopState == TroopState.GoingToStartPosition || troopState == TroopState.Idle || troopState == TroopState.ReleasingVictim)
 			return;
 
 		if (grabber == null)
@@ -251,7 +251,7 @@ public class FleaSlug : Troop
 		if (released)
 		{
 			StopAttack();
-			troopState = 8;
+			troopState = TroopState.Jumping;
 		}
 	}
 
