@@ -77,9 +77,9 @@ public class ViciousVolt : Troop {
         base.UpdateCustom(deltaTime, timeScale);
 
         switch (troopState) {
-            // State 0 only waits in Idle; aiming and retargeting are skipped until it leaves that
+            // The Idle state only waits; aiming and retargeting are skipped until it leaves that
             // state.
-            case 0:
+            case TroopState.Idle:
                 Idle();
                 return;
         }
@@ -99,9 +99,9 @@ public class ViciousVolt : Troop {
     }
 
     protected void Idle() {
-        // After two seconds idle it moves to state 3.
+        // After two seconds idle it moves to Attacking.
         if (timeInState > 2f) {
-            troopState = 3;
+            troopState = TroopState.Attacking;
         }
     }
 
