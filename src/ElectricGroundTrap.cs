@@ -77,10 +77,10 @@ public class ElectricGroundTrap : Troop
             return;
         }
 
-        // State 3 is the harmful state. Every other state animates as off.
+        // Attacking is the harmful state. Every other state animates as off.
         switch (troopState)
         {
-            case 3:
+            case TroopState.Attacking:
                 {
                     animator.SetBool(HashedParameters.B_ATTACK, true);
                     break;
@@ -99,7 +99,7 @@ public class ElectricGroundTrap : Troop
 
         switch (troopState)
         {
-            case 3:
+            case TroopState.Attacking:
                 {
                     Attacking();
                     break;
@@ -114,10 +114,10 @@ public class ElectricGroundTrap : Troop
 
     protected void Idle()
     {
-        // After offTime seconds off, it switches to the harmful state 3.
+        // After offTime seconds off, it switches to the harmful state Attacking.
         if (timeInState > offTime)
         {
-            troopState = 3;
+            troopState = TroopState.Attacking;
         }
 
         // On entering the off state, the on sound stops and the off sound plays.
@@ -152,10 +152,10 @@ public class ElectricGroundTrap : Troop
             offEvent.Stop();
         }
 
-        // After onTime seconds harmful, it returns to state 0.
+        // After onTime seconds harmful, it returns to Idle.
         if (timeInState > onTime)
         {
-            troopState = 0;
+            troopState = TroopState.Idle;
         }
     }
 
