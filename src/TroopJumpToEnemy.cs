@@ -3,7 +3,7 @@ using System;
 
 /// <summary>
 /// Picks a random detected target and asks the ledge climber to jump to it, but only while the
-/// troop is in state 1 or 2.
+/// troop is Moving or Chasing.
 /// </summary>
 public class TroopJumpToEnemy : UnityEngine.MonoBehaviour {
     public TargetsRangeDetector enemiesDetector;
@@ -37,7 +37,7 @@ public class TroopJumpToEnemy : UnityEngine.MonoBehaviour {
             return;
         }
 
-        if ((troop.troopState != 2) && (troop.troopState != 1)) {
+        if ((troop.troopState != TroopState.Chasing) && (troop.troopState != TroopState.Moving)) {
             return;
         }
 
