@@ -3,9 +3,9 @@ using GARNOVO.Math;
 using UnityEngine;
 
 /// <summary>
-/// Tints the renderer through a MaterialPropertyBlock: state 0 restores the overlay and clears the
-/// darken colour, state 1 darkens while the Damageable is disabled, state 2 overlays the damage
-/// colour for changeDuration.
+/// Tints the renderer through a MaterialPropertyBlock: State_Enabled restores the overlay and
+/// clears the darken colour, State_Disabled darkens while the Damageable is disabled, State_Damaged
+/// overlays the damage colour for changeDuration.
 /// </summary>
 public class ChangeColorOnDamage : MonoBehaviour
 {
@@ -63,7 +63,7 @@ public class ChangeColorOnDamage : MonoBehaviour
 		{
 			return;
 		}
-		state = (damageable.enabled ? 0 : 1);
+		state = (damageable.enabled ? State_Enabled : State_Disabled);
 	}
 
 	private void OnDisable()
@@ -81,7 +81,7 @@ public class ChangeColorOnDamage : MonoBehaviour
 		// Damageable's enabled flag every frame.
 		if (deactivateTime < InGameTime.time)
 		{
-			state = (damageable.enabled ? 0 : 1);
+			state = (damageable.enabled ? State_Enabled : State_Disabled);
 		}
 	}
 
@@ -102,16 +102,16 @@ public class ChangeColorOnDamage : MonoBehaviour
 			mState = value;
 			switch (mState)
 			{
-			case 0:
-				// Leaving the enabled state resets both colours, while states 1 and 2 each set
-				// only one, so the other keeps its last value.
+			case State_Enabled:
+				// Leaving the enabled state resets both colours, while State_Disabled and
+				// State_Damaged each set only one, so the other keeps its last value.
 				propertyBlock.SetColor(overlayColorID, originalColor);
 				propertyBlock.SetColor(darkenColorID, Constants.COLOR_WHITE);
 				break;
-			case 1:
+			case State_Disabled:
 				propertyBlock.SetColor(darkenColorID, disableColor);
 				break;
-			case 2:
+			case State_Damaged:
 				propertyBlock.SetColor(overlayColorID, damageColor);
 				break;
 			}
@@ -130,7 +130,7 @@ public class ChangeColorOnDamage : MonoBehaviour
 		{
 			rendererToChange.GetPropertyBlock(propertyBlock);
 		}
-		state = 2;
+		state = State_Damaged;
 		// Each hit pushes the end time out again, so a burst of hits keeps the tint on.
 		deactivateTime = InGameTime.time + changeDuration;
 	}
