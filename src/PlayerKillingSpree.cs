@@ -74,7 +74,7 @@ public class PlayerKillingSpree : MonoBehaviour
     {
         get
         {
-            if (fsm.state != 1)
+            if (fsm.state != State_Loading)
             {
                 return 0f;
             }
@@ -89,7 +89,7 @@ public class PlayerKillingSpree : MonoBehaviour
     {
         get
         {
-            return fsm.state == 2;
+            return fsm.state == State_Enabled;
         }
     }
 
