@@ -106,7 +106,7 @@ public class PatientUI : MonoBehaviour
 
         if (followerSprite != null)
         {
-            if (patient.state == 0)
+            if (patient.state == NPCVictim.State_Following)
             { 
                 PlayerActionManager follower = patient.playerToFollow;
                 if (follower != null && follower.appearanceManager != null)
