@@ -22,8 +22,8 @@ public class NPCVictimUI : MonoBehaviour {
     void LateUpdate() {
 	    switch (victim.state)
 	    {
-	        case 0:
-                // The sprite is only looked up when the followed player changes; state 0 is the
+	        case NPCVictim.State_Following:
+                // The sprite is only looked up when the followed player changes; Following is the
                 // only state handled.
                 if (currentPlayerFollowing != victim.playerToFollow)
                 {
