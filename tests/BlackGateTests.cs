@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The BlackGateBuilding mission (J39's black-gate run, J43's freight elevator, J10–J12's kill-and-escape rules,
+    /// <summary>The BlackGateBuilding mission (the black-gate run, the freight elevator, the kill-and-escape rules,
     /// score and reward): each gate in the start area's wall holds its entrance. Its building is three rooms stacked from
     /// the bottom to the roof with shafts between them; the freight elevator, run by its lever, locks at each stop until
     /// the room's waves are dead; the roof's boss comes as the car arrives, and its death starts the escape's countdown

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>J50: blood spurts into the physics particle systems (side and top-down), droplets fall, hit and stick;
+    /// <summary>Blood spurts into the physics particle systems (side and top-down), droplets fall, hit and stick;
     /// splats run down to the nearest obstacle.</summary>
     public class BloodTests
     {

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>J49: the main camera frames the players within the level's limits, shakes on a landing and settles,
+    /// <summary>The main camera frames the players within the level's limits, shakes on a landing and settles,
     /// eases to a focus and back, letterboxes and drags the parallax layers.</summary>
     public class CameraTests
     {

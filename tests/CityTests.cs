@@ -6,7 +6,7 @@ using Node = CityStructureCreator.NodeInfo;
 
 namespace Game.Tests
 {
-    /// <summary>The city overworld (J38): map, gameplay placement, tiles and spawn, building damage, areas, mist and minimap.</summary>
+    /// <summary>The city overworld: map, gameplay placement, tiles and spawn, building damage, areas, mist and minimap.</summary>
     public class CityTests
     {
         static CityDecorator Decorator() { return Object.FindObjectOfType<CityDecorator>(); }

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Preferences, game clock and pause, content unlocking (J04–J06).</summary>
+    /// <summary>Preferences, game clock and pause, content unlocking.</summary>
     public class ClockPrefsUnlockTests
     {
         [Fact]

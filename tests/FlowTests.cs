@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Boot, game session, mode and player spawn (J01–J03).</summary>
+    /// <summary>Boot, game session, mode and player spawn.</summary>
     public class FlowTests
     {
         /// <summary>Clicks a mode button of the main menu and presses submit on the loading screen until the level spawns its players.</summary>

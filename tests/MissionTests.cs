@@ -7,7 +7,7 @@ using Type = Mission.MissionType;
 
 namespace Game.Tests
 {
-    /// <summary>Missions (J07) and mission choice on the map (J08).</summary>
+    /// <summary>Missions and mission choice on the map.</summary>
     public class MissionTests
     {
         /// <summary>The entrance that the city's tile for the mission holds.</summary>

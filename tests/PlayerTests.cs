@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Player character, vehicle, co-op revive and player areas (J23–J25).</summary>
+    /// <summary>Player character, vehicle, co-op revive and player areas.</summary>
     public class PlayerTests
     {
         static void Press(int rewiredId, ActionKey key, int frames = 2)

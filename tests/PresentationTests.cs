@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>J53: the animation, text and audio helpers each do their part.</summary>
+    /// <summary>The animation, text and audio helpers each do their part.</summary>
     public class PresentationTests
     {
         [Fact]

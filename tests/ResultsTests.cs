@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Results, rewards and statistics (J12, J13).</summary>
+    /// <summary>Results, rewards and statistics.</summary>
     public class ResultsTests
     {
         [Fact]

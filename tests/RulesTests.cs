@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Level lifecycle, mission rules, scoring, results and statistics (J09–J13).</summary>
+    /// <summary>Level lifecycle, mission rules, scoring, results and statistics.</summary>
     public class RulesTests
     {
         [Fact]

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Lives, game over and the end of a session (issue 38: J02, J06, J13, J16).</summary>
+    /// <summary>Lives, game over and the end of a session.</summary>
     public class SessionEndTests
     {
         /// <summary>The host's runs of a session on Normal (two lives) whose player stands still in the nearest mission:
