@@ -103,7 +103,7 @@ public class ChangeColorOnDamage : MonoBehaviour
 			switch (mState)
 			{
 			case State_Enabled:
-				// Leaving the enabled state resets both colours, while State_Disabled and
+				// Entering the enabled state resets both colours, while State_Disabled and
 				// State_Damaged each set only one, so the other keeps its last value.
 				propertyBlock.SetColor(overlayColorID, originalColor);
 				propertyBlock.SetColor(darkenColorID, Constants.COLOR_WHITE);
