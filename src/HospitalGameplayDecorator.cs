@@ -60,10 +60,17 @@ public class HospitalGameplayDecorator : MonoBehaviour
     {
         for (int floor = 0; floor < numberOfFloors; ++floor)
         {
-            // The int overload of Random.Range excludes the maximum, so a floor gets at most
-            // maxGeneratorsPerFloor - 1; a result of zero or less skips the floor entirely.
-            int generatorsThisFloor = Random.Range(minGeneratorsPerFloor, maxGeneratorsPerFloor);
-            if (generatorsThisFloor <= 0) continue;
+            // The int overload of Random.Range excludes the maximum, so one is added to allow
+            // maxGeneratorsPerFloor. Exactly that many spawners on the floor are enabled (or all of
+            // them when the floor has fewer), picked at random.
+            int generatorsThisFloor = Random.Range(minGeneratorsPerFloor, maxGeneratorsPerFloor + 1);
+            if (generatorsThisFloor < 0) continue;
+            int spawnersLeft = 0;
+            for (int i = 0; i < cellsPerFloor; ++i)
+            {
+                BuildingCell cell = cells[floor * cellsPerFloor + i];
+                if (cell != null) spawnersLeft += cell.troopSpawners.Length;
+            }
 
             for (int i = 0; i < cellsPerFloor; ++i)
             {
@@ -76,9 +83,8 @@ public class HospitalGameplayDecorator : MonoBehaviour
                 {
                     TroopSpawner spawner = cell.troopSpawners[s];
 
-                    // Each spawner on a qualifying floor is enabled with 50% chance, independent
-                    // of generatorsThisFloor beyond its being positive.
-                    spawner.enabled = (Random.value < 0.5f);
+                    spawner.enabled = Random.Range(0, spawnersLeft--) < generatorsThisFloor;
+                    if (spawner.enabled) generatorsThisFloor--;
 
                     // change their targets so that they generate enemies
                     spawner.army = Army.GetArmy(TeamID.BadBoys);

@@ -7,7 +7,7 @@ namespace Game.Tests
 {
     /// <summary>The Hospital mission entered from the city with the map's seed, as its input files play it: the hospital
     /// built at random (3 floors of 5 cells of 8 x 4 units, ladders up through the holes of its floors) with two wards of
-    /// one patient each on its first floor (x 12 and 20), the rules (half of the patients to save), the safe zone and the
+    /// one patient each on its first floor (x 4 and 12), the rules (half of the patients to save), the safe zone and the
     /// exit by the spawn on the ground floor, the patients HUD.</summary>
     public class HospitalTests
     {
