@@ -124,11 +124,6 @@ namespace Vectrosity
                 Debug.LogError("VectorLine.MakeSpline needs at least 2 points and 1 segment");
                 return;
             }
-            if (points2 == null)
-            {
-                Debug.LogError("VectorLine.MakeSpline: a line of 3D points takes Vector3 spline points");
-                return;
-            }
             points2.Clear();
             for (int i = 0; i <= segments; i++)
             {
