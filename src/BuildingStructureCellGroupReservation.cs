@@ -240,7 +240,8 @@ public class BuildingStructureCellGroupReservation : MonoBehaviour
         {
             return true;
         }
-        Directions aConnections = creator.ConnectionsAt(aFloor, aCell);
+        // The candidate cell is not locked yet, so its planned connections are the group's.
+        Directions aConnections = cellInfo.connections;
         Directions bConnections = creator.ConnectionsAt(bFloor, bCell);
         // As in BuildingStructureHelper.AreConnected: x = cell, y = floor, from a to b.
         Vector3 fromAtoB = new Vector3(bCell - aCell, bFloor - aFloor, 0f);
