@@ -403,7 +403,8 @@ public class CharacterInventory : MonoBehaviour
         }
 
         // Briefly activated while it is assigned and cloned, so the copy is made from an active
-        // object, then deactivated again below.
+        // object, then deactivated again below, unless it went to the player itself as an
+        // auxiliary weapon.
         triggerer.gameObject.SetActive(true);
 
         switch(triggerersToRoles[triggerer])
@@ -415,7 +416,7 @@ public class CharacterInventory : MonoBehaviour
             case WeaponItemOnSale.WeaponRole.Auxiliar: AddAuxiliarWeapon(triggerer, weaponScope); break;
         }
 
-        triggerer.gameObject.SetActive(false);
+        triggerer.gameObject.SetActive(triggerersToRoles[triggerer] == WeaponItemOnSale.WeaponRole.Auxiliar && player != null && player.scope == weaponScope);
     }
 
     /// <summary>
@@ -558,7 +559,7 @@ public class CharacterInventory : MonoBehaviour
         {
             var oldWeapon = currentSecondaryWeapons[weaponScope];
 
-            if (oldWeapon != null)
+            if (oldWeapon != null && oldWeapon != value)
             {
                 // Only the secondary role destroys the previous original when it is replaced.
                 Destroy(oldWeapon.gameObject);
