@@ -339,7 +339,11 @@ public class Dog : Troop
             return;
         }
 
-        troopState = TroopState.ReleasingVictim;
+        // A dying dog stays dying while it lets go.
+        if (troopState != TroopState.Dying)
+        {
+            troopState = TroopState.ReleasingVictim;
+        }
         grabber.ReleaseVictim();        
     }
 
@@ -435,7 +439,10 @@ public class Dog : Troop
         if(released)
         {
             lastGrabbedVictim = victimGrabbed;
-            troopState = TroopState.ReleasingVictim;
+            if (troopState != TroopState.Dying)
+            {
+                troopState = TroopState.ReleasingVictim;
+            }
         }
     }
 }
