@@ -72,11 +72,10 @@ public class ParticlesStreak : MonoBehaviour
 		transform.position = position;
 		transform.LookAt(position + direction);
 		recyclePool = recyclePool_;
-		Streak ();
-
 		// Update is needed only to return the object to a pool, so without a pool it stays
-		// disabled.
+		// disabled. Set before Streak, as OnEnable and OnDisable switch the blood emitters off.
 		enabled = recyclePool != null;
+		Streak ();
 	}
 
 	public void Streak()
