@@ -392,8 +392,7 @@ public class RoomRandomBuilder : ILevelBuilder
         List<Room> createdRooms = new List<Room>(1);
         int nTransitPrefabs = transitRoomPrefabs.Length;
         int lastEntranceIndex = 0;
-        // Loops until every open entrance has a transit room. It depends on ConnectRooms closing
-        // entrances, or it never ends.
+        // Loops until every open entrance has a transit room, or is closed when none fits.
         while (!room.DirectionsOpened().AreEqual(Directions.None))
         {
             RoomEntrance roomEntrance = null;
@@ -431,6 +430,10 @@ public class RoomRandomBuilder : ILevelBuilder
                     createdRooms.Add(newRoom);
                     break;
                 }
+            }
+            if (newRoom == null)
+            {
+                room.CloseEntrance(roomEntrance);
             }
         }
         return createdRooms.ToArray();
