@@ -182,6 +182,12 @@ public class Shake : MonoBehaviour
 			Destroy((cameraShake == this) ? transformToDestroy.parent.gameObject : transformToDestroy.gameObject);
 		}
 
+		// A shake started during the wait has built a new parent, which now holds this object.
+		if (tempParent != null)
+		{
+			yield break;
+		}
+
 		if (transformToMove != transformToDestroy)
 		{
 			Destroy(transformToMove.gameObject);
