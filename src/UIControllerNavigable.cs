@@ -399,8 +399,9 @@ public class UIControllerNavigable : MonoBehaviour, UINavigationSelectorInterfac
     {
         playerId = playerID;
         useDefaultUser = playerID == UserInputManager.DEFAULT_UI_PLAYER_ID;
-        // Assumes the manager returns an input for this id; a null result fails on the next line.
+        // Without an input for this id yet, Update binds it once there is one.
         userInput = UserInputManager.instance.UserInputForID(playerId);
+        if (userInput == null) return;
         secondsToEnableClick = userInput.secondsForClick;
         canClick = false;
 
