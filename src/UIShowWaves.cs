@@ -63,8 +63,7 @@ public class UIShowWaves : MonoBehaviour {
 		if (manager != null) {
 			manager.wavesListeners -= OnWaveStarted;
 		}
-		// Troop listeners are added in UpdateLabel and can be added more than once, so they are
-		// removed here regardless.
+		// Troop listeners are added in UpdateLabel, so they are removed here regardless.
 		Troop.defeatedListeners -= OnTroopDead;
 		Troop.creationListeners -= OnTroopCreated;
 	}
@@ -99,9 +98,11 @@ public class UIShowWaves : MonoBehaviour {
 			if (showEnemiesLeft) {
 				TroopManager manager = TroopManager.instance;
 				if (manager != null) {
-					// Subscribes each time this branch runs; repeated calls add duplicate
-					// handlers.
+					// This branch runs again on each enable, so the handlers are removed before
+					// they are added.
+					Troop.defeatedListeners -= OnTroopDead;
 					Troop.defeatedListeners += OnTroopDead;
+					Troop.creationListeners -= OnTroopCreated;
 					Troop.creationListeners += OnTroopCreated;
 				}
 			}
