@@ -194,7 +194,7 @@ public class CityMinimapUI : MonoBehaviour
 			targetsParent.localPosition = Vector3.zero;
 			TrackTarget(instance.target, targetIconObjectPrefab);
 			// A static copy places the tracked icon once here, since Update will not move it.
-			if (!base.enabled || doNotUpdate)
+			if ((!base.enabled || doNotUpdate) && target != null)
 			{
 				Transform transform = targetIconObject.transform;
 				transform.localPosition = -PositionInMinimap(target.position);
