@@ -26,8 +26,9 @@ public abstract class DamageModifier : MonoBehaviour {
 			if (mWeapon == value)
 				return;
 
-			// Puts back the clip counts saved on attach before the effect is restored.
-			if (mWeapon != null) {
+			// Puts back the clip counts saved on attach before the effect is restored; a modifier
+			// that applied nothing restores nothing.
+			if (mWeapon != null && (numberOfUses > 0 || numberOfUses == -1)) {
 				mWeapon.attackListeners -= OnWeaponAttacked;
 
 				WeaponClipLoader previousClip = mWeapon.clipLoader;
