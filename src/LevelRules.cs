@@ -500,8 +500,8 @@ public class LevelRulesDefend : LevelRules{
 		if(wavesManager==null){
 			return;
 		}
-		wavesManager.addedEnemiesPerWave += Mathf.FloorToInt(difficultyLevelProgression.additionalStartingEnemies * level);
-		wavesManager.enemiesPerWave += Mathf.FloorToInt(difficultyLevelProgression.additionalEnemiesPerWave * level);
+		wavesManager.enemiesPerWave += Mathf.FloorToInt(difficultyLevelProgression.additionalStartingEnemies * level);
+		wavesManager.addedEnemiesPerWave += Mathf.FloorToInt(difficultyLevelProgression.additionalEnemiesPerWave * level);
 		float wavesToRaise = wavesManager.wavesToRaiseMaxTroopLevel;
 		wavesToRaise -= Mathf.FloorToInt(difficultyLevelProgression.wavesBetweenMaxTroopLevel * level);
 		// Wave intervals are kept at 1 or more so troop levels still rise at high difficulty.
