@@ -125,10 +125,11 @@ public class MissionManager : MonoBehaviour
 	protected void Initialize()
 	{
 		int cityArea = GameSessionManager.instance.currentCityArea;
-		// An area that was never generated keeps the previous currentMissions list.
-		if (missionsPerArea.ContainsKey(cityArea)) {
-			currentMissions = missionsPerArea[cityArea];
+		// An area that was never generated gets its empty list now, which its missions fill later.
+		if (!missionsPerArea.ContainsKey(cityArea)) {
+			missionsPerArea.Add(cityArea, new List<Mission>(8));
 		}
+		currentMissions = missionsPerArea[cityArea];
 	}
 	
 	public int NumberOfMissionsAtArea(int areaID, int numberOfAreas)
