@@ -79,6 +79,7 @@ public class Shake : MonoBehaviour
 	{
 		CameraShakeInstance shake = GetShakeInstance(intensity_, defaultRoughness, defaultFadeIn, defaultFadeOut, defaultPosInfluence, defaultRotInfluence);
 		shake.StartFadeIn(defaultFadeIn);
+		ShakeWithShakeInstance(shake);
 	}
 
 	public void InstanceStartShake(float intensity_)
