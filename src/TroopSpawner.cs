@@ -317,7 +317,7 @@ public class TroopSpawner : MonoBehaviour
 			if(minIndex>=0 && maxIndex>=0) { break; }
 		}
 
-		if(minIndex<0 || maxIndex<0) { return null; }
+		if(minIndex<0 || maxIndex<=minIndex) { return null; }
 		
 		var levelTroops = troopsAvailable[UnityEngine.Random.Range(minIndex, maxIndex)];
 		return CreateTroop(levelTroops.type, initialized);
