@@ -348,7 +348,7 @@ public class TroopSpawner : MonoBehaviour
 			}
 		}
 
-		if(i==0 || inclusiveFirstIndex==troopsAvailableCount) { return null; }
+		if(i==inclusiveFirstIndex) { return null; }
 
 		var levelTroops = troopsAvailable[UnityEngine.Random.Range(inclusiveFirstIndex, i)];
 		return CreateTroop(levelTroops.type, initialized);
