@@ -65,10 +65,10 @@ public class UIInteractableColorize : MonoBehaviour {
         }
 
         if (currentTransitionTime < transitionTime_) {
-            StepColor(targetColor, currentTransitionTime / transitionTime_);
             // Unscaled time keeps the fade running while the game is paused, e.g. with timeScale
-            // set to 0.
+            // set to 0. The step after it, so the last one reaches the target colour.
             currentTransitionTime += Time.unscaledDeltaTime;
+            StepColor(targetColor, currentTransitionTime / transitionTime_);
 
             if (currentTransitionTime >= transitionTime_) {
                 // Once the fade ends the reached colours become the start colours for the next
