@@ -82,12 +82,12 @@ public class WeaponClipLoaderAnimator : MonoBehaviour
 
 
     /// <summary>
-    /// Skipped while the animator is missing or inactive; the next clip event writes all three
-    /// values again.
+    /// Skipped while the animator or the clip loader is missing or the animator is inactive; the
+    /// next clip event writes all three values again.
     /// </summary>
     public void UpdateAnimator()
     {
-        if(animator == null || !animator.isActiveAndEnabled) return;
+        if(animator == null || weaponClipLoader == null || !animator.isActiveAndEnabled) return;
 
         animator.SetBool(hashed_B_Loaded,       clipLoader.attackAvailable);
         animator.SetBool(hashed_B_BatchLoaded,  clipLoader.batchLoaded);
