@@ -205,7 +205,8 @@ public class InfestationManager : MonoBehaviour
     {
         // monstersPerArea is kept here, so remembered monsters survive a data reset.
         districtsPerArea.Clear();
-        currentMonsters.Clear();
+        // A new list, as the current one is the area's list in monstersPerArea.
+        currentMonsters = new List<MonsterInfo>(8);
         currentDistricts.Clear();
     }
     #endregion
