@@ -905,7 +905,7 @@ public class PlayerActionManager : MonoBehaviour, WeaponTriggererDelegate, Weapo
 		damageable.ModifyHealth(damageable.health + health, transform);
 		
 		// The key handler removed in OnPlayerDead is added back here.
-		userInput.keyListeners += OnKeyEvent;
+		if(userInput != null) userInput.keyListeners += OnKeyEvent;
 		
 		moveController.enabled = true;
 		
