@@ -372,12 +372,15 @@ public class Room : MonoBehaviour
 		}
 		if (notifyOnTroopsDestroyed)
 		{
+			// Only the generators that report an end are counted.
+			generatorsPending = 0;
 			for (int i = 0; i < generators.Length; i++)
 			{
 				EnemyGenerator enemyGenerator = generators[i];
 				if (!(enemyGenerator == null) && !(enemyGenerator.troopSpawner == bossSpawner))
 				{
 					enemyGenerator.wavesSentListeners += OnGeneratorEnded;
+					generatorsPending++;
 					TroopSpawner troopSpawner = enemyGenerator.troopSpawner;
 					if (troopSpawner != null)
 					{
@@ -385,9 +388,6 @@ public class Room : MonoBehaviour
 					}
 				}
 			}
-			// Counts every generator, including the boss spawner and null slots, though only the
-			// others report an end.
-			generatorsPending = generators.Length;
 		}
 		SpawnEnemies(forceActivation);
 	}
