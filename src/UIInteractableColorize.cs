@@ -66,7 +66,7 @@ public class UIInteractableColorize : MonoBehaviour {
 
         if (currentTransitionTime < transitionTime_) {
             // Unscaled time keeps the fade running while the game is paused, e.g. with timeScale
-            // set to 0. The step after it, so the last one reaches the target colour.
+            // set to 0. The colour steps after the time advances, so the last step reaches the target.
             currentTransitionTime += Time.unscaledDeltaTime;
             StepColor(targetColor, currentTransitionTime / transitionTime_);
 
