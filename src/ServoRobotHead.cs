@@ -262,9 +262,9 @@ public class ServoRobotHead : Servo, WeaponTriggererDelegate {
         WeaponClipLoader reloader = weapon.clipLoader;
         if (reloader == null) { return; }
 
-        // Repeated upgrades can drive these times to zero or below, since nothing clamps them.
-        reloader.timeBetweenAttacks -= levelDifference * reloadSpeedReductionPerLevel;
-        reloader.batchReloadTime -= levelDifference * reloadSpeedReductionPerLevel;
+        // Repeated upgrades stop at zero, so the times never go negative.
+        reloader.timeBetweenAttacks = Mathf.Max(0f, reloader.timeBetweenAttacks - levelDifference * reloadSpeedReductionPerLevel);
+        reloader.batchReloadTime = Mathf.Max(0f, reloader.batchReloadTime - levelDifference * reloadSpeedReductionPerLevel);
     }
 
     #region WeaponTriggerDelegate
