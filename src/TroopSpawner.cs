@@ -367,9 +367,8 @@ public class TroopSpawner : MonoBehaviour
 		}
 		else if(this.minTroopLevel>0)
 		{
-			// With a minimum level set, this pick goes through the level filter and is always
-			// initialized.
-			return CreateRandomTroopWithMinLevel(0);
+			// With a minimum level set, this pick goes through the level filter.
+			return CreateRandomTroopWithMinLevel(0, initialized);
 		}
 
 		var levelTroops = troopsAvailable[UnityEngine.Random.Range(0, troopsAvailableCount)];
