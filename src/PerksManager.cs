@@ -1039,12 +1039,12 @@ public class PerksManager : MonoBehaviour
     /// </summary>
     protected void OnContentUnlocked(ContentLocker[] contentLocked)
     {
-        // Rebuilds only the skill and weapon pools. Unlocked servos and vehicle upgrades are not
-        // added here.
         if (contentLocked.Length == 0) return;
 
         List<GenericPerk> skillPerksList = new List<GenericPerk>(skillPerks);
         List<GenericPerk> weaponUpgradesList = new List<GenericPerk>(weaponUpgrades);
+        List<GenericPerk> servosList = new List<GenericPerk>(servos);
+        List<GenericPerk> vehiclePerksList = new List<GenericPerk>(vehiclePerks);
 
         for (int i = 0; i < contentLocked.Length; i++)
         {
@@ -1059,12 +1059,20 @@ public class PerksManager : MonoBehaviour
                 case GenericPerk.PerkCategory.GunUpgrade:
                     weaponUpgradesList.Add(perk);
                     break;
+                case GenericPerk.PerkCategory.Servo:
+                    servosList.Add(perk);
+                    break;
+                case GenericPerk.PerkCategory.Vehicle:
+                    vehiclePerksList.Add(perk);
+                    break;
                 default: break;
             }
         }
 
         skillPerks = skillPerksList.ToArray();
         weaponUpgrades = weaponUpgradesList.ToArray();
+        servos = servosList.ToArray();
+        vehiclePerks = vehiclePerksList.ToArray();
     }
 
     #endregion
