@@ -663,7 +663,7 @@ public class TroopManager : MonoBehaviour
 				if (this.troopTypesToPrefab.ContainsKey(troopType))
 				{
 					Troop troop = this.troopTypesToPrefab[troopType];
-					if (this.useTopDownTroops == TroopAttributesUtils.Contains(troop.attributes, TroopAttributes.TopDown) && TroopAttributesUtils.ContainsAny(troop.attributes, attributes))
+					if (this.useTopDownTroops == TroopAttributesUtils.Contains(troop.attributes, TroopAttributes.TopDown) && TroopAttributesUtils.ContainsAny(troop.attributes, attributes) && !list.Contains(troopType))
 					{
 						list.Add(troopType);
 					}
