@@ -74,7 +74,7 @@ public class PlayerKillingSpree : MonoBehaviour
     {
         get
         {
-            if (fsm.state != State_Loading)
+            if (fsm == null || fsm.state != State_Loading)
             {
                 return 0f;
             }
@@ -89,7 +89,7 @@ public class PlayerKillingSpree : MonoBehaviour
     {
         get
         {
-            return fsm.state == State_Enabled;
+            return fsm != null && fsm.state == State_Enabled;
         }
     }
 
@@ -184,6 +184,11 @@ public class PlayerKillingSpree : MonoBehaviour
 
     private void Update()
     {
+        if (fsm == null)
+        {
+            return;
+        }
+
         fsm.Update(InGameTime.deltaTime);
     }
 
