@@ -28,7 +28,7 @@ public class CharacterInventory : MonoBehaviour
 
     /// <summary>
     /// Static registry shared by all inventories; each adds itself in Awake. OnDestroy sets it to
-    /// null when empty, which is why InventoryForPlayerID checks for null.
+    /// null when empty, which is why InventoryForPlayerID and Awake check for null.
     /// </summary>
     protected static List<CharacterInventory> inventories = new List<CharacterInventory>(2);
     /// <summary>
@@ -214,6 +214,11 @@ public class CharacterInventory : MonoBehaviour
 
     void Awake()
     {
+        if (inventories == null)
+        {
+            inventories = new List<CharacterInventory>(2);
+        }
+
         inventories.Add(this);
     }
 
