@@ -1099,7 +1099,8 @@ public class UIControllerNavigable : MonoBehaviour, UINavigationSelectorInterfac
             SelectNext(selectionDirection);
         }
 
-        lastDirection = d;
+        // The held direction is kept unfiltered, as OnJoystickEvent compares the raw one.
+        lastDirection = DirectionUtilities.VectorToDirection(selectionDirection);
 
         return selected;
     }
