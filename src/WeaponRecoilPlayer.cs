@@ -25,7 +25,7 @@ public class WeaponRecoilPlayer : WeaponRecoil
     {
         base.Start();
 
-        if(rigidbody == null)
+        if(rigidbody == null || player == null)
         {
             if(player == null)
             {
